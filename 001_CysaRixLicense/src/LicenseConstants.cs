@@ -1,0 +1,14 @@
+using System;
+
+namespace CysaRix.License
+{
+    public class LicenseConstants
+    {
+        /// <summary>
+        /// Const values compile into callers; rebuild dependents after changing these.
+        /// </summary>
+        public const Int32 DaysToWorkWithoutLicence = 3;
+        public const Int32 DaysToShowDevelopmentLicenseExpirationAlert = 30;
+        public static Guid LicenseManagerGuid = new Guid("A1BD32D7-3D31-4FB6-8B05-FD75797A86DA");
+    }
+}
