@@ -17,5 +17,10 @@ namespace CysaRix.License
         Standard = 3,
         Professional = 7,
         Enterprise = int.MaxValue,
+        /// <summary>
+        /// Coverage of a trial key of the format used prior to May 2007: every edition, as for the
+        /// keyless trial.
+        /// </summary>
+        Trial = Enterprise,
     }
 }

@@ -136,7 +136,7 @@ namespace CysaRix.License
 
 			node.AppendChild("Code", ProductCode);
 			node.AppendChild("Name", ProductName);
-			node.AppendChild("Description", ProductDescription);
+			node.AppendChild("ProductDescription", ProductDescription);
 			node.AppendChild("Version", ProductVersion);
 			node.AppendChild("Solution", SolutionName);
 			node.AppendChild("SolutionId", SolutionId.ToString());

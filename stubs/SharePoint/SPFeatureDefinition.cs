@@ -1,0 +1,10 @@
+// Stand-in for SharePoint's feature definitions.
+using System;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFeatureDefinition
+    {
+        public Guid Id { get; internal set; }
+    }
+}
