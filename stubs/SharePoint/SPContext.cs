@@ -5,7 +5,7 @@ using System.Web;
 
 namespace Microsoft.SharePoint
 {
-    public sealed class SPContext
+    public sealed partial class SPContext
     {
         internal const string ItemsKey = "Microsoft.SharePoint.SPContext";
 

@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public class SPSite : IDisposable
+    public partial class SPSite : IDisposable
     {
         internal sealed class State
         {

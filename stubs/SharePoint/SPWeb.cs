@@ -6,7 +6,7 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public class SPWeb : IDisposable
+    public partial class SPWeb : IDisposable
     {
         internal readonly SPSite.State _site;
         private readonly Hashtable _allProperties = new Hashtable();

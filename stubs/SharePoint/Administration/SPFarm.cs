@@ -8,7 +8,7 @@ using System.IO;
 
 namespace Microsoft.SharePoint.Administration
 {
-    public sealed class SPFarm : SPPersistedObject
+    public sealed partial class SPFarm : SPPersistedObject
     {
         private static readonly object s_lock = new object();
         private static SPFarm s_local;

@@ -7,7 +7,7 @@ using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.Administration
 {
-    internal static class SPFarmStore
+    internal static partial class SPFarmStore
     {
         internal static void Save(SPFarm farm, string file)
         {
@@ -108,14 +108,33 @@ namespace Microsoft.SharePoint.Administration
             {
                 node.Add(new XAttribute("ParentId", web.ParentWeb.ID));
             }
+            SaveWebSecurity(web, node);
+            SaveWebFeatures(web, node);
+            SaveWebLists(web, node);
             return node;
         }
+
+        // Each area of the object model writes and reads what a web holds of it, in its own file.
+        static partial void SaveWebSecurity(SPWeb web, XElement node);
+
+        static partial void LoadWebSecurity(SPWeb web, XElement node);
+
+        static partial void SaveWebFeatures(SPWeb web, XElement node);
+
+        static partial void LoadWebFeatures(SPWeb web, XElement node);
+
+        static partial void SaveWebLists(SPWeb web, XElement node);
+
+        static partial void LoadWebLists(SPWeb web, XElement node);
 
         private static void LoadWeb(SPWeb web, XElement node)
         {
             web.Title = (string)node.Attribute("Title");
             web.Description = (string)node.Attribute("Description");
             LoadProperties(node, web.AllProperties);
+            LoadWebSecurity(web, node);
+            LoadWebFeatures(web, node);
+            LoadWebLists(web, node);
         }
 
         internal static XElement SaveProperties(IDictionary properties)
