@@ -32,6 +32,13 @@ namespace Microsoft.SharePoint.Utilities
             }
         }
 
+        /// <summary>The icon file (under /_layouts/images) for a file name: "ic" + its extension, or the generic icon.</summary>
+        public static string MapToIcon(SPWeb web, string fileName, string progId)
+        {
+            string extension = System.IO.Path.GetExtension(fileName ?? string.Empty).TrimStart('.').ToLowerInvariant();
+            return extension.Length == 0 ? "icgen.gif" : "ic" + extension + ".gif";
+        }
+
         internal static string TrimEndSlash(string url)
         {
             return url.Length > 1 && url.EndsWith("/", StringComparison.Ordinal) ? url.TrimEnd('/') : url;

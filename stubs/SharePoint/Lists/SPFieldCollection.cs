@@ -1,0 +1,361 @@
+// Stand-in for SharePoint's field collections of a list or a web (site columns). Each field is
+// kept as its schema XML; its object is created from the type named there, by reflection for
+// custom types, with the (SPFieldCollection, fieldName) constructor as SharePoint does.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Reflection;
+using System.Text;
+using System.Xml;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFieldCollection : IEnumerable<SPField>, IEnumerable
+    {
+        private readonly List<SPField> _fields = new List<SPField>();
+        private readonly Dictionary<string, XmlElement> _pending = new Dictionary<string, XmlElement>();
+
+        internal SPFieldCollection(SPList list, SPWeb web)
+        {
+            List = list;
+            Web = web;
+        }
+
+        public SPList List { get; private set; }
+
+        public SPWeb Web { get; private set; }
+
+        public int Count { get { return _fields.Count; } }
+
+        public string SchemaXml
+        {
+            get
+            {
+                StringBuilder xml = new StringBuilder("<Fields>");
+                foreach (SPField field in _fields)
+                {
+                    xml.Append(field.SchemaXml);
+                }
+                return xml.Append("</Fields>").ToString();
+            }
+        }
+
+        public SPField this[int index] { get { return _fields[index]; } }
+
+        public SPField this[Guid id]
+        {
+            get
+            {
+                SPField field = _fields.Find(f => f.Id == id);
+                if (field == null)
+                {
+                    throw new ArgumentException("Value does not fall within the expected range.");
+                }
+                return field;
+            }
+        }
+
+        /// <summary>The field with this display name (or, failing that, internal name).</summary>
+        public SPField this[string displayName]
+        {
+            get
+            {
+                SPField field = GetField(displayName);
+                if (field == null)
+                {
+                    throw new ArgumentException("Value does not fall within the expected range.");
+                }
+                return field;
+            }
+        }
+
+        public SPField GetField(string strName)
+        {
+            return _fields.Find(f => f.Title == strName) ?? _fields.Find(f => f.InternalName == strName)
+                ?? _fields.Find(f => string.Equals(f.Title, strName, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public SPField GetFieldByInternalName(string strName)
+        {
+            SPField field = _fields.Find(f => f.InternalName == strName);
+            if (field == null)
+            {
+                throw new ArgumentException("Value does not fall within the expected range.");
+            }
+            return field;
+        }
+
+        public SPField TryGetFieldByStaticName(string staticName)
+        {
+            return _fields.Find(f => f.StaticName == staticName);
+        }
+
+        public bool ContainsField(string fieldName)
+        {
+            return GetField(fieldName) != null;
+        }
+
+        public bool Contains(Guid id)
+        {
+            return _fields.Exists(f => f.Id == id);
+        }
+
+        public bool ContainsFieldWithStaticName(string staticName)
+        {
+            return TryGetFieldByStaticName(staticName) != null;
+        }
+
+        /// <summary>A new field object of this type, not yet added to the collection.</summary>
+        public SPField CreateNewField(string typeName, string displayName)
+        {
+            Type type = SPFieldTypeDefinitionCollection.ClassOf(typeName);
+            XmlDocument doc = new XmlDocument();
+            XmlElement schema = doc.CreateElement("Field");
+            schema.SetAttribute("ID", Guid.NewGuid().ToString("B"));
+            schema.SetAttribute("Type", typeName);
+            schema.SetAttribute("DisplayName", displayName);
+            doc.AppendChild(schema);
+            _pending[displayName] = schema;
+            try
+            {
+                return (SPField)Activator.CreateInstance(type, this, typeName, displayName);
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+            finally
+            {
+                _pending.Remove(displayName);
+            }
+        }
+
+        internal XmlElement TakePendingSchema(string name)
+        {
+            XmlElement schema;
+            if (name != null && _pending.TryGetValue(name, out schema))
+            {
+                _pending.Remove(name);
+                return schema;
+            }
+            return null;
+        }
+
+        /// <summary>Creates the field object for a schema, as SharePoint does when it loads a list.</summary>
+        internal SPField CreateFieldObject(XmlElement schema)
+        {
+            string name = schema.GetAttribute("Name");
+            Type type = SPFieldTypeDefinitionCollection.ClassOf(schema.GetAttribute("Type"));
+            _pending[name] = schema;
+            try
+            {
+                return (SPField)Activator.CreateInstance(type, this, name);
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+            finally
+            {
+                _pending.Remove(name);
+            }
+        }
+
+        /// <summary>Adds a field; its internal name comes from its display name, made unique.</summary>
+        public string Add(SPField field)
+        {
+            if (string.IsNullOrEmpty(field.Attr("Name")))
+            {
+                field.SetAttr("Name", UniqueInternalName(field.Title));
+            }
+            if (string.IsNullOrEmpty(field.Attr("StaticName")))
+            {
+                field.SetAttr("StaticName", field.InternalName);
+            }
+            if (string.IsNullOrEmpty(field.Attr("ID")) || Contains(field.Id))
+            {
+                field.SetAttr("ID", Guid.NewGuid().ToString("B"));
+            }
+            if (List != null && string.IsNullOrEmpty(field.Attr("SourceID")))
+            {
+                field.SetAttr("SourceID", List.ID.ToString("B"));
+            }
+            SPField added = field;
+            if (field.Collection == this)
+            {
+                _fields.Add(field);
+            }
+            else
+            {
+                added = Attach(field._schema);
+            }
+            added.OnAdded(SPAddFieldOptions.Default);
+            Save();
+            return added.InternalName;
+        }
+
+        public string Add(string strDisplayName, SPFieldType type, bool bRequired)
+        {
+            SPField field = CreateNewField(type.ToString(), strDisplayName);
+            field.Required = bRequired;
+            return Add(field);
+        }
+
+        public string Add(string strDisplayName, SPFieldType type, bool bRequired, bool bCompactName, StringCollection choices)
+        {
+            SPField field = CreateNewField(type.ToString(), strDisplayName);
+            field.Required = bRequired;
+            SPFieldMultiChoice choiceField = field as SPFieldMultiChoice;
+            if (choiceField != null && choices != null)
+            {
+                foreach (string choice in choices)
+                {
+                    choiceField.Choices.Add(choice);
+                }
+            }
+            return Add(field);
+        }
+
+        public string AddLookup(string displayName, Guid lookupListId, bool bRequired)
+        {
+            return AddLookup(displayName, lookupListId, List == null ? Web.ID : List.ParentWeb.ID, bRequired);
+        }
+
+        public string AddLookup(string displayName, Guid lookupListId, Guid lookupWebId, bool bRequired)
+        {
+            SPFieldLookup field = (SPFieldLookup)CreateNewField("Lookup", displayName);
+            field.LookupList = lookupListId.ToString("B");
+            field.LookupWebId = lookupWebId;
+            field.Required = bRequired;
+            return Add(field);
+        }
+
+        public string AddDependentLookup(string displayName, Guid primaryLookupFieldId)
+        {
+            SPFieldLookup primary = (SPFieldLookup)this[primaryLookupFieldId];
+            SPFieldLookup field = (SPFieldLookup)CreateNewField("Lookup", displayName);
+            field.LookupList = primary.LookupList;
+            field.LookupWebId = primary.LookupWebId;
+            field.PrimaryFieldId = primaryLookupFieldId.ToString("B");
+            field.ReadOnlyField = true;
+            return Add(field);
+        }
+
+        public string AddFieldAsXml(string strXml)
+        {
+            return AddFieldAsXml(strXml, false, SPAddFieldOptions.Default);
+        }
+
+        public string AddFieldAsXml(string schemaXml, bool addToDefaultView, SPAddFieldOptions op)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(schemaXml);
+            XmlElement schema = doc.DocumentElement;
+            string display = schema.GetAttribute("DisplayName");
+            string name = schema.GetAttribute("Name");
+            if (string.IsNullOrEmpty(display))
+            {
+                schema.SetAttribute("DisplayName", display = name);
+            }
+            if ((op & SPAddFieldOptions.AddFieldInternalNameHint) != 0 || string.IsNullOrEmpty(name) || ContainsInternalName(name))
+            {
+                schema.SetAttribute("Name", UniqueInternalName(string.IsNullOrEmpty(name) ? display : name));
+            }
+            if (string.IsNullOrEmpty(schema.GetAttribute("StaticName")))
+            {
+                schema.SetAttribute("StaticName", schema.GetAttribute("Name"));
+            }
+            if (string.IsNullOrEmpty(schema.GetAttribute("ID")) || Contains(new Guid(schema.GetAttribute("ID"))))
+            {
+                schema.SetAttribute("ID", Guid.NewGuid().ToString("B"));
+            }
+            SPField added = Attach(schema);
+            added.OnAdded(op);
+            if ((addToDefaultView || (op & SPAddFieldOptions.AddFieldToDefaultView) != 0) && List != null && List.DefaultView != null)
+            {
+                List.DefaultView.ViewFields.Add(added);
+                List.DefaultView.Update();
+            }
+            Save();
+            return added.Title;
+        }
+
+        /// <summary>Adds a schema as it is, when a list is created or loaded.</summary>
+        internal SPField Attach(XmlElement schema)
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlElement copy = (XmlElement)doc.ImportNode(schema, true);
+            doc.AppendChild(copy);
+            SPField field = CreateFieldObject(copy);
+            _fields.Add(field);
+            return field;
+        }
+
+        private bool ContainsInternalName(string name)
+        {
+            return _fields.Exists(f => f.InternalName == name);
+        }
+
+        private string UniqueInternalName(string displayName)
+        {
+            StringBuilder name = new StringBuilder();
+            foreach (char c in displayName)
+            {
+                if (char.IsLetterOrDigit(c) && c < 128 || c == '_')
+                {
+                    name.Append(c);
+                }
+                else
+                {
+                    name.Append("_x").Append(((int)c).ToString("x4")).Append('_');
+                }
+            }
+            string baseName = name.Length > 32 ? name.ToString(0, 32) : name.ToString();
+            if (baseName.Length == 0)
+            {
+                baseName = "Field";
+            }
+            string unique = baseName;
+            for (int i = 0; ContainsInternalName(unique); i++)
+            {
+                unique = baseName + i;
+            }
+            return unique;
+        }
+
+        public void Delete(string strName)
+        {
+            SPField field = GetField(strName);
+            if (field == null)
+            {
+                throw new ArgumentException("Value does not fall within the expected range.");
+            }
+            field.OnDeleting();
+            _fields.Remove(field);
+            if (List != null)
+            {
+                foreach (SPView view in List.Views)
+                {
+                    if (view.ViewFields.Exists(field.InternalName))
+                    {
+                        view.ViewFields.Delete(field.InternalName);
+                    }
+                }
+            }
+            Save();
+        }
+
+        internal void Save()
+        {
+            Administration.SPFarm.Local.Save();
+        }
+
+        public IEnumerator<SPField> GetEnumerator()
+        {
+            return new List<SPField>(_fields).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}

@@ -1,0 +1,509 @@
+// Stand-in for SharePoint's standard field classes: each reads and writes its own settings in the
+// field's schema XML, converts stored texts to typed values and gives its standard form control.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.Xml;
+using Microsoft.SharePoint.WebControls;
+
+namespace Microsoft.SharePoint
+{
+    public enum SPDateTimeFieldFormatType { DateOnly = 0, DateTime = 1 }
+
+    public enum SPCalendarType { None = 0, Gregorian = 1, Japan = 3, Taiwan = 4, Korea = 5, Hijri = 6, Thai = 7, Hebrew = 8, GregorianMEFrench = 9, GregorianArabic = 10, GregorianXLITEnglish = 11, GregorianXLITFrench = 12, KoreaJapanLunar = 14, ChineseLunar = 15, SakaEra = 16, UmAlQura = 23 }
+
+    public enum SPChoiceFormatType { Dropdown = 0, RadioButtons = 1 }
+
+    public enum SPUrlFieldFormatType { Hyperlink = 0, Image = 1 }
+
+    public enum SPRichTextMode { Compatible = 0, FullHtml = 1, HtmlAsXml = 2, ThemeHtml = 3 }
+
+    public enum SPNumberFormatTypes { Automatic = -1, NoDecimal = 0, OneDecimal = 1, TwoDecimals = 2, ThreeDecimals = 3, FourDecimals = 4, FiveDecimals = 5 }
+
+    public enum SPRelationshipDeleteBehavior { None = 0, Cascade = 1, Restrict = 2 }
+
+    public enum SPFieldUserSelectionMode { PeopleOnly = 0, PeopleAndGroups = 1 }
+
+    public class SPFieldText : SPField
+    {
+        public SPFieldText(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldText(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public int MaxLength { get { return IntAttr("MaxLength", 255); } set { SetAttr("MaxLength", value.ToString(CultureInfo.InvariantCulture)); } }
+
+        public override string GetValidatedString(object value)
+        {
+            string text = base.GetValidatedString(value);
+            if (text.Length > MaxLength)
+            {
+                throw new SPFieldValidationException("The value of this field may not contain more than " + MaxLength + " characters.");
+            }
+            return text;
+        }
+    }
+
+    public class SPFieldMultiLineText : SPField
+    {
+        public SPFieldMultiLineText(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldMultiLineText(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public int NumberOfLines { get { return IntAttr("NumLines", 6); } set { SetAttr("NumLines", value.ToString(CultureInfo.InvariantCulture)); } }
+
+        public bool RichText { get { return BoolAttr("RichText", false); } set { SetBoolAttr("RichText", value); } }
+
+        public SPRichTextMode RichTextMode
+        {
+            get { SPRichTextMode mode; return Enum.TryParse(Attr("RichTextMode"), out mode) ? mode : SPRichTextMode.Compatible; }
+            set { SetAttr("RichTextMode", value.ToString()); }
+        }
+
+        public bool AppendOnly { get { return BoolAttr("AppendOnly", false); } set { SetBoolAttr("AppendOnly", value); } }
+
+        public bool UnlimitedLengthInDocumentLibrary { get { return BoolAttr("UnlimitedLengthInDocumentLibrary", false); } set { SetBoolAttr("UnlimitedLengthInDocumentLibrary", value); } }
+    }
+
+    public class SPFieldNumber : SPField
+    {
+        public SPFieldNumber(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldNumber(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public override Type FieldValueType { get { return typeof(double); } }
+
+        public double MinimumValue { get { return DoubleAttr("Min", double.MinValue); } set { SetAttr("Min", value.ToString(CultureInfo.InvariantCulture)); } }
+
+        public double MaximumValue { get { return DoubleAttr("Max", double.MaxValue); } set { SetAttr("Max", value.ToString(CultureInfo.InvariantCulture)); } }
+
+        public bool ShowAsPercentage { get { return BoolAttr("Percentage", false); } set { SetBoolAttr("Percentage", value); } }
+
+        public SPNumberFormatTypes DisplayFormat
+        {
+            get { return (SPNumberFormatTypes)IntAttr("Decimals", -1); }
+            set { SetAttr("Decimals", value == SPNumberFormatTypes.Automatic ? null : ((int)value).ToString(CultureInfo.InvariantCulture)); }
+        }
+
+        private double DoubleAttr(string name, double defaultValue)
+        {
+            double value;
+            return double.TryParse(Attr(name), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
+        }
+
+        public override string GetValidatedString(object value)
+        {
+            string text = base.GetValidatedString(value);
+            if (text.Length == 0)
+            {
+                return text;
+            }
+            double number;
+            if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number)
+                && !double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out number))
+            {
+                throw new SPFieldValidationException("Only numbers can go here.");
+            }
+            if (number < MinimumValue || number > MaximumValue)
+            {
+                throw new SPFieldValidationException("The value of this field is out of range.");
+            }
+            return number.ToString(CultureInfo.InvariantCulture);
+        }
+    }
+
+    public class SPFieldCurrency : SPFieldNumber
+    {
+        public SPFieldCurrency(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldCurrency(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public int CurrencyLocaleId { get { return IntAttr("LCID", 1033); } set { SetAttr("LCID", value.ToString(CultureInfo.InvariantCulture)); } }
+    }
+
+    public class SPFieldBoolean : SPField
+    {
+        public SPFieldBoolean(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldBoolean(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public override Type FieldValueType { get { return typeof(bool); } }
+    }
+
+    public class SPFieldDateTime : SPField
+    {
+        public SPFieldDateTime(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldDateTime(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public override Type FieldValueType { get { return typeof(DateTime); } }
+
+        public SPDateTimeFieldFormatType DisplayFormat
+        {
+            get { return Attr("Format") == "DateOnly" ? SPDateTimeFieldFormatType.DateOnly : SPDateTimeFieldFormatType.DateTime; }
+            set { SetAttr("Format", value.ToString()); }
+        }
+
+        public SPCalendarType CalendarType
+        {
+            get { SPCalendarType type; return Enum.TryParse(Attr("CalType"), out type) ? type : SPCalendarType.Gregorian; }
+            set { SetAttr("CalType", ((int)value).ToString(CultureInfo.InvariantCulture)); }
+        }
+
+        public override string GetFieldValueAsText(object value)
+        {
+            if (value is string && ((string)value).Length > 0)
+            {
+                value = SPListItem.FromStorage(SPFieldType.DateTime, (string)value);
+            }
+            if (value is DateTime)
+            {
+                return ((DateTime)value).ToString(DisplayFormat == SPDateTimeFieldFormatType.DateOnly ? "d" : "g", CultureInfo.GetCultureInfo("en-US"));
+            }
+            return base.GetFieldValueAsText(value);
+        }
+
+        public override string GetValidatedString(object value)
+        {
+            if (value is string && ((string)value).Length > 0)
+            {
+                DateTime date;
+                if (!DateTime.TryParse((string)value, CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
+                    && !DateTime.TryParse((string)value, CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
+                {
+                    throw new SPFieldValidationException("You must specify a valid date within the range of 1/1/1900 and 12/31/8900.");
+                }
+                value = date;
+            }
+            return base.GetValidatedString(value);
+        }
+    }
+
+    public class SPFieldMultiChoice : SPField
+    {
+        public SPFieldMultiChoice(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldMultiChoice(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        /// <summary>The choices, kept in the schema's CHOICES element; changes are written back on each change.</summary>
+        public StringCollection Choices
+        {
+            get { return new SchemaChoices(this); }
+        }
+
+        public bool FillInChoice { get { return BoolAttr("FillInChoice", false); } set { SetBoolAttr("FillInChoice", value); } }
+
+        public string Mappings { get { return null; } }
+
+        internal sealed class SchemaChoices : StringCollection
+        {
+            private readonly SPField _field;
+            private readonly bool _ready;
+
+            internal SchemaChoices(SPField field)
+            {
+                _field = field;
+                XmlElement choices = field._schema["CHOICES"];
+                if (choices != null)
+                {
+                    foreach (XmlNode choice in choices.ChildNodes)
+                    {
+                        if (choice.Name == "CHOICE")
+                        {
+                            base.Add(choice.InnerText);
+                        }
+                    }
+                }
+                _ready = true;
+            }
+
+            private void Write()
+            {
+                if (!_ready)
+                {
+                    return;
+                }
+                XmlElement choices = _field._schema["CHOICES"];
+                if (choices == null)
+                {
+                    choices = (XmlElement)_field._schema.AppendChild(_field._schema.OwnerDocument.CreateElement("CHOICES"));
+                }
+                choices.RemoveAll();
+                foreach (string choice in this)
+                {
+                    choices.AppendChild(_field._schema.OwnerDocument.CreateElement("CHOICE")).InnerText = choice;
+                }
+            }
+
+            public new int Add(string value) { int i = base.Add(value); Write(); return i; }
+
+            public new void AddRange(string[] value) { base.AddRange(value); Write(); }
+
+            public new void Clear() { base.Clear(); Write(); }
+
+            public new void Remove(string value) { base.Remove(value); Write(); }
+
+            public new void RemoveAt(int index) { base.RemoveAt(index); Write(); }
+
+            public new void Insert(int index, string value) { base.Insert(index, value); Write(); }
+        }
+    }
+
+    public class SPFieldChoice : SPFieldMultiChoice
+    {
+        public SPFieldChoice(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldChoice(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public SPChoiceFormatType EditFormat
+        {
+            get { return Attr("Format") == "RadioButtons" ? SPChoiceFormatType.RadioButtons : SPChoiceFormatType.Dropdown; }
+            set { SetAttr("Format", value.ToString()); }
+        }
+    }
+
+    public class SPFieldLookup : SPField
+    {
+        public SPFieldLookup(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldLookup(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public override Type FieldValueType
+        {
+            get { return AllowMultipleValues ? typeof(SPFieldLookupValueCollection) : typeof(SPFieldLookupValue); }
+        }
+
+        public string LookupList
+        {
+            get { return Attr("List"); }
+            set { SetAttr("List", value); }
+        }
+
+        public Guid LookupWebId
+        {
+            get { string id = Attr("WebId"); return string.IsNullOrEmpty(id) ? (ParentList == null ? Guid.Empty : ParentList.ParentWeb.ID) : new Guid(id); }
+            set { SetAttr("WebId", value.ToString("B")); }
+        }
+
+        public string LookupField
+        {
+            get { return Attr("ShowField") ?? "Title"; }
+            set { SetAttr("ShowField", value); }
+        }
+
+        public bool AllowMultipleValues
+        {
+            get { return BoolAttr("Mult", false); }
+            set
+            {
+                SetBoolAttr("Mult", value);
+                string type = TypeAsString;
+                if (type == "Lookup" || type == "LookupMulti")
+                {
+                    SetAttr("Type", value ? "LookupMulti" : "Lookup");
+                }
+                else if (type == "User" || type == "UserMulti")
+                {
+                    SetAttr("Type", value ? "UserMulti" : "User");
+                }
+            }
+        }
+
+        public bool CountRelated { get { return BoolAttr("CountRelated", false); } set { SetBoolAttr("CountRelated", value); } }
+
+        public bool IsDependentLookup { get { return !string.IsNullOrEmpty(Attr("FieldRef")); } }
+
+        public string PrimaryFieldId { get { return Attr("FieldRef"); } set { SetAttr("FieldRef", value); } }
+
+        public bool IsRelationship { get { return BoolAttr("IsRelationship", false); } set { SetBoolAttr("IsRelationship", value); } }
+
+        public SPRelationshipDeleteBehavior RelationshipDeleteBehavior
+        {
+            get { SPRelationshipDeleteBehavior value; return Enum.TryParse(Attr("RelationshipDeleteBehavior"), out value) ? value : SPRelationshipDeleteBehavior.None; }
+            set { SetAttr("RelationshipDeleteBehavior", value.ToString()); }
+        }
+
+        public bool UnlimitedLengthInDocumentLibrary { get { return BoolAttr("UnlimitedLengthInDocumentLibrary", false); } set { SetBoolAttr("UnlimitedLengthInDocumentLibrary", value); } }
+
+        public bool PrependId { get { return BoolAttr("PrependId", false); } set { SetBoolAttr("PrependId", value); } }
+
+        /// <summary>The internal names of the dependent lookups that show more columns of this lookup's list.</summary>
+        public List<string> GetDependentLookupInternalNames()
+        {
+            List<string> names = new List<string>();
+            if (ParentFields != null)
+            {
+                string id = Id.ToString("B");
+                foreach (SPField field in ParentFields)
+                {
+                    SPFieldLookup lookup = field as SPFieldLookup;
+                    if (lookup != null && string.Equals(lookup.PrimaryFieldId, id, StringComparison.OrdinalIgnoreCase))
+                    {
+                        names.Add(lookup.InternalName);
+                    }
+                }
+            }
+            return names;
+        }
+
+        public override object GetFieldValue(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return null;
+            }
+            if (AllowMultipleValues)
+            {
+                return new SPFieldLookupValueCollection(value);
+            }
+            return new SPFieldLookupValue(value);
+        }
+
+        public override string GetFieldValueAsText(object value)
+        {
+            if (value is string)
+            {
+                value = GetFieldValue((string)value);
+            }
+            SPFieldLookupValueCollection values = value as SPFieldLookupValueCollection;
+            if (values != null)
+            {
+                List<string> texts = new List<string>();
+                foreach (SPFieldLookupValue v in values)
+                {
+                    texts.Add(v.LookupValue);
+                }
+                return string.Join("; ", texts.ToArray());
+            }
+            SPFieldLookupValue single = value as SPFieldLookupValue;
+            return single == null ? base.GetFieldValueAsText(value) : single.LookupValue;
+        }
+    }
+
+    public class SPFieldUser : SPFieldLookup
+    {
+        public SPFieldUser(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldUser(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public override Type FieldValueType
+        {
+            get { return AllowMultipleValues ? typeof(SPFieldUserValueCollection) : typeof(SPFieldUserValue); }
+        }
+
+        public SPFieldUserSelectionMode SelectionMode
+        {
+            get { return Attr("UserSelectionMode") == "PeopleAndGroups" ? SPFieldUserSelectionMode.PeopleAndGroups : SPFieldUserSelectionMode.PeopleOnly; }
+            set { SetAttr("UserSelectionMode", value.ToString()); }
+        }
+
+        public int SelectionGroup { get { return IntAttr("UserSelectionScope", 0); } set { SetAttr("UserSelectionScope", value.ToString(CultureInfo.InvariantCulture)); } }
+
+        public bool Presence { get { return BoolAttr("Presence", false); } set { SetBoolAttr("Presence", value); } }
+
+        public override object GetFieldValue(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return null;
+            }
+            SPWeb web = ParentList == null ? null : ParentList.ParentWeb;
+            if (AllowMultipleValues)
+            {
+                return new SPFieldUserValueCollection(web, value);
+            }
+            return new SPFieldUserValue(web, value);
+        }
+    }
+
+    public class SPFieldUrl : SPField
+    {
+        public SPFieldUrl(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldUrl(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public override Type FieldValueType { get { return typeof(SPFieldUrlValue); } }
+
+        public SPUrlFieldFormatType DisplayFormat
+        {
+            get { return Attr("Format") == "Image" ? SPUrlFieldFormatType.Image : SPUrlFieldFormatType.Hyperlink; }
+            set { SetAttr("Format", value.ToString()); }
+        }
+
+        public override object GetFieldValue(string value)
+        {
+            return string.IsNullOrEmpty(value) ? null : new SPFieldUrlValue(value);
+        }
+
+        public override string GetFieldValueAsHtml(object value)
+        {
+            SPFieldUrlValue url = value as SPFieldUrlValue ?? (value is string ? new SPFieldUrlValue((string)value) : null);
+            if (url == null || string.IsNullOrEmpty(url.Url))
+            {
+                return string.Empty;
+            }
+            string href = System.Web.HttpUtility.HtmlAttributeEncode(url.Url);
+            return DisplayFormat == SPUrlFieldFormatType.Image
+                ? "<img src=\"" + href + "\" alt=\"" + System.Web.HttpUtility.HtmlAttributeEncode(url.Description) + "\" />"
+                : "<a href=\"" + href + "\">" + System.Web.HttpUtility.HtmlEncode(string.IsNullOrEmpty(url.Description) ? url.Url : url.Description) + "</a>";
+        }
+    }
+
+    public class SPFieldCalculated : SPField
+    {
+        public SPFieldCalculated(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldCalculated(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public string Formula { get { return ChildText("Formula"); } set { SetChildText("Formula", value); } }
+
+        public SPFieldType OutputType
+        {
+            get { SPFieldType type; return Enum.TryParse(Attr("ResultType"), out type) ? type : SPFieldType.Text; }
+            set { SetAttr("ResultType", value.ToString()); }
+        }
+
+        public bool ShowAsPercentage { get { return BoolAttr("Percentage", false); } set { SetBoolAttr("Percentage", value); } }
+
+        public SPDateTimeFieldFormatType DateFormat
+        {
+            get { return Attr("Format") == "DateOnly" ? SPDateTimeFieldFormatType.DateOnly : SPDateTimeFieldFormatType.DateTime; }
+            set { SetAttr("Format", value.ToString()); }
+        }
+
+        /// <summary>Calculated values are stored as "type;#value"; the text shown is the value.</summary>
+        public override string GetFieldValueAsText(object value)
+        {
+            string text = value as string;
+            if (text != null)
+            {
+                int separator = text.IndexOf(";#", StringComparison.Ordinal);
+                return separator >= 0 ? text.Substring(separator + 2) : text;
+            }
+            return base.GetFieldValueAsText(value);
+        }
+    }
+
+    public class SPFieldComputed : SPField
+    {
+        public SPFieldComputed(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldComputed(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+
+        public bool EnableLookup { get { return BoolAttr("EnableLookup", false); } set { SetBoolAttr("EnableLookup", value); } }
+    }
+
+    public class SPFieldAllDayEvent : SPFieldBoolean
+    {
+        public SPFieldAllDayEvent(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldAllDayEvent(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+    }
+
+    public class SPFieldRecurrence : SPFieldBoolean
+    {
+        public SPFieldRecurrence(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
+
+        public SPFieldRecurrence(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
+    }
+}

@@ -1,0 +1,505 @@
+// Stand-in for SharePoint's folders and files: handles onto a list's stored folder and file items
+// (or onto the web's root folder), found by server-relative URL.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Microsoft.SharePoint.Utilities;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFolder
+    {
+        private readonly SPWeb _web;
+        private readonly SPList _list;
+        private readonly string _url;
+
+        internal SPFolder(SPWeb web, SPList list, string serverRelativeUrl)
+        {
+            _web = web;
+            _list = list;
+            _url = SPUtility.TrimEndSlash(serverRelativeUrl);
+        }
+
+        private bool IsListRoot { get { return _list != null && string.Equals(_list.RootFolderUrl, _url, StringComparison.OrdinalIgnoreCase); } }
+
+        private bool IsWebRoot { get { return _list == null && string.Equals(SPUtility.TrimEndSlash(_web.ServerRelativeUrl), _url, StringComparison.OrdinalIgnoreCase); } }
+
+        private SPItemData Data { get { return _list == null || IsListRoot ? null : _list.FindByUrl(_url); } }
+
+        public bool Exists
+        {
+            get
+            {
+                if (IsListRoot || IsWebRoot)
+                {
+                    return true;
+                }
+                SPItemData data = Data;
+                return data != null && data.IsFolder;
+            }
+        }
+
+        public string Name { get { return _url.Substring(_url.LastIndexOf('/') + 1); } }
+
+        public string ServerRelativeUrl { get { return _url; } }
+
+        public string Url
+        {
+            get
+            {
+                string web = _web.ServerRelativeUrl.TrimEnd('/');
+                return _url.StartsWith(web + "/", StringComparison.OrdinalIgnoreCase) ? _url.Substring(web.Length + 1) : (_url == web ? string.Empty : _url.TrimStart('/'));
+            }
+        }
+
+        public Guid UniqueId
+        {
+            get
+            {
+                SPItemData data = Data;
+                return data != null ? data.UniqueId : (_list != null ? _list.ID : _web.ID);
+            }
+        }
+
+        public Guid ParentListId { get { return _list == null ? Guid.Empty : _list.ID; } }
+
+        public SPWeb ParentWeb { get { return _web; } }
+
+        public SPFolder ParentFolder
+        {
+            get
+            {
+                if (IsWebRoot)
+                {
+                    return null;
+                }
+                string parent = _url.Substring(0, Math.Max(_url.LastIndexOf('/'), 0));
+                return _web.GetFolder(parent.Length == 0 ? "/" : parent);
+            }
+        }
+
+        public string ContainingDocumentLibrary
+        {
+            get { return _list != null && _list.BaseType == SPBaseType.DocumentLibrary ? _list.ID.ToString("B") : Guid.Empty.ToString("B"); }
+        }
+
+        public SPListItem Item
+        {
+            get
+            {
+                SPItemData data = Data;
+                return data == null ? null : new SPListItem(_list, data);
+            }
+        }
+
+        public int ItemCount
+        {
+            get { return _list == null ? 0 : _list._items.FindAll(i => string.Equals(SPUtility.TrimEndSlash(i.FolderUrl), _url, StringComparison.OrdinalIgnoreCase)).Count; }
+        }
+
+        public Hashtable Properties
+        {
+            get
+            {
+                if (IsListRoot)
+                {
+                    return _list.RootFolderProperties;
+                }
+                if (IsWebRoot)
+                {
+                    return _web.RootFolderProperties;
+                }
+                SPItemData data = Data;
+                return data == null ? new Hashtable() : data.Properties;
+            }
+        }
+
+        public string WelcomePage
+        {
+            get { return Properties["vti_welcomepage"] as string ?? string.Empty; }
+            set { Properties["vti_welcomepage"] = value; }
+        }
+
+        public SPFolderCollection SubFolders { get { return new SPFolderCollection(_web, _list, this); } }
+
+        public SPFileCollection Files { get { return new SPFileCollection(_web, _list, this); } }
+
+        internal IEnumerable<SPItemData> Children(bool folders)
+        {
+            if (_list != null)
+            {
+                foreach (SPItemData data in _list._items.ToArray())
+                {
+                    if (data.IsFolder == folders && string.Equals(SPUtility.TrimEndSlash(data.FolderUrl), _url, StringComparison.OrdinalIgnoreCase))
+                    {
+                        yield return data;
+                    }
+                }
+            }
+        }
+
+        internal SPList List { get { return _list; } }
+
+        public void Update()
+        {
+            Administration.SPFarm.Local.Save();
+        }
+
+        public void Delete()
+        {
+            SPListItem item = Item;
+            if (item != null)
+            {
+                item.Delete();
+            }
+        }
+    }
+
+    public class SPFolderCollection : IEnumerable<SPFolder>, IEnumerable
+    {
+        private readonly SPWeb _web;
+        private readonly SPList _list;
+        private readonly SPFolder _parent;
+
+        internal SPFolderCollection(SPWeb web, SPList list, SPFolder parent)
+        {
+            _web = web;
+            _list = list;
+            _parent = parent;
+        }
+
+        private List<SPFolder> Folders
+        {
+            get
+            {
+                List<SPFolder> folders = new List<SPFolder>();
+                if (_list == null)
+                {
+                    foreach (SPList list in _web.Lists)
+                    {
+                        folders.Add(list.RootFolder);
+                    }
+                    return folders;
+                }
+                foreach (SPItemData data in _parent.Children(true))
+                {
+                    folders.Add(new SPFolder(_web, _list, data.Url));
+                }
+                return folders;
+            }
+        }
+
+        public int Count { get { return Folders.Count; } }
+
+        public SPFolder this[int index] { get { return Folders[index]; } }
+
+        public SPFolder this[string urlOfFolder]
+        {
+            get
+            {
+                SPFolder folder = Folders.Find(f => string.Equals(f.Name, urlOfFolder, StringComparison.OrdinalIgnoreCase));
+                if (folder == null)
+                {
+                    throw new ArgumentException("Value does not fall within the expected range.");
+                }
+                return folder;
+            }
+        }
+
+        /// <summary>Creates a folder (its parents too) in the list under this folder.</summary>
+        public SPFolder Add(string strUrl)
+        {
+            string url = strUrl.StartsWith("/", StringComparison.Ordinal) ? strUrl : SPUrlUtility.CombineUrl(_parent.ServerRelativeUrl, strUrl);
+            SPList list = _list ?? _web.FindListByUrl(url);
+            if (list == null)
+            {
+                throw new SPException("Cannot create a folder outside a list: " + strUrl);
+            }
+            string parent = url.Substring(0, url.LastIndexOf('/'));
+            if (!_web.GetFolder(parent).Exists)
+            {
+                new SPFolderCollection(_web, list, _web.GetFolder(parent.Substring(0, parent.LastIndexOf('/')))).Add(parent);
+            }
+            SPFolder existing = new SPFolder(_web, list, url);
+            if (!existing.Exists)
+            {
+                SPListItem item = list.AddItem(parent, SPFileSystemObjectType.Folder, url.Substring(url.LastIndexOf('/') + 1));
+                item.Update();
+            }
+            return existing;
+        }
+
+        public void Delete(string strUrl)
+        {
+            this[strUrl].Delete();
+        }
+
+        public IEnumerator<SPFolder> GetEnumerator() { return Folders.GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class SPFile
+    {
+        private readonly SPWeb _web;
+        private readonly SPList _list;
+        private readonly string _url;
+
+        internal SPFile(SPWeb web, SPList list, string serverRelativeUrl)
+        {
+            _web = web;
+            _list = list;
+            _url = serverRelativeUrl;
+        }
+
+        private SPItemData Data
+        {
+            get
+            {
+                SPItemData data = _list == null ? null : _list.FindByUrl(_url);
+                return data != null && !data.IsFolder ? data : null;
+            }
+        }
+
+        /// <summary>An item attachment ("{list}/Attachments/{id}/{name}") as a file.</summary>
+        private byte[] Attachment
+        {
+            get
+            {
+                if (_list == null)
+                {
+                    return null;
+                }
+                string prefix = _list.RootFolderUrl + "/Attachments/";
+                if (!_url.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                {
+                    return null;
+                }
+                string[] parts = _url.Substring(prefix.Length).Split(new[] { '/' }, 2);
+                int id;
+                SPItemData item = parts.Length == 2 && int.TryParse(parts[0], out id) ? _list.FindData(id) : null;
+                byte[] content;
+                return item != null && item.Attachments.TryGetValue(parts[1], out content) ? content : null;
+            }
+        }
+
+        public bool Exists { get { return Data != null || Attachment != null; } }
+
+        public string Name { get { return _url.Substring(_url.LastIndexOf('/') + 1); } }
+
+        public string Title
+        {
+            get { SPListItem item = Item; return item == null ? null : item.Title; }
+        }
+
+        public string ServerRelativeUrl { get { return _url; } }
+
+        public string Url
+        {
+            get
+            {
+                string web = _web.ServerRelativeUrl.TrimEnd('/');
+                return _url.StartsWith(web + "/", StringComparison.OrdinalIgnoreCase) ? _url.Substring(web.Length + 1) : _url.TrimStart('/');
+            }
+        }
+
+        public Guid UniqueId { get { SPItemData data = Data; return data == null ? Guid.Empty : data.UniqueId; } }
+
+        public long Length
+        {
+            get
+            {
+                byte[] content = Content;
+                return content == null ? 0 : content.Length;
+            }
+        }
+
+        private byte[] Content
+        {
+            get
+            {
+                SPItemData data = Data;
+                return data != null ? (data.Content ?? new byte[0]) : Attachment;
+            }
+        }
+
+        public SPWeb Web { get { return _web; } }
+
+        public SPListItem Item
+        {
+            get { SPItemData data = Data; return data == null ? null : new SPListItem(_list, data); }
+        }
+
+        public SPListItem ListItemAllFields { get { return Item; } }
+
+        public SPFolder ParentFolder { get { return _web.GetFolder(_url.Substring(0, _url.LastIndexOf('/'))); } }
+
+        public Hashtable Properties { get { SPItemData data = Data; return data == null ? new Hashtable() : data.Properties; } }
+
+        public DateTime TimeCreated { get { return ItemDate("Created"); } }
+
+        public DateTime TimeLastModified { get { return ItemDate("Modified"); } }
+
+        private DateTime ItemDate(string name)
+        {
+            SPListItem item = Item;
+            object value = item == null ? null : item[name];
+            return value is DateTime ? (DateTime)value : DateTime.MinValue;
+        }
+
+        public SPUser Author { get { return ItemUser("Author"); } }
+
+        public SPUser ModifiedBy { get { return ItemUser("Editor"); } }
+
+        private SPUser ItemUser(string name)
+        {
+            SPListItem item = Item;
+            string value = item == null ? null : item[name] as string;
+            return string.IsNullOrEmpty(value) ? null : new SPFieldUserValue(_web, value).User;
+        }
+
+        public string ProgID { get { return string.Empty; } }
+
+        public string IconUrl { get { return "/_layouts/images/" + Utilities.SPUtility.MapToIcon(_web, Name, string.Empty); } }
+
+        public byte[] OpenBinary()
+        {
+            byte[] content = Content;
+            if (content == null)
+            {
+                throw new FileNotFoundException("File Not Found.", _url);
+            }
+            return (byte[])content.Clone();
+        }
+
+        public Stream OpenBinaryStream()
+        {
+            return new MemoryStream(OpenBinary(), false);
+        }
+
+        public void SaveBinary(byte[] file)
+        {
+            SPItemData data = Data;
+            if (data == null)
+            {
+                throw new FileNotFoundException("File Not Found.", _url);
+            }
+            data.Content = (byte[])file.Clone();
+            Administration.SPFarm.Local.Save();
+        }
+
+        public void SaveBinary(Stream file)
+        {
+            MemoryStream buffer = new MemoryStream();
+            file.CopyTo(buffer);
+            SaveBinary(buffer.ToArray());
+        }
+
+        public void Update()
+        {
+            Administration.SPFarm.Local.Save();
+        }
+
+        public void Delete()
+        {
+            SPListItem item = Item;
+            if (item != null)
+            {
+                item.Delete();
+            }
+        }
+    }
+
+    public class SPFileCollection : IEnumerable<SPFile>, IEnumerable
+    {
+        private readonly SPWeb _web;
+        private readonly SPList _list;
+        private readonly SPFolder _folder;
+
+        internal SPFileCollection(SPWeb web, SPList list, SPFolder folder)
+        {
+            _web = web;
+            _list = list;
+            _folder = folder;
+        }
+
+        private List<SPFile> Files
+        {
+            get
+            {
+                List<SPFile> files = new List<SPFile>();
+                foreach (SPItemData data in _folder.Children(false))
+                {
+                    files.Add(new SPFile(_web, _list, data.Url));
+                }
+                return files;
+            }
+        }
+
+        public int Count { get { return Files.Count; } }
+
+        public SPFile this[int index] { get { return Files[index]; } }
+
+        public SPFile this[string urlOfFile]
+        {
+            get
+            {
+                SPFile file = Files.Find(f => string.Equals(f.Name, urlOfFile, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Url, urlOfFile, StringComparison.OrdinalIgnoreCase));
+                if (file == null)
+                {
+                    throw new ArgumentException("Value does not fall within the expected range.");
+                }
+                return file;
+            }
+        }
+
+        public SPFile Add(string urlOfFile, byte[] file)
+        {
+            return Add(urlOfFile, file, false);
+        }
+
+        public SPFile Add(string urlOfFile, Stream file, bool overwrite)
+        {
+            MemoryStream buffer = new MemoryStream();
+            file.CopyTo(buffer);
+            return Add(urlOfFile, buffer.ToArray(), overwrite);
+        }
+
+        /// <summary>Adds a document to the library folder (a name, or a URL in the library).</summary>
+        public SPFile Add(string urlOfFile, byte[] file, bool overwrite)
+        {
+            if (_list == null || _list.BaseType != SPBaseType.DocumentLibrary)
+            {
+                throw new SPException("Files can be added to document libraries only.");
+            }
+            string url = urlOfFile.Contains("/") ? _web.ToServerRelative(urlOfFile) : _folder.ServerRelativeUrl + "/" + urlOfFile;
+            SPItemData existing = _list.FindByUrl(url);
+            if (existing != null)
+            {
+                if (!overwrite)
+                {
+                    throw new SPException("A file with the name " + url + " already exists.");
+                }
+                existing.Content = (byte[])file.Clone();
+                SPListItem updated = new SPListItem(_list, existing);
+                updated.Update();
+                return new SPFile(_web, _list, url);
+            }
+            int slash = url.LastIndexOf('/');
+            SPListItem item = _list.AddItem(url.Substring(0, slash), SPFileSystemObjectType.File, url.Substring(slash + 1));
+            item.PendingContent = (byte[])file.Clone();
+            item.Update();
+            return new SPFile(_web, _list, url);
+        }
+
+        public void Delete(string urlOfFile)
+        {
+            this[urlOfFile].Delete();
+        }
+
+        public IEnumerator<SPFile> GetEnumerator() { return Files.GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}

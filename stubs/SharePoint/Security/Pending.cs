@@ -1,0 +1,96 @@
+// Stand-in for SharePoint's users, groups and permissions: the members the list model calls.
+// (Placeholder until the host's security area lands; then this file goes.)
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint
+{
+    [Flags]
+    public enum SPBasePermissions : ulong
+    {
+        EmptyMask = 0, ViewListItems = 1, AddListItems = 2, EditListItems = 4, DeleteListItems = 8, ApproveItems = 16,
+        OpenItems = 32, ViewVersions = 64, DeleteVersions = 128, CancelCheckout = 256, ManagePersonalViews = 512,
+        ManageLists = 2048, ViewFormPages = 4096, Open = 65536, ViewPages = 131072, AddAndCustomizePages = 262144,
+        ApplyThemeAndBorder = 524288, ApplyStyleSheets = 1048576, ViewUsageData = 2097152, CreateSSCSite = 4194304,
+        ManageSubwebs = 8388608, CreateGroups = 16777216, ManagePermissions = 33554432, BrowseDirectories = 67108864,
+        BrowseUserInfo = 134217728, AddDelPrivateWebParts = 268435456, UpdatePersonalWebParts = 536870912,
+        ManageWeb = 1073741824, UseClientIntegration = 68719476736, UseRemoteAPIs = 137438953472, ManageAlerts = 274877906944,
+        CreateAlerts = 549755813888, EditMyUserInfo = 1099511627776, EnumeratePermissions = 4611686018427387904, FullMask = 9223372036854775807
+    }
+
+    public class SPPrincipal
+    {
+        public int ID { get; internal set; }
+
+        public string Name { get; internal set; }
+
+        public string LoginName { get; internal set; }
+    }
+
+    public class SPUser : SPPrincipal
+    {
+        public string Email { get; internal set; }
+
+        public bool IsSiteAdmin { get; internal set; }
+
+        public SPGroupCollection Groups { get { return new SPGroupCollection(new List<SPGroup>()); } }
+    }
+
+    public class SPGroup : SPPrincipal
+    {
+    }
+
+    public class SPUserCollection : IEnumerable
+    {
+        private readonly List<SPUser> _users;
+
+        internal SPUserCollection(List<SPUser> users)
+        {
+            _users = users;
+        }
+
+        public SPUser GetByID(int id)
+        {
+            SPUser user = _users.Find(u => u.ID == id);
+            if (user == null)
+            {
+                throw new SPException("User cannot be found.");
+            }
+            return user;
+        }
+
+        public IEnumerator GetEnumerator() { return _users.GetEnumerator(); }
+    }
+
+    public class SPGroupCollection : IEnumerable
+    {
+        private readonly List<SPGroup> _groups;
+
+        internal SPGroupCollection(List<SPGroup> groups)
+        {
+            _groups = groups;
+        }
+
+        public IEnumerator GetEnumerator() { return _groups.GetEnumerator(); }
+    }
+
+    public partial class SPWeb
+    {
+        public SPUser CurrentUser { get { return null; } }
+
+        public SPUserCollection SiteUsers { get { return new SPUserCollection(new List<SPUser>()); } }
+
+        public SPGroupCollection SiteGroups { get { return new SPGroupCollection(new List<SPGroup>()); } }
+
+        public SPUser EnsureUser(string logonName)
+        {
+            throw new SPException("The user does not exist or is not unique.");
+        }
+
+        public bool DoesUserHavePermissions(SPBasePermissions permissionMask)
+        {
+            return true;
+        }
+    }
+}

@@ -1,0 +1,359 @@
+// Stand-in for SharePoint's field controls framework: a field control edits or shows one field of
+// the item of the current form (SPContext.ListItem, or a RenderContext the form gives), in the
+// form's mode; UpdateFieldValueInItem writes its value into the item. Templates named by a control
+// come from the RenderingTemplate controls of the site's control templates (SPControlTemplates).
+using System;
+using System.Collections.Generic;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace Microsoft.SharePoint.WebControls
+{
+    public enum SPControlMode { Invalid = 0, Display = 1, Edit = 2, New = 3 }
+
+    public class SPControl : Control
+    {
+        public static SPWeb GetContextWeb(HttpContext context)
+        {
+            SPContext current = context == null ? null : SPContext.GetContext(context);
+            return current == null ? null : current.Web;
+        }
+
+        public static SPSite GetContextSite(HttpContext context)
+        {
+            SPContext current = context == null ? null : SPContext.GetContext(context);
+            return current == null ? null : current.Site;
+        }
+    }
+
+    /// <summary>A named template of a control template (.ascx) file.</summary>
+    [ParseChildren(true)]
+    public class RenderingTemplate : Control
+    {
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateContainer(typeof(TemplateContainer))]
+        public ITemplate Template { get; set; }
+    }
+
+    /// <summary>Stand-in only: the RenderingTemplate controls the host reads from the control templates.</summary>
+    public static class SPControlTemplates
+    {
+        private static readonly Dictionary<string, ITemplate> s_templates = new Dictionary<string, ITemplate>(StringComparer.OrdinalIgnoreCase);
+
+        public static void Register(RenderingTemplate template)
+        {
+            if (template.Template != null && !string.IsNullOrEmpty(template.ID))
+            {
+                lock (s_templates)
+                {
+                    s_templates[template.ID] = template.Template;
+                }
+            }
+        }
+
+        public static ITemplate Find(string name)
+        {
+            ITemplate template = null;
+            if (name != null)
+            {
+                lock (s_templates)
+                {
+                    s_templates.TryGetValue(name, out template);
+                }
+            }
+            return template;
+        }
+    }
+
+    public class TemplateContainer : Control, INamingContainer
+    {
+        internal TemplateContainer(Control owner)
+        {
+            Owner = owner;
+        }
+
+        public Control Owner { get; private set; }
+
+        public SPControlMode ControlMode
+        {
+            get { FormComponent form = Owner as FormComponent; return form == null ? SPControlMode.Invalid : form.ControlMode; }
+        }
+    }
+
+    public class TemplateBasedControl : SPControl, INamingContainer
+    {
+        private TemplateContainer _container;
+
+        protected virtual string DefaultTemplateName { get { return null; } }
+
+        public virtual string TemplateName { get; set; }
+
+        public virtual ITemplate ControlTemplate
+        {
+            get { return SPControlTemplates.Find(TemplateName ?? DefaultTemplateName); }
+            set { }
+        }
+
+        public TemplateContainer TemplateContainer
+        {
+            get
+            {
+                EnsureChildControls();
+                return _container;
+            }
+        }
+
+        public string CssClass { get; set; }
+
+        protected override void CreateChildControls()
+        {
+            Controls.Clear();
+            _container = new TemplateContainer(this);
+            ITemplate template = ControlTemplate;
+            if (template != null)
+            {
+                template.InstantiateIn(_container);
+            }
+            Controls.Add(_container);
+        }
+    }
+
+    public class SPFormContext
+    {
+        internal SPFormContext(SPControlMode mode)
+        {
+            FormMode = mode;
+        }
+
+        public SPControlMode FormMode { get; set; }
+    }
+
+    public class FormComponent : TemplateBasedControl
+    {
+        private SPControlMode _mode = SPControlMode.Invalid;
+        private SPContext _renderContext;
+
+        public virtual SPControlMode ControlMode
+        {
+            get
+            {
+                if (_mode != SPControlMode.Invalid)
+                {
+                    return _mode;
+                }
+                SPContext context = RenderContext;
+                return context == null ? SPControlMode.Display : context.FormContext.FormMode;
+            }
+            set { _mode = value; }
+        }
+
+        /// <summary>The context of the item the form shows (the request's context by default).</summary>
+        public SPContext RenderContext
+        {
+            get { return _renderContext ?? ItemContext ?? SPContext.Current; }
+            set { _renderContext = value; }
+        }
+
+        public SPContext ItemContext { get; set; }
+
+        public SPWeb Web { get { SPContext context = RenderContext; return context == null ? null : context.Web; } }
+
+        public SPList List { get { SPContext context = RenderContext; return context == null ? null : context.List; } }
+
+        public Guid ListId
+        {
+            get { SPList list = List; return list == null ? Guid.Empty : list.ID; }
+            set { }
+        }
+
+        public virtual SPListItem ListItem { get { SPContext context = RenderContext; return context == null ? null : context.ListItem; } }
+
+        public int ItemId
+        {
+            get { SPListItem item = ListItem; return item == null ? 0 : item.ID; }
+            set { }
+        }
+
+        public SPFieldCollection Fields { get { SPList list = List; return list == null ? null : list.Fields; } }
+
+        public bool InDesign { get { return Context == null; } }
+    }
+
+    public class FieldMetadata : FormComponent
+    {
+        private SPField _field;
+
+        public virtual string FieldName { get; set; }
+
+        public virtual SPField Field
+        {
+            get
+            {
+                if (_field == null && List != null && !string.IsNullOrEmpty(FieldName))
+                {
+                    _field = List.Fields.GetField(FieldName);
+                }
+                return _field;
+            }
+        }
+
+        /// <summary>Stand-in only: the field a form binds the control to.</summary>
+        internal void SetField(SPField field)
+        {
+            _field = field;
+            FieldName = field.InternalName;
+        }
+    }
+
+    public abstract class BaseFieldControl : FieldMetadata, IValidator
+    {
+        private object _itemValue;
+        private bool _itemValueSet;
+
+        protected BaseFieldControl()
+        {
+            IsValid = true;
+        }
+
+        /// <summary>The control a field gets by default: its type's standard control.</summary>
+        internal static BaseFieldControl CreateDefault(SPField field)
+        {
+            BaseFieldControl control;
+            switch (field.Type)
+            {
+                case SPFieldType.Note: control = field is SPFieldMultiLineText && ((SPFieldMultiLineText)field).RichText ? new RichTextField() : new NoteField(); break;
+                case SPFieldType.Number:
+                case SPFieldType.Currency:
+                case SPFieldType.Integer: control = new NumberField(); break;
+                case SPFieldType.DateTime: control = new DateTimeField(); break;
+                case SPFieldType.Boolean:
+                case SPFieldType.AllDayEvent: control = new BooleanField(); break;
+                case SPFieldType.Choice: control = ((SPFieldChoice)field).EditFormat == SPChoiceFormatType.RadioButtons ? (BaseFieldControl)new RadioButtonChoiceField() : new DropDownChoiceField(); break;
+                case SPFieldType.MultiChoice: control = new MultipleChoiceField(); break;
+                case SPFieldType.Lookup: control = field is SPFieldLookup && ((SPFieldLookup)field).AllowMultipleValues ? (BaseFieldControl)new MultipleLookupField() : new LookupField(); break;
+                case SPFieldType.User: control = new UserField(); break;
+                case SPFieldType.URL: control = new UrlField(); break;
+                default: control = new TextField(); break;
+            }
+            control.SetField(field);
+            return control;
+        }
+
+        public virtual object ItemFieldValue
+        {
+            get
+            {
+                if (_itemValueSet)
+                {
+                    return _itemValue;
+                }
+                SPListItem item = ListItem;
+                SPField field = Field;
+                if (item == null || field == null || item.ID == 0 && ControlMode == SPControlMode.New)
+                {
+                    return field == null || ControlMode != SPControlMode.New ? null : field.DefaultValueTyped;
+                }
+                return item[field.Id];
+            }
+            set
+            {
+                _itemValue = value;
+                _itemValueSet = true;
+                SPListItem item = ListItem;
+                if (item != null && Field != null)
+                {
+                    item[Field.Id] = value;
+                }
+            }
+        }
+
+        public virtual object ListItemFieldValue
+        {
+            get { return ItemFieldValue; }
+            set { ItemFieldValue = value; }
+        }
+
+        public virtual object Value
+        {
+            get { return ItemFieldValue; }
+            set { ItemFieldValue = value; }
+        }
+
+        protected bool IsFieldValueCached { get { return _itemValueSet; } set { _itemValueSet = value; } }
+
+        public virtual bool IsValid { get; set; }
+
+        public virtual string ErrorMessage { get; set; }
+
+        /// <summary>A required field with no value is not valid.</summary>
+        public virtual void Validate()
+        {
+            if (ControlMode == SPControlMode.Display || Field == null)
+            {
+                IsValid = true;
+                return;
+            }
+            object value = Value;
+            if (Field.Required && (value == null || value.ToString().Length == 0))
+            {
+                IsValid = false;
+                ErrorMessage = "You must specify a value for this required field.";
+            }
+        }
+
+        public virtual void UpdateFieldValueInItem()
+        {
+            Validate();
+            if (IsValid)
+            {
+                ItemFieldValue = Value;
+            }
+        }
+
+        /// <summary>True when the page is being posted back (false outside a page).</summary>
+        internal bool IsPostBack { get { return Page != null && Page.IsPostBack; } }
+
+        public virtual void Focus()
+        {
+        }
+
+        protected override void CreateChildControls()
+        {
+            if (ControlMode == SPControlMode.Display)
+            {
+                Controls.Clear();
+                return;
+            }
+            base.CreateChildControls();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (Page != null && ControlMode != SPControlMode.Display && !Page.Validators.Contains(this))
+            {
+                Page.Validators.Add(this);
+            }
+        }
+
+        protected override void Render(HtmlTextWriter output)
+        {
+            if (ControlMode == SPControlMode.Display)
+            {
+                RenderFieldForDisplay(output);
+                return;
+            }
+            base.Render(output);
+            if (!IsValid && !string.IsNullOrEmpty(ErrorMessage))
+            {
+                output.Write("<br/><span class=\"ms-formvalidation\" role=\"alert\">" + HttpUtility.HtmlEncode(ErrorMessage) + "</span>");
+            }
+        }
+
+        protected virtual void RenderFieldForDisplay(HtmlTextWriter output)
+        {
+            SPField field = Field;
+            output.Write(field == null ? string.Empty : field.GetFieldValueAsHtml(ItemFieldValue));
+        }
+    }
+}

@@ -1,0 +1,546 @@
+// Stand-in for SharePoint's standard field controls: each builds plain ASP.NET inputs for its
+// field type in edit and new mode, reads the typed value back from them, and shows the field's
+// display HTML in display mode.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.Web.UI.WebControls;
+
+namespace Microsoft.SharePoint.WebControls
+{
+    public class BaseTextField : BaseFieldControl
+    {
+        protected TextBox textBox;
+
+        protected virtual TextBoxMode TextMode { get { return TextBoxMode.SingleLine; } }
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            textBox = new TextBox { ID = "TextField", TextMode = TextMode, CssClass = "ms-long" };
+            if (TextMode == TextBoxMode.MultiLine)
+            {
+                textBox.Rows = Field is SPFieldMultiLineText ? ((SPFieldMultiLineText)Field).NumberOfLines : 6;
+            }
+            if (!IsPostBack)
+            {
+                textBox.Text = Field == null ? string.Empty : Field.GetFieldValueForEdit(ItemFieldValue);
+            }
+            TemplateContainer.Controls.Add(textBox);
+        }
+
+        public override object Value
+        {
+            get
+            {
+                EnsureChildControls();
+                return textBox == null ? ItemFieldValue : textBox.Text;
+            }
+            set
+            {
+                EnsureChildControls();
+                if (textBox != null)
+                {
+                    textBox.Text = Convert.ToString(value, CultureInfo.CurrentCulture);
+                }
+            }
+        }
+    }
+
+    public class TextField : BaseTextField
+    {
+    }
+
+    public class NoteField : BaseTextField
+    {
+        protected override TextBoxMode TextMode { get { return TextBoxMode.MultiLine; } }
+    }
+
+    public class RichTextField : NoteField
+    {
+    }
+
+    public class NumberField : BaseTextField
+    {
+        public override object Value
+        {
+            get
+            {
+                string text = base.Value as string;
+                double number;
+                if (text == null)
+                {
+                    return base.Value;
+                }
+                return double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out number) ? (object)number : (text.Length == 0 ? null : text);
+            }
+            set { base.Value = value; }
+        }
+
+        public override void Validate()
+        {
+            base.Validate();
+            if (IsValid && Value is string)
+            {
+                IsValid = false;
+                ErrorMessage = "Only numbers can go here.";
+            }
+        }
+    }
+
+    public class DateTimeField : BaseFieldControl
+    {
+        protected DateTimeControl dateTimeControl;
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            dateTimeControl = new DateTimeControl { ID = "DateTimeField" };
+            SPFieldDateTime field = Field as SPFieldDateTime;
+            dateTimeControl.DateOnly = field != null && field.DisplayFormat == SPDateTimeFieldFormatType.DateOnly;
+            if (!IsPostBack && ItemFieldValue is DateTime)
+            {
+                dateTimeControl.SelectedDate = (DateTime)ItemFieldValue;
+            }
+            TemplateContainer.Controls.Add(dateTimeControl);
+        }
+
+        public override object Value
+        {
+            get
+            {
+                EnsureChildControls();
+                if (dateTimeControl == null)
+                {
+                    return ItemFieldValue;
+                }
+                return dateTimeControl.IsDateEmpty ? null : (object)dateTimeControl.SelectedDate;
+            }
+            set
+            {
+                EnsureChildControls();
+                if (dateTimeControl != null && value is DateTime)
+                {
+                    dateTimeControl.SelectedDate = (DateTime)value;
+                }
+            }
+        }
+
+        public override void Validate()
+        {
+            base.Validate();
+            if (IsValid && dateTimeControl != null && !dateTimeControl.IsValid)
+            {
+                IsValid = false;
+                ErrorMessage = dateTimeControl.ErrorMessage;
+            }
+        }
+    }
+
+    public class BooleanField : BaseFieldControl
+    {
+        protected CheckBox checkBox;
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            checkBox = new CheckBox { ID = "BooleanField" };
+            if (!IsPostBack)
+            {
+                checkBox.Checked = ItemFieldValue is bool && (bool)ItemFieldValue;
+            }
+            TemplateContainer.Controls.Add(checkBox);
+        }
+
+        public override object Value
+        {
+            get { EnsureChildControls(); return checkBox == null ? ItemFieldValue : checkBox.Checked; }
+            set { EnsureChildControls(); if (checkBox != null) checkBox.Checked = value is bool && (bool)value; }
+        }
+    }
+
+    public class BaseChoiceField : BaseFieldControl
+    {
+        /// <summary>The field's choices, as a table with ValueField and TextField columns.</summary>
+        public virtual DataTable DataSource
+        {
+            get
+            {
+                DataTable table = new DataTable();
+                table.Locale = CultureInfo.InvariantCulture;
+                table.Columns.Add("ValueField");
+                table.Columns.Add("TextField");
+                SPFieldMultiChoice field = Field as SPFieldMultiChoice;
+                if (field != null)
+                {
+                    if (!field.Required && field is SPFieldChoice && ControlMode != SPControlMode.Display)
+                    {
+                        table.Rows.Add(string.Empty, string.Empty);
+                    }
+                    foreach (string choice in field.Choices)
+                    {
+                        table.Rows.Add(choice, choice);
+                    }
+                }
+                return table;
+            }
+        }
+    }
+
+    public class DropDownChoiceField : BaseChoiceField
+    {
+        protected DropDownList dropDownList;
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            dropDownList = new DropDownList { ID = "DropDownChoice" };
+            dropDownList.DataSource = DataSource;
+            dropDownList.DataValueField = "ValueField";
+            dropDownList.DataTextField = "TextField";
+            dropDownList.DataBind();
+            if (!IsPostBack && ItemFieldValue != null && dropDownList.Items.FindByValue(ItemFieldValue.ToString()) != null)
+            {
+                dropDownList.SelectedValue = ItemFieldValue.ToString();
+            }
+            TemplateContainer.Controls.Add(dropDownList);
+        }
+
+        public override object Value
+        {
+            get { EnsureChildControls(); return dropDownList == null ? ItemFieldValue : dropDownList.SelectedValue; }
+            set { EnsureChildControls(); if (dropDownList != null) dropDownList.SelectedValue = Convert.ToString(value, CultureInfo.InvariantCulture); }
+        }
+    }
+
+    public class RadioButtonChoiceField : BaseChoiceField
+    {
+        protected RadioButtonList radioButtons;
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            radioButtons = new RadioButtonList { ID = "RadioButtonChoiceField" };
+            radioButtons.DataSource = DataSource;
+            radioButtons.DataValueField = "ValueField";
+            radioButtons.DataTextField = "TextField";
+            radioButtons.DataBind();
+            if (!IsPostBack && ItemFieldValue != null && radioButtons.Items.FindByValue(ItemFieldValue.ToString()) != null)
+            {
+                radioButtons.SelectedValue = ItemFieldValue.ToString();
+            }
+            TemplateContainer.Controls.Add(radioButtons);
+        }
+
+        public override object Value
+        {
+            get { EnsureChildControls(); return radioButtons == null ? ItemFieldValue : radioButtons.SelectedValue; }
+            set { EnsureChildControls(); if (radioButtons != null) radioButtons.SelectedValue = Convert.ToString(value, CultureInfo.InvariantCulture); }
+        }
+    }
+
+    public class MultipleChoiceField : BaseChoiceField
+    {
+        protected CheckBoxList checkBoxes;
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            checkBoxes = new CheckBoxList { ID = "MultiChoiceField" };
+            checkBoxes.DataSource = DataSource;
+            checkBoxes.DataValueField = "ValueField";
+            checkBoxes.DataTextField = "TextField";
+            checkBoxes.DataBind();
+            if (!IsPostBack && ItemFieldValue != null)
+            {
+                SPFieldMultiChoiceValue selected = new SPFieldMultiChoiceValue(ItemFieldValue.ToString());
+                for (int i = 0; i < selected.Count; i++)
+                {
+                    ListItem option = checkBoxes.Items.FindByValue(selected[i]);
+                    if (option != null)
+                    {
+                        option.Selected = true;
+                    }
+                }
+            }
+            TemplateContainer.Controls.Add(checkBoxes);
+        }
+
+        public override object Value
+        {
+            get
+            {
+                EnsureChildControls();
+                if (checkBoxes == null)
+                {
+                    return ItemFieldValue;
+                }
+                SPFieldMultiChoiceValue value = new SPFieldMultiChoiceValue();
+                foreach (ListItem option in checkBoxes.Items)
+                {
+                    if (option.Selected)
+                    {
+                        value.Add(option.Value);
+                    }
+                }
+                return value.Count == 0 ? null : value.ToString();
+            }
+            set { }
+        }
+    }
+
+    public class LookupField : BaseFieldControl
+    {
+        protected DropDownList dropDownList;
+
+        /// <summary>The items of the lookup's list, as a table with ValueField (id) and TextField columns.</summary>
+        public virtual DataTable DataSource
+        {
+            get
+            {
+                DataTable table = new DataTable();
+                table.Locale = CultureInfo.InvariantCulture;
+                table.Columns.Add("ValueField");
+                table.Columns.Add("TextField");
+                SPFieldLookup field = Field as SPFieldLookup;
+                SPList list = LookupList(field);
+                if (list != null)
+                {
+                    foreach (SPListItem item in list.Items)
+                    {
+                        object text = item[field.LookupField];
+                        table.Rows.Add(item.ID.ToString(CultureInfo.InvariantCulture), Convert.ToString(text, CultureInfo.CurrentCulture));
+                    }
+                }
+                return table;
+            }
+        }
+
+        internal static SPList LookupList(SPFieldLookup field)
+        {
+            Guid listId;
+            if (field == null || !Guid.TryParse(field.LookupList, out listId) || field.ParentList == null)
+            {
+                return null;
+            }
+            SPWeb web = field.ParentList.ParentWeb;
+            if (field.LookupWebId != web.ID)
+            {
+                web = web.Site.OpenWeb(field.LookupWebId);
+            }
+            return web.Lists.GetList(listId, false);
+        }
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            dropDownList = new DropDownList { ID = "Lookup" };
+            dropDownList.Items.Add(new ListItem("(None)", "0"));
+            foreach (DataRow row in DataSource.Rows)
+            {
+                dropDownList.Items.Add(new ListItem((string)row["TextField"], (string)row["ValueField"]));
+            }
+            SPFieldLookupValue current = ItemFieldValue is string ? new SPFieldLookupValue((string)ItemFieldValue) : ItemFieldValue as SPFieldLookupValue;
+            if (!IsPostBack && current != null && dropDownList.Items.FindByValue(current.LookupId.ToString(CultureInfo.InvariantCulture)) != null)
+            {
+                dropDownList.SelectedValue = current.LookupId.ToString(CultureInfo.InvariantCulture);
+            }
+            TemplateContainer.Controls.Add(dropDownList);
+        }
+
+        public override object Value
+        {
+            get
+            {
+                EnsureChildControls();
+                if (dropDownList == null)
+                {
+                    return ItemFieldValue;
+                }
+                int id = int.Parse(dropDownList.SelectedValue, CultureInfo.InvariantCulture);
+                return id == 0 ? null : new SPFieldLookupValue(id, dropDownList.SelectedItem.Text);
+            }
+            set { }
+        }
+    }
+
+    public class MultipleLookupField : BaseFieldControl
+    {
+        protected GroupedItemPicker picker;
+
+        /// <summary>The ids of the items the value holds.</summary>
+        public List<int> ItemIds
+        {
+            get
+            {
+                List<int> ids = new List<int>();
+                object value = ItemFieldValue;
+                SPFieldLookupValueCollection values = value is string ? new SPFieldLookupValueCollection((string)value) : value as SPFieldLookupValueCollection;
+                if (values != null)
+                {
+                    foreach (SPFieldLookupValue v in values)
+                    {
+                        ids.Add(v.LookupId);
+                    }
+                }
+                return ids;
+            }
+        }
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            picker = new GroupedItemPicker { ID = "MultiLookupPicker" };
+            SPFieldLookup field = Field as SPFieldLookup;
+            SPList list = LookupField.LookupList(field);
+            if (list != null)
+            {
+                List<int> ids = ItemIds;
+                foreach (SPListItem item in list.Items)
+                {
+                    string text = Convert.ToString(item[field.LookupField], CultureInfo.CurrentCulture);
+                    string id = item.ID.ToString(CultureInfo.InvariantCulture);
+                    picker.AddItem(id, text, string.Empty, string.Empty);
+                    if (!IsPostBack && ids.Contains(item.ID))
+                    {
+                        picker.AddSelectedItem(id, text, string.Empty, string.Empty);
+                    }
+                }
+            }
+            TemplateContainer.Controls.Add(picker);
+        }
+
+        public override object Value
+        {
+            get
+            {
+                EnsureChildControls();
+                if (picker == null)
+                {
+                    return ItemFieldValue;
+                }
+                SPFieldLookupValueCollection values = new SPFieldLookupValueCollection();
+                foreach (string id in picker.SelectedIds)
+                {
+                    values.Add(new SPFieldLookupValue(int.Parse(id, CultureInfo.InvariantCulture), picker.TextOf(id)));
+                }
+                return values.Count == 0 ? null : values;
+            }
+            set { }
+        }
+    }
+
+    public class UserField : BaseTextField
+    {
+        /// <summary>Login names or display names, separated by ';', resolved to the site's users.</summary>
+        public override object Value
+        {
+            get
+            {
+                string text = base.Value as string;
+                if (text == null)
+                {
+                    return base.Value;
+                }
+                SPFieldUserValueCollection users = new SPFieldUserValueCollection();
+                foreach (string name in text.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    SPUser user = Web.EnsureUser(name.Trim());
+                    users.Add(new SPFieldUserValue(Web, user.ID, user.Name));
+                }
+                if (users.Count == 0)
+                {
+                    return null;
+                }
+                SPFieldUser field = Field as SPFieldUser;
+                return field != null && field.AllowMultipleValues ? (object)users : users[0];
+            }
+            set { base.Value = value; }
+        }
+
+        public override void Validate()
+        {
+            try
+            {
+                base.Validate();
+            }
+            catch (SPException e)
+            {
+                IsValid = false;
+                ErrorMessage = e.Message;
+            }
+        }
+    }
+
+    public class UrlField : BaseFieldControl
+    {
+        protected TextBox urlBox;
+        protected TextBox descriptionBox;
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (ControlMode == SPControlMode.Display)
+            {
+                return;
+            }
+            urlBox = new TextBox { ID = "UrlFieldUrl", CssClass = "ms-long" };
+            descriptionBox = new TextBox { ID = "UrlFieldDescription", CssClass = "ms-long" };
+            SPFieldUrlValue current = ItemFieldValue is string ? new SPFieldUrlValue((string)ItemFieldValue) : ItemFieldValue as SPFieldUrlValue;
+            if (!IsPostBack && current != null)
+            {
+                urlBox.Text = current.Url;
+                descriptionBox.Text = current.Description;
+            }
+            TemplateContainer.Controls.Add(urlBox);
+            TemplateContainer.Controls.Add(descriptionBox);
+        }
+
+        public override object Value
+        {
+            get
+            {
+                EnsureChildControls();
+                if (urlBox == null)
+                {
+                    return ItemFieldValue;
+                }
+                return urlBox.Text.Length == 0 ? null : new SPFieldUrlValue { Url = urlBox.Text, Description = descriptionBox.Text };
+            }
+            set { }
+        }
+    }
+}
