@@ -11,6 +11,7 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 
 using CysaRix.SharePoint.Common.Common;
+using JavaScriptSerializer = System.Web.Script.Serialization.JavaScriptSerializer;
 
 namespace CysaRix.SharePoint.Common
 {

@@ -178,7 +178,7 @@ namespace CysaRix.SharePoint.Common
         protected virtual void AfterFieldConvertedToCysarixColumn(SPField field)
         {
             var url = string.Format("{0}/_layouts/FldEditEx.aspx?List={1}&Field={2}",
-                List.ParentWeb.Url, SPHttpUtility.HtmlEncode(List.ID), field.InternalName);
+                List.ParentWeb.Url, SPHttpUtility.HtmlEncode(List.ID.ToString()), field.InternalName);
 
             SPUtility.Redirect(url, SPRedirectFlags.Default, HttpContext.Current);
         }
@@ -190,7 +190,7 @@ namespace CysaRix.SharePoint.Common
         protected virtual void AfterFieldConvertedToCustomColumn(SPField field)
         {
             var url = string.Format("{0}/_layouts/listedit.aspx?List={1}",
-                List.ParentWeb.Url, SPHttpUtility.HtmlEncode(List.ID));
+                List.ParentWeb.Url, SPHttpUtility.HtmlEncode(List.ID.ToString()));
 
             SPUtility.Redirect(url, SPRedirectFlags.Default, HttpContext.Current);
         }

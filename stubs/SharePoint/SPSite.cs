@@ -176,13 +176,21 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public sealed class SPWebCollection : IEnumerable<SPWeb>
+    public sealed partial class SPWebCollection : IEnumerable<SPWeb>
     {
         private readonly List<SPWeb> _items;
+        private readonly SPWeb _parent;
 
         internal SPWebCollection(List<SPWeb> items)
         {
             _items = items;
+            _parent = items.Count > 0 ? items[0].ParentWeb : null;
+        }
+
+        internal SPWebCollection(SPWeb parent, List<SPWeb> items)
+        {
+            _items = items;
+            _parent = parent;
         }
 
         public int Count { get { return _items.Count; } }

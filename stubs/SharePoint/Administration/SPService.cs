@@ -72,5 +72,51 @@ namespace Microsoft.SharePoint.Administration
         }
 
         public SPWebApplicationCollection WebApplications { get { return _webApplications; } }
+
+        /// <summary>Writes each web application's web.config modifications into its site's web.config.</summary>
+        public void ApplyWebConfigModifications()
+        {
+            foreach (SPWebApplication app in _webApplications)
+            {
+                foreach (SPIisSettings iis in app.IisSettings.Values)
+                {
+                    string file = System.IO.Path.Combine(iis.Path.FullName, "web.config");
+                    if (!System.IO.File.Exists(file))
+                    {
+                        continue;
+                    }
+                    System.Xml.XmlDocument config = new System.Xml.XmlDocument();
+                    config.Load(file);
+                    bool changed = false;
+                    foreach (SPWebConfigModification modification in app.WebConfigModifications)
+                    {
+                        System.Xml.XmlElement parent = config.SelectSingleNode(modification.Path) as System.Xml.XmlElement;
+                        if (parent == null)
+                        {
+                            continue;
+                        }
+                        if (modification.Type == SPWebConfigModification.SPWebConfigModificationType.EnsureAttribute)
+                        {
+                            if (parent.GetAttribute(modification.Name) != modification.Value)
+                            {
+                                parent.SetAttribute(modification.Name, modification.Value);
+                                changed = true;
+                            }
+                        }
+                        else if (parent.SelectSingleNode(modification.Name) == null)
+                        {
+                            System.Xml.XmlDocumentFragment fragment = config.CreateDocumentFragment();
+                            fragment.InnerXml = modification.Value;
+                            parent.AppendChild(fragment);
+                            changed = true;
+                        }
+                    }
+                    if (changed)
+                    {
+                        config.Save(file);
+                    }
+                }
+            }
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace Microsoft.SharePoint.Administration
         Extranet = 4
     }
 
-    public sealed class SPWebApplication : SPPersistedObject
+    public partial class SPWebApplication : SPPersistedObject
     {
         private readonly SPWebService _service;
         private readonly SPSiteCollection _sites;
@@ -87,7 +87,9 @@ namespace Microsoft.SharePoint.Administration
 
         internal SPWebApplication Add(string name, Uri url, Guid id)
         {
-            SPWebApplication app = new SPWebApplication(_service, name, url, id);
+            SPWebApplication app = _service.Name == SPWebService.AdministrationServiceName
+                ? new SPAdministrationWebApplication(_service, name, url, id)
+                : new SPWebApplication(_service, name, url, id);
             _items.Add(app);
             SPFarm.Local.Save();
             return app;

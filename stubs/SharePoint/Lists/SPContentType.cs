@@ -93,6 +93,10 @@ namespace Microsoft.SharePoint
         {
             get
             {
+                if (_list == null)
+                {
+                    return new SPFieldCollection(null, null);
+                }
                 SPFieldCollection fields = new SPFieldCollection(_list, _list.ParentWeb);
                 foreach (SPField field in _list.Fields)
                 {
@@ -161,6 +165,10 @@ namespace Microsoft.SharePoint
             get
             {
                 List<SPFieldLink> links = new List<SPFieldLink>();
+                if (_contentType.ParentList == null)
+                {
+                    return links;
+                }
                 foreach (SPField field in _contentType.ParentList.Fields)
                 {
                     if (Contains(field))
@@ -199,6 +207,15 @@ namespace Microsoft.SharePoint
         internal SPContentTypeCollection(SPList list)
         {
             _list = list;
+        }
+
+        /// <summary>A web's content types: the standard ones.</summary>
+        internal SPContentTypeCollection(SPWeb web)
+        {
+            Add(SPListContentTypeIds.Item, "Item");
+            Add(SPListContentTypeIds.Document, "Document");
+            Add(SPListContentTypeIds.Event, "Event");
+            Add(SPListContentTypeIds.Folder, "Folder");
         }
 
         public int Count { get { return _types.Count; } }

@@ -79,9 +79,9 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public string ContainingDocumentLibrary
+        public Guid ContainingDocumentLibrary
         {
-            get { return _list != null && _list.BaseType == SPBaseType.DocumentLibrary ? _list.ID.ToString("B") : Guid.Empty.ToString("B"); }
+            get { return _list != null && _list.BaseType == SPBaseType.DocumentLibrary ? _list.ID : Guid.Empty; }
         }
 
         public SPListItem Item

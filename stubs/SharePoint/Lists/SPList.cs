@@ -142,6 +142,21 @@ namespace Microsoft.SharePoint
 
         public DateTime Created { get; internal set; }
 
+        /// <summary>The list's icon under /_layouts/images.</summary>
+        public string ImageUrl
+        {
+            get
+            {
+                switch (BaseTemplate)
+                {
+                    case SPListTemplateType.DocumentLibrary: return "/_layouts/images/itdl.png";
+                    case SPListTemplateType.PictureLibrary: return "/_layouts/images/itil.png";
+                    case SPListTemplateType.Events: return "/_layouts/images/itevent.png";
+                    default: return "/_layouts/images/itgen.png";
+                }
+            }
+        }
+
         public DateTime LastItemModifiedDate { get; internal set; }
 
         public string DefaultViewUrl { get { return DefaultView == null ? RootFolderUrl : DefaultView.ServerRelativeUrl; } }

@@ -28,8 +28,28 @@ namespace Microsoft.SharePoint
         public string LoginName { get; internal set; }
     }
 
+    [Flags]
+    public enum SPPrincipalType { None = 0, User = 1, DistributionList = 2, SecurityGroup = 4, SharePointGroup = 8, All = 15 }
+
+    public class SPPrincipalInfo
+    {
+        public int PrincipalId { get; internal set; }
+
+        public string LoginName { get; internal set; }
+
+        public string DisplayName { get; internal set; }
+
+        public string Email { get; internal set; }
+
+        public bool IsSharePointGroup { get; internal set; }
+
+        public SPPrincipalType PrincipalType { get; internal set; }
+    }
+
     public class SPUser : SPPrincipal
     {
+        public SPWeb ParentWeb { get; internal set; }
+
         public string Email { get; internal set; }
 
         public bool IsSiteAdmin { get; internal set; }
@@ -39,6 +59,7 @@ namespace Microsoft.SharePoint
 
     public class SPGroup : SPPrincipal
     {
+        public bool ContainsCurrentUser { get { return false; } }
     }
 
     public class SPUserCollection : IEnumerable
@@ -48,6 +69,23 @@ namespace Microsoft.SharePoint
         internal SPUserCollection(List<SPUser> users)
         {
             _users = users;
+        }
+
+        public int Count { get { return _users.Count; } }
+
+        public SPUser this[int index] { get { return _users[index]; } }
+
+        public SPUser this[string loginName]
+        {
+            get
+            {
+                SPUser user = _users.Find(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase));
+                if (user == null)
+                {
+                    throw new SPException("User cannot be found.");
+                }
+                return user;
+            }
         }
 
         public SPUser GetByID(int id)
@@ -72,6 +110,23 @@ namespace Microsoft.SharePoint
             _groups = groups;
         }
 
+        public int Count { get { return _groups.Count; } }
+
+        public SPGroup this[int index] { get { return _groups[index]; } }
+
+        public SPGroup this[string name]
+        {
+            get
+            {
+                SPGroup group = _groups.Find(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (group == null)
+                {
+                    throw new SPException("Group cannot be found.");
+                }
+                return group;
+            }
+        }
+
         public IEnumerator GetEnumerator() { return _groups.GetEnumerator(); }
     }
 
@@ -80,6 +135,13 @@ namespace Microsoft.SharePoint
         public SPUser CurrentUser { get { return null; } }
 
         public SPUserCollection SiteUsers { get { return new SPUserCollection(new List<SPUser>()); } }
+
+        public SPUserCollection AllUsers { get { return SiteUsers; } }
+
+        public bool DoesUserHavePermissions(string login, SPBasePermissions permissionMask)
+        {
+            return true;
+        }
 
         public SPGroupCollection SiteGroups { get { return new SPGroupCollection(new List<SPGroup>()); } }
 
@@ -91,6 +153,19 @@ namespace Microsoft.SharePoint
         public bool DoesUserHavePermissions(SPBasePermissions permissionMask)
         {
             return true;
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.Utilities
+{
+    public static partial class SPUtility
+    {
+        /// <summary>The members of a group (a SharePoint group of the site), at most maxCount.</summary>
+        public static SPPrincipalInfo[] GetPrincipalsInGroup(SPWeb web, string input, int maxCount, out bool reachedMaxCount)
+        {
+            reachedMaxCount = false;
+            return new SPPrincipalInfo[0];
         }
     }
 }

@@ -357,3 +357,79 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 }
+
+namespace Microsoft.SharePoint.WebControls
+{
+    /// <summary>A form's field: hosts the field's own rendering control (its FieldRenderingControl).</summary>
+    public class FormField : BaseFieldControl
+    {
+        private BaseFieldControl _control;
+
+        /// <summary>The field's control, in this form field's mode.</summary>
+        public BaseFieldControl FieldControl
+        {
+            get
+            {
+                if (_control == null && Field != null)
+                {
+                    _control = Field.FieldRenderingControl;
+                    _control.ID = "ctl_" + Field.InternalName.Replace(" ", "_");
+                    _control.ControlMode = ControlMode;
+                    _control.SetField(Field);
+                    _control.RenderContext = RenderContext;
+                }
+                return _control;
+            }
+        }
+
+        protected override void CreateChildControls()
+        {
+            base.CreateChildControls();
+            if (FieldControl != null)
+            {
+                TemplateContainer.Controls.Add(FieldControl);
+            }
+        }
+
+        public override object Value
+        {
+            get { return FieldControl == null ? null : FieldControl.Value; }
+            set { if (FieldControl != null) FieldControl.Value = value; }
+        }
+
+        public override void Validate()
+        {
+            if (FieldControl != null)
+            {
+                FieldControl.Validate();
+                IsValid = FieldControl.IsValid;
+                ErrorMessage = FieldControl.ErrorMessage;
+            }
+        }
+
+        public override void UpdateFieldValueInItem()
+        {
+            if (FieldControl != null)
+            {
+                FieldControl.UpdateFieldValueInItem();
+                IsValid = FieldControl.IsValid;
+                ErrorMessage = FieldControl.ErrorMessage;
+            }
+        }
+
+        protected override void Render(HtmlTextWriter output)
+        {
+            EnsureChildControls();
+            if (FieldControl != null)
+            {
+                FieldControl.RenderControl(output);
+            }
+        }
+    }
+
+    /// <summary>A data source over a list's items.</summary>
+    public class SPDataSource : System.Web.UI.WebControls.ObjectDataSource
+    {
+        public SPList List { get; set; }
+    }
+}

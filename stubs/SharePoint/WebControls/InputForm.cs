@@ -1,0 +1,125 @@
+// Stand-in for SharePoint's settings-page layout controls (the user controls of
+// inputformsection.ascx and inputformcontrol.ascx, and InputFormTextBox): a section with a title
+// and description beside its input controls, each with a label.
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+namespace Microsoft.SharePoint.WebControls
+{
+    [ParseChildren(true)]
+    public class InputFormSection : UserControl
+    {
+        private readonly PlaceHolder _controls = new PlaceHolder();
+        private readonly PlaceHolder _description = new PlaceHolder();
+
+        public string Title { get; set; }
+
+        public string Description { get; set; }
+
+        public bool Collapsible { get; set; }
+
+        public bool Collapsed { get; set; }
+
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateInstance(TemplateInstance.Single), Browsable(false)]
+        public ITemplate Template_InputFormControls { get; set; }
+
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateInstance(TemplateInstance.Single), Browsable(false)]
+        public ITemplate Template_Description { get; set; }
+
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateInstance(TemplateInstance.Single), Browsable(false)]
+        public ITemplate Template_Title { get; set; }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            EnsureChildControls();
+        }
+
+        protected override void CreateChildControls()
+        {
+            if (_controls.Controls.Count == 0 && Template_InputFormControls != null)
+            {
+                Template_InputFormControls.InstantiateIn(_controls);
+            }
+            if (_description.Controls.Count == 0 && Template_Description != null)
+            {
+                Template_Description.InstantiateIn(_description);
+            }
+            if (!Controls.Contains(_controls))
+            {
+                Controls.Add(_description);
+                Controls.Add(_controls);
+            }
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            EnsureChildControls();
+            writer.Write("<tr><td class=\"ms-sectionheader\" valign=\"top\"><h3 class=\"ms-standardheader\">" + HttpUtility.HtmlEncode(Title) + "</h3>");
+            writer.Write("<div class=\"ms-descriptiontext\">" + (Description ?? string.Empty));
+            _description.RenderControl(writer);
+            writer.Write("</div></td><td class=\"ms-authoringcontrols\"" + (Collapsible && Collapsed ? " style=\"display:none\"" : string.Empty) + "><table>");
+            _controls.RenderControl(writer);
+            writer.Write("</table></td></tr>");
+        }
+    }
+
+    [ParseChildren(true)]
+    public class InputFormControl : UserControl
+    {
+        private readonly PlaceHolder _control = new PlaceHolder();
+
+        public string LabelText { get; set; }
+
+        public string LabelAssociatedControlId { get; set; }
+
+        public string ExampleText { get; set; }
+
+        [PersistenceMode(PersistenceMode.InnerProperty), TemplateInstance(TemplateInstance.Single), Browsable(false)]
+        public ITemplate Template_Control { get; set; }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            EnsureChildControls();
+        }
+
+        protected override void CreateChildControls()
+        {
+            if (_control.Controls.Count == 0 && Template_Control != null)
+            {
+                Template_Control.InstantiateIn(_control);
+            }
+            if (!Controls.Contains(_control))
+            {
+                Controls.Add(_control);
+            }
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            EnsureChildControls();
+            writer.Write("<tr><td class=\"ms-authoringcontrols\">" + HttpUtility.HtmlEncode(LabelText ?? string.Empty) + "<br/>");
+            _control.RenderControl(writer);
+            if (!string.IsNullOrEmpty(ExampleText))
+            {
+                writer.Write("<br/><span class=\"ms-formdescription\">" + HttpUtility.HtmlEncode(ExampleText) + "</span>");
+            }
+            writer.Write("</td></tr>");
+        }
+    }
+
+    public class InputFormTextBox : TextBox
+    {
+        public bool RichText { get; set; }
+
+        public SPRichTextMode RichTextMode { get; set; }
+
+        public bool AllowHyperlink { get; set; }
+
+        public string Direction { get; set; }
+    }
+}
