@@ -1623,7 +1623,7 @@ namespace CysaRix.SharePoint.Common
 
                             if (credentials == null)
                             {
-                                client.UseDefaultCredentials = true;
+                                client.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials; // what UseDefaultCredentials sets; Mono refuses that setter
                             }
                             else
                             {

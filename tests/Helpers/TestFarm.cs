@@ -18,12 +18,27 @@ namespace CysaRix.Tests.Helpers
     {
         public const string SiteUrl = "http://127.0.0.1:18080";
 
+        public const string AdminUrl = "http://127.0.0.1:18081";
+
+        static TestFarm()
+        {
+            // What ASP.NET's hosting sets for an application, so that System.Web can read its
+            // configuration under the fake requests of the tests (the test folder is the site).
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".hostingVirtualPath", "/");
+            AppDomain.CurrentDomain.SetData(".hostingInstallDir", System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory());
+        }
+
         public TestFarm()
         {
             DataFile = Path.Combine(Path.GetTempPath(), "cysarix-test-" + Guid.NewGuid().ToString("N") + ".xml");
             Farm = SPFarm.Open(DataFile);
             SPWebService.ContentService.WebApplications.Add("SharePoint - 80", new Uri(SiteUrl + "/"))
                 .Sites.Add("/", "admin", "admin@example.org");
+            SPWebService.AdministrationService.WebApplications.Add("SharePoint Central Administration v4", new Uri(AdminUrl + "/"))
+                .Sites.Add("/", "admin", "admin@example.org");
+            SPAdministrationWebApplication.Local.UpdateMailSettings("127.0.0.1", "sharepoint@example.org", "sharepoint@example.org", 65001);
             Request(SiteUrl + "/");
         }
 
@@ -32,6 +47,13 @@ namespace CysaRix.Tests.Helpers
         public SPFarm Farm { get; private set; }
 
         public SPWeb Web { get { return SPContext.Current.Web; } }
+
+        /// <summary>Loads the farm again from its data file, as a restart does.</summary>
+        public void Restart()
+        {
+            Farm = SPFarm.Open(DataFile);
+            Request(HttpContext.Current.Request.Url.AbsoluteUri);
+        }
 
         /// <summary>Makes this URL the current request.</summary>
         public void Request(string url)

@@ -351,6 +351,8 @@ namespace CysaRix.SharePoint.Common.AD
         /// <param name="web">The web we update settings for.</param>
         public void Save( SPWeb web )
         {
+            // Settings live on the root web of the site collection, where Load reads them.
+            web = web.Site.RootWeb;
             SaveData( web );
 
             // Both the property bag and the web are updated, so the changed properties are

@@ -14,6 +14,12 @@ namespace Microsoft.SharePoint.Administration
         static partial void SaveWebLists(SPWeb web, XElement node)
         {
             node.Add(new XElement("RootFolder", SaveProperties(web.RootFolderProperties)));
+            XElement bag = new XElement("PropertyBag");
+            foreach (System.Collections.DictionaryEntry entry in web.Properties)
+            {
+                bag.Add(new XElement("Property", new XAttribute("Name", (string)entry.Key), (string)entry.Value ?? string.Empty));
+            }
+            node.Add(bag);
             node.Add(new XElement("Fields", SaveFields(web.Fields)));
             XElement webReceivers = new XElement("EventReceivers");
             SaveReceivers(web.EventReceivers, webReceivers);
@@ -101,6 +107,14 @@ namespace Microsoft.SharePoint.Administration
             if (rootFolder != null)
             {
                 LoadProperties(rootFolder, web.RootFolderProperties);
+            }
+            XElement bag = node.Element("PropertyBag");
+            if (bag != null)
+            {
+                foreach (XElement property in bag.Elements("Property"))
+                {
+                    web.Properties[(string)property.Attribute("Name")] = property.Value;
+                }
             }
             LoadFields(web.Fields, node.Element("Fields"));
             LoadReceivers(web.EventReceivers, node.Element("EventReceivers"));

@@ -98,12 +98,12 @@ namespace Microsoft.SharePoint
                 StringBuilder name = new StringBuilder();
                 foreach (char c in title)
                 {
-                    if (char.IsLetterOrDigit(c))
+                    if ("~\"#%&*:<>?/\\{|}.".IndexOf(c) < 0)
                     {
                         name.Append(c);
                     }
                 }
-                url = (library ? string.Empty : "Lists/") + (name.Length == 0 ? "List" : name.ToString());
+                url = (library ? string.Empty : "Lists/") + (name.ToString().Trim().Length == 0 ? "List" : name.ToString().Trim());
             }
             string rootFolderUrl = url.StartsWith("/", StringComparison.Ordinal) ? url : SPUrlUtility.CombineUrl(_web.ServerRelativeUrl, url);
             SPList list = library
