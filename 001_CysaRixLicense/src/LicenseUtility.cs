@@ -40,6 +40,18 @@ namespace CysaRix.License
 
 
 		/// <summary>
+		/// Renders product, with the notice written in place
+		/// </summary>
+		public static void Render(
+			ProductInfo productInfo,
+			renderDelegate baseRenderFuction,
+			HtmlTextWriter writer,
+			Control ctrl)
+		{
+			Render(productInfo, baseRenderFuction, writer, ctrl, false);
+		}
+
+		/// <summary>
 		/// Renders
 		/// </summary>
 		/// <param name="productInfo"></param>

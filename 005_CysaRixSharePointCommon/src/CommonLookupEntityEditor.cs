@@ -7,6 +7,7 @@ using System.Web.UI;
 using Microsoft.SharePoint.Utilities;
 using System.Security.Permissions;
 using Microsoft.SharePoint.WebControls;
+using System.Web;
 
 namespace CysaRix.SharePoint.Common
 {

@@ -84,7 +84,7 @@ namespace CysaRix.SharePoint.Common {
             get {
                 // In trial license state the raw item value is returned instead of the control's
                 // value.
-                if (((CommonLookupField)this.Field).ProductInfo.LicenseState == LicenseState.Trial) { return this.ItemFieldValue; }
+                if (((CommonLookupField)this.Field).ProductInfo.LicenseType == LicenseType.Trial) { return this.ItemFieldValue; }
                 return base.Value;
             }
         }
@@ -256,7 +256,7 @@ namespace CysaRix.SharePoint.Common {
                 UpdatePicker();
             }
             get {
-                if (((CommonLookupField)this.Field).ProductInfo.LicenseState == LicenseState.Trial) { return this.ItemFieldValue; }
+                if (((CommonLookupField)this.Field).ProductInfo.LicenseType == LicenseType.Trial) { return this.ItemFieldValue; }
                 return base.Value;
             }
         }

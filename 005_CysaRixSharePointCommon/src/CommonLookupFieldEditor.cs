@@ -21,7 +21,7 @@ namespace CysaRix.SharePoint.Common
         private bool _clearPickerSelectedItems;
         private bool _setInitialPickerSelectedItems = true;
 
-        public abstract class CommonLookupConvertFieldHelper : Common.ConvertFieldHelper
+        public abstract class CommonLookupConvertFieldHelper : ConvertFieldHelper
         {
             protected abstract string LookupFieldTypeName
             {
@@ -225,14 +225,14 @@ namespace CysaRix.SharePoint.Common
             get;
         }
 
-        protected abstract Label LabelRowLimitControl
+        protected virtual Label LabelRowLimitControl
         {
-            get;
+            get { return null; }
         }
 
-        protected abstract TextBox TextRowLimitControl
+        protected virtual TextBox TextRowLimitControl
         {
-            get;
+            get { return null; }
         }
 
         #endregion
@@ -300,7 +300,7 @@ namespace CysaRix.SharePoint.Common
 
                 SPList currentList = SPContext.Current.List;
 
-                Common.ConvertFieldHelper convertHelper
+                ConvertFieldHelper convertHelper
                     = CreateLookupConverterFieldHelper(fieldLookup, currentList);
                 ConvertFieldFormSection convert
                     = new ConvertFieldFormSection(convertHelper);

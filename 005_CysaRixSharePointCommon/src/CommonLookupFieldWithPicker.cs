@@ -47,7 +47,7 @@ namespace CysaRix.SharePoint.Common {
             get {
                 // In trial license state the stored item value is returned without reading the
                 // picker.
-                if (((CommonLookupField)this.Field).ProductInfo.LicenseState == LicenseState.Trial) { return ItemFieldValue; }
+                if (((CommonLookupField)this.Field).ProductInfo.LicenseType == LicenseType.Trial) { return ItemFieldValue; }
                 object value = null;
                 EnsureChildControls();
                 // Returns null when the child controls failed to build and there is no editor.

@@ -227,7 +227,7 @@ namespace Microsoft.SharePoint
 
         public string RelatedField { get { return Attr("RelatedField"); } set { SetAttr("RelatedField", value); } }
 
-        public string JSLink { get { return Attr("JSLink"); } set { SetAttr("JSLink", value); } }
+        public virtual string JSLink { get { return Attr("JSLink"); } set { SetAttr("JSLink", value); } }
 
         public string DefaultValue { get { return ChildText("Default"); } set { SetChildText("Default", value); } }
 

@@ -359,3 +359,12 @@ namespace Microsoft.SharePoint
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 }
+
+namespace Microsoft.SharePoint
+{
+    public sealed class SPFieldIndexCollection
+    {
+        /// <summary>The most columns of a list that can be indexed.</summary>
+        public const int Capacity = 20;
+    }
+}

@@ -291,7 +291,7 @@ namespace Microsoft.SharePoint
             set { SetAttr("ShowField", value); }
         }
 
-        public bool AllowMultipleValues
+        public virtual bool AllowMultipleValues
         {
             get { return BoolAttr("Mult", false); }
             set

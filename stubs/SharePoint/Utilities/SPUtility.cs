@@ -53,6 +53,21 @@ namespace Microsoft.SharePoint.Utilities
             return true;
         }
 
+        /// <summary>The stand-in's pages carry no form digest: a posted form is taken as valid.</summary>
+        public static bool ValidateFormDigest()
+        {
+            HttpContext context = HttpContext.Current;
+            return context != null && context.Request.HttpMethod == "POST";
+        }
+
+        /// <summary>Lookups to a list of the same web can enforce a relationship (delete behaviour).</summary>
+        public static bool DoesFieldSupportIsRelationship(SPField field)
+        {
+            SPFieldLookup lookup = field as SPFieldLookup;
+            return lookup != null && !lookup.IsDependentLookup && !(lookup is SPFieldUser)
+                && (lookup.ParentList == null || lookup.LookupWebId == lookup.ParentList.ParentWeb.ID);
+        }
+
         /// <summary>Reads a date in the XML data format (ISO 8601, "yyyy-MM-ddTHH:mm:ssZ").</summary>
         public static DateTime CreateSystemDateTimeFromXmlDataDateTimeFormat(string strDateTime)
         {

@@ -121,6 +121,11 @@ namespace Microsoft.SharePoint.WebControls
             _candidates.Add(new[] { key, text, description, group });
         }
 
+        public void AddSelectedItem(string key, string text)
+        {
+            AddSelectedItem(key, text, string.Empty, string.Empty);
+        }
+
         public void AddSelectedItem(string key, string text, string description, string group)
         {
             if (!_selected.Contains(key))

@@ -82,6 +82,8 @@ namespace Microsoft.SharePoint.WebControls
 
         public bool PlaceButtonsUnderEntityEditor { get; set; }
 
+        protected virtual bool DefaultPlaceButtonsUnderEntityEditor { get { return true; } }
+
         public bool ValidatorEnabled { get; set; }
 
         public bool AllowEmpty { get; set; }
@@ -149,6 +151,12 @@ namespace Microsoft.SharePoint.WebControls
             return needsValidation;
         }
 
+        /// <summary>The entities that match a text that did not resolve (none by default).</summary>
+        protected virtual PickerEntity[] ResolveErrorBySearch(string unresolvedText)
+        {
+            return new PickerEntity[0];
+        }
+
         /// <summary>Reads the typed entries (';'-separated keys) into Entities; true when they changed.</summary>
         protected bool ParseSpanData(string spanData)
         {
@@ -175,6 +183,18 @@ namespace Microsoft.SharePoint.WebControls
             foreach (PickerEntity entity in entities)
             {
                 PickerEntity validated = ValidateEntity(entity) ?? entity;
+                if (!validated.IsResolved)
+                {
+                    PickerEntity[] matches = ResolveErrorBySearch(entity.Key) ?? new PickerEntity[0];
+                    if (matches.Length == 1 && matches[0].IsResolved)
+                    {
+                        validated = matches[0];
+                    }
+                    else
+                    {
+                        validated.MultipleMatches = new ArrayList(matches);
+                    }
+                }
                 _entities.Add(validated);
                 if (!validated.IsResolved)
                 {
@@ -254,7 +274,7 @@ namespace Microsoft.SharePoint.WebControls
 
     public class EntityEditorWithPicker : EntityEditor
     {
-        public string PickerDialogType { get; set; }
+        public Type PickerDialogType { get; set; }
 
         public string CustomProperty { get; set; }
 
