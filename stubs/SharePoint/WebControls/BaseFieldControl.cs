@@ -343,6 +343,12 @@ namespace Microsoft.SharePoint.WebControls
                 RenderFieldForDisplay(output);
                 return;
             }
+            RenderFieldForInput(output);
+        }
+
+        /// <summary>Writes the input controls, and the validation message when the value is not valid.</summary>
+        protected virtual void RenderFieldForInput(HtmlTextWriter output)
+        {
             base.Render(output);
             if (!IsValid && !string.IsNullOrEmpty(ErrorMessage))
             {

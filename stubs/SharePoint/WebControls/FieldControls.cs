@@ -314,6 +314,10 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
+    public class CheckBoxChoiceField : MultipleChoiceField
+    {
+    }
+
     public class LookupField : BaseFieldControl
     {
         protected DropDownList dropDownList;

@@ -112,6 +112,32 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
+    /// <summary>The validators of settings pages: plain ASP.NET validators showing their message in place.</summary>
+    public class InputFormCustomValidator : CustomValidator
+    {
+    }
+
+    public class InputFormRequiredFieldValidator : RequiredFieldValidator
+    {
+    }
+
+    public class InputFormRangeValidator : RangeValidator
+    {
+    }
+
+    public class InputFormRegularExpressionValidator : RegularExpressionValidator
+    {
+    }
+
+    public class InputFormCompareValidator : CompareValidator
+    {
+    }
+
+    /// <summary>SharePoint's form digest: the stand-in's pages carry none (see SPUtility.ValidateFormDigest).</summary>
+    public class FormDigest : Control
+    {
+    }
+
     public class InputFormTextBox : TextBox
     {
         public bool RichText { get; set; }

@@ -21,6 +21,20 @@ namespace Microsoft.SharePoint.BusinessData.MetadataModel
     }
 }
 
+namespace Microsoft.SharePoint.Client
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Microsoft.SharePoint.Taxonomy
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
 namespace Microsoft.Web.CommandUI
 {
     internal static class NamespaceMarker
