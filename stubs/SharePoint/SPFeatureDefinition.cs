@@ -3,7 +3,7 @@ using System;
 
 namespace Microsoft.SharePoint
 {
-    public class SPFeatureDefinition
+    public partial class SPFeatureDefinition
     {
         public Guid Id { get; internal set; }
     }

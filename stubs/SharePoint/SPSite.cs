@@ -176,7 +176,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public sealed class SPWebCollection : IEnumerable<SPWeb>
+    public sealed partial class SPWebCollection : IEnumerable<SPWeb>
     {
         private readonly List<SPWeb> _items;
 

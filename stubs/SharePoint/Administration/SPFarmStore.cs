@@ -50,6 +50,7 @@ namespace Microsoft.SharePoint.Administration
                 }
                 root.Add(serviceNode);
             }
+            SaveFarmFeaturesAndJobs(farm, root);
             string temp = file + ".tmp";
             string dir = Path.GetDirectoryName(Path.GetFullPath(file));
             Directory.CreateDirectory(dir);
@@ -94,6 +95,7 @@ namespace Microsoft.SharePoint.Administration
                     }
                 }
             }
+            LoadFarmFeaturesAndJobs(farm, root);
         }
 
         private static XElement SaveWeb(SPWeb web)
@@ -113,6 +115,11 @@ namespace Microsoft.SharePoint.Administration
             SaveWebLists(web, node);
             return node;
         }
+
+        // The farm's and web applications' features and the timer jobs, in their own file.
+        static partial void SaveFarmFeaturesAndJobs(SPFarm farm, XElement root);
+
+        static partial void LoadFarmFeaturesAndJobs(SPFarm farm, XElement root);
 
         // Each area of the object model writes and reads what a web holds of it, in its own file.
         static partial void SaveWebSecurity(SPWeb web, XElement node);

@@ -1,0 +1,84 @@
+// Stand-in only: the host's settings. Each comes from a "Name=value" argument, else from the
+// appSettings of CysaRix.Host.exe.config, else from its default here.
+using System;
+using System.Configuration;
+using System.IO;
+
+namespace CysaRix.Host
+{
+    [Serializable]
+    public sealed class HostSettings
+    {
+        /// <summary>Port of the content web application on 127.0.0.1 (used on the first start).</summary>
+        public int ContentPort = 8080;
+
+        /// <summary>Port of Central Administration on 127.0.0.1 (used on the first start).</summary>
+        public int AdminPort = 8081;
+
+        /// <summary>The assembled site folder the host serves.</summary>
+        public string SiteFolder;
+
+        /// <summary>The farm's data file (see SPFarm); created and set up on the first start.</summary>
+        public string SPFarmDataFile;
+
+        /// <summary>The users file: the directory the sign-in page and SharePoint's people lookups read.</summary>
+        public string DirectoryFile;
+
+        /// <summary>The solutions data file: each product the first start deploys and registers.</summary>
+        public string SolutionsFile;
+
+        internal static HostSettings Load(string[] args)
+        {
+            string exeDir = AppDomain.CurrentDomain.BaseDirectory;
+            string home = Environment.GetEnvironmentVariable("HOME") ?? exeDir;
+            HostSettings settings = new HostSettings
+            {
+                SiteFolder = Path.Combine(exeDir, "site"),
+                SPFarmDataFile = Path.Combine(home, ".cysarix", "farm.xml"),
+                DirectoryFile = Path.Combine(exeDir, "users.xml"),
+                SolutionsFile = Path.Combine(exeDir, "solutions.xml")
+            };
+            foreach (string key in ConfigurationManager.AppSettings.AllKeys)
+            {
+                settings.Set(key, ConfigurationManager.AppSettings[key]);
+            }
+            foreach (string arg in args)
+            {
+                int eq = arg.IndexOf('=');
+                if (eq <= 0)
+                {
+                    throw new ArgumentException("Arguments are Name=value settings: " + arg);
+                }
+                settings.Set(arg.Substring(0, eq), arg.Substring(eq + 1));
+            }
+            return settings;
+        }
+
+        private void Set(string name, string value)
+        {
+            switch (name)
+            {
+                case "ContentPort":
+                    ContentPort = int.Parse(value);
+                    break;
+                case "AdminPort":
+                    AdminPort = int.Parse(value);
+                    break;
+                case "SiteFolder":
+                    SiteFolder = Path.GetFullPath(value);
+                    break;
+                case "SPFarmDataFile":
+                    SPFarmDataFile = Path.GetFullPath(value);
+                    break;
+                case "DirectoryFile":
+                    DirectoryFile = Path.GetFullPath(value);
+                    break;
+                case "SolutionsFile":
+                    SolutionsFile = Path.GetFullPath(value);
+                    break;
+                default:
+                    throw new ArgumentException("Unknown setting: " + name);
+            }
+        }
+    }
+}

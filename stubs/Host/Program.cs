@@ -1,0 +1,160 @@
+// Stand-in for IIS: listens on 127.0.0.1 (the content web application's port and Central
+// Administration's) and hands each request to the ASP.NET application serving the site folder.
+// Debian's xsp4 does not start under this Mono, so the host drives System.Web itself:
+// ApplicationHost.CreateApplicationHost makes the application domain (its assemblies come from
+// the site's bin/ folder), and a HttpWorkerRequest of our own carries each request into it.
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using System.Web.Hosting;
+using CysaRix.Host.Runtime;
+
+namespace CysaRix.Host
+{
+    public static class Program
+    {
+        private static readonly object s_lock = new object();
+        private static HostSettings s_settings;
+        private static AppBridge s_bridge;
+
+        public static int Main(string[] args)
+        {
+            s_settings = HostSettings.Load(args);
+            if (!File.Exists(Path.Combine(s_settings.SiteFolder, "web.config")))
+            {
+                Console.Error.WriteLine("No site folder at " + s_settings.SiteFolder + ": build stubs/Host first.");
+                return 1;
+            }
+            // The ASP.NET domain's SharePoint stand-in reads these (SPFarm, the directory).
+            Environment.SetEnvironmentVariable("SPFarmDataFile", s_settings.SPFarmDataFile);
+            Environment.SetEnvironmentVariable("DirectoryFile", s_settings.DirectoryFile);
+
+            string[] urls = Bridge(null).Start(s_settings);
+            HttpListener listener = new HttpListener();
+            foreach (string url in urls)
+            {
+                listener.Prefixes.Add(url);
+            }
+            listener.Start();
+            Console.WriteLine("Site: " + urls[0]);
+            Console.WriteLine("Central Administration: " + urls[1]);
+            Console.Out.Flush();
+            while (listener.IsListening)
+            {
+                HttpListenerContext context = listener.GetContext();
+                ThreadPool.QueueUserWorkItem(Serve, context);
+            }
+            return 0;
+        }
+
+        /// <summary>The bridge into the ASP.NET domain; a new domain when the last one was unloaded.</summary>
+        private static AppBridge Bridge(AppBridge failed)
+        {
+            lock (s_lock)
+            {
+                if (s_bridge == null || s_bridge == failed)
+                {
+                    bool restart = s_bridge != null;
+                    s_bridge = (AppBridge)ApplicationHost.CreateApplicationHost(typeof(AppBridge), "/", s_settings.SiteFolder);
+                    if (restart)
+                    {
+                        s_bridge.Start(s_settings);
+                    }
+                }
+                return s_bridge;
+            }
+        }
+
+        private static void Serve(object state)
+        {
+            HttpListenerContext context = (HttpListenerContext)state;
+            try
+            {
+                HostRequest request = Read(context.Request);
+                HostResponse response;
+                AppBridge bridge = Bridge(null);
+                try
+                {
+                    response = bridge.Process(request);
+                }
+                catch (AppDomainUnloadedException)
+                {
+                    response = Bridge(bridge).Process(request);
+                }
+                Write(response, context.Response);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine(e);
+                try
+                {
+                    context.Response.StatusCode = 500;
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        private static HostRequest Read(HttpListenerRequest source)
+        {
+            HostRequest request = new HostRequest
+            {
+                Method = source.HttpMethod,
+                RawUrl = source.RawUrl,
+                Protocol = "HTTP/" + source.ProtocolVersion,
+                RemoteAddress = source.RemoteEndPoint.Address.ToString(),
+                RemotePort = source.RemoteEndPoint.Port,
+                LocalAddress = source.LocalEndPoint.Address.ToString(),
+                LocalPort = source.LocalEndPoint.Port
+            };
+            foreach (string name in source.Headers.AllKeys)
+            {
+                foreach (string value in source.Headers.GetValues(name))
+                {
+                    request.Headers.Add(new System.Collections.Generic.KeyValuePair<string, string>(name, value));
+                }
+            }
+            if (source.HasEntityBody)
+            {
+                using (MemoryStream body = new MemoryStream())
+                {
+                    source.InputStream.CopyTo(body);
+                    request.Body = body.ToArray();
+                }
+            }
+            return request;
+        }
+
+        private static void Write(HostResponse source, HttpListenerResponse target)
+        {
+            target.StatusCode = source.Status;
+            target.StatusDescription = source.StatusDescription ?? string.Empty;
+            foreach (System.Collections.Generic.KeyValuePair<string, string> header in source.Headers)
+            {
+                switch (header.Key.ToLowerInvariant())
+                {
+                    case "content-length":
+                    case "transfer-encoding":
+                    case "connection":
+                    case "keep-alive":
+                        break;
+                    case "content-type":
+                        target.ContentType = header.Value;
+                        break;
+                    case "location":
+                        target.RedirectLocation = header.Value;
+                        break;
+                    default:
+                        target.Headers.Add(header.Key, header.Value);
+                        break;
+                }
+            }
+            target.ContentLength64 = source.Body.Length;
+            target.OutputStream.Write(source.Body, 0, source.Body.Length);
+            target.Close();
+        }
+    }
+}

@@ -1,0 +1,133 @@
+// Stand-in for SharePoint's request handling in front of the site folder (SPRequestModule and its
+// virtual path provider): finds the web application, site collection and web of each request,
+// serves the virtual folders (_layouts, _controltemplates, _vti_bin, _admin) and the web's pages
+// (its home page, its web part pages SitePages/*.aspx) under every web's URL from the one copy in
+// the site folder, keeping the requested URL for the page; and stands in for Windows sign-in: the
+// user chosen on the sign-in page is kept in a cookie, and pages need a signed-in user.
+using System;
+using System.Security.Principal;
+using System.Text.RegularExpressions;
+using System.Web;
+using System.Web.UI;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+
+namespace CysaRix.Host.Runtime
+{
+    public sealed class RequestModule : IHttpModule
+    {
+        internal const string UserCookie = "CysaRixUser";
+        internal const string SignInPage = "/_layouts/Authenticate.aspx";
+        private const string OriginalKey = "CysaRix.Host.Original";
+        private static readonly string[] s_virtualFolders = { "/_layouts/", "/_controltemplates/", "/_vti_bin/", "/_admin/" };
+        private static readonly string[] s_pageExtensions = { ".aspx", ".asmx", ".ashx", ".svc" };
+        private static readonly Regex s_webPartPage = new Regex("^/SitePages/[^/]+\\.aspx$", RegexOptions.IgnoreCase);
+
+        public void Init(HttpApplication application)
+        {
+            application.BeginRequest += (sender, e) => MapRequest(((HttpApplication)sender).Context);
+            application.AuthenticateRequest += (sender, e) => Authenticate(((HttpApplication)sender).Context);
+            application.PostAuthenticateRequest += (sender, e) => RequireSignIn((HttpApplication)sender);
+            application.PostMapRequestHandler += (sender, e) => RestorePath(((HttpApplication)sender).Context);
+        }
+
+        private static void MapRequest(HttpContext context)
+        {
+            HttpRequest request = context.Request;
+            SPWebApplication app = SPWebApplication.Lookup(request.Url);
+            if (app == null)
+            {
+                throw new HttpException(404, "No web application answers at " + request.Url.GetLeftPart(UriPartial.Authority) + ".");
+            }
+            if (!app.IsAdministrationWebApplication && request.Path.IndexOf("/_admin/", StringComparison.OrdinalIgnoreCase) >= 0)
+            {
+                throw new HttpException(404, "Central Administration's pages are served on its own address.");
+            }
+            // The context is made from the requested URL before any rewriting, and kept for the request.
+            SPContext spContext = SPContext.GetContext(context);
+            if (spContext == null)
+            {
+                return;
+            }
+            string webUrl = spContext.Web.ServerRelativeUrl == "/" ? string.Empty : spContext.Web.ServerRelativeUrl;
+            if (request.Path.TrimEnd('/').Length == webUrl.Length)
+            {
+                // A web's own URL goes to its home page, as SharePoint's welcome page does.
+                context.Response.Redirect(webUrl + "/default.aspx" + request.Url.Query, false);
+                context.ApplicationInstance.CompleteRequest();
+                return;
+            }
+            string target = Target(app, spContext.Web, request.Path);
+            if (target != null && !string.Equals(target, request.Path, StringComparison.OrdinalIgnoreCase))
+            {
+                string query = request.Url.Query.TrimStart('?');
+                context.Items[OriginalKey] = new[] { request.Path, request.PathInfo, query };
+                context.RewritePath(target, request.PathInfo, query);
+            }
+        }
+
+        /// <summary>The file in the site folder that serves this path of the web, or null for the path itself.</summary>
+        private static string Target(SPWebApplication app, SPWeb web, string path)
+        {
+            string webUrl = web.ServerRelativeUrl == "/" ? string.Empty : web.ServerRelativeUrl;
+            string rest = path.Length >= webUrl.Length ? path.Substring(webUrl.Length) : string.Empty;
+            if (string.Equals(rest, "/default.aspx", StringComparison.OrdinalIgnoreCase))
+            {
+                return app.IsAdministrationWebApplication ? "/_admin/default.aspx" : "/default.aspx";
+            }
+            if (s_webPartPage.IsMatch(rest))
+            {
+                return "/_layouts/WebPartPage.aspx";
+            }
+            if (webUrl.Length > 0)
+            {
+                foreach (string folder in s_virtualFolders)
+                {
+                    if (rest.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+                    {
+                        return rest;
+                    }
+                }
+            }
+            return null;
+        }
+
+        private static void Authenticate(HttpContext context)
+        {
+            HttpCookie cookie = context.Request.Cookies[UserCookie];
+            SPDirectoryEntry entry = cookie == null ? null : SPDirectory.Find(HttpUtility.UrlDecode(cookie.Value));
+            if (entry != null)
+            {
+                context.User = new GenericPrincipal(new GenericIdentity(entry.Account, "CysaRix"), entry.Groups.ToArray());
+            }
+        }
+
+        /// <summary>Pages and services need a signed-in user; anyone else is sent to the sign-in page.</summary>
+        private static void RequireSignIn(HttpApplication application)
+        {
+            HttpContext context = application.Context;
+            string file = context.Request.FilePath;
+            if (context.Request.IsAuthenticated || string.Equals(file, SignInPage, StringComparison.OrdinalIgnoreCase)
+                || Array.IndexOf(s_pageExtensions, VirtualPathUtility.GetExtension(file).ToLowerInvariant()) < 0)
+            {
+                return;
+            }
+            context.Response.Redirect(SignInPage + "?Source=" + HttpUtility.UrlEncode(context.Request.RawUrl), false);
+            application.CompleteRequest();
+        }
+
+        /// <summary>Once the page is chosen, the request shows the requested URL again (Request.Url, the form's action).</summary>
+        private static void RestorePath(HttpContext context)
+        {
+            string[] original = context.Items[OriginalKey] as string[];
+            if (original != null && context.Handler is Page)
+            {
+                context.RewritePath(original[0], original[1], original[2], false);
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}

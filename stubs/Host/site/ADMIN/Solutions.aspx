@@ -1,0 +1,4 @@
+<%@ Page Language="C#" MasterPageFile="~/_layouts/v4.master" Inherits="CysaRix.Host.Pages.SolutionsPage, CysaRix.Host" %>
+<asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server">Solution Management</asp:Content>
+<asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server">Solution Management</asp:Content>
+<asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server"><asp:Literal ID="Solutions" runat="server" /></asp:Content>

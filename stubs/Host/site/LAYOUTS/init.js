@@ -1,0 +1,32 @@
+// Stand-in for SharePoint's page script: the status bar functions that server code emits
+// (addStatus, setStatusPriColor) and the opener of a web part's tool pane.
+var g_statusCount = 0;
+
+// Adds a message to the page's status bar and shows the bar; returns the message's id.
+function addStatus(strTitle, strHtml, atBeginning) {
+    var bar = document.getElementById("pageStatusBar");
+    var status = document.createElement("div");
+    status.id = "status_" + (++g_statusCount);
+    status.innerHTML = (strTitle ? "<b>" + strTitle + "</b> " : "") + strHtml;
+    if (atBeginning && bar.firstChild) {
+        bar.insertBefore(status, bar.firstChild);
+    } else {
+        bar.appendChild(status);
+    }
+    bar.style.display = "block";
+    return status.id;
+}
+
+// Gives the status bar holding this message its priority colour (red, yellow, green or blue).
+function setStatusPriColor(sid, strColor) {
+    var colors = { red: "#f9d0d0", yellow: "#fff3c4", green: "#d9f2cc", blue: "#d6e6f7" };
+    var status = document.getElementById(sid);
+    if (status) {
+        status.parentNode.style.backgroundColor = colors[strColor] || strColor;
+    }
+}
+
+// Opens the tool pane of a web part of this page (mode "Edit").
+function MSOTlPn_ShowToolPane2Wrapper(mode, view, webPartId) {
+    window.location.href = window.location.pathname + "?DisplayMode=" + encodeURIComponent(mode) + "&WebPartID=" + encodeURIComponent(webPartId);
+}
