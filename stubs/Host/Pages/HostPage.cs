@@ -25,8 +25,19 @@ namespace CysaRix.Host.Pages
         {
             if (!Web.DoesUserHavePermissions(permissions))
             {
-                throw new HttpException(403, "Access denied: " + permissions + " is needed for this page.");
+                AccessDenied("Access denied: " + permissions + " is needed for this page.");
             }
+        }
+
+        /// <summary>Ends the request with 403 and the reason.</summary>
+        internal static void AccessDenied(string reason)
+        {
+            HttpResponse response = HttpContext.Current.Response;
+            response.Clear();
+            response.StatusCode = 403;
+            response.ContentType = "text/plain";
+            response.Write(reason);
+            response.End();
         }
 
         /// <summary>Central Administration's pages are for its site's administrators (the farm's administrators).</summary>
@@ -35,7 +46,7 @@ namespace CysaRix.Host.Pages
             SPUser user = Web.CurrentUser;
             if (!Web.Site.WebApplication.IsAdministrationWebApplication || user == null || !user.IsSiteAdmin)
             {
-                throw new HttpException(403, "Access denied: this page is for the farm's administrators.");
+                AccessDenied("Access denied: this page is for the farm's administrators.");
             }
         }
 

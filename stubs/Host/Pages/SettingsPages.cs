@@ -111,7 +111,7 @@ namespace CysaRix.Host.Pages
                     SPUser user = Web.CurrentUser;
                     if (user == null || !user.IsSiteAdmin)
                     {
-                        throw new HttpException(403, "Access denied: site collection features are managed by its administrators.");
+                        AccessDenied("Access denied: site collection features are managed by its administrators.");
                     }
                     _active = Web.Site.Features;
                     Heading.Text = "Site collection features";

@@ -50,7 +50,7 @@ namespace CysaRix.Host.Pages
         {
             if (!WebPartManager.DisplayMode.AllowPageDesign)
             {
-                throw new HttpException(403, "Access denied: the page is not being edited.");
+                AccessDenied("Access denied: the page is not being edited.");
             }
             SPWebPartGalleryItem item = SPWebPartGallery.Items(Web).Find(i => i.FileName == Gallery.SelectedValue);
             if (item != null)

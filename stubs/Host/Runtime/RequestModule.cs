@@ -57,11 +57,11 @@ namespace CysaRix.Host.Runtime
                 context.ApplicationInstance.CompleteRequest();
                 return;
             }
-            string target = Target(app, spContext.Web, request.Path);
-            if (target != null && !string.Equals(target, request.Path, StringComparison.OrdinalIgnoreCase))
+            string target = Target(app, spContext.Web, request.FilePath);
+            if (target != null && !string.Equals(target, request.FilePath, StringComparison.OrdinalIgnoreCase))
             {
                 string query = request.Url.Query.TrimStart('?');
-                context.Items[OriginalKey] = new[] { request.Path, request.PathInfo, query };
+                context.Items[OriginalKey] = new[] { request.FilePath, request.PathInfo, query };
                 context.RewritePath(target, request.PathInfo, query);
             }
         }

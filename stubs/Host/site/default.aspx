@@ -1,4 +1,5 @@
 <%@ Page Language="C#" MasterPageFile="~/_layouts/v4.master" Inherits="CysaRix.Host.Pages.HomePage, CysaRix.Host" %>
+<%-- Stand-in for a SharePoint web's home page (served for every web's default.aspx). --%>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server"><asp:Literal ID="WebTitle" runat="server" /></asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
   <p><asp:Literal ID="WebDescription" runat="server" /></p>

@@ -11,6 +11,7 @@ namespace Microsoft.SharePoint.WebPartPages
         internal System.Web.UI.WebControls.WebParts.WebPartManager _manager;
         internal SPWebPartData _data;
         internal int _index;
+        private System.Web.UI.WebControls.ContentDirection _direction;
 
         /// <summary>The manager of the web part page the part is on; null for a part used on its own.</summary>
         protected System.Web.UI.WebControls.WebParts.WebPartManager WebPartManager { get { return _manager; } }
@@ -26,6 +27,19 @@ namespace Microsoft.SharePoint.WebPartPages
 
         /// <summary>When set, the page keeps the part's personalizable properties at the end of the request.</summary>
         public bool SaveProperties { get; set; }
+
+        /// <summary>The part's text direction (Mono's base does not implement it; Panel reads it when rendering).</summary>
+        public override System.Web.UI.WebControls.ContentDirection Direction
+        {
+            get { return _direction; }
+            set { _direction = value; }
+        }
+
+        /// <summary>Binds the part's data as a plain control does (Mono's base does not implement it).</summary>
+        public override void DataBind()
+        {
+            DataBind(true);
+        }
 
         /// <summary>The tool parts of the part's tool pane: the standard ones unless the part has its own.</summary>
         public virtual ToolPart[] GetToolParts()

@@ -1,4 +1,5 @@
 <%@ Page Language="C#" MasterPageFile="~/_layouts/v4.master" Inherits="CysaRix.Host.Pages.ManageFeaturesPage, CysaRix.Host" %>
+<%-- Stand-in for Central Administration's feature pages (farm and web application features). --%>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server">Features</asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server"><asp:Literal ID="Heading" runat="server" /></asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">

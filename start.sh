@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# The start command: builds every project (the host's build assembles the site folder
+# stubs/Host/bin/Debug/site), then starts the host, which prints the site's and Central
+# Administration's URLs. Arguments are the host's Name=value settings (see README), e.g.
+#   bash start.sh ContentPort=8080 AdminPort=8081 SPFarmDataFile=$HOME/.cysarix/farm.xml
+set -eu
+cd "$(dirname "$0")"
+dotnet build CysaRix.sln -nologo -v q -clp:ErrorsOnly
+exec mono stubs/Host/bin/Debug/CysaRix.Host.exe "$@"

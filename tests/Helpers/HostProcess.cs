@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace CysaRix.Tests.Helpers
+{
+    /// <summary>The host (stubs/Host) started as the README's start command does, on free loopback ports.</summary>
+    public sealed class HostProcess : IDisposable
+    {
+        private readonly Process _process;
+        private readonly StringBuilder _output = new StringBuilder();
+
+        public HostProcess(string dataFile, int contentPort, int adminPort)
+        {
+            string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs/Host/bin/Debug/CysaRix.Host.exe"));
+            _process = new Process
+            {
+                StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" ContentPort=" + contentPort + " AdminPort=" + adminPort + " \"SPFarmDataFile=" + dataFile + "\"")
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                }
+            };
+            ManualResetEvent started = new ManualResetEvent(false);
+            DataReceivedEventHandler collect = (sender, e) =>
+            {
+                lock (_output)
+                {
+                    _output.AppendLine(e.Data);
+                }
+                if (e.Data != null && e.Data.StartsWith("Central Administration: ", StringComparison.Ordinal))
+                {
+                    started.Set();
+                }
+            };
+            _process.OutputDataReceived += collect;
+            _process.ErrorDataReceived += collect;
+            _process.Start();
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            if (!started.WaitOne(TimeSpan.FromSeconds(90)))
+            {
+                Dispose();
+                throw new InvalidOperationException("The host did not start:\n" + Output);
+            }
+            SiteUrl = "http://127.0.0.1:" + contentPort + "/";
+            AdminUrl = "http://127.0.0.1:" + adminPort + "/";
+        }
+
+        public string SiteUrl { get; private set; }
+
+        public string AdminUrl { get; private set; }
+
+        public string Output { get { lock (_output) { return _output.ToString(); } } }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+            {
+                _process.Kill();
+            }
+            _process.WaitForExit();
+        }
+    }
+
+    /// <summary>A browser's part in the tests: keeps cookies, follows redirects, posts the pages' forms.</summary>
+    public sealed class Browser
+    {
+        private readonly CookieContainer _cookies = new CookieContainer();
+
+        public Uri Url { get; private set; }
+
+        public string Get(string url)
+        {
+            return Send(url, null);
+        }
+
+        /// <summary>Posts the form of this page (its hidden fields and these name/value pairs) to the page's URL.</summary>
+        public string Submit(string page, params string[] fields)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            {
+                values[input.Groups[1].Value] = WebUtility.HtmlDecode(input.Groups[2].Value);
+            }
+            for (int i = 0; i < fields.Length; i += 2)
+            {
+                values[fields[i]] = fields[i + 1];
+            }
+            StringBuilder body = new StringBuilder();
+            foreach (KeyValuePair<string, string> value in values)
+            {
+                body.Append(body.Length == 0 ? string.Empty : "&").Append(Uri.EscapeDataString(value.Key)).Append('=').Append(Uri.EscapeDataString(value.Value));
+            }
+            return Send(Url.ToString(), body.ToString());
+        }
+
+        private string Send(string url, string form)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            request.CookieContainer = _cookies;
+            request.Timeout = 120000;
+            if (form != null)
+            {
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                byte[] bytes = Encoding.UTF8.GetBytes(form);
+                using (Stream stream = request.GetRequestStream())
+                {
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            }
+            try
+            {
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    Url = response.ResponseUri;
+                    return reader.ReadToEnd();
+                }
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                using (StreamReader reader = new StreamReader(e.Response.GetResponseStream()))
+                {
+                    throw new InvalidOperationException(url + " answered " + ((HttpWebResponse)e.Response).StatusCode + ":\n" + reader.ReadToEnd(), e);
+                }
+            }
+        }
+    }
+}
