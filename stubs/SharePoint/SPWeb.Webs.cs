@@ -1,4 +1,6 @@
-// Stand-in for a web's subwebs (SPWeb.Webs) and their creation.
+// Stand-in for a web's subwebs (SPWeb.Webs, GetSubwebsForCurrentUser) and their creation.
+// (Placeholder until merged with the list model's SPWeb.Misc.cs and SPSite.cs, which hold the
+// same members; then this file goes.)
 using System;
 using System.Collections.Generic;
 using Microsoft.SharePoint.Utilities;
@@ -7,42 +9,37 @@ namespace Microsoft.SharePoint
 {
     public partial class SPWeb
     {
-        /// <summary>The web's direct subwebs.</summary>
+        /// <summary>The webs directly below this one.</summary>
         public SPWebCollection Webs
         {
-            get { return new SPWebCollection(_site.Webs.FindAll(w => w.ParentWeb == this)) { _parent = this }; }
+            get { return new SPWebCollection(this, _site.Webs.FindAll(w => w.ParentWeb == this)); }
+        }
+
+        /// <summary>The subwebs of this web the current user may open.</summary>
+        public SPWebCollection GetSubwebsForCurrentUser()
+        {
+            return new SPWebCollection(this, _site.Webs.FindAll(w => w.ParentWeb == this && w.DoesUserHavePermissions(SPBasePermissions.Open)));
         }
     }
 
     public sealed partial class SPWebCollection
     {
-        internal SPWeb _parent;
+        private readonly SPWeb _parent;
 
-        public SPWeb this[string name]
+        internal SPWebCollection(SPWeb parent, List<SPWeb> items) : this(items)
         {
-            get { return _items.Find(w => string.Equals(w.Name, name, StringComparison.OrdinalIgnoreCase)); }
+            _parent = parent;
         }
 
-        /// <summary>Creates a subweb of the collection's web; unless useUniquePermissions, it inherits its parent's permissions.</summary>
+        /// <summary>Creates a subweb below the collection's web; it inherits its parent's permissions.</summary>
         public SPWeb Add(string strWebUrl, string strTitle, string strDescription, uint nLCID, string strWebTemplate, bool useUniquePermissions, bool bConvertIfThere)
         {
-            if (_parent == null)
+            SPWeb web = new SPWeb(_parent._site, _parent, Guid.NewGuid(), SPUrlUtility.CombineUrl(_parent.ServerRelativeUrl, strWebUrl))
             {
-                throw new InvalidOperationException("Webs can only be added to a web's Webs collection.");
-            }
-            string url = SPUrlUtility.CombineUrl(_parent.ServerRelativeUrl, strWebUrl.Trim('/'));
-            if (_parent._site.Webs.Exists(w => string.Equals(w.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase)))
-            {
-                throw new SPException("A site with the URL " + url + " already exists.");
-            }
-            SPWeb web = new SPWeb(_parent._site, _parent, Guid.NewGuid(), url)
-            {
-                Title = strTitle ?? string.Empty,
-                Description = strDescription ?? string.Empty,
-                _hasUniqueRoleAssignments = useUniquePermissions
+                Title = strTitle,
+                Description = strDescription
             };
             _parent._site.Webs.Add(web);
-            _items.Add(web);
             Administration.SPFarm.Local.Save();
             return web;
         }

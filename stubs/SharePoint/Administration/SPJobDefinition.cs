@@ -19,31 +19,6 @@ namespace Microsoft.SharePoint.Administration
         Job = 2
     }
 
-    public sealed class SPServer : SPPersistedObject
-    {
-        private static SPServer s_local;
-
-        private SPServer(string name) : base(name, NameGuid(name))
-        {
-        }
-
-        /// <summary>This machine, the farm's only server.</summary>
-        public static SPServer Local
-        {
-            get { return s_local ?? (s_local = new SPServer(Environment.MachineName)); }
-        }
-
-        public string Address { get { return "127.0.0.1"; } }
-
-        private static Guid NameGuid(string name)
-        {
-            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
-            {
-                return new Guid(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(name.ToLowerInvariant())));
-            }
-        }
-    }
-
     public class SPJobDefinition : SPPersistedObject
     {
         internal DateTime _registered;
@@ -170,7 +145,7 @@ namespace Microsoft.SharePoint.Administration
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public sealed partial class SPWebApplication
+    public partial class SPWebApplication
     {
         public SPJobDefinitionCollection JobDefinitions { get { return new SPJobDefinitionCollection(this); } }
     }

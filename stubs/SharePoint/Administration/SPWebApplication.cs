@@ -15,7 +15,7 @@ namespace Microsoft.SharePoint.Administration
         Extranet = 4
     }
 
-    public sealed partial class SPWebApplication : SPPersistedObject
+    public partial class SPWebApplication : SPPersistedObject
     {
         private readonly SPWebService _service;
         private readonly SPSiteCollection _sites;

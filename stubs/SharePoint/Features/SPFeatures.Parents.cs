@@ -54,7 +54,7 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public sealed partial class SPWebApplication
+    public partial class SPWebApplication
     {
         internal readonly List<SPFeature> _features = new List<SPFeature>();
 

@@ -208,14 +208,6 @@ namespace Microsoft.SharePoint
             }
             return (granted & permissionMask) == permissionMask;
         }
-
-        /// <summary>The subwebs of this web the current user may view.</summary>
-        public SPWebCollection GetSubwebsForCurrentUser()
-        {
-            SPUser user = CurrentUser;
-            List<SPWeb> webs = _site.Webs.FindAll(w => w.ParentWeb == this && w.HasPermissions(user, SPBasePermissions.ViewPages));
-            return new SPWebCollection(webs);
-        }
     }
 
     public partial class SPSite

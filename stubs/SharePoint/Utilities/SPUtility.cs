@@ -13,7 +13,7 @@ namespace Microsoft.SharePoint.Utilities
         ISO8601 = 3
     }
 
-    public static class SPUtility
+    public static partial class SPUtility
     {
         /// <summary>Formats a date in the web's regional settings (the stand-in's webs use en-US).</summary>
         public static string FormatDate(SPWeb web, DateTime date, SPDateFormat format)
