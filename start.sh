@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# The start command: builds every project (the host's build assembles the site folder
-# stubs/Host/bin/Debug/site), then starts the host, which prints the site's and Central
+# The start command: builds every project, then starts the host, which assembles the site folder
+# (stubs/Host/bin/Debug/site) from the parts of the build and prints the site's and Central
 # Administration's URLs. Arguments are the host's Name=value settings (see README), e.g.
 #   bash start.sh ContentPort=8080 AdminPort=8081 SPFarmDataFile=$HOME/.cysarix/farm.xml
 set -eu

@@ -15,7 +15,10 @@ namespace CysaRix.Host
         /// <summary>Port of Central Administration on 127.0.0.1 (used on the first start).</summary>
         public int AdminPort = 8081;
 
-        /// <summary>The assembled site folder the host serves.</summary>
+        /// <summary>The repository: its CysaRix.sln names the parts whose files and assemblies make the site.</summary>
+        public string Repository;
+
+        /// <summary>The site folder the host assembles and serves.</summary>
         public string SiteFolder;
 
         /// <summary>The farm's data file (see SPFarm); created and set up on the first start.</summary>
@@ -33,6 +36,7 @@ namespace CysaRix.Host
             string home = Environment.GetEnvironmentVariable("HOME") ?? exeDir;
             HostSettings settings = new HostSettings
             {
+                Repository = Path.GetFullPath(Path.Combine(exeDir, "..", "..", "..", "..")),
                 SiteFolder = Path.Combine(exeDir, "site"),
                 SPFarmDataFile = Path.Combine(home, ".cysarix", "farm.xml"),
                 DirectoryFile = Path.Combine(exeDir, "users.xml"),
@@ -63,6 +67,9 @@ namespace CysaRix.Host
                     break;
                 case "AdminPort":
                     AdminPort = int.Parse(value);
+                    break;
+                case "Repository":
+                    Repository = Path.GetFullPath(value);
                     break;
                 case "SiteFolder":
                     SiteFolder = Path.GetFullPath(value);

@@ -21,11 +21,7 @@ namespace CysaRix.Host
         public static int Main(string[] args)
         {
             s_settings = HostSettings.Load(args);
-            if (!File.Exists(Path.Combine(s_settings.SiteFolder, "web.config")))
-            {
-                Console.Error.WriteLine("No site folder at " + s_settings.SiteFolder + ": build stubs/Host first.");
-                return 1;
-            }
+            SiteFolder.Assemble(s_settings.Repository, s_settings.SiteFolder, AppDomain.CurrentDomain.BaseDirectory);
             // The ASP.NET domain's SharePoint stand-in reads these (SPFarm, the directory).
             Environment.SetEnvironmentVariable("SPFarmDataFile", s_settings.SPFarmDataFile);
             Environment.SetEnvironmentVariable("DirectoryFile", s_settings.DirectoryFile);
