@@ -15,21 +15,19 @@ namespace CysaRix.Host.Runtime
         internal static void Start(HostSettings settings)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(settings.MailFolder)));
-            s_process = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-                "-m aiosmtpd -n -l 127.0.0.1:" + settings.SmtpPort + " -c aiosmtpd.handlers.Mailbox \"" + settings.MailFolder + "\"")
+            // A shell watches the host and stops the server when the host ends, however it ends.
+            string server = "/usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:" + settings.SmtpPort + " -c aiosmtpd.handlers.Mailbox '" + settings.MailFolder + "'";
+            s_process = Process.Start(new ProcessStartInfo("/bin/sh",
+                "-c \"" + server + " & while kill -0 " + Process.GetCurrentProcess().Id + " 2>/dev/null; do sleep 1; done; kill $!\"")
             {
-                UseShellExecute = false
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
             });
-            AppDomain.CurrentDomain.ProcessExit += delegate { Stop(); };
-            Console.CancelKeyPress += delegate { Stop(); };
-        }
-
-        internal static void Stop()
-        {
-            if (s_process != null && !s_process.HasExited)
-            {
-                s_process.Kill();
-            }
+            s_process.OutputDataReceived += delegate { };
+            s_process.ErrorDataReceived += delegate { };
+            s_process.BeginOutputReadLine();
+            s_process.BeginErrorReadLine();
         }
 
         /// <summary>Points the site's outgoing mail (system.net/mailSettings) at the server.</summary>
