@@ -120,7 +120,7 @@ namespace Microsoft.SharePoint
             {
                 return RootWeb;
             }
-            return FindWeb(new Uri(_requestUrl).AbsolutePath) ?? RootWeb;
+            return FindWeb(Uri.UnescapeDataString(new Uri(_requestUrl).AbsolutePath)) ?? RootWeb;
         }
 
         public SPWeb OpenWeb(string strUrl)

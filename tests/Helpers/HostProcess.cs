@@ -88,11 +88,45 @@ namespace CysaRix.Tests.Helpers
 
         public string Get(string url)
         {
-            return Send(url, null);
+            return Send(url, null, null);
+        }
+
+        /// <summary>Signs in as this account, as the sign-in page does (its cookie).</summary>
+        public void SignInAs(string siteUrl, string account)
+        {
+            _cookies.Add(new Uri(siteUrl), new Cookie("CysaRixUser", Uri.EscapeDataString(account)));
         }
 
         /// <summary>Posts the form of this page (its hidden fields and these name/value pairs) to the page's URL.</summary>
         public string Submit(string page, params string[] fields)
+        {
+            StringBuilder body = new StringBuilder();
+            foreach (KeyValuePair<string, string> value in FormValues(page, fields))
+            {
+                body.Append(body.Length == 0 ? string.Empty : "&").Append(Uri.EscapeDataString(value.Key)).Append('=').Append(Uri.EscapeDataString(value.Value));
+            }
+            return Send(Url.ToString(), Encoding.UTF8.GetBytes(body.ToString()), "application/x-www-form-urlencoded");
+        }
+
+        /// <summary>Posts the form of this page with a file in the named file input.</summary>
+        public string Upload(string page, string fileInput, string fileName, byte[] content, params string[] fields)
+        {
+            string boundary = "----cysarix" + Guid.NewGuid().ToString("N");
+            MemoryStream body = new MemoryStream();
+            foreach (KeyValuePair<string, string> value in FormValues(page, fields))
+            {
+                byte[] part = Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + value.Key + "\"\r\n\r\n" + value.Value + "\r\n");
+                body.Write(part, 0, part.Length);
+            }
+            byte[] head = Encoding.UTF8.GetBytes("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileInput + "\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+            body.Write(head, 0, head.Length);
+            body.Write(content, 0, content.Length);
+            byte[] tail = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+            body.Write(tail, 0, tail.Length);
+            return Send(Url.ToString(), body.ToArray(), "multipart/form-data; boundary=" + boundary);
+        }
+
+        private static Dictionary<string, string> FormValues(string page, string[] fields)
         {
             Dictionary<string, string> values = new Dictionary<string, string>();
             foreach (Match input in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
@@ -103,15 +137,10 @@ namespace CysaRix.Tests.Helpers
             {
                 values[fields[i]] = fields[i + 1];
             }
-            StringBuilder body = new StringBuilder();
-            foreach (KeyValuePair<string, string> value in values)
-            {
-                body.Append(body.Length == 0 ? string.Empty : "&").Append(Uri.EscapeDataString(value.Key)).Append('=').Append(Uri.EscapeDataString(value.Value));
-            }
-            return Send(Url.ToString(), body.ToString());
+            return values;
         }
 
-        private string Send(string url, string form)
+        private string Send(string url, byte[] form, string contentType)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.CookieContainer = _cookies;
@@ -119,11 +148,10 @@ namespace CysaRix.Tests.Helpers
             if (form != null)
             {
                 request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded";
-                byte[] bytes = Encoding.UTF8.GetBytes(form);
+                request.ContentType = contentType;
                 using (Stream stream = request.GetRequestStream())
                 {
-                    stream.Write(bytes, 0, bytes.Length);
+                    stream.Write(form, 0, form.Length);
                 }
             }
             try

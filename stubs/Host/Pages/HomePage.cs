@@ -1,4 +1,4 @@
-// Stand-in for a SharePoint web's home page: its web part pages and its subwebs.
+// Stand-in for a SharePoint web's home page: its lists, its web part pages and its subwebs.
 using System;
 using System.Text;
 using System.Web.UI.WebControls;
@@ -10,6 +10,7 @@ namespace CysaRix.Host.Pages
     {
         protected Literal WebTitle;
         protected Literal WebDescription;
+        protected Literal Lists;
         protected Literal Pages;
         protected Literal Subwebs;
         protected HyperLink NewPage;
@@ -22,6 +23,19 @@ namespace CysaRix.Host.Pages
             Title = web.Title;
             WebTitle.Text = Encode(web.Title);
             WebDescription.Text = Encode(web.Description);
+            StringBuilder lists = new StringBuilder("<ul>");
+            foreach (SPList list in web.Lists)
+            {
+                if (!list.Hidden)
+                {
+                    lists.Append("<li>").Append(Link(list.DefaultViewUrl, list.Title)).Append("</li>");
+                }
+            }
+            if (web.DoesUserHavePermissions(SPBasePermissions.ManageLists))
+            {
+                lists.Append("<li>").Append(Link(WebUrl("_layouts/create.aspx"), "Create a list")).Append("</li>");
+            }
+            Lists.Text = lists.Append("</ul>").ToString();
             StringBuilder pages = new StringBuilder("<ul>");
             foreach (Microsoft.SharePoint.WebPartPages.SPWebPartPageData page in web._webPartPages)
             {

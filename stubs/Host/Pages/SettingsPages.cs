@@ -58,20 +58,53 @@ namespace CysaRix.Host.Pages
         }
     }
 
+    /// <summary>A list's settings: its columns (links to edit them, to create one), the links features add, delete.</summary>
     public class ListSettingsPage : HostPage
     {
+        protected Literal ListName;
+        protected Literal Columns;
         protected Literal Links;
+
+        private SPList List
+        {
+            get
+            {
+                Guid listId;
+                if (!Guid.TryParse(Request.QueryString["List"], out listId))
+                {
+                    throw new HttpException(400, "The list settings page needs the list's id (List=...).");
+                }
+                return Web.Lists[listId];
+            }
+        }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             Require(SPBasePermissions.ManageLists);
-            Guid listId;
-            if (!Guid.TryParse(Request.QueryString["List"], out listId))
+            SPList list = List;
+            string listParam = HttpUtility.UrlEncode(list.ID.ToString("B"));
+            ListName.Text = Link(list.DefaultViewUrl, list.Title);
+            StringBuilder columns = new StringBuilder("<table class=\"ms-settingsframe\"><tr><th>Column</th><th>Type</th><th>Required</th></tr>");
+            foreach (SPField field in list.Fields)
             {
-                throw new HttpException(400, "The list settings page needs the list's id (List=...).");
+                if (field.Hidden || field.FromBaseType && field.InternalName != "Title")
+                {
+                    continue;
+                }
+                columns.Append("<tr><td>").Append(Link(WebUrl("_layouts/FldEdit.aspx?List=" + listParam + "&Field=" + HttpUtility.UrlEncode(field.InternalName)), field.Title))
+                    .Append("</td><td>").Append(Encode(field.TypeDisplayName)).Append("</td><td>").Append(field.Required ? "Yes" : string.Empty).Append("</td></tr>");
             }
-            Links.Text = SiteSettingsPage.CustomActionLinks(Web, "Microsoft.SharePoint.ListEdit", listId);
+            columns.Append("</table><p>").Append(Link(WebUrl("_layouts/FldNew.aspx?List=" + listParam), "Create column")).Append("</p>");
+            Columns.Text = columns.ToString();
+            Links.Text = SiteSettingsPage.CustomActionLinks(Web, "Microsoft.SharePoint.ListEdit", list.ID);
+        }
+
+        protected void Delete_Click(object sender, EventArgs e)
+        {
+            List.Delete();
+            Response.Redirect(Web.ServerRelativeUrl, false);
+            Context.ApplicationInstance.CompleteRequest();
         }
     }
 

@@ -1,9 +1,10 @@
 // Stand-in for SharePoint's request handling in front of the site folder (SPRequestModule and its
 // virtual path provider): finds the web application, site collection and web of each request,
 // serves the virtual folders (_layouts, _controltemplates, _vti_bin, _admin) and the web's pages
-// (its home page, its web part pages SitePages/*.aspx) under every web's URL from the one copy in
-// the site folder, keeping the requested URL for the page; and stands in for Windows sign-in: the
-// user chosen on the sign-in page is kept in a cookie, and pages need a signed-in user.
+// (its home page, its web part pages SitePages/*.aspx, its lists' views and forms) under every
+// web's URL from the one copy in the site folder, keeping the requested URL for the page; serves
+// the files of document libraries; and stands in for Windows sign-in: the user chosen on the
+// sign-in page is kept in a cookie, and pages need a signed-in user.
 using System;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
@@ -21,6 +22,7 @@ namespace CysaRix.Host.Runtime
         private const string OriginalKey = "CysaRix.Host.Original";
         private static readonly string[] s_virtualFolders = { "/_layouts/", "/_controltemplates/", "/_vti_bin/", "/_admin/" };
         private static readonly string[] s_pageExtensions = { ".aspx", ".asmx", ".ashx", ".svc" };
+        private static readonly string[] s_formPages = { "NewForm.aspx", "EditForm.aspx", "DispForm.aspx", "Upload.aspx" };
         private static readonly Regex s_webPartPage = new Regex("^/SitePages/[^/]+\\.aspx$", RegexOptions.IgnoreCase);
 
         public void Init(HttpApplication application)
@@ -28,6 +30,7 @@ namespace CysaRix.Host.Runtime
             application.BeginRequest += (sender, e) => MapRequest(((HttpApplication)sender).Context);
             application.AuthenticateRequest += (sender, e) => Authenticate(((HttpApplication)sender).Context);
             application.PostAuthenticateRequest += (sender, e) => RequireSignIn((HttpApplication)sender);
+            application.PostAuthorizeRequest += (sender, e) => ServeListFile((HttpApplication)sender);
             application.PostMapRequestHandler += (sender, e) => RestorePath(((HttpApplication)sender).Context);
         }
 
@@ -57,6 +60,14 @@ namespace CysaRix.Host.Runtime
                 context.ApplicationInstance.CompleteRequest();
                 return;
             }
+            SPList list = spContext.Web.FindListByUrl(request.FilePath);
+            if (list != null && string.Equals(request.FilePath.TrimEnd('/'), list.RootFolder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
+            {
+                // A list's own URL goes to its default view.
+                context.Response.Redirect(list.DefaultViewUrl, false);
+                context.ApplicationInstance.CompleteRequest();
+                return;
+            }
             string target = Target(app, spContext.Web, request.FilePath);
             if (target != null && !string.Equals(target, request.FilePath, StringComparison.OrdinalIgnoreCase))
             {
@@ -78,6 +89,18 @@ namespace CysaRix.Host.Runtime
             if (s_webPartPage.IsMatch(rest))
             {
                 return "/_layouts/WebPartPage.aspx";
+            }
+            string file = VirtualPathUtility.GetFileName(path);
+            if (web.FindListByUrl(path) != null && file.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase))
+            {
+                // A list's forms and its views, as SharePoint provisions them in the list's folders.
+                return Array.Exists(s_formPages, f => string.Equals(f, file, StringComparison.OrdinalIgnoreCase))
+                    ? "/_layouts/ListForm.aspx" : "/_layouts/ListView.aspx";
+            }
+            if (rest.StartsWith("/_layouts/", StringComparison.OrdinalIgnoreCase)
+                && (string.Equals(file, "FldNew.aspx", StringComparison.OrdinalIgnoreCase) || string.Equals(file, "FldEditEx.aspx", StringComparison.OrdinalIgnoreCase)))
+            {
+                return "/_layouts/FldEdit.aspx";
             }
             if (webUrl.Length > 0)
             {
@@ -113,6 +136,33 @@ namespace CysaRix.Host.Runtime
                 return;
             }
             context.Response.Redirect(SignInPage + "?Source=" + HttpUtility.UrlEncode(context.Request.RawUrl), false);
+            application.CompleteRequest();
+        }
+
+        /// <summary>A file of a document library, or an item's attachment, for a user who may view the list's items.</summary>
+        private static void ServeListFile(HttpApplication application)
+        {
+            HttpContext context = application.Context;
+            string path = Uri.UnescapeDataString(context.Request.FilePath);
+            SPContext spContext = SPContext.GetContext(context);
+            SPList list = spContext == null || path.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase) ? null : spContext.Web.FindListByUrl(path);
+            if (list == null)
+            {
+                return;
+            }
+            SPFile file = spContext.Web.GetFile(path);
+            if (!file.Exists)
+            {
+                return;
+            }
+            if (!context.Request.IsAuthenticated || !list.DoesUserHavePermissions(SPBasePermissions.ViewListItems))
+            {
+                context.Response.StatusCode = context.Request.IsAuthenticated ? 403 : 401;
+                application.CompleteRequest();
+                return;
+            }
+            context.Response.ContentType = MimeMapping.GetMimeMapping(file.Name);
+            context.Response.BinaryWrite(file.OpenBinary());
             application.CompleteRequest();
         }
 

@@ -3,6 +3,8 @@
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server"><asp:Literal ID="WebTitle" runat="server" /></asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
   <p><asp:Literal ID="WebDescription" runat="server" /></p>
+  <h2>Lists</h2>
+  <asp:Literal ID="Lists" runat="server" />
   <h2>Web Part Pages</h2>
   <asp:Literal ID="Pages" runat="server" />
   <asp:HyperLink ID="NewPage" runat="server" Text="New Web Part Page" />

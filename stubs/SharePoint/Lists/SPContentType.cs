@@ -102,7 +102,7 @@ namespace Microsoft.SharePoint
                 {
                     if (FieldLinks.Contains(field))
                     {
-                        fields.Attach(field._schema);
+                        fields.Attach(field.Schema);
                     }
                 }
                 return fields;

@@ -39,7 +39,7 @@ namespace Microsoft.SharePoint
                         }
                         else
                         {
-                            _list = Web.FindListByUrl(request.Url.AbsolutePath);
+                            _list = Web.FindListByUrl(Uri.UnescapeDataString(request.Path));
                         }
                     }
                 }

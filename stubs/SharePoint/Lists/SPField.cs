@@ -251,13 +251,38 @@ namespace Microsoft.SharePoint
 
         public string SchemaXml
         {
-            get { return _schema.OuterXml; }
+            get
+            {
+                WriteSettings();
+                return _schema.OuterXml;
+            }
             set
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(value);
                 _schema = doc.DocumentElement;
+                ReadSettings();
             }
+        }
+
+        /// <summary>The schema with the field's current settings written into it.</summary>
+        internal XmlElement Schema
+        {
+            get
+            {
+                WriteSettings();
+                return _schema;
+            }
+        }
+
+        /// <summary>Writes settings a field keeps outside its schema (such as its choices) into it.</summary>
+        internal virtual void WriteSettings()
+        {
+        }
+
+        /// <summary>Drops settings read from an earlier schema.</summary>
+        internal virtual void ReadSettings()
+        {
         }
 
         public string SchemaXmlWithResourceTokens { get { return SchemaXml; } }
@@ -399,6 +424,7 @@ namespace Microsoft.SharePoint
 
         public virtual void Update()
         {
+            WriteSettings();
             if (_fields != null)
             {
                 _fields.Save();

@@ -165,6 +165,7 @@ namespace Microsoft.SharePoint
         /// <summary>Adds a field; its internal name comes from its display name, made unique.</summary>
         public string Add(SPField field)
         {
+            field.WriteSettings();
             if (string.IsNullOrEmpty(field.Attr("Name")))
             {
                 field.SetAttr("Name", UniqueInternalName(field.Title));
@@ -188,7 +189,7 @@ namespace Microsoft.SharePoint
             }
             else
             {
-                added = Attach(field._schema);
+                added = Attach(field.Schema);
             }
             added.OnAdded(SPAddFieldOptions.Default);
             Save();

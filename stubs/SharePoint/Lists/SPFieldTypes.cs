@@ -185,67 +185,57 @@ namespace Microsoft.SharePoint
 
         public SPFieldMultiChoice(SPFieldCollection fields, string typeName, string displayName) : base(fields, typeName, displayName) { }
 
-        /// <summary>The choices, kept in the schema's CHOICES element; changes are written back on each change.</summary>
+        private StringCollection _choices;
+
+        /// <summary>The choices, read from the schema's CHOICES element; changes are written back when the field is saved.</summary>
         public StringCollection Choices
         {
-            get { return new SchemaChoices(this); }
+            get
+            {
+                if (_choices == null)
+                {
+                    _choices = new StringCollection();
+                    XmlElement choices = _schema["CHOICES"];
+                    if (choices != null)
+                    {
+                        foreach (XmlNode choice in choices.ChildNodes)
+                        {
+                            if (choice.Name == "CHOICE")
+                            {
+                                _choices.Add(choice.InnerText);
+                            }
+                        }
+                    }
+                }
+                return _choices;
+            }
         }
 
         public bool FillInChoice { get { return BoolAttr("FillInChoice", false); } set { SetBoolAttr("FillInChoice", value); } }
 
         public string Mappings { get { return null; } }
 
-        internal sealed class SchemaChoices : StringCollection
+        internal override void ReadSettings()
         {
-            private readonly SPField _field;
-            private readonly bool _ready;
+            _choices = null;
+        }
 
-            internal SchemaChoices(SPField field)
+        internal override void WriteSettings()
+        {
+            if (_choices == null)
             {
-                _field = field;
-                XmlElement choices = field._schema["CHOICES"];
-                if (choices != null)
-                {
-                    foreach (XmlNode choice in choices.ChildNodes)
-                    {
-                        if (choice.Name == "CHOICE")
-                        {
-                            base.Add(choice.InnerText);
-                        }
-                    }
-                }
-                _ready = true;
+                return;
             }
-
-            private void Write()
+            XmlElement choices = _schema["CHOICES"];
+            if (choices == null)
             {
-                if (!_ready)
-                {
-                    return;
-                }
-                XmlElement choices = _field._schema["CHOICES"];
-                if (choices == null)
-                {
-                    choices = (XmlElement)_field._schema.AppendChild(_field._schema.OwnerDocument.CreateElement("CHOICES"));
-                }
-                choices.RemoveAll();
-                foreach (string choice in this)
-                {
-                    choices.AppendChild(_field._schema.OwnerDocument.CreateElement("CHOICE")).InnerText = choice;
-                }
+                choices = (XmlElement)_schema.AppendChild(_schema.OwnerDocument.CreateElement("CHOICES"));
             }
-
-            public new int Add(string value) { int i = base.Add(value); Write(); return i; }
-
-            public new void AddRange(string[] value) { base.AddRange(value); Write(); }
-
-            public new void Clear() { base.Clear(); Write(); }
-
-            public new void Remove(string value) { base.Remove(value); Write(); }
-
-            public new void RemoveAt(int index) { base.RemoveAt(index); Write(); }
-
-            public new void Insert(int index, string value) { base.Insert(index, value); Write(); }
+            choices.RemoveAll();
+            foreach (string choice in _choices)
+            {
+                choices.AppendChild(_schema.OwnerDocument.CreateElement("CHOICE")).InnerText = choice;
+            }
         }
     }
 

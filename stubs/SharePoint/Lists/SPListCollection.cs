@@ -157,7 +157,7 @@ namespace Microsoft.SharePoint
                     {
                         if (!available.ContainsField(field.InternalName))
                         {
-                            available.Attach(field._schema);
+                            available.Attach(field.Schema);
                         }
                     }
                 }

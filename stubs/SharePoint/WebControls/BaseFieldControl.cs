@@ -108,7 +108,7 @@ namespace Microsoft.SharePoint.WebControls
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            _container = new TemplateContainer(this);
+            _container = new TemplateContainer(this) { ID = "ctl00" };
             ITemplate template = ControlTemplate;
             if (template != null)
             {
@@ -227,7 +227,8 @@ namespace Microsoft.SharePoint.WebControls
                 case SPFieldType.Integer: control = new NumberField(); break;
                 case SPFieldType.DateTime: control = new DateTimeField(); break;
                 case SPFieldType.Boolean:
-                case SPFieldType.AllDayEvent: control = new BooleanField(); break;
+                case SPFieldType.AllDayEvent:
+                case SPFieldType.Recurrence: control = new BooleanField(); break;
                 case SPFieldType.Choice: control = ((SPFieldChoice)field).EditFormat == SPChoiceFormatType.RadioButtons ? (BaseFieldControl)new RadioButtonChoiceField() : new DropDownChoiceField(); break;
                 case SPFieldType.MultiChoice: control = new MultipleChoiceField(); break;
                 case SPFieldType.Lookup: control = field is SPFieldLookup && ((SPFieldLookup)field).AllowMultipleValues ? (BaseFieldControl)new MultipleLookupField() : new LookupField(); break;
