@@ -267,6 +267,17 @@ namespace CysaRix.License
 		}
 
 		/// <summary>
+		/// Checks license for the product (the major version only tells a full licence of an earlier
+		/// version, which does not stop rendering)
+		/// </summary>
+		/// <param name="productGuid">Product GUID.</param>
+		/// <returns>True if rendering is allowed.</returns>
+		public static bool AllowProductRendering(Guid productGuid)
+		{
+			return AllowProductRendering(productGuid, 1);
+		}
+
+		/// <summary>
 		/// Checks license for the product
 		/// </summary>
         /// <param name="product">Product data.</param>

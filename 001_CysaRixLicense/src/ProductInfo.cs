@@ -354,6 +354,17 @@ namespace CysaRix.License
         }
 
         /// <summary>
+        /// The form the column parts call with texts for the notices, written for the licence files of
+        /// an earlier licensing scheme (their placeholders name licence files and folders). The notices
+        /// of the product's current licence are its own (see InitStrings), so the texts are not used.
+        /// </summary>
+        public static ProductInfo GetProductInfo(Guid guidProductId, string licenseCenterNotInstalled, string licenseCenterNotDeployed,
+            string licenseNotFound, string licenseNotFoundInit, string licenseTrial, string licenseExpired, string licenseTrialShort)
+        {
+            return GetProductInfo(guidProductId, null);
+        }
+
+        /// <summary>
         /// If the License Manager is installed, the link points to the first site of Central
         /// Administration. When it is deployed, that is the license form; otherwise it is the
         /// solutions page. If it is not installed, the link points to the external download page.

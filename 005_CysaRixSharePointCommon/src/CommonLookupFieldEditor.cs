@@ -716,8 +716,8 @@ namespace CysaRix.SharePoint.Common
                     // Document Picker Dialog - block visible state
                     PickerShowFieldsPickerControl.Visible = CheckUsePickerDialogControl.Checked;
                     PickerDialogAreaControl.Visible = CheckUsePickerDialogControl.Checked;
-                    TextRowLimitControl.Visible = CheckUsePickerDialogControl.Checked;
-                    LabelRowLimitControl.Visible = CheckUsePickerDialogControl.Checked;
+                    if (TextRowLimitControl != null) TextRowLimitControl.Visible = CheckUsePickerDialogControl.Checked;
+                    if (LabelRowLimitControl != null) LabelRowLimitControl.Visible = CheckUsePickerDialogControl.Checked;
 
                     if (CheckUsePickerDialogControl.Checked)
                     {

@@ -18,3 +18,5 @@ using System.Web.UI;
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.Calendar.Scripts.calendar.js", "text/javascript")]
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.Calendar.CSS.calendar_base.css", "text/css")]
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.ColorDropDown.Scripts.colordropdown.js", "text/javascript")]
+[assembly: WebResource("CysaRix.SharePoint.Common.Resources.lookupeditor.js", "text/javascript")]
+[assembly: WebResource("CysaRix.SharePoint.Common.CommonLookup.Scripts.editlookup.js", "text/javascript")]

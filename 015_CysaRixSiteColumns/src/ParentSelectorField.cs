@@ -199,7 +199,17 @@ namespace CysaRix.SiteColumns
 
         public static ProductInfo GetProductInfo()
         {
-            return ProductInfo.GetProductInfo(LicenseConstants.ParentSelectorGuid, null);
+            // The license messages are handed over as already-looked-up strings, so they follow
+            // the culture active at the time of this call.
+            return ProductInfo.GetProductInfo(
+                LicenseConstants.ParentSelectorGuid,
+                Resources.RunTime.CysaRix_ParentSelector.license_LicenseCenter_notfound,
+                Resources.RunTime.CysaRix_ParentSelector.license_LicenseCenter_notdeployed,
+                Resources.RunTime.CysaRix_ParentSelector.license_NotFound,
+                Resources.RunTime.CysaRix_ParentSelector.license_NotFound_init,
+                Resources.RunTime.CysaRix_ParentSelector.license_Trial,
+                Resources.RunTime.CysaRix_ParentSelector.license_Expired,
+                Resources.RunTime.CysaRix_ParentSelector.license_Trial_short);
         }
         /// <summary>
         /// Returns true when making lookupId the parent of parent would form a cycle: either it is

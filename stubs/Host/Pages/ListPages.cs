@@ -380,8 +380,13 @@ namespace CysaRix.Host.Pages
                         FieldType.Items.Add(new ListItem(definition.TypeDisplayName, definition.TypeName));
                     }
                 }
-                string posted = Request.Form[FieldType.UniqueID];
-                FieldType.SelectedValue = FieldType.Items.FindByValue(posted ?? string.Empty) != null ? posted : "Text";
+                // A type is chosen by loading the page for it (?FieldType=), so that its editor starts on a first request.
+                string chosen = Request.Form[FieldType.UniqueID] ?? Request.QueryString["FieldType"];
+                FieldType.SelectedValue = FieldType.Items.FindByValue(chosen ?? string.Empty) != null ? chosen : "Text";
+                FieldType.SelectedIndexChanged += delegate
+                {
+                    Go(WebUrl("_layouts/FldNew.aspx?List=" + HttpUtility.UrlEncode(List.ID.ToString("B")) + "&FieldType=" + HttpUtility.UrlEncode(FieldType.SelectedValue)));
+                };
             }
             FieldType.Visible = Field == null;
             DeleteButton.Visible = Field != null && Field.CanBeDeleted;
@@ -497,6 +502,23 @@ namespace CysaRix.Host.Pages
         {
             List.Fields.Delete(Field.InternalName);
             Go(WebUrl("_layouts/listedit.aspx?List=" + HttpUtility.UrlEncode(List.ID.ToString("B"))));
+        }
+    }
+}
+
+namespace CysaRix.Host.Pages
+{
+    /// <summary>SharePoint's generic list form address (listform.aspx?PageType=&amp;ListId=&amp;ID=): goes to the list's form.</summary>
+    public class ListFormRedirectPage : HostPage
+    {
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            SPList list = Web.Lists[new Guid(Request.QueryString["ListId"])];
+            PAGETYPE type = (PAGETYPE)int.Parse(Request.QueryString["PageType"] ?? "4", System.Globalization.CultureInfo.InvariantCulture);
+            string id = Request.QueryString["ID"];
+            Response.Redirect(list.Forms[type].ServerRelativeUrl + (string.IsNullOrEmpty(id) ? string.Empty : "?ID=" + HttpUtility.UrlEncode(id)), false);
+            Context.ApplicationInstance.CompleteRequest();
         }
     }
 }

@@ -186,9 +186,9 @@ namespace Microsoft.SharePoint.Administration
 
         private static IEnumerable<XElement> SaveFields(SPFieldCollection fields)
         {
-            foreach (SPField field in fields)
+            foreach (XmlElement schema in fields.Schemas)
             {
-                yield return XElement.Parse(field.SchemaXml);
+                yield return XElement.Parse(schema.OuterXml);
             }
         }
 

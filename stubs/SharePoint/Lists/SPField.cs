@@ -167,9 +167,15 @@ namespace Microsoft.SharePoint
             set { SetAttr("Type", value.ToString()); }
         }
 
-        public string TypeDisplayName { get { return TypeAsString; } }
+        public string TypeDisplayName
+        {
+            get { SPFieldTypeDefinition custom = SPFieldTypeDefinitionCollection.Instance[TypeAsString]; return custom == null ? TypeAsString : custom.TypeDisplayName; }
+        }
 
-        public string TypeShortDescription { get { return TypeAsString; } }
+        public string TypeShortDescription
+        {
+            get { SPFieldTypeDefinition custom = SPFieldTypeDefinitionCollection.Instance[TypeAsString]; return custom == null ? TypeAsString : custom.TypeShortDescription; }
+        }
 
         public virtual Type FieldValueType { get { return typeof(string); } }
 
@@ -307,7 +313,19 @@ namespace Microsoft.SharePoint
                 return Attr(propertyName);
             }
             XmlElement value = property["Value"];
-            return value == null ? null : value.InnerText;
+            if (value == null)
+            {
+                return null;
+            }
+            // A value keeps the type it was set with (as SharePoint's xsd types do).
+            switch (value.GetAttribute("Type"))
+            {
+                case "Boolean": return bool.Parse(value.InnerText);
+                case "Int32": return int.Parse(value.InnerText, CultureInfo.InvariantCulture);
+                case "Double": return double.Parse(value.InnerText, CultureInfo.InvariantCulture);
+                case "DateTime": return DateTime.Parse(value.InnerText, CultureInfo.InvariantCulture);
+                default: return value.InnerText;
+            }
         }
 
         public void SetCustomProperty(string propertyName, object propertyValue)
@@ -329,7 +347,16 @@ namespace Microsoft.SharePoint
                 property.AppendChild(_schema.OwnerDocument.CreateElement("Name")).InnerText = propertyName;
                 property.AppendChild(_schema.OwnerDocument.CreateElement("Value"));
             }
-            property["Value"].InnerText = Convert.ToString(propertyValue, CultureInfo.InvariantCulture) ?? string.Empty;
+            XmlElement stored = property["Value"];
+            stored.InnerText = Convert.ToString(propertyValue, CultureInfo.InvariantCulture) ?? string.Empty;
+            if (propertyValue is bool || propertyValue is int || propertyValue is double || propertyValue is DateTime)
+            {
+                stored.SetAttribute("Type", propertyValue.GetType().Name);
+            }
+            else
+            {
+                stored.RemoveAttribute("Type");
+            }
         }
 
         private XmlElement FindCustomProperty(string propertyName)
@@ -427,7 +454,7 @@ namespace Microsoft.SharePoint
             WriteSettings();
             if (_fields != null)
             {
-                _fields.Save();
+                _fields.Commit(this);
             }
             OnUpdated();
         }

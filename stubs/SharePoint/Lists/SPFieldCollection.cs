@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's field collections of a list or a web (site columns). Each field is
-// kept as its schema XML; its object is created from the type named there, by reflection for
-// custom types, with the (SPFieldCollection, fieldName) constructor as SharePoint does.
+// kept as its schema XML; as in SharePoint, each request gets its own field objects, created from
+// the type named there (by reflection for custom types, with the (SPFieldCollection, fieldName)
+// constructor), and a field's changes are kept when it is updated.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,8 +14,67 @@ namespace Microsoft.SharePoint
 {
     public class SPFieldCollection : IEnumerable<SPField>, IEnumerable
     {
-        private readonly List<SPField> _fields = new List<SPField>();
+        private readonly List<XmlElement> _schemas = new List<XmlElement>();
         private readonly Dictionary<string, XmlElement> _pending = new Dictionary<string, XmlElement>();
+        private int _version;
+
+        [ThreadStatic]
+        private static Hashtable s_threadScope;
+
+        /// <summary>The objects of this request (or, outside a request, of this thread) and the version they were made from.</summary>
+        private sealed class Scope
+        {
+            internal int Version;
+            internal List<SPField> Fields;
+        }
+
+        private Scope CurrentScope
+        {
+            get
+            {
+                System.Web.HttpContext context = System.Web.HttpContext.Current;
+                IDictionary items = context != null ? context.Items : (s_threadScope ?? (s_threadScope = new Hashtable()));
+                Scope scope = items[this] as Scope;
+                if (scope == null || scope.Version != _version)
+                {
+                    scope = new Scope { Version = _version, Fields = new List<SPField>() };
+                    items[this] = scope;
+                    foreach (XmlElement schema in _schemas.ToArray())
+                    {
+                        scope.Fields.Add(CreateFieldObject(Copy(schema)));
+                    }
+                }
+                return scope;
+            }
+        }
+
+        private List<SPField> _fields { get { return CurrentScope.Fields; } }
+
+        private static XmlElement Copy(XmlElement schema)
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlElement copy = (XmlElement)doc.ImportNode(schema, true);
+            doc.AppendChild(copy);
+            return copy;
+        }
+
+        /// <summary>The stored schemas of the collection's fields.</summary>
+        internal IEnumerable<XmlElement> Schemas { get { return _schemas; } }
+
+        /// <summary>Keeps a field's changes (its Update): its schema replaces the stored one.</summary>
+        internal void Commit(SPField field)
+        {
+            Scope scope = CurrentScope;
+            int index = _schemas.FindIndex(schema => schema.GetAttribute("ID") == field._schema.GetAttribute("ID"));
+            if (index < 0)
+            {
+                return;
+            }
+            _schemas[index] = Copy(field._schema);
+            _version++;
+            scope.Version = _version;
+            Save();
+        }
 
         internal SPFieldCollection(SPList list, SPWeb web)
         {
@@ -185,11 +245,15 @@ namespace Microsoft.SharePoint
             SPField added = field;
             if (field.Collection == this)
             {
-                _fields.Add(field);
+                Scope scope = CurrentScope;
+                _schemas.Add(Copy(field.Schema));
+                _version++;
+                scope.Version = _version;
+                scope.Fields.Add(field);
             }
             else
             {
-                added = Attach(field.Schema);
+                added = AttachField(field.Schema);
             }
             added.OnAdded(SPAddFieldOptions.Default);
             Save();
@@ -271,7 +335,7 @@ namespace Microsoft.SharePoint
             {
                 schema.SetAttribute("ID", Guid.NewGuid().ToString("B"));
             }
-            SPField added = Attach(schema);
+            SPField added = AttachField(schema);
             added.OnAdded(op);
             if ((addToDefaultView || (op & SPAddFieldOptions.AddFieldToDefaultView) != 0) && List != null && List.DefaultView != null)
             {
@@ -282,15 +346,19 @@ namespace Microsoft.SharePoint
             return added.Title;
         }
 
-        /// <summary>Adds a schema as it is, when a list is created or loaded.</summary>
-        internal SPField Attach(XmlElement schema)
+        /// <summary>Adds a schema as it is (when a list is created or loaded); its object is made when asked for.</summary>
+        internal void Attach(XmlElement schema)
         {
-            XmlDocument doc = new XmlDocument();
-            XmlElement copy = (XmlElement)doc.ImportNode(schema, true);
-            doc.AppendChild(copy);
-            SPField field = CreateFieldObject(copy);
-            _fields.Add(field);
-            return field;
+            _schemas.Add(Copy(schema));
+            _version++;
+        }
+
+        /// <summary>Adds a schema and gives the object of this request for it.</summary>
+        private SPField AttachField(XmlElement schema)
+        {
+            Attach(schema);
+            string id = schema.GetAttribute("ID");
+            return _fields.Find(f => f._schema.GetAttribute("ID") == id);
         }
 
         private bool ContainsInternalName(string name)
@@ -333,7 +401,11 @@ namespace Microsoft.SharePoint
                 throw new ArgumentException("Value does not fall within the expected range.");
             }
             field.OnDeleting();
+            Scope scope = CurrentScope;
             _fields.Remove(field);
+            _schemas.RemoveAll(schema => schema.GetAttribute("ID") == field._schema.GetAttribute("ID"));
+            _version++;
+            scope.Version = _version;
             if (List != null)
             {
                 foreach (SPView view in List.Views)

@@ -349,6 +349,86 @@ namespace Microsoft.SharePoint
             return new SPFieldLookupValue(value);
         }
 
+        /// <summary>
+        /// The text a lookup value is stored as, "id;#text" for each value: an item id alone (a
+        /// number or a value without text) gets the text of the looked-up item's column.
+        /// </summary>
+        internal virtual string ToStorage(object value)
+        {
+            SPFieldLookupValueCollection values = value as SPFieldLookupValueCollection;
+            if (values == null)
+            {
+                values = new SPFieldLookupValueCollection();
+                if (value is int)
+                {
+                    values.Add(new SPFieldLookupValue((int)value, null));
+                }
+                else if (value is SPFieldLookupValue)
+                {
+                    values.Add((SPFieldLookupValue)value);
+                }
+                else if (value is System.Collections.IEnumerable && !(value is string))
+                {
+                    foreach (object one in (System.Collections.IEnumerable)value)
+                    {
+                        values.Add(one as SPFieldLookupValue ?? new SPFieldLookupValue(Convert.ToString(one, CultureInfo.InvariantCulture)));
+                    }
+                }
+                else
+                {
+                    values = new SPFieldLookupValueCollection(value.ToString());
+                    if (values.Count == 0)
+                    {
+                        values.Add(new SPFieldLookupValue(value.ToString()));
+                    }
+                }
+            }
+            SPList list = WebControls.LookupField.LookupList(this);
+            SPFieldLookupValueCollection stored = new SPFieldLookupValueCollection();
+            foreach (SPFieldLookupValue one in values)
+            {
+                if (one.LookupId <= 0)
+                {
+                    continue;
+                }
+                string text = one.LookupValue;
+                if (string.IsNullOrEmpty(text) && list != null)
+                {
+                    SPItemData item = list.FindData(one.LookupId);
+                    text = item == null ? null : Convert.ToString(new SPListItem(list, item)[LookupField], CultureInfo.CurrentCulture);
+                }
+                stored.Add(new SPFieldLookupValue(one.LookupId, text));
+            }
+            return stored.ToString();
+        }
+
+        /// <summary>Links to each looked-up item's display form.</summary>
+        public override string GetFieldValueAsHtml(object value)
+        {
+            if (value is string)
+            {
+                value = GetFieldValue((string)value);
+            }
+            SPFieldLookupValueCollection values = value as SPFieldLookupValueCollection;
+            if (values == null && value is SPFieldLookupValue)
+            {
+                values = new SPFieldLookupValueCollection { (SPFieldLookupValue)value };
+            }
+            if (values == null)
+            {
+                return base.GetFieldValueAsHtml(value);
+            }
+            SPList list = WebControls.LookupField.LookupList(this);
+            List<string> links = new List<string>();
+            foreach (SPFieldLookupValue one in values)
+            {
+                string text = System.Web.HttpUtility.HtmlEncode(one.LookupValue ?? string.Empty);
+                links.Add(list == null ? text : "<a href=\"" + System.Web.HttpUtility.HtmlAttributeEncode(list.ParentWeb.ServerRelativeUrl.TrimEnd('/')
+                    + "/_layouts/listform.aspx?PageType=4&ListId=" + list.ID.ToString("B") + "&ID=" + one.LookupId.ToString(CultureInfo.InvariantCulture) + "&RootFolder=*") + "\">" + text + "</a>");
+            }
+            return string.Join("; ", links.ToArray());
+        }
+
         public override string GetFieldValueAsText(object value)
         {
             if (value is string)
@@ -370,7 +450,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFieldUser : SPFieldLookup
+    public partial class SPFieldUser : SPFieldLookup
     {
         public SPFieldUser(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
 
@@ -403,6 +483,56 @@ namespace Microsoft.SharePoint
                 return new SPFieldUserValueCollection(web, value);
             }
             return new SPFieldUserValue(web, value);
+        }
+    }
+
+    public partial class SPFieldUser
+    {
+        /// <summary>A user value is stored as "id;#name" of the site's user (a user, an id or a value).</summary>
+        internal override string ToStorage(object value)
+        {
+            SPWeb web = ParentList == null ? null : ParentList.ParentWeb;
+            List<object> users = new List<object>();
+            if (value is System.Collections.IEnumerable && !(value is string))
+            {
+                foreach (object one in (System.Collections.IEnumerable)value)
+                {
+                    users.Add(one);
+                }
+            }
+            else if (value is string)
+            {
+                foreach (string[] pair in SPFieldLookupValueCollection.SplitPairs((string)value))
+                {
+                    users.Add(pair[0] + ";#" + pair[1]);
+                }
+                if (users.Count == 0)
+                {
+                    users.Add(value);
+                }
+            }
+            else
+            {
+                users.Add(value);
+            }
+            SPFieldUserValueCollection stored = new SPFieldUserValueCollection();
+            foreach (object one in users)
+            {
+                SPUser user = one as SPUser;
+                int id = user != null ? user.ID : one is int ? (int)one : new SPFieldLookupValue(Convert.ToString(one is SPFieldLookupValue ? ((SPFieldLookupValue)one).LookupId : one, CultureInfo.InvariantCulture)).LookupId;
+                if (user == null && web != null)
+                {
+                    try
+                    {
+                        user = web.SiteUsers.GetByID(id);
+                    }
+                    catch (SPException)
+                    {
+                    }
+                }
+                stored.Add(new SPFieldUserValue(web, id, user == null ? (one as SPFieldLookupValue ?? new SPFieldLookupValue()).LookupValue : user.Name));
+            }
+            return stored.ToString();
         }
     }
 

@@ -313,15 +313,19 @@ namespace Microsoft.SharePoint
 
     public sealed class SPForm
     {
-        internal SPForm(string url, PAGETYPE type)
+        private readonly SPWeb _web;
+
+        internal SPForm(SPWeb web, string url, PAGETYPE type)
         {
+            _web = web;
             ServerRelativeUrl = url;
             Type = type;
         }
 
         public string ServerRelativeUrl { get; private set; }
 
-        public string Url { get { return ServerRelativeUrl.Substring(ServerRelativeUrl.IndexOf('/', 1) + 1); } }
+        /// <summary>The form's URL relative to its web.</summary>
+        public string Url { get { return ServerRelativeUrl.Substring(_web.ServerRelativeUrl.TrimEnd('/').Length).TrimStart('/'); } }
 
         public PAGETYPE Type { get; private set; }
     }
@@ -335,7 +339,7 @@ namespace Microsoft.SharePoint
             _list = list;
         }
 
-        public SPForm this[PAGETYPE type] { get { return new SPForm(_list.FormUrl(type), type); } }
+        public SPForm this[PAGETYPE type] { get { return new SPForm(_list.ParentWeb, _list.FormUrl(type), type); } }
 
         public int Count { get { return 3; } }
 

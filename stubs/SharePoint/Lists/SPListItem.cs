@@ -254,6 +254,11 @@ namespace Microsoft.SharePoint
             {
                 return null;
             }
+            // A custom field type gives its own value object for the stored text, as in SharePoint.
+            if (SPFieldTypeDefinitionCollection.Instance[field.TypeAsString] != null)
+            {
+                return field.GetFieldValue(stored);
+            }
             return FromStorage(field.Type, stored);
         }
 
@@ -270,7 +275,8 @@ namespace Microsoft.SharePoint
             }
             else
             {
-                _values[field.InternalName] = ToStorage(value);
+                SPFieldLookup lookup = field as SPFieldLookup;
+                _values[field.InternalName] = lookup != null ? lookup.ToStorage(value) : ToStorage(value);
             }
         }
 

@@ -329,16 +329,19 @@ namespace Microsoft.SharePoint.WebControls
             {
                 DataTable table = new DataTable();
                 table.Locale = CultureInfo.InvariantCulture;
-                table.Columns.Add("ValueField");
+                table.Columns.Add("ValueField", typeof(int));
                 table.Columns.Add("TextField");
                 SPFieldLookup field = Field as SPFieldLookup;
+                if (field != null && !field.Required)
+                {
+                    table.Rows.Add(0, SPResource.GetString("LookupFieldNoneOption"));
+                }
                 SPList list = LookupList(field);
                 if (list != null)
                 {
                     foreach (SPListItem item in list.Items)
                     {
-                        object text = item[field.LookupField];
-                        table.Rows.Add(item.ID.ToString(CultureInfo.InvariantCulture), Convert.ToString(text, CultureInfo.CurrentCulture));
+                        table.Rows.Add(item.ID, Convert.ToString(item[field.LookupField], CultureInfo.CurrentCulture));
                     }
                 }
                 return table;
@@ -360,6 +363,7 @@ namespace Microsoft.SharePoint.WebControls
             return web.Lists.GetList(listId, false);
         }
 
+        /// <summary>The drop-down of the lookup's items, a direct child of the control.</summary>
         protected override void CreateChildControls()
         {
             base.CreateChildControls();
@@ -367,20 +371,19 @@ namespace Microsoft.SharePoint.WebControls
             {
                 return;
             }
-            dropDownList = new DropDownList { ID = "Lookup" };
-            dropDownList.Items.Add(new ListItem("(None)", "0"));
-            foreach (DataRow row in DataSource.Rows)
+            dropDownList = new DropDownList { ID = "Lookup", DataTextField = "TextField", DataValueField = "ValueField" };
+            dropDownList.DataSource = DataSource;
+            dropDownList.DataBind();
+            object current = ItemFieldValue;
+            SPFieldLookupValue value = current is string ? new SPFieldLookupValue((string)current) : current as SPFieldLookupValue;
+            if (!IsPostBack && value != null && dropDownList.Items.FindByValue(value.LookupId.ToString(CultureInfo.InvariantCulture)) != null)
             {
-                dropDownList.Items.Add(new ListItem((string)row["TextField"], (string)row["ValueField"]));
+                dropDownList.SelectedValue = value.LookupId.ToString(CultureInfo.InvariantCulture);
             }
-            SPFieldLookupValue current = ItemFieldValue is string ? new SPFieldLookupValue((string)ItemFieldValue) : ItemFieldValue as SPFieldLookupValue;
-            if (!IsPostBack && current != null && dropDownList.Items.FindByValue(current.LookupId.ToString(CultureInfo.InvariantCulture)) != null)
-            {
-                dropDownList.SelectedValue = current.LookupId.ToString(CultureInfo.InvariantCulture);
-            }
-            TemplateContainer.Controls.Add(dropDownList);
+            Controls.Add(dropDownList);
         }
 
+        /// <summary>The id of the item chosen (null for none).</summary>
         public override object Value
         {
             get
@@ -390,10 +393,19 @@ namespace Microsoft.SharePoint.WebControls
                 {
                     return ItemFieldValue;
                 }
-                int id = int.Parse(dropDownList.SelectedValue, CultureInfo.InvariantCulture);
-                return id == 0 ? null : new SPFieldLookupValue(id, dropDownList.SelectedItem.Text);
+                int id;
+                return int.TryParse(dropDownList.SelectedValue, NumberStyles.Integer, CultureInfo.InvariantCulture, out id) && id > 0 ? (object)id : null;
             }
-            set { }
+            set
+            {
+                EnsureChildControls();
+                SPFieldLookupValue lookup = value as SPFieldLookupValue;
+                string id = lookup != null ? lookup.LookupId.ToString(CultureInfo.InvariantCulture) : Convert.ToString(value, CultureInfo.InvariantCulture);
+                if (dropDownList != null && dropDownList.Items.FindByValue(id ?? string.Empty) != null)
+                {
+                    dropDownList.SelectedValue = id;
+                }
+            }
         }
     }
 

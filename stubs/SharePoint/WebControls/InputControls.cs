@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -90,10 +92,16 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
+    /// <summary>
+    /// SharePoint's two-list picker: the candidates and the selected items in two selects (the
+    /// controls named by CandidateControlId and ResultControlId, or its own), moved by groupeditempicker.js.
+    /// The choices and the selection go to the browser and back in three hidden inputs.
+    /// </summary>
     public class GroupedItemPicker : WebControl, INamingContainer, IPostBackDataHandler
     {
-        private readonly List<string[]> _candidates = new List<string[]>();
-        private readonly List<string> _selected = new List<string>();
+        private readonly List<string[]> _choices = new List<string[]>();
+        private readonly List<string[]> _selected = new List<string[]>();
+        private bool _posted;
 
         public string CandidateControlId { get; set; }
 
@@ -103,22 +111,25 @@ namespace Microsoft.SharePoint.WebControls
 
         public string RemoveButtonId { get; set; }
 
-        public string ButtonUpId { get; set; }
+        public string GroupControlId { get; set; }
 
-        public string ButtonDownId { get; set; }
+        public string DescriptionControlId { get; set; }
 
         /// <summary>The ids of the selected items, in their order.</summary>
-        public IList<string> SelectedIds { get { return _selected; } }
+        public List<string> SelectedIds
+        {
+            get { return _selected.ConvertAll(item => item[0]); }
+        }
 
         internal string TextOf(string id)
         {
-            string[] candidate = _candidates.Find(c => c[0] == id);
-            return candidate == null ? id : candidate[1];
+            string[] item = _choices.Find(c => c[0] == id) ?? _selected.Find(c => c[0] == id);
+            return item == null ? id : item[1];
         }
 
         public void AddItem(string key, string text, string description, string group)
         {
-            _candidates.Add(new[] { key, text, description, group });
+            _choices.Add(new[] { key, text, description ?? string.Empty, group ?? string.Empty });
         }
 
         public void AddSelectedItem(string key, string text)
@@ -128,20 +139,17 @@ namespace Microsoft.SharePoint.WebControls
 
         public void AddSelectedItem(string key, string text, string description, string group)
         {
-            if (!_selected.Contains(key))
+            if (!_posted && !_selected.Exists(item => item[0] == key))
             {
-                _selected.Add(key);
-            }
-            if (!_candidates.Exists(c => c[0] == key))
-            {
-                AddItem(key, text, description, group);
+                _selected.Add(new[] { key, text });
             }
         }
 
         public void Clear()
         {
-            _candidates.Clear();
+            _choices.Clear();
             _selected.Clear();
+            _posted = false;
         }
 
         protected override void OnInit(EventArgs e)
@@ -153,13 +161,56 @@ namespace Microsoft.SharePoint.WebControls
             }
         }
 
+        protected override void CreateChildControls()
+        {
+            if (string.IsNullOrEmpty(CandidateControlId))
+            {
+                // Its own lists and buttons, when the page gives none.
+                Controls.Add(new System.Web.UI.HtmlControls.HtmlSelect { ID = "Candidates", Multiple = true, Size = 8 });
+                Controls.Add(new System.Web.UI.HtmlControls.HtmlButton { ID = "Add", InnerText = "Add >" });
+                Controls.Add(new System.Web.UI.HtmlControls.HtmlButton { ID = "Remove", InnerText = "< Remove" });
+                Controls.Add(new System.Web.UI.HtmlControls.HtmlSelect { ID = "Selected", Multiple = true, Size = 8 });
+                CandidateControlId = "Candidates";
+                ResultControlId = "Selected";
+                AddButtonId = "Add";
+                RemoveButtonId = "Remove";
+            }
+        }
+
+        private Control Find(string id)
+        {
+            EnsureChildControls();
+            if (string.IsNullOrEmpty(id))
+            {
+                return null;
+            }
+            for (Control scope = this; scope != null; scope = scope.NamingContainer)
+            {
+                Control found = scope.FindControl(id);
+                if (found != null)
+                {
+                    return found;
+                }
+                if (scope.NamingContainer == scope)
+                {
+                    break;
+                }
+            }
+            return null;
+        }
+
         public bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
         {
-            string[] values = postCollection.GetValues(UniqueID);
-            _selected.Clear();
-            if (values != null)
+            string current = postCollection[UniqueID];
+            if (current != null)
             {
-                _selected.AddRange(values);
+                _selected.Clear();
+                List<string> tokens = Tokens(current);
+                for (int i = 0; i + 1 < tokens.Count; i += 2)
+                {
+                    _selected.Add(new[] { tokens[i], tokens[i + 1] });
+                }
+                _posted = true;
             }
             return false;
         }
@@ -168,25 +219,97 @@ namespace Microsoft.SharePoint.WebControls
         {
         }
 
+        private static List<string> Tokens(string text)
+        {
+            List<string> tokens = new List<string>();
+            if (string.IsNullOrEmpty(text))
+            {
+                return tokens;
+            }
+            StringBuilder token = new StringBuilder();
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '|' && i + 1 < text.Length && text[i + 1] == 't')
+                {
+                    tokens.Add(token.ToString());
+                    token.Length = 0;
+                    i++;
+                }
+                else if (text[i] == '|' && i + 1 < text.Length && text[i + 1] == '|')
+                {
+                    token.Append('|');
+                    i++;
+                }
+                else
+                {
+                    token.Append(text[i]);
+                }
+            }
+            tokens.Add(token.ToString());
+            return tokens;
+        }
+
+        private static string Join(IEnumerable<string> tokens)
+        {
+            List<string> escaped = new List<string>();
+            foreach (string token in tokens)
+            {
+                escaped.Add((token ?? string.Empty).Replace("|", "||"));
+            }
+            return string.Join("|t", escaped.ToArray());
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Control candidate = Find(CandidateControlId), result = Find(ResultControlId), add = Find(AddButtonId), remove = Find(RemoveButtonId);
+            Control group = Find(GroupControlId), description = Find(DescriptionControlId);
+            if (candidate == null || result == null || add == null || remove == null)
+            {
+                return;
+            }
+            ScriptLink.Register(Page, "groupeditempicker.js", false);
+            string m = ClientID + "_m";
+            Page.ClientScript.RegisterClientScriptBlock(typeof(GroupedItemPicker), ClientID + "_cs", "var " + m + " = new Object();", true);
+            Page.ClientScript.RegisterStartupScript(typeof(GroupedItemPicker), ClientID + "_startup", string.Format(
+                "GipInitializeGroup({0},\"{1}\",\"{2}\",\"{3}\",\"{4}\",\"{5}\",\"{6}\",\"{7}_data\",\"{7}_initial\",\"{7}\",0,true,{8});",
+                m, group == null ? string.Empty : group.ClientID, candidate.ClientID, result.ClientID, description == null ? string.Empty : description.ClientID,
+                add.ClientID, remove.ClientID, ClientID, _posted ? "false" : "true"), true);
+            SetAttribute(group, "onchange", "GipRefreshGroup(" + m + ");");
+            SetAttribute(candidate, "onchange", "GipSelectCandidateItems(" + m + ");");
+            SetAttribute(candidate, "ondblclick", "GipAddSelectedItems(" + m + "); return false");
+            SetAttribute(add, "onclick", "GipAddSelectedItems(" + m + "); return false");
+            SetAttribute(result, "onchange", "GipSelectResultItems(" + m + ");");
+            SetAttribute(result, "ondblclick", "GipRemoveSelectedItems(" + m + "); return false");
+            SetAttribute(remove, "onclick", "GipRemoveSelectedItems(" + m + "); return false");
+        }
+
+        private static void SetAttribute(Control control, string name, string script)
+        {
+            IAttributeAccessor accessor = control as IAttributeAccessor;
+            if (accessor != null)
+            {
+                accessor.SetAttribute(name, script);
+            }
+        }
+
         protected override void Render(HtmlTextWriter writer)
         {
-            writer.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
-            writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
-            writer.AddAttribute("multiple", "multiple");
-            writer.AddAttribute(HtmlTextWriterAttribute.Size, "8");
-            writer.RenderBeginTag(HtmlTextWriterTag.Select);
-            foreach (string[] candidate in _candidates)
+            List<string> data = new List<string>();
+            foreach (string[] choice in _choices)
             {
-                writer.AddAttribute(HtmlTextWriterAttribute.Value, candidate[0]);
-                if (_selected.Contains(candidate[0]))
-                {
-                    writer.AddAttribute(HtmlTextWriterAttribute.Selected, "selected");
-                }
-                writer.RenderBeginTag(HtmlTextWriterTag.Option);
-                writer.WriteEncodedText(candidate[1]);
-                writer.RenderEndTag();
+                data.AddRange(choice);
             }
-            writer.RenderEndTag();
+            List<string> selected = new List<string>();
+            foreach (string[] item in _selected)
+            {
+                selected.AddRange(item);
+            }
+            string current = Join(selected);
+            writer.Write("<input type=\"hidden\" id=\"" + ClientID + "\" name=\"" + UniqueID + "\" value=\"" + HttpUtility.HtmlAttributeEncode(current) + "\" />");
+            writer.Write("<input type=\"hidden\" id=\"" + ClientID + "_data\" name=\"" + UniqueID + "$data\" value=\"" + HttpUtility.HtmlAttributeEncode(Join(data)) + "\" />");
+            writer.Write("<input type=\"hidden\" id=\"" + ClientID + "_initial\" name=\"" + UniqueID + "$initial\" value=\"" + HttpUtility.HtmlAttributeEncode(current) + "\" />");
+            RenderChildren(writer);
         }
     }
 }

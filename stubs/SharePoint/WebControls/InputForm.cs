@@ -15,9 +15,17 @@ namespace Microsoft.SharePoint.WebControls
         private readonly PlaceHolder _controls = new PlaceHolder();
         private readonly PlaceHolder _description = new PlaceHolder();
 
-        public string Title { get; set; }
+        public string Title
+        {
+            get { return ViewState["Title"] as string; }
+            set { ViewState["Title"] = value; }
+        }
 
-        public string Description { get; set; }
+        public string Description
+        {
+            get { return ViewState["Description"] as string; }
+            set { ViewState["Description"] = value; }
+        }
 
         public bool Collapsible { get; set; }
 
@@ -72,7 +80,11 @@ namespace Microsoft.SharePoint.WebControls
     {
         private readonly PlaceHolder _control = new PlaceHolder();
 
-        public string LabelText { get; set; }
+        public string LabelText
+        {
+            get { return ViewState["LabelText"] as string; }
+            set { ViewState["LabelText"] = value; }
+        }
 
         public string LabelAssociatedControlId { get; set; }
 
