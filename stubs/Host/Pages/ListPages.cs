@@ -522,3 +522,39 @@ namespace CysaRix.Host.Pages
         }
     }
 }
+
+namespace CysaRix.Host.Pages
+{
+    /// <summary>
+    /// SharePoint's picker dialog page (Picker.aspx): hosts the dialog of the type the opening
+    /// entity editor names, with its CustomProperty; a click on a row found gives its key back to
+    /// the editor that opened the page.
+    /// </summary>
+    public class PickerPage : HostPage
+    {
+        protected PlaceHolder Dialog;
+
+        private PickerDialog _dialog;
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            Type type = Type.GetType(Request.QueryString["PickerDialogType"], true);
+            _dialog = (PickerDialog)Activator.CreateInstance(type);
+            _dialog.ID = "Dialog";
+            _dialog.CustomProperty = Request.QueryString["CustomProperty"];
+            _dialog.EditorControl.MultiSelect = Request.QueryString["MultiSelect"] == "true";
+            Dialog.Controls.Add(_dialog);
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            string editor = Request.QueryString["EntityEditor"] ?? string.Empty;
+            ClientScript.RegisterStartupScript(typeof(PickerPage), "pick",
+                "document.onclick = function (e) { var row = (e.target || e.srcElement); while (row && !row.getAttribute('data-key')) { row = row.parentNode; if (row === document) { return; } }"
+                + " if (row && window.opener) { window.opener.EntityEditorPick('" + HttpUtility.JavaScriptStringEncode(editor) + "', row.getAttribute('data-text'), "
+                + (_dialog.EditorControl.MultiSelect ? "true" : "false") + "); window.close(); } };", true);
+        }
+    }
+}

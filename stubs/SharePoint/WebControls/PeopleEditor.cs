@@ -274,6 +274,25 @@ namespace Microsoft.SharePoint.WebControls
 
     public class EntityEditorWithPicker : EntityEditor
     {
+        /// <summary>The entity editor's input, with a Browse link to the picker dialog page when it has a dialog.</summary>
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (PickerDialogType != null && Page != null)
+            {
+                string url = "/_layouts/Picker.aspx?MultiSelect=" + (MultiSelect ? "true" : "false")
+                    + "&PickerDialogType=" + System.Web.HttpUtility.UrlEncode(PickerDialogType.AssemblyQualifiedName)
+                    + "&CustomProperty=" + System.Web.HttpUtility.UrlEncode(CustomProperty ?? string.Empty);
+                SPContext context = SPContext.Current;
+                if (context != null)
+                {
+                    url = context.Web.ServerRelativeUrl.TrimEnd('/') + url;
+                }
+                writer.Write(" <a href=\"#\" onclick=\"return EntityEditorBrowse('" + FindControl("hiddenSpanData").ClientID + "', '"
+                    + System.Web.HttpUtility.HtmlAttributeEncode(url) + "');\">Browse</a>");
+            }
+        }
+
         public Type PickerDialogType { get; set; }
 
         public string CustomProperty { get; set; }

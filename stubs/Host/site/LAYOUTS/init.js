@@ -30,3 +30,16 @@ function setStatusPriColor(sid, strColor) {
 function MSOTlPn_ShowToolPane2Wrapper(mode, view, webPartId) {
     window.location.href = window.location.pathname + "?DisplayMode=" + encodeURIComponent(mode) + "&WebPartID=" + encodeURIComponent(webPartId);
 }
+
+// Opens SharePoint's picker dialog page for an entity editor (people or lookup picker).
+function EntityEditorBrowse(inputId, pickerUrl) {
+    window.open(pickerUrl + "&EntityEditor=" + encodeURIComponent(inputId), "picker", "width=640,height=480,resizable=yes,scrollbars=yes");
+    return false;
+}
+
+// Called by the picker dialog with the key chosen: the editor's input takes it (after any others).
+function EntityEditorPick(inputId, key, multiple) {
+    var input = document.getElementById(inputId);
+    if (!input) { return; }
+    input.value = multiple && input.value ? input.value + "; " + key : key;
+}
