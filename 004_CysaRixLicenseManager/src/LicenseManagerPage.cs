@@ -239,7 +239,7 @@ namespace CysaRix.LicenseManager
                     postData += "&comment=" + HttpUtility.UrlEncode(txtComment.Text);
                     postData += "&email=" + HttpUtility.UrlEncode(txtMail.Text);
                     byte[] data = encoder.GetBytes(postData);
-                    HttpWebRequest feedbackRequest = (HttpWebRequest)WebRequest.Create(cFeedbackServerPath);
+                    HttpWebRequest feedbackRequest = (HttpWebRequest)WebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["FeedbackServerPath"] ?? cFeedbackServerPath);
                     feedbackRequest.Method = "POST";
                     feedbackRequest.ContentType = "application/x-www-form-urlencoded";
                     // Must equal the number of bytes written below.
@@ -279,6 +279,9 @@ namespace CysaRix.LicenseManager
                             {
                                 ShowFeedbackErrorMessage(((int)feedbackResponse.StatusCode).ToString());
                             }
+                            // Frees the response's connection; left open, they use up the two allowed per
+                            // server and a later send waits until it times out.
+                            feedbackResponse.Close();
                         },
                         (ex)=>
                         {

@@ -36,6 +36,12 @@ namespace CysaRix.Host
         /// <summary>The Maildir where the mail server keeps each message it receives.</summary>
         public string MailFolder;
 
+        /// <summary>Port of the feedback receiver (the maker's feedback endpoint) on 127.0.0.1.</summary>
+        public int FeedbackPort = 8082;
+
+        /// <summary>The file where the feedback receiver records each post, one line each.</summary>
+        public string FeedbackFile;
+
         internal static HostSettings Load(string[] args)
         {
             string exeDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -47,7 +53,8 @@ namespace CysaRix.Host
                 SPFarmDataFile = Path.Combine(home, ".cysarix", "farm.xml"),
                 DirectoryFile = Path.Combine(exeDir, "users.xml"),
                 SolutionsFile = Path.Combine(exeDir, "solutions.xml"),
-                MailFolder = Path.Combine(home, ".cysarix", "mail")
+                MailFolder = Path.Combine(home, ".cysarix", "mail"),
+                FeedbackFile = Path.Combine(home, ".cysarix", "feedback.log")
             };
             foreach (string key in ConfigurationManager.AppSettings.AllKeys)
             {
@@ -95,6 +102,12 @@ namespace CysaRix.Host
                     break;
                 case "MailFolder":
                     MailFolder = Path.GetFullPath(value);
+                    break;
+                case "FeedbackPort":
+                    FeedbackPort = int.Parse(value);
+                    break;
+                case "FeedbackFile":
+                    FeedbackFile = Path.GetFullPath(value);
                     break;
                 default:
                     throw new ArgumentException("Unknown setting: " + name);

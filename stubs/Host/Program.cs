@@ -24,6 +24,8 @@ namespace CysaRix.Host
             SiteFolder.Assemble(s_settings.Repository, s_settings.SiteFolder, AppDomain.CurrentDomain.BaseDirectory);
             MailServer.Configure(s_settings.SiteFolder, s_settings.SmtpPort);
             MailServer.Start(s_settings);
+            FeedbackReceiver.Configure(s_settings.SiteFolder, s_settings.FeedbackPort);
+            FeedbackReceiver.Start(s_settings);
             // The ASP.NET domain's SharePoint stand-in reads these (SPFarm, the directory).
             Environment.SetEnvironmentVariable("SPFarmDataFile", s_settings.SPFarmDataFile);
             Environment.SetEnvironmentVariable("DirectoryFile", s_settings.DirectoryFile);
