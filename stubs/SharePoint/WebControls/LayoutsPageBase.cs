@@ -83,7 +83,7 @@ namespace Microsoft.SharePoint.WebControls
             }
         }
 
-        /// <summary>Refuses the page (403) to a user without the rights it requires.</summary>
+        /// <summary>Refuses the page (403) to a user without the rights it requires (by default, to see the web's forms).</summary>
         protected virtual void CheckRights()
         {
             SPWeb web = Web;
@@ -94,11 +94,16 @@ namespace Microsoft.SharePoint.WebControls
             SPUser user = web.CurrentUser;
             SPList list = PageTarget as SPList;
             bool allowed = (!RequireSiteAdministrator || (user != null && user.IsSiteAdmin))
+                && (!RequireDefaultLayoutsRights || web.DoesUserHavePermissions(SPBasePermissions.ViewFormPages))
                 && (RightsRequired == SPBasePermissions.EmptyMask
                     || (list == null ? web.DoesUserHavePermissions(RightsRequired) : list.DoesUserHavePermissions(RightsRequired)));
             if (!allowed)
             {
-                throw new HttpException(403, "Access denied.");
+                Response.Clear();
+                Response.StatusCode = 403;
+                Response.ContentType = "text/plain";
+                Response.Write("Access denied.");
+                Response.End();
             }
         }
     }
