@@ -24,7 +24,7 @@ namespace CysaRix.Host
         /// <summary>The farm's data file (see SPFarm); created and set up on the first start.</summary>
         public string SPFarmDataFile;
 
-        /// <summary>The users file: the directory the sign-in page and SharePoint's people lookups read.</summary>
+        /// <summary>The directory file: what the directory stand-in, the sign-in page and SharePoint's people lookups read.</summary>
         public string DirectoryFile;
 
         /// <summary>The solutions data file: each product the first start deploys and registers.</summary>
@@ -45,7 +45,7 @@ namespace CysaRix.Host
                 Repository = Path.GetFullPath(Path.Combine(exeDir, "..", "..", "..", "..")),
                 SiteFolder = Path.Combine(exeDir, "site"),
                 SPFarmDataFile = Path.Combine(home, ".cysarix", "farm.xml"),
-                DirectoryFile = Path.Combine(exeDir, "users.xml"),
+                DirectoryFile = Path.Combine(exeDir, "directory.xml"),
                 SolutionsFile = Path.Combine(exeDir, "solutions.xml"),
                 MailFolder = Path.Combine(home, ".cysarix", "mail")
             };

@@ -119,7 +119,7 @@ namespace Microsoft.SharePoint.Administration
         public SPServer Server { get; private set; }
     }
 
-    public class SPIisSettings
+    public partial class SPIisSettings
     {
         internal SPIisSettings(DirectoryInfo path)
         {

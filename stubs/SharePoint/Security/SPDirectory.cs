@@ -1,8 +1,9 @@
 // Stand-in for the domain directory (Active Directory) as SharePoint sees it when it resolves a
-// login: the users file, whose path comes from the appSetting or environment variable
-// DirectoryFile. Its format (read here, by the host's sign-in page, and by the directory stand-in):
-//   <Directory Domain="CYSARIX">
-//     <User Account="CYSARIX\ada" DisplayName="..." Email="..." Password="..." PasswordLastSet="2026-11-20T09:00:00Z" SiteRole="Administrator">
+// login: the directory file, whose path comes from the appSetting or environment variable
+// DirectoryFile (read here, by the host's sign-in page, and by the directory stand-in; its format
+// is in stubs/Directory/directory.xml). SharePoint reads its users:
+//   <Directory Domain="CYSARIX" DnsName="cysarix.test" ...>
+//     <User Account="CYSARIX\ada" DisplayName="..." Email="..." SiteRole="Administrator" ...>
 //       <Group>Domain Users</Group> ...
 //     </User> ...
 //   </Directory>

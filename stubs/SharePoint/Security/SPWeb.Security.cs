@@ -1,7 +1,8 @@
 // Stand-in for the security members of SharePoint's web and site collection: the current user
-// (the user signed in on the request; the system account for elevated code and for code outside
-// a request, such as timer jobs), the site collection's users and groups, and permission checks
-// by the role assignments of the web (or of the nearest parent web with assignments of its own).
+// (the user signed in on the request; the system account for code outside a request, such as
+// timer jobs, and for elevated code on any web but the request's own), the site collection's
+// users and groups, and permission checks by the role assignments of the web (or of the nearest
+// parent web with assignments of its own).
 using System;
 using System.Collections.Generic;
 using System.Security.Principal;
@@ -46,7 +47,11 @@ namespace Microsoft.SharePoint
             get
             {
                 HttpContext context = HttpContext.Current;
-                if (SPSecurity.IsElevated || context == null)
+                // Elevated code runs as the system account on the webs it opens; the request's own
+                // web (SPContext's), opened with the user's token before, still answers the user.
+                // Webs are shared objects here, so the request's web reopened elevated does too.
+                SPContext current = context == null ? null : context.Items[SPContext.ItemsKey] as SPContext;
+                if (context == null || (SPSecurity.IsElevated && (current == null || current.Web != this)))
                 {
                     return SystemAccount;
                 }

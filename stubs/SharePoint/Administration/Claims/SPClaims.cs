@@ -4,7 +4,7 @@ using System.Web.Security;
 
 namespace Microsoft.SharePoint.Administration.Claims
 {
-    public sealed class SPClaimProviderManager
+    public sealed partial class SPClaimProviderManager
     {
     }
 
