@@ -8,7 +8,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml;
-using System.Xml.Linq;
 
 namespace System.DirectoryServices.AccountManagement
 {
