@@ -426,8 +426,9 @@ namespace CysaRix.Host.Pages
                     Choices.Text = string.Join("\n", values);
                 }
             }
-            if (_editor != null && (!IsPostBack || field != null))
+            if (_editor != null)
             {
+                // As SharePoint's column pages do, on every request (the editor adds its own controls then).
                 _editor.InitializeWithField(field);
             }
         }
@@ -541,7 +542,7 @@ namespace CysaRix.Host.Pages
             base.OnInit(e);
             Type type = Type.GetType(Request.QueryString["PickerDialogType"], true);
             _dialog = (PickerDialog)Activator.CreateInstance(type);
-            _dialog.ID = "Dialog";
+            _dialog.ID = "PickerDialog";
             _dialog.CustomProperty = Request.QueryString["CustomProperty"];
             _dialog.EditorControl.MultiSelect = Request.QueryString["MultiSelect"] == "true";
             Dialog.Controls.Add(_dialog);
