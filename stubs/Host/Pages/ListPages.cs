@@ -254,12 +254,9 @@ namespace CysaRix.Host.Pages
         {
             SPList list = List;
             SPListItem item = SPContext.Current.ListItem;
-            bool valid = true;
-            foreach (BaseFieldControl control in _controls)
-            {
-                control.Validate();
-                valid &= control.IsValid;
-            }
+            // The page's validators: each field control, and the controls inside them (pickers resolve their entries).
+            Page.Validate();
+            bool valid = Page.IsValid;
             if (Document.Visible && (Document.PostedFile == null || Document.PostedFile.ContentLength == 0))
             {
                 Message.Text = "<span class=\"ms-formvalidation\">Choose a document to upload.</span>";

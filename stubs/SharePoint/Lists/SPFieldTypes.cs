@@ -350,8 +350,8 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>
-        /// The text a lookup value is stored as, "id;#text" for each value: an item id alone (a
-        /// number or a value without text) gets the text of the looked-up item's column.
+        /// The text a lookup value is stored as, "id;#text" for each value: as SharePoint keeps only
+        /// the id, the text is the looked-up item's column (the text given only when the item is not found).
         /// </summary>
         internal virtual string ToStorage(object value)
         {
@@ -392,10 +392,10 @@ namespace Microsoft.SharePoint
                     continue;
                 }
                 string text = one.LookupValue;
-                if (string.IsNullOrEmpty(text) && list != null)
+                SPItemData item = list == null ? null : list.FindData(one.LookupId);
+                if (item != null)
                 {
-                    SPItemData item = list.FindData(one.LookupId);
-                    text = item == null ? null : Convert.ToString(new SPListItem(list, item)[LookupField], CultureInfo.CurrentCulture);
+                    text = Convert.ToString(new SPListItem(list, item)[LookupField], CultureInfo.CurrentCulture);
                 }
                 stored.Add(new SPFieldLookupValue(one.LookupId, text));
             }
