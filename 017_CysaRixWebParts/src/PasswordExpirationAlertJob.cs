@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.DirectoryServices.AccountManagement;
 using CysaRix.SharePoint.Common;
 using CysaRix.SharePoint.Common.AD;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 using CysaRix.License;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
@@ -74,7 +74,7 @@ namespace CysaRix.WebParts
         public override void Execute(Guid targetInstanceId)
         {
             // Without a licence the job exits silently, sending nothing.
-            if (LicenseProvider.AllowProductRendering(PasswordExpirationWebPart.PRODUCT_Guid, LicenseProvider.eProductCategory.WebPart) == false)
+            if (LicenseProvider.AllowProductRendering(PasswordExpirationWebPart.PRODUCT_Guid, PasswordExpirationWebPart.PRODUCT_MajorVersion) == false)
             {
                 return;
             }
@@ -270,7 +270,7 @@ namespace CysaRix.WebParts
 
         private bool SendEmail(string email, List<string> listTo, List<string> listCc, List<string> listBcc, string subject, string emailFrom, SPWeb web)
         {
-            return Email.SendEmail(listTo, listCc, listBcc, subject, email, emailFrom, "", web);
+            return Email.SendEmail(listTo, listCc, listBcc, subject, email, emailFrom, "", web, null);
         }
     }
 }

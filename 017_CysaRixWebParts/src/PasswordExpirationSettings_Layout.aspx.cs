@@ -8,7 +8,7 @@ using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Utilities;
 using CysaRix.SharePoint.Common;
 using CysaRix.SharePoint.Common.AD;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 using RunTime = CysaRix.WebParts.PasswordExpiration.Resources.RunTime;
 
 namespace CysaRix.WebParts

@@ -119,8 +119,9 @@ namespace CysaRix.WebParts
             tablePasswordAction.Rows[1].Cells[1].Controls.Add(new LiteralControl("<br/>"));
             tablePasswordAction.Rows[1].Cells[1].Controls.Add(_txtWarningMessage);
             tablePasswordAction.Rows[1].Cells[1].Controls.Add(new LiteralControl("<br/>"));
-            // The description lists the template keys available in the warning message.
-            base.AddSectionDescription(tablePasswordAction.Rows[1].Cells[1], string.Format(CysaRix_PasswordExpiration.Text_Expire_DisplayMessage_desc, TemplateKeysImpl.GetKeysString()));
+            // The description lists the template keys available in the warning message (its text
+            // has no {0} of its own, so the list follows it, as on the settings page).
+            base.AddSectionDescription(tablePasswordAction.Rows[1].Cells[1], CysaRix_PasswordExpiration.Text_Expire_DisplayMessage_desc + " Supported template tokens: " + TemplateKeysImpl.GetKeysString());
             
             bodyPassword.Controls.Add(tablePasswordAction);
         }

@@ -16,12 +16,13 @@ namespace CysaRix.Tests.Helpers
         private readonly Process _process;
         private readonly StringBuilder _output = new StringBuilder();
 
-        public HostProcess(string dataFile, int contentPort, int adminPort)
+        /// <param name="settings">More of the host's Name=value settings (e.g. DirectoryFile=...).</param>
+        public HostProcess(string dataFile, int contentPort, int adminPort, params string[] settings)
         {
             string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs/Host/bin/Debug/CysaRix.Host.exe"));
             _process = new Process
             {
-                StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" ContentPort=" + contentPort + " AdminPort=" + adminPort + " \"SPFarmDataFile=" + dataFile + "\" SmtpPort=" + FreePort() + " \"MailFolder=" + dataFile + ".mail\" FeedbackPort=" + FreePort() + " \"FeedbackFile=" + dataFile + ".feedback\"")
+                StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" ContentPort=" + contentPort + " AdminPort=" + adminPort + " \"SPFarmDataFile=" + dataFile + "\" SmtpPort=" + FreePort() + " \"MailFolder=" + dataFile + ".mail\" FeedbackPort=" + FreePort() + " \"FeedbackFile=" + dataFile + ".feedback\"" + string.Concat(Array.ConvertAll(settings, x => " \"" + x + "\"")))
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,

@@ -35,6 +35,15 @@ namespace Microsoft.SharePoint.WebPartPages
             set { _direction = value; }
         }
 
+        /// <summary>
+        /// The part's child controls: the control's own collection, which it renders (Mono's Part
+        /// declares a Controls of its own in a new slot, whose controls are never rendered).
+        /// </summary>
+        public override ControlCollection Controls
+        {
+            get { return ((Control)this).Controls; }
+        }
+
         /// <summary>Binds the part's data as a plain control does (Mono's base does not implement it).</summary>
         public override void DataBind()
         {
