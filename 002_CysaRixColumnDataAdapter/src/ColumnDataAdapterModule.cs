@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Web;
 
 namespace CysaRix.ColumnDataAdapter
@@ -30,9 +31,7 @@ namespace CysaRix.ColumnDataAdapter
             // subsite are caught too.
             if (-1 != path.IndexOf(WebService_ListsPath, StringComparison.InvariantCultureIgnoreCase))
             {
-                // Replace is case-sensitive, so a path differing only in casing matches above but
-                // is left unchanged here.
-                application.Context.RewritePath(path.Replace(WebService_ListsPath, WebService_ABListsPath));
+                application.Context.RewritePath(Regex.Replace(path, Regex.Escape(WebService_ListsPath), WebService_ABListsPath, RegexOptions.IgnoreCase));
             }
         }
     }

@@ -61,8 +61,8 @@ namespace CysaRix.SharePoint.Common
         {
           string filepath = iis.Path.ToString();
 
-          if (!filepath.EndsWith("\\"))
-            filepath += "\\";
+          if (!filepath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            filepath += Path.DirectorySeparatorChar;
 
           filepath += "web.config";
 

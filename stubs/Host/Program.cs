@@ -3,7 +3,12 @@
 // Debian's xsp4 does not start under this Mono, so the host drives System.Web itself:
 // ApplicationHost.CreateApplicationHost makes the application domain (its assemblies come from
 // the site's bin/ folder), and a HttpWorkerRequest of our own carries each request into it.
+// Like IIS, it recycles the application when the site's web.config changes (a feature receiver
+// may edit it during a request): later requests go to a new domain, and the old one is unloaded
+// once its requests have ended. Mono's own file watchers, which would unload the domain under a
+// running request, are turned off.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -17,6 +22,8 @@ namespace CysaRix.Host
         private static readonly object s_lock = new object();
         private static HostSettings s_settings;
         private static AppBridge s_bridge;
+        private static string s_config;
+        private static readonly List<AppBridge> s_retired = new List<AppBridge>();
 
         public static int Main(string[] args)
         {
@@ -29,8 +36,9 @@ namespace CysaRix.Host
             // The ASP.NET domain's SharePoint stand-in reads these (SPFarm, the directory).
             Environment.SetEnvironmentVariable("SPFarmDataFile", s_settings.SPFarmDataFile);
             Environment.SetEnvironmentVariable("DirectoryFile", s_settings.DirectoryFile);
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "disabled");
 
-            string[] urls = Bridge(null).Start(s_settings);
+            string[] urls = Bridge(null).Start(s_settings, true);
             HttpListener listener = new HttpListener();
             foreach (string url in urls)
             {
@@ -48,21 +56,46 @@ namespace CysaRix.Host
             return 0;
         }
 
-        /// <summary>The bridge into the ASP.NET domain; a new domain when the last one was unloaded.</summary>
+        /// <summary>The bridge into the ASP.NET domain; a new domain when the last one was unloaded or web.config changed.</summary>
         private static AppBridge Bridge(AppBridge failed)
         {
             lock (s_lock)
             {
-                if (s_bridge == null || s_bridge == failed)
+                string config = File.ReadAllText(Path.Combine(s_settings.SiteFolder, "web.config"));
+                if (s_bridge == null || s_bridge == failed || config != s_config)
                 {
                     bool restart = s_bridge != null;
+                    if (restart && s_bridge != failed)
+                    {
+                        s_retired.Add(s_bridge);
+                    }
+                    s_config = config;
                     s_bridge = (AppBridge)ApplicationHost.CreateApplicationHost(typeof(AppBridge), "/", s_settings.SiteFolder);
                     if (restart)
                     {
-                        s_bridge.Start(s_settings);
+                        s_bridge.Start(s_settings, false);
                     }
                 }
                 return s_bridge;
+            }
+        }
+
+        /// <summary>Unloads each retired domain whose requests have ended.</summary>
+        private static void UnloadRetired()
+        {
+            lock (s_lock)
+            {
+                s_retired.RemoveAll(bridge =>
+                {
+                    try
+                    {
+                        return bridge.UnloadIfIdle();
+                    }
+                    catch (AppDomainUnloadedException)
+                    {
+                        return true;
+                    }
+                });
             }
         }
 
@@ -83,6 +116,7 @@ namespace CysaRix.Host
                     response = Bridge(bridge).Process(request);
                 }
                 Write(response, context.Response);
+                UnloadRetired();
             }
             catch (Exception e)
             {

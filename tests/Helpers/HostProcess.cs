@@ -141,7 +141,7 @@ namespace CysaRix.Tests.Helpers
             return values;
         }
 
-        private string Send(string url, byte[] form, string contentType)
+        public string Send(string url, byte[] form, string contentType)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.CookieContainer = _cookies;

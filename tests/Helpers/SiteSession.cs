@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 
 namespace CysaRix.Tests.Helpers
 {
@@ -19,6 +20,16 @@ namespace CysaRix.Tests.Helpers
         }
 
         public HostProcess Host { get; private set; }
+
+        /// <summary>Stops the host, changes its farm's data file as given and starts it again on the same addresses.</summary>
+        public void Restart(Action<XDocument> change)
+        {
+            Host.Dispose();
+            XDocument farm = XDocument.Load(_dataFile);
+            change(farm);
+            farm.Save(_dataFile);
+            Host = new HostProcess(_dataFile, new Uri(Host.SiteUrl).Port, new Uri(Host.AdminUrl).Port);
+        }
 
         public Browser Browser { get; private set; }
 

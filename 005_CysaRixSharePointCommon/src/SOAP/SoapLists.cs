@@ -118,8 +118,8 @@ namespace CysaRix.SharePoint.Common.SOAP
             /// </summary>
             private void ConfigureListXml()
             {
-                ExecuteConfigureListXml("CysaRix.ColumnDataAdapter.Lists, CysaRix.ColumnDataAdapter, Version=1.0.0.0, Culture=neutral, PublicKeyToken=9b00604759555fc7");
-                ExecuteConfigureListXml("CysaRix.ColumnPermissions.Lists, CysaRix.ColumnPermissions, Version=1.0.0.0, Culture=neutral, PublicKeyToken=9b00604759555fc7"); 
+                ExecuteConfigureListXml("CysaRix.ColumnDataAdapter.Lists, CysaRix.ColumnDataAdapter, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null");
+                ExecuteConfigureListXml("CysaRix.ColumnPermissions.Lists, CysaRix.ColumnPermissions, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null"); 
             }
 
             private void ExecuteConfigureListXml(string typeName)

@@ -5,7 +5,8 @@
 // in their roles. On every start it then deploys the solutions of the solutions data file that the
 // farm does not have yet (their deployment time is recorded and kept), registers their products
 // through 001's LicenseProvider as the setup program does, installs the feature folders and
-// activates the newly installed features; a later start leaves all earlier ones as they are.
+// activates the newly installed features; a later start leaves all earlier ones as they are, but
+// activates the web application's active features again (see ReactivateWebApplicationFeatures).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -20,7 +21,7 @@ namespace CysaRix.Host.Setup
 {
     internal static class FarmSetup
     {
-        internal static string[] Start(HostSettings settings)
+        internal static string[] Start(HostSettings settings, bool siteAssembled)
         {
             SPFarm farm = SPFarm.Local;
             SPWebApplication.SiteFolder = HttpRuntime.AppDomainAppPath;
@@ -46,6 +47,10 @@ namespace CysaRix.Host.Setup
                 {
                     List<XElement> solutions = Deploy(settings.SolutionsFile);
                     Register(solutions);
+                    if (siteAssembled)
+                    {
+                        ReactivateWebApplicationFeatures(content);
+                    }
                     ActivateFeatures(content);
                 });
             }
@@ -166,6 +171,26 @@ namespace CysaRix.Host.Setup
             else
             {
                 farm.Update();
+            }
+        }
+
+        /// <summary>
+        /// The site folder, the web application's IIS site, is made afresh at each start of the host;
+        /// so each feature active on the content web application is activated again, for its
+        /// receiver to write its changes into the new web.config, where SharePoint would have kept them.
+        /// </summary>
+        private static void ReactivateWebApplicationFeatures(SPWebApplication content)
+        {
+            foreach (SPFeature feature in content.Features)
+            {
+                try
+                {
+                    content.Features.Add(feature.DefinitionId, true);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("The feature " + feature.Definition.DisplayName + " could not be activated again: " + e);
+                }
             }
         }
 

@@ -31,6 +31,21 @@ namespace Microsoft.SharePoint.SoapServer
             return new SoapXmlElement("<ListAndView>" + list.SchemaXml + (view == null ? string.Empty : view.SchemaXml) + "</ListAndView>");
         }
     }
+
+    /// <summary>
+    /// Stand-in only: the class /_vti_bin/lists.asmx names. Mono's web service handler, given a
+    /// derived service (002's Lists) whose GetListAndView hides a base web method, calls the base
+    /// one; so the web method of the plain service is declared here, beside the base class.
+    /// </summary>
+    [WebService(Namespace = "http://schemas.microsoft.com/sharepoint/soap/")]
+    public sealed class ListsService : Lists
+    {
+        [WebMethod]
+        public new SoapXmlElement GetListAndView(string listName, string viewName)
+        {
+            return base.GetListAndView(listName, viewName);
+        }
+    }
 }
 
 namespace Microsoft.SharePoint.SoapServer.SoapXml

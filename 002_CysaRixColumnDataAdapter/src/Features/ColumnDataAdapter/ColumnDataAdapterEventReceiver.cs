@@ -32,8 +32,8 @@ namespace CysaRix.ColumnDataAdapter.Features.ColumnDataAdapter
             string xPath;
 
             modification = BuildModuleModification();
-            xPath = "add[@name='SPNativeRequestModule']";
-            // The module entry is placed relative to the SPNativeRequestModule entry, so the
+            xPath = "add[@name='SPRequestModule']";
+            // The module entry is placed relative to the SPRequestModule entry, so the
             // rewrite sees the request in a fixed order within the modules list.
             webConfigChanges.InsertAsXmlNode(modification, xPath);
 
@@ -79,7 +79,7 @@ namespace CysaRix.ColumnDataAdapter.Features.ColumnDataAdapter
             // Name is the XPath used to find the node again for EnsureChildNode and removal; it
             // must match the name attribute in Value.
             modification.Name = "add[@name='ColumnDataAdapterModule']";
-            modification.Path = "configuration/system.webServer/modules";
+            modification.Path = "configuration/system.web/httpModules";
             // Assembly-qualified name lets IIS load the module from the deployed assembly;
             // changing the assembly version changes this string and leaves an old entry behind.
             string assemblyInfo = moduleType.AssemblyQualifiedName;

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="CysaRix.ColumnDataAdapter.Lists, CysaRix.ColumnDataAdapter" %>
