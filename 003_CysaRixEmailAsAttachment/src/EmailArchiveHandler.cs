@@ -2,7 +2,7 @@ using System;
 using System.Web;
 
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using Microsoft.SharePoint;
 
 namespace CysaRix.EmailAsAttachment {

@@ -152,8 +152,9 @@ namespace CysaRix.Host
                         break;
                 }
             }
-            target.ContentLength64 = source.Body.Length;
-            target.OutputStream.Write(source.Body, 0, source.Body.Length);
+            byte[] body = ChunkedBody.IsChunked(source) ? ChunkedBody.Decode(source.Body) : source.Body;
+            target.ContentLength64 = body.Length;
+            target.OutputStream.Write(body, 0, body.Length);
             target.Close();
         }
     }

@@ -80,7 +80,7 @@ namespace CysaRix.Tests.Helpers
     }
 
     /// <summary>A browser's part in the tests: keeps cookies, follows redirects, posts the pages' forms.</summary>
-    public sealed class Browser
+    public sealed partial class Browser
     {
         private readonly CookieContainer _cookies = new CookieContainer();
 

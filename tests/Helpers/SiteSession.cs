@@ -22,6 +22,18 @@ namespace CysaRix.Tests.Helpers
 
         public Browser Browser { get; private set; }
 
+        /// <summary>The farm's data file the host keeps.</summary>
+        public string DataFile { get { return _dataFile; } }
+
+        /// <summary>Stops the host, lets this change its data file, and starts it again on the same ports.</summary>
+        public void Restart(Action<string> changeDataFile)
+        {
+            int contentPort = new Uri(Host.SiteUrl).Port, adminPort = new Uri(Host.AdminUrl).Port;
+            Host.Dispose();
+            changeDataFile(_dataFile);
+            Host = new HostProcess(_dataFile, contentPort, adminPort);
+        }
+
         public string Get(string relativeUrl)
         {
             return Browser.Get(Host.SiteUrl + relativeUrl.TrimStart('/'));

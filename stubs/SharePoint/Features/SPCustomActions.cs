@@ -20,7 +20,7 @@ namespace Microsoft.SharePoint
         internal string Url;
     }
 
-    internal static class SPCustomActions
+    internal static partial class SPCustomActions
     {
         /// <summary>The actions at this location (or, when it ends with '.', at every location it begins), ordered by group and sequence.</summary>
         internal static List<SPCustomActionInfo> Find(SPWeb web, string location, Guid listId)
@@ -34,7 +34,7 @@ namespace Microsoft.SharePoint
                 bool matches = location.EndsWith(".", StringComparison.Ordinal)
                     ? actionLocation.StartsWith(location, StringComparison.OrdinalIgnoreCase)
                     : string.Equals(actionLocation, location, StringComparison.OrdinalIgnoreCase);
-                if (!matches || !MayShow(web, user, action))
+                if (!matches || !MayShow(web, user, action) || !Registered(web, action, listId))
                 {
                     continue;
                 }

@@ -24,7 +24,7 @@ namespace Microsoft.SharePoint.Utilities
     {
         /// <summary>
         /// Redirects the response: to the page in the "Source" parameter when UseSource is given and
-        /// there is one, else to the URL (under /_layouts of the current web when RelativeToLayoutsPage).
+        /// there is one, else to the URL (under /_layouts of the current web when RelativeToLayoutsPage or Static).
         /// </summary>
         public static bool Redirect(string url, SPRedirectFlags flags, HttpContext context)
         {
@@ -39,7 +39,7 @@ namespace Microsoft.SharePoint.Utilities
             {
                 target = source;
             }
-            else if ((flags & (SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.RelativeToLocalizedLayoutsPage)) != 0)
+            else if ((flags & (SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.RelativeToLocalizedLayoutsPage | SPRedirectFlags.Static)) != 0)
             {
                 SPContext current = SPContext.GetContext(context);
                 string web = current == null ? string.Empty : current.Web.ServerRelativeUrl.TrimEnd('/');
