@@ -135,14 +135,16 @@ LoadingFile : {1},
 OpeningOutlook : {2},
 DialogTitle : {3},
 ActionDisabledError : {4},
-Expiration : {5}
+Expiration : {5},
+NoFilesLoadedError : {6}
 }};",
 JavaScriptSerializer.Serialize(CysaRix_EmailAsAttachment.ClientText_Loading),
 JavaScriptSerializer.Serialize(CysaRix_EmailAsAttachment.ClientText_LoadingFile),
 JavaScriptSerializer.Serialize(CysaRix_EmailAsAttachment.ClientText_OpeningOutlook),
 JavaScriptSerializer.Serialize(CysaRix_EmailAsAttachment.ClientText_DialogTitle),
 JavaScriptSerializer.Serialize(CysaRix_EmailAsAttachment.Error_ActionDisabled),
-JavaScriptSerializer.Serialize(licensMessageCallbackString));
+JavaScriptSerializer.Serialize(licensMessageCallbackString),
+JavaScriptSerializer.Serialize(CysaRix_EmailAsAttachment.Error_NoFilesLoaded));
 
                     WebResourceManager.RegisterStartupScript(this, typeof(ConditionEditor), "EmailAsAttachmentLocalization", propertyBuilder);
 

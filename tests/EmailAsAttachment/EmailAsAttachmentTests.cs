@@ -104,6 +104,7 @@ namespace CysaRix.Tests.EmailAsAttachment
             Assert.Contains("id=\"CysaRix.EmailAsAttachment.Ribbon.Documents.SendEmail.Button\"", view);
             Assert.DoesNotContain("id=\"CysaRix.EmailAsAttachment.Ribbon.Documents.SendEmailZip.Button\"", view);
             Assert.Contains("Expiration : ''", view);
+            Assert.Contains("listName: \"" + on + "\"", view);
 
             view = _site.Get("Drafts/Forms/AllItems.aspx");
             Assert.DoesNotContain("window.EmailAsAttachment", view);

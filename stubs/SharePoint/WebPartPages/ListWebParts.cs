@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's list web parts: the list view web part that shows a view's items (as
 // SharePoint's XSLT list view does, each value through its field's GetFieldValueAsHtml, the title
-// linking to the item's display form), the classic list view web part and the list form web part.
+// linking to the item's display form; its client context, selection and item menu in
+// ListWebParts.Client.cs), the classic list view web part and the list form web part.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,7 +26,7 @@ namespace Microsoft.SharePoint.WebPartPages
         }
     }
 
-    public class BaseXsltListWebPart : DataFormWebPart
+    public partial class BaseXsltListWebPart : DataFormWebPart
     {
         public string ViewGuid { get; set; }
 
@@ -70,7 +71,8 @@ namespace Microsoft.SharePoint.WebPartPages
                     fields.Add(field);
                 }
             }
-            writer.Write("<table class=\"ms-listviewtable\" cellspacing=\"0\" cellpadding=\"2\"><tr class=\"ms-viewheadertr\">");
+            int ctxId = WriteContext(writer, list, view);
+            writer.Write("<table class=\"ms-listviewtable\" cellspacing=\"0\" cellpadding=\"2\"" + TableAttributes(ctxId, list, view) + "><tr class=\"ms-viewheadertr\"><th></th><th></th>");
             foreach (SPField field in fields)
             {
                 writer.Write("<th class=\"ms-vh2\">" + HttpUtility.HtmlEncode(field.Title) + "</th>");
@@ -84,7 +86,7 @@ namespace Microsoft.SharePoint.WebPartPages
             }
             foreach (SPListItem item in list.GetItems(query))
             {
-                writer.Write("<tr class=\"ms-itmhover\" iid=\"" + item.ID.ToString(CultureInfo.InvariantCulture) + "\">");
+                writer.Write("<tr class=\"ms-itmhover\" iid=\"" + item.ID.ToString(CultureInfo.InvariantCulture) + "\">" + ItemCells(ctxId, item));
                 bool linked = false;
                 foreach (SPField field in fields)
                 {

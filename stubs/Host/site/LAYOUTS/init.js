@@ -1,5 +1,6 @@
 // Stand-in for SharePoint's page script: the status bar functions that server code emits
-// (addStatus, setStatusPriColor) and the opener of a web part's tool pane.
+// (addStatus, setStatusPriColor), the opener of a web part's tool pane, and the list views' item
+// menus (CAMOpt and the Custom_Add*MenuItems hooks).
 var g_statusCount = 0;
 
 // Adds a message to the page's status bar and shows the bar; returns the message's id.
@@ -42,4 +43,43 @@ function EntityEditorPick(inputId, key, multiple) {
     var input = document.getElementById(inputId);
     if (!input) { return; }
     input.value = multiple && input.value ? input.value + "; " + key : key;
+}
+
+// The list views' context objects (g_ctxDict["ctxN"], written by each view) and the item of the open item menu.
+var g_ctxDict = window.g_ctxDict || {};
+var currentItemID = null;
+
+// Adds an option to a menu being built (the Custom_Add*MenuItems hooks call it): its text and the script it runs.
+function CAMOpt(m, wzText, wzAct, wzISrc, wzIAlt, wzISeq, wzDesc) {
+    var option = { text: wzText, action: wzAct };
+    m.options.push(option);
+    return option;
+}
+
+// Opens the menu of an item of a list view: the options that scripts add through
+// Custom_AddDocLibMenuItems (libraries) or Custom_AddListMenuItems (other lists).
+function OpenItemMenu(link, ctxId, itemId) {
+    var old = document.getElementById("ECBItems");
+    if (old) { old.parentNode.removeChild(old); }
+    var ctx = g_ctxDict["ctx" + ctxId];
+    currentItemID = String(itemId);
+    var m = { options: [] };
+    var hook = ctx.listBaseType == 1 ? window.Custom_AddDocLibMenuItems : window.Custom_AddListMenuItems;
+    if (typeof hook == "function") { hook(m, ctx); }
+    var menu = document.createElement("div");
+    menu.id = "ECBItems";
+    menu.className = "ms-MenuUI";
+    for (var i = 0; i < m.options.length; i++) {
+        var a = document.createElement("a");
+        a.href = "#";
+        a.style.display = "block";
+        a.appendChild(document.createTextNode(m.options[i].text));
+        a.onclick = (function (action) {
+            return function () { menu.parentNode.removeChild(menu); eval(action.replace(/^javascript:/i, "")); return false; };
+        })(m.options[i].action);
+        menu.appendChild(a);
+    }
+    if (m.options.length == 0) { menu.appendChild(document.createTextNode("(no actions)")); }
+    link.parentNode.appendChild(menu);
+    return false;
 }
