@@ -33,6 +33,9 @@ namespace CysaRix.Tests.Helpers
 
         public Browser Browser { get; private set; }
 
+        /// <summary>The farm's data file the host keeps.</summary>
+        public string DataFile { get { return _dataFile; } }
+
         public string Get(string relativeUrl)
         {
             return Browser.Get(Host.SiteUrl + relativeUrl.TrimStart('/'));
