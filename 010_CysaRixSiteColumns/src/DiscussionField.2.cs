@@ -6,8 +6,6 @@ using System.Security.Permissions;
 using CysaRix.SharePoint.Common;
 using CysaRix.License;
 using Microsoft.SharePoint.Utilities;
-using CysaRix.SharePoint.Common.Helpers;
-using CysaRix.SharePoint.Common.Resources;
 using System.Web.UI;
 
 namespace CysaRix.SiteColumns
@@ -23,7 +21,9 @@ namespace CysaRix.SiteColumns
 
     public enum DiscussionSignaturePosition
     {
-        Top, Bottom
+        Top, Bottom,
+        // The name the control and the records use for Top: the signature, ended by ":", above the comment.
+        UnderComment = Top
     };
 
     public enum DiscussionChronologicalOrder

@@ -212,7 +212,7 @@ using CysaRix.SiteColumns.Resources.RunTime;
     <td align='right'>
         {1}
     </td>
-<tr>
+</tr>
 </table>", string.IsNullOrEmpty(signatureHTML) ? "&nbsp;" : signatureHTML, commentSelectionHTML
                     , dcField.SignaturePosition == DiscussionSignaturePosition.UnderComment ? "top" : "bottom"
                     , dcField.SignaturePosition == DiscussionSignaturePosition.UnderComment ? "bottom" : "top"

@@ -124,10 +124,10 @@ namespace CysaRix.SiteColumns
                     switch (dateMode)
                     {
                         case DateMode.WholeDate:
-                            date = web == null ? dateValue.ToLongDateString() : SPUtility.FormatDate(web, dateValue, SPDateFormat.DateOnly);
+                            date = web == null ? dateValue.ToLongDateString() : SPUtility.FormatDate(web, dateValue, SPDateFormat.DateTime);
                             break;
                         case DateMode.DateOnly:
-                            date = web == null ? dateValue.ToShortDateString() : SPUtility.FormatDate(web, dateValue, SPDateFormat.DateTime);
+                            date = web == null ? dateValue.ToShortDateString() : SPUtility.FormatDate(web, dateValue, SPDateFormat.DateOnly);
                             break;
                     }
                 }

@@ -21,7 +21,7 @@ namespace CysaRix.SiteColumns
             if (!string.IsNullOrEmpty(fieldValue) && fieldValue.StartsWith("<div>") && fieldValue.EndsWith("</div>"))
             {
                 fieldValue = fieldValue.Substring(5, fieldValue.Length - 11);
-                fieldValue = fieldValue.Replace("<br>", "").Replace("<", "&amp;lt;;").Replace(">", "&amp;gt;;");
+                fieldValue = fieldValue.Replace("<br>", "").Replace("<", "&amp;lt;").Replace(">", "&amp;gt;");
                 fieldValue = SPHttpUtility.HtmlDecode(fieldValue);
             }
             var result = new DiscussionValue(fieldValue);

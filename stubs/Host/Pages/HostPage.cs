@@ -104,6 +104,13 @@ namespace CysaRix.Host.Pages
             CentralAdmin.NavigateUrl = HostPage.CentralAdministrationUrl;
         }
 
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            // SharePoint's pages always have __doPostBack: controls write links that call it.
+            Page.ClientScript.GetPostBackEventReference(this, string.Empty);
+        }
+
         private static bool IsFarmAdministrator(string login)
         {
             foreach (SPWebApplication app in SPWebService.AdministrationService.WebApplications)

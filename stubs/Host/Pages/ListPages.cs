@@ -341,6 +341,7 @@ namespace CysaRix.Host.Pages
         protected TextBox Choices;
         protected DropDownList LookupList;
         protected TextBox LookupField;
+        protected CheckBox AppendOnly;
         protected PlaceHolder Editor;
         protected Label Message;
         protected Button DeleteButton;
@@ -422,6 +423,7 @@ namespace CysaRix.Host.Pages
                     choice.Choices.CopyTo(values, 0);
                     Choices.Text = string.Join("\n", values);
                 }
+                AppendOnly.Checked = field is SPFieldMultiLineText && ((SPFieldMultiLineText)field).AppendOnly;
             }
             if (_editor != null)
             {
@@ -486,6 +488,11 @@ namespace CysaRix.Host.Pages
                         choice.Choices.Add(value.Trim());
                     }
                 }
+            }
+            SPFieldMultiLineText note = field as SPFieldMultiLineText;
+            if (note != null)
+            {
+                note.AppendOnly = AppendOnly.Checked;
             }
             SPFieldLookup lookup = field as SPFieldLookup;
             if (lookup != null && !(lookup is SPFieldUser) && string.IsNullOrEmpty(lookup.LookupList))

@@ -96,6 +96,7 @@ namespace CysaRix.Host.Pages
                     .Append("</td><td>").Append(Encode(field.TypeDisplayName)).Append("</td><td>").Append(field.Required ? "Yes" : string.Empty).Append("</td></tr>");
             }
             columns.Append("</table><p>").Append(Link(WebUrl("_layouts/FldNew.aspx?List=" + listParam), "Create column")).Append("</p>");
+            columns.Append("<p>").Append(Link(WebUrl("_layouts/LstSetng.aspx?List=" + listParam), "Versioning settings")).Append("</p>");
             Columns.Text = columns.ToString();
             Links.Text = SiteSettingsPage.CustomActionLinks(Web, "Microsoft.SharePoint.ListEdit", list.ID);
         }

@@ -39,6 +39,7 @@ namespace Microsoft.SharePoint.Administration
                     new XAttribute("EnableVersioning", list.EnableVersioning),
                     new XAttribute("ContentTypesEnabled", list.ContentTypesEnabled),
                     new XAttribute("Created", list.Created.Ticks),
+                    new XAttribute("Author", list.AuthorId),
                     new XElement("RootFolder", SaveProperties(list.RootFolderProperties)),
                     new XElement("Fields", SaveFields(list.Fields)));
                 XElement contentTypes = new XElement("ContentTypes");
@@ -93,6 +94,7 @@ namespace Microsoft.SharePoint.Administration
                     {
                         itemNode.Add(new XElement("Attachment", new XAttribute("Name", attachment.Key), Convert.ToBase64String(attachment.Value)));
                     }
+                    SaveVersions(item, itemNode);
                     items.Add(itemNode);
                 }
                 listNode.Add(items);
@@ -134,6 +136,7 @@ namespace Microsoft.SharePoint.Administration
                 list.EnableVersioning = (bool)listNode.Attribute("EnableVersioning");
                 list.ContentTypesEnabled = (bool)listNode.Attribute("ContentTypesEnabled");
                 list.Created = new DateTime((long)listNode.Attribute("Created"));
+                list.AuthorId = (int?)listNode.Attribute("Author") ?? 0;
                 LoadProperties(listNode.Element("RootFolder"), list.RootFolderProperties);
                 LoadFields(list.Fields, listNode.Element("Fields"));
                 foreach (XElement contentType in listNode.Element("ContentTypes").Elements("ContentType"))
@@ -179,6 +182,7 @@ namespace Microsoft.SharePoint.Administration
                     {
                         item.Attachments[(string)attachment.Attribute("Name")] = Convert.FromBase64String(attachment.Value);
                     }
+                    LoadVersions(item, itemNode);
                     list._items.Add(item);
                 }
             }

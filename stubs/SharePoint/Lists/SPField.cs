@@ -31,7 +31,7 @@ namespace Microsoft.SharePoint
         AddFieldCheckDisplayName = 32
     }
 
-    public class SPField
+    public partial class SPField
     {
         private SPFieldCollection _fields;
         internal XmlElement _schema;
@@ -348,6 +348,11 @@ namespace Microsoft.SharePoint
                 property.AppendChild(_schema.OwnerDocument.CreateElement("Value"));
             }
             XmlElement stored = property["Value"];
+            if (propertyValue is Enum)
+            {
+                // An enum goes as its number (an xsd int), as the column parts read it back.
+                propertyValue = Convert.ToInt32(propertyValue, CultureInfo.InvariantCulture);
+            }
             stored.InnerText = Convert.ToString(propertyValue, CultureInfo.InvariantCulture) ?? string.Empty;
             if (propertyValue is bool || propertyValue is int || propertyValue is double || propertyValue is DateTime)
             {

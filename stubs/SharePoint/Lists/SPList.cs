@@ -24,7 +24,7 @@ namespace Microsoft.SharePoint
     public enum SPFileSystemObjectType { Invalid = -1, File = 0, Folder = 1, Web = 2 }
 
     /// <summary>Stand-in only: one stored item of a list.</summary>
-    internal sealed class SPItemData
+    internal sealed partial class SPItemData
     {
         internal int Id;
         internal Guid UniqueId = Guid.NewGuid();
@@ -39,7 +39,7 @@ namespace Microsoft.SharePoint
         internal string Url { get { return FolderUrl.TrimEnd('/') + "/" + LeafName; } }
     }
 
-    public class SPList
+    public partial class SPList
     {
         internal readonly List<SPItemData> _items = new List<SPItemData>();
         internal int _nextId = 1;

@@ -111,6 +111,7 @@ namespace Microsoft.SharePoint
                 : new SPList(_web, id, title, rootFolderUrl, templateType);
             list.Description = description ?? string.Empty;
             list.Created = DateTime.Now;
+            list.AuthorId = provision ? (_web.CurrentUser ?? _web.SystemAccount).ID : 0;
             _lists.Add(list);
             if (provision)
             {

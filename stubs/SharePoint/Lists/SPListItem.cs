@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public class SPListItem
+    public partial class SPListItem
     {
         private readonly SPList _list;
         private SPItemData _data;
@@ -358,6 +358,7 @@ namespace Microsoft.SharePoint
 
         public void SystemUpdate(bool incrementListItemVersion)
         {
+            _incrementVersion = incrementListItemVersion;
             Save(false);
         }
 
@@ -409,6 +410,7 @@ namespace Microsoft.SharePoint
                 _data.LeafName = _data.Id.ToString(CultureInfo.InvariantCulture) + "_.000";
                 _leafName = _data.LeafName;
             }
+            KeepVersion(isNew, stamp);
             _data.Values = new Dictionary<string, string>(_values);
             _data.Properties = (Hashtable)_properties.Clone();
             List<string> attached = _attachments == null ? null : _attachments.Commit(_data);

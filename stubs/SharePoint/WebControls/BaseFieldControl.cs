@@ -108,7 +108,8 @@ namespace Microsoft.SharePoint.WebControls
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            _container = new TemplateContainer(this) { ID = "ctl00" };
+            // The container takes the first automatic id (ctl00), so the controls a subclass adds beside it take the next ones.
+            _container = new TemplateContainer(this);
             ITemplate template = ControlTemplate;
             if (template != null)
             {

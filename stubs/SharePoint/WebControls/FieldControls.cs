@@ -61,7 +61,7 @@ namespace Microsoft.SharePoint.WebControls
         protected override TextBoxMode TextMode { get { return TextBoxMode.MultiLine; } }
     }
 
-    public class RichTextField : NoteField
+    public partial class RichTextField : NoteField
     {
     }
 

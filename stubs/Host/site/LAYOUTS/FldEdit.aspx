@@ -12,6 +12,7 @@
   </table>
   <asp:PlaceHolder ID="StandardSettings" runat="server">
     <p>Choices (one per line): <asp:TextBox ID="Choices" runat="server" TextMode="MultiLine" /></p>
+    <p><asp:CheckBox ID="AppendOnly" runat="server" Text="Append changes to existing text (multiple lines of text)" /></p>
     <p>Lookup list: <asp:DropDownList ID="LookupList" runat="server" /> column: <asp:TextBox ID="LookupField" runat="server" Text="Title" /></p>
   </asp:PlaceHolder>
   <table><asp:PlaceHolder ID="Editor" runat="server" /></table>
