@@ -9,7 +9,6 @@ using CysaRix.License;
 using CysaRix.SharePoint.Common;
 using CysaRix.SiteColumns.Resources.RunTime;
 using Microsoft.SharePoint;
-using CysaRix.License.Framework;
 
 namespace CysaRix.SiteColumns
 {
@@ -209,9 +208,9 @@ namespace CysaRix.SiteColumns
             {
                 CommonFieldHelper helper = new CommonFieldHelper(field);
 
-                helper.SetPropertyValue(FollowUpField.PROPERTY_ShowStatusImage, true);
-                helper.SetPropertyValue(FollowUpField.PROPERTY_ShowCompleteOption, true);
-                helper.SetPropertyValue(FollowUpField.PROPERTY_DescriptionMode, DescriptionMode.Date);
+                field.SetCustomProperty(FollowUpField.PROPERTY_ShowStatusImage, true);
+                field.SetCustomProperty(FollowUpField.PROPERTY_ShowCompleteOption, true);
+                field.SetCustomProperty(FollowUpField.PROPERTY_DescriptionMode, DescriptionMode.Date);
 
                 SPFieldDateTime fieldDateTime = field as SPFieldDateTime;
                 if (fieldDateTime != null)

@@ -1,7 +1,6 @@
 using System;
 using System.Security.Permissions;
 using CysaRix.License;
-using CysaRix.License.Framework;
 using CysaRix.SharePoint.Common;
 using CysaRix.SiteColumns.Resources.RunTime;
 using Microsoft.SharePoint;

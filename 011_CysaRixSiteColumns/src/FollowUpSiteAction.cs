@@ -1,5 +1,4 @@
 using CysaRix.License;
-using CysaRix.License.Framework;
 using CysaRix.SharePoint.Common;
 using CysaRix.SiteColumns.Resources.RunTime;
 using Microsoft.SharePoint;

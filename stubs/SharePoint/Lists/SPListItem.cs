@@ -317,7 +317,8 @@ namespace Microsoft.SharePoint
                     return double.TryParse(stored, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? (object)number : stored;
                 case SPFieldType.DateTime:
                     DateTime date;
-                    return DateTime.TryParse(stored, CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? (object)date : stored;
+                    // A date written in the ISO form with "Z" (as SharePoint's own helpers write it) is the web's local time.
+                    return DateTime.TryParse(stored.TrimEnd('Z'), CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? (object)date : stored;
                 case SPFieldType.Boolean:
                 case SPFieldType.AllDayEvent:
                 case SPFieldType.Recurrence:

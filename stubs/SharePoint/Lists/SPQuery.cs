@@ -12,7 +12,7 @@ namespace Microsoft.SharePoint
 {
     public enum SPViewScope { Default = 0, Recursive = 1, RecursiveAll = 2, FilesOnly = 3 }
 
-    public class SPQuery
+    public partial class SPQuery
     {
         public SPQuery()
         {

@@ -9,7 +9,7 @@ using System.Xml;
 
 namespace Microsoft.SharePoint
 {
-    public class SPView
+    public partial class SPView
     {
         private readonly SPList _list;
         private readonly SPViewFieldCollection _viewFields;

@@ -329,6 +329,16 @@ namespace Microsoft.SharePoint.WebControls
             base.CreateChildControls();
         }
 
+        /// <summary>A control that edits has its inputs once the page's Init is complete (after its own OnInit, before view state is loaded).</summary>
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            if (Page != null && ControlMode != SPControlMode.Display)
+            {
+                Page.InitComplete += delegate { EnsureChildControls(); };
+            }
+        }
+
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);

@@ -93,7 +93,7 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
-    public class DateTimeField : BaseFieldControl
+    public partial class DateTimeField : BaseFieldControl
     {
         protected DateTimeControl dateTimeControl;
 
