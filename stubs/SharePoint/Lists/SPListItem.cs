@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public class SPListItem
+    public partial class SPListItem
     {
         private readonly SPList _list;
         private SPItemData _data;
@@ -317,7 +317,8 @@ namespace Microsoft.SharePoint
                     return double.TryParse(stored, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? (object)number : stored;
                 case SPFieldType.DateTime:
                     DateTime date;
-                    return DateTime.TryParse(stored, CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? (object)date : stored;
+                    // A date written in the ISO form with "Z" (as SharePoint's own helpers write it) is the web's local time.
+                    return DateTime.TryParse(stored.TrimEnd('Z'), CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? (object)date : stored;
                 case SPFieldType.Boolean:
                 case SPFieldType.AllDayEvent:
                 case SPFieldType.Recurrence:
@@ -358,6 +359,7 @@ namespace Microsoft.SharePoint
 
         public void SystemUpdate(bool incrementListItemVersion)
         {
+            _incrementVersion = incrementListItemVersion;
             Save(false);
         }
 
@@ -409,6 +411,7 @@ namespace Microsoft.SharePoint
                 _data.LeafName = _data.Id.ToString(CultureInfo.InvariantCulture) + "_.000";
                 _leafName = _data.LeafName;
             }
+            KeepVersion(isNew, stamp);
             _data.Values = new Dictionary<string, string>(_values);
             _data.Properties = (Hashtable)_properties.Clone();
             List<string> attached = _attachments == null ? null : _attachments.Commit(_data);

@@ -108,7 +108,8 @@ namespace Microsoft.SharePoint.WebControls
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            _container = new TemplateContainer(this) { ID = "ctl00" };
+            // The container takes the first automatic id (ctl00), so the controls a subclass adds beside it take the next ones.
+            _container = new TemplateContainer(this);
             ITemplate template = ControlTemplate;
             if (template != null)
             {
@@ -326,6 +327,16 @@ namespace Microsoft.SharePoint.WebControls
                 return;
             }
             base.CreateChildControls();
+        }
+
+        /// <summary>A control that edits has its inputs once the page's Init is complete (after its own OnInit, before view state is loaded).</summary>
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            if (Page != null && ControlMode != SPControlMode.Display)
+            {
+                Page.InitComplete += delegate { EnsureChildControls(); };
+            }
         }
 
         protected override void OnLoad(EventArgs e)

@@ -61,7 +61,7 @@ namespace Microsoft.SharePoint.WebControls
         protected override TextBoxMode TextMode { get { return TextBoxMode.MultiLine; } }
     }
 
-    public class RichTextField : NoteField
+    public partial class RichTextField : NoteField
     {
     }
 
@@ -93,7 +93,7 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
-    public class DateTimeField : BaseFieldControl
+    public partial class DateTimeField : BaseFieldControl
     {
         protected DateTimeControl dateTimeControl;
 
