@@ -9,7 +9,6 @@ namespace CysaRix.SiteColumns
 	using System.Collections.Generic;
 	using CysaRix.SharePoint.Common;
     using CysaRix.License;
-    using CysaRix.SiteColumns.UI;
     using RuntimeStrings = Resources.RunTime.CysaRix_CascadedLookup;
 
 	/// <summary>

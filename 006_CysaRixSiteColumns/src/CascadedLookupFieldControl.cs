@@ -11,7 +11,6 @@ namespace CysaRix.SiteColumns
 	using Microsoft.SharePoint.Utilities;
 	using CysaRix.SharePoint.Common;
     using CysaRix.License;
-    using CysaRix.SiteColumns.UI;
 
 	[CLSCompliant(false)]
 	public class CascadedLookupFieldControl : BaseFieldControl, ICascadedLookup, ICascadedLookupItemsAdding
@@ -229,7 +228,7 @@ namespace CysaRix.SiteColumns
                 ProductInfo info = (Field as CascadedLookupField).ProductInfo;
                 // With an invalid licence the stored item value is returned unchanged, so saving
                 // does not wipe existing data.
-                if (info.LicenseState == LicenseState.NotValid)
+                if (info.LicenseState == LicenseState.Invalid)
                 {
                     return this.ItemFieldValue;
                 }
@@ -328,6 +327,8 @@ namespace CysaRix.SiteColumns
 
         void ICascadedLookupItemsAdding.OnItemAdded(Microsoft.SharePoint.SPListItem item)
         {
+            // Rebound first, so the item just added is among the choices and the later rebind keeps it.
+            this.EnsureUpdateDataSource(false);
             string itemId = ConvertUtility.ConvertIntegerToString(item.ID);
             ListItem newItem = this.m_dropList.Items.FindByValue(itemId);
             if (newItem != null)

@@ -55,9 +55,9 @@ namespace CysaRix.SiteColumns
 		{
 			get
 			{
-        // Under a key license state the picker is bypassed and the stored item value is returned
+        // With an invalid licence the picker is bypassed and the stored item value is returned
         // as is.
-        if (((CascadedLookupField)Field).ProductInfo.LicenseState == LicenseState.Key)
+        if (((CascadedLookupField)Field).ProductInfo.LicenseState == LicenseState.Invalid)
         {
           return ItemFieldValue;
         }
@@ -156,6 +156,8 @@ namespace CysaRix.SiteColumns
     protected override void OnLoad(EventArgs e)
     {
       base.OnLoad(e);
+      // The picker starts from the stored (or default) value on the form's first request.
+      if (!Page.IsPostBack && ControlMode != SPControlMode.Display) SetFieldControlValue(ItemFieldValue);
       _addNewButtonImpl.OnLoad();
     }
 
@@ -211,7 +213,7 @@ namespace CysaRix.SiteColumns
     private void doRequiredFieldValidation()
     {
       SPFieldLookupValueCollection currentValue = Value as SPFieldLookupValueCollection;
-      // Relies on Value returning a lookup collection; under the key license state it returns the
+      // Relies on Value returning a lookup collection; with an invalid licence it returns the
       // item value instead.
       if (currentValue.Count == 0)
       {

@@ -213,7 +213,9 @@ namespace Microsoft.SharePoint
             }
             SPField field = FindField(item.ParentList, fieldRef);
             string name = field == null ? fieldRef.GetAttribute("Name") : field.InternalName;
-            bool lookupId = string.Equals(fieldRef.GetAttribute("LookupId"), "TRUE", StringComparison.OrdinalIgnoreCase);
+            // A user column is compared by user id with the current user's (<UserID/>), as by LookupId.
+            bool lookupId = string.Equals(fieldRef.GetAttribute("LookupId"), "TRUE", StringComparison.OrdinalIgnoreCase)
+                || condition["Value"] != null && condition["Value"]["UserID"] != null;
             List<string> actual = ActualValues(item, field, name, lookupId);
             switch (condition.Name)
             {

@@ -99,26 +99,36 @@ namespace Microsoft.SharePoint.WebControls
             get
             {
                 EnsureChildControls();
+                if (_container == null)
+                {
+                    // A control with no template gets its container when it first puts a control in it.
+                    _container = new TemplateContainer(this) { ID = "ctl00" };
+                    Controls.Add(_container);
+                }
                 return _container;
             }
         }
 
         public string CssClass { get; set; }
 
+        /// <summary>
+        /// The control's template in its container. A control with no template gets no child here, so
+        /// the controls it builds itself take their places (and the view state kept for those places).
+        /// </summary>
         protected override void CreateChildControls()
         {
-            Controls.Clear();
-            _container = new TemplateContainer(this) { ID = "ctl00" };
             ITemplate template = ControlTemplate;
             if (template != null)
             {
+                Controls.Clear();
+                _container = new TemplateContainer(this) { ID = "ctl00" };
                 template.InstantiateIn(_container);
+                Controls.Add(_container);
             }
-            Controls.Add(_container);
         }
     }
 
-    public class SPFormContext
+    public partial class SPFormContext
     {
         internal SPFormContext(SPControlMode mode)
         {
@@ -132,6 +142,7 @@ namespace Microsoft.SharePoint.WebControls
     {
         private SPControlMode _mode = SPControlMode.Invalid;
         private SPContext _renderContext;
+        private SPContext _itemContext;
 
         public virtual SPControlMode ControlMode
         {
@@ -150,11 +161,16 @@ namespace Microsoft.SharePoint.WebControls
         /// <summary>The context of the item the form shows (the request's context by default).</summary>
         public SPContext RenderContext
         {
-            get { return _renderContext ?? ItemContext ?? SPContext.Current; }
+            get { return _renderContext ?? _itemContext ?? SPContext.Current; }
             set { _renderContext = value; }
         }
 
-        public SPContext ItemContext { get; set; }
+        /// <summary>The context of the item the control edits (the render context by default).</summary>
+        public SPContext ItemContext
+        {
+            get { return _itemContext ?? RenderContext; }
+            set { _itemContext = value; }
+        }
 
         public SPWeb Web { get { SPContext context = RenderContext; return context == null ? null : context.Web; } }
 
@@ -205,7 +221,7 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
-    public abstract class BaseFieldControl : FieldMetadata, IValidator
+    public abstract partial class BaseFieldControl : FieldMetadata, IValidator
     {
         private object _itemValue;
         private bool _itemValueSet;

@@ -363,11 +363,11 @@ namespace Microsoft.SharePoint.WebControls
             return web.Lists.GetList(listId, false);
         }
 
-        /// <summary>The drop-down of the lookup's items, a direct child of the control.</summary>
+        /// <summary>The drop-down of the lookup's items, a direct child of the control (none for multiple values).</summary>
         protected override void CreateChildControls()
         {
             base.CreateChildControls();
-            if (ControlMode == SPControlMode.Display)
+            if (ControlMode == SPControlMode.Display || Field is SPFieldLookup && ((SPFieldLookup)Field).AllowMultipleValues)
             {
                 return;
             }

@@ -43,3 +43,22 @@ function EntityEditorPick(inputId, key, multiple) {
     if (!input) { return; }
     input.value = multiple && input.value ? input.value + "; " + key : key;
 }
+
+// Opens a page in a dialog (an inline frame over the page, with IsDlg=1); when the page closes
+// the dialog (window.frameElement.commonModalDialogClose), the callback gets its result and value.
+function OpenPopUpPageWithTitle(url, callback, width, height, title) {
+    var overlay = document.createElement("div"), frame = document.createElement("iframe");
+    overlay.className = "ms-dlgOverlay";
+    overlay.style.cssText = "position:fixed;left:0;top:0;right:0;bottom:0;background:rgba(0,0,0,0.3);z-index:1000";
+    frame.style.cssText = "position:absolute;left:10%;top:10%;width:" + (width ? width + "px" : "80%") + ";height:" + (height ? height + "px" : "80%") + ";background:#fff;border:1px solid #999";
+    frame.title = title || "";
+    frame.src = url + (url.indexOf("?") < 0 ? "?" : "&") + "IsDlg=1";
+    frame.commonModalDialogClose = function (result, value) {
+        document.body.removeChild(overlay);
+        if (callback) {
+            callback(result, value);
+        }
+    };
+    overlay.appendChild(frame);
+    document.body.appendChild(overlay);
+}
