@@ -11,5 +11,6 @@ namespace CysaRix.License
         public const Int32 DaysToShowDevelopmentLicenseExpirationAlert = 30;
         public static Guid LicenseManagerGuid = new Guid("A1BD32D7-3D31-4FB6-8B05-FD75797A86DA");
         public static Guid ParentSelectorGuid = new Guid("6A0E3C1B-8F52-4D7A-9B6E-2C4F1D8E5A93");
+        public static Guid CrossSiteLookupGuid = new Guid("52CA3671-0F32-4DE6-92FD-9CCF555647E0");
     }
 }

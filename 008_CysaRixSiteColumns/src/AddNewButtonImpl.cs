@@ -68,8 +68,10 @@ namespace CysaRix.SiteColumns
                             var queryAuthor = QueryBuilder.BuildQueryOperandCurrentUser(fAuthor, QueryBuilder.ArithmeticOperator.Eq);
                             // The window is one minute back from now in UTC. A form kept open
                             // longer than that before saving finds no item and changes nothing.
+                            // Geq, as the cascaded lookup asks: the value has no IncludeTimeValue, so
+                            // dates alone are compared, and Gt would miss the items of the same day.
                             var dateAddSeconds = DateTime.UtcNow.AddMinutes(-1);
-                            var queryCreatedDate = QueryBuilder.BuildQueryOperand(fCreated, SPUtility.CreateISO8601DateTimeFromSystemDateTime(dateAddSeconds), QueryBuilder.ArithmeticOperator.Gt);
+                            var queryCreatedDate = QueryBuilder.BuildQueryOperand(fCreated, SPUtility.CreateISO8601DateTimeFromSystemDateTime(dateAddSeconds), QueryBuilder.ArithmeticOperator.Geq);
 
                             var queryWhere = QueryBuilder.UnionOperands(
                                 "And",

@@ -8,6 +8,7 @@
 //   <part>/site/ADMIN            -> site/_admin
 //   <part>/site/FEATURES         -> site/App_Data/TEMPLATE/FEATURES  (feature folders)
 //   <part>/site/XML              -> site/App_Data/TEMPLATE/XML       (fldtypes_*.xml)
+//   <part>/site/App_GlobalResources -> site/App_GlobalResources       (the web application's .resx, e.g. SharePoint's wss.resx)
 //   <part>/site/CONFIG/webconfig.*.xml merged into site/web.config (SharePoint's <actions> format)
 // stubs/Host/site's own files at its top (web.config, default.aspx) go to the site's root, and
 // the assemblies of each part's build output and of the host to site/bin.
@@ -25,7 +26,8 @@ namespace CysaRix.Host
         {
             new[] { "LAYOUTS", "_layouts" }, new[] { "CONTROLTEMPLATES", "_controltemplates" },
             new[] { "ISAPI", "_vti_bin" }, new[] { "ADMIN", "_admin" },
-            new[] { "FEATURES", "App_Data/TEMPLATE/FEATURES" }, new[] { "XML", "App_Data/TEMPLATE/XML" }
+            new[] { "FEATURES", "App_Data/TEMPLATE/FEATURES" }, new[] { "XML", "App_Data/TEMPLATE/XML" },
+            new[] { "App_GlobalResources", "App_GlobalResources" }
         };
 
         internal static void Assemble(string repository, string site, string hostBin)

@@ -343,7 +343,8 @@ namespace CysaRix.Host.Pages
         protected TextBox LookupField;
         protected PlaceHolder Editor;
         protected Label Message;
-        protected Button DeleteButton;
+        // SharePoint's name: a field editor tells the column's deletion by it (the postback's __EVENTTARGET).
+        protected Button onetidDeleteItem;
 
         private IFieldEditor _editor;
 
@@ -386,7 +387,7 @@ namespace CysaRix.Host.Pages
                 };
             }
             FieldType.Visible = Field == null;
-            DeleteButton.Visible = Field != null && Field.CanBeDeleted;
+            onetidDeleteItem.Visible = Field != null && Field.CanBeDeleted;
             foreach (SPList list in Web.Lists)
             {
                 if (!list.Hidden)

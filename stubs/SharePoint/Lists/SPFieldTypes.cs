@@ -323,11 +323,12 @@ namespace Microsoft.SharePoint
             List<string> names = new List<string>();
             if (ParentFields != null)
             {
-                string id = Id.ToString("B");
                 foreach (SPField field in ParentFields)
                 {
+                    // The primary column's id is compared as a GUID (written with or without braces).
                     SPFieldLookup lookup = field as SPFieldLookup;
-                    if (lookup != null && string.Equals(lookup.PrimaryFieldId, id, StringComparison.OrdinalIgnoreCase))
+                    Guid primary;
+                    if (lookup != null && Guid.TryParse(lookup.PrimaryFieldId, out primary) && primary == Id)
                     {
                         names.Add(lookup.InternalName);
                     }

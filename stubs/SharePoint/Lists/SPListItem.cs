@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public class SPListItem
+    public partial class SPListItem
     {
         private readonly SPList _list;
         private SPItemData _data;
@@ -250,7 +250,7 @@ namespace Microsoft.SharePoint
                 return builtIn;
             }
             string stored;
-            if (!_values.TryGetValue(field.InternalName, out stored))
+            if (!_values.TryGetValue(field.InternalName, out stored) && !TryGetDependentLookup(field, out stored))
             {
                 return null;
             }

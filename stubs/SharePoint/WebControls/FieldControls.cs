@@ -413,12 +413,33 @@ namespace Microsoft.SharePoint.WebControls
     {
         protected GroupedItemPicker picker;
 
-        /// <summary>The ids of the items the value holds.</summary>
+        private List<int> _itemIds;
+
+        /// <summary>
+        /// The ids of the items the value holds: those the picker posted (one list for the request, so
+        /// that ids added to it are shown), else the item's.
+        /// </summary>
         public List<int> ItemIds
         {
             get
             {
+                if (_itemIds != null)
+                {
+                    return _itemIds;
+                }
                 List<int> ids = new List<int>();
+                if (picker != null && picker.Posted)
+                {
+                    foreach (string id in picker.SelectedIds)
+                    {
+                        int posted;
+                        if (int.TryParse(id, NumberStyles.Integer, CultureInfo.InvariantCulture, out posted))
+                        {
+                            ids.Add(posted);
+                        }
+                    }
+                    return _itemIds = ids;
+                }
                 object value = ItemFieldValue;
                 SPFieldLookupValueCollection values = value is string ? new SPFieldLookupValueCollection((string)value) : value as SPFieldLookupValueCollection;
                 if (values != null)

@@ -115,6 +115,9 @@ namespace Microsoft.SharePoint.WebControls
 
         public string DescriptionControlId { get; set; }
 
+        /// <summary>Whether the selection came from the posted form.</summary>
+        internal bool Posted { get { return _posted; } }
+
         /// <summary>The ids of the selected items, in their order.</summary>
         public List<string> SelectedIds
         {

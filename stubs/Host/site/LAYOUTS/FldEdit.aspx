@@ -18,6 +18,6 @@
   <asp:Label ID="Message" runat="server" CssClass="ms-formvalidation" />
   <p>
     <asp:Button ID="OkButton" runat="server" Text="OK" OnClick="Ok_Click" />
-    <asp:Button ID="DeleteButton" runat="server" Text="Delete" OnClick="Delete_Click" CausesValidation="false" OnClientClick="return confirm('Delete this column?');" />
+    <asp:Button ID="onetidDeleteItem" runat="server" Text="Delete" OnClick="Delete_Click" CausesValidation="false" UseSubmitBehavior="false" OnClientClick="if (!confirm('Delete this column?')) return false;" />
   </p>
 </asp:Content>
