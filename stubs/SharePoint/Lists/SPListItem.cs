@@ -250,7 +250,7 @@ namespace Microsoft.SharePoint
                 return builtIn;
             }
             string stored;
-            if (!_values.TryGetValue(field.InternalName, out stored))
+            if (!_values.TryGetValue(field.InternalName, out stored) && !TryGetDependentLookup(field, out stored))
             {
                 return null;
             }
