@@ -42,8 +42,9 @@ namespace CysaRix.SharePoint.Common
 
         #region Public members
         /// <summary>
-        /// True when no field was passed in. In that case the "ConvertFrom" texts are used instead
-        /// of the "ConvertTo" texts.
+        /// True when no field was passed in (a new column's page, which converts a standard column
+        /// to the enhanced type). In that case the "ConvertTo" texts are used instead of the
+        /// "ConvertFrom" texts.
         /// </summary>
         public bool IsNewField
         {
@@ -73,16 +74,16 @@ namespace CysaRix.SharePoint.Common
         #region Internal properties
 
         /// <summary>
-        /// Each Convert_* property picks the ConvertFrom text when there is no field, and the
-        /// ConvertTo text otherwise.
+        /// Each Convert_* property picks the ConvertTo text (to the enhanced type) when there is no
+        /// field, and the ConvertFrom text (from the enhanced type back) otherwise.
         /// </summary>
         internal string Convert_FormSectionTitle
         {
             get
             {
                 return (IsNewField ?
-                    ConvertFrom_FormSectionTitle :
-                    ConvertTo_FormSectionTitle);
+                    ConvertTo_FormSectionTitle :
+                    ConvertFrom_FormSectionTitle);
             }
         }
 
@@ -91,8 +92,8 @@ namespace CysaRix.SharePoint.Common
             get
             {
                 return (IsNewField ?
-                    ConvertFrom_FormSectionDescription :
-                    ConvertTo_FormSectionDescription);
+                    ConvertTo_FormSectionDescription :
+                    ConvertFrom_FormSectionDescription);
             }
         }
 
@@ -101,8 +102,8 @@ namespace CysaRix.SharePoint.Common
             get
             {
                 return (IsNewField ?
-                    ConvertFrom_FormControlTitle :
-                    ConvertTo_FormControlTitle);
+                    ConvertTo_FormControlTitle :
+                    ConvertFrom_FormControlTitle);
             }
         }
 
@@ -111,8 +112,8 @@ namespace CysaRix.SharePoint.Common
             get
             {
                 return (IsNewField ?
-                    ConvertFrom_ButtonText :
-                    ConvertTo_ButtonText);
+                    ConvertTo_ButtonText :
+                    ConvertFrom_ButtonText);
             }
         }
 
@@ -121,8 +122,8 @@ namespace CysaRix.SharePoint.Common
             get
             {
                 return (IsNewField ?
-                    ConvertFrom_ConfirmMessage :
-                    ConvertTo_ConfirmMessage);
+                    ConvertTo_ConfirmMessage :
+                    ConvertFrom_ConfirmMessage);
             }
         }
         #endregion

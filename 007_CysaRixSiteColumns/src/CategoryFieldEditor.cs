@@ -554,12 +554,12 @@ namespace CysaRix.SiteColumns
 						
 						// View choices as
 						rblViewFormat.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_Image, ((int)CategoreViewFormatType.Image).ToString()));
-						rblViewFormat.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_ImageAndText, ((int)CategoreViewFormatType.ImageWithText).ToString()));
+						rblViewFormat.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_ImageAndText, ((int)CategoreViewFormatType.ImageAndText).ToString()));
 						rblViewFormat.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_Text, ((int)CategoreViewFormatType.Text).ToString()));
 
 						// View choices as for Display Form
 						rblViewFormatDisplayForm.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_Image, ((int)CategoreViewFormatType.Image).ToString()));
-						rblViewFormatDisplayForm.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_ImageAndText, ((int)CategoreViewFormatType.ImageWithText).ToString()));
+						rblViewFormatDisplayForm.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_ImageAndText, ((int)CategoreViewFormatType.ImageAndText).ToString()));
 						rblViewFormatDisplayForm.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_Text, ((int)CategoreViewFormatType.Text).ToString()));
 						rblViewFormatDisplayForm.Items.Add(new ListItem(CysaRix_Category.txt_ViewFormat_AsInListView, ((int)CategoreViewFormatType.AsInListView).ToString()));
 

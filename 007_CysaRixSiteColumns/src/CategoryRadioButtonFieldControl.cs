@@ -5,6 +5,7 @@ using Microsoft.SharePoint;
 using System.Web.UI;
 using Microsoft.SharePoint.Utilities;
 using CysaRix.SharePoint.Common;
+using CysaRix.License;
 
 namespace CysaRix.SiteColumns
 {
@@ -22,6 +23,16 @@ namespace CysaRix.SiteColumns
                 CategoryFieldControlHelper.RegisterCSSAppliedScript(this);
             });
 
+        }
+
+        /// <summary>
+        /// Colour markers on the radio buttons in New and Edit modes, then the licence-wrapped render,
+        /// as the check box and drop-down controls do.
+        /// </summary>
+        protected override void Render(System.Web.UI.HtmlTextWriter output)
+        {
+            TryCatch.Run(RenderColors);
+            LicenseUtility.Render(CategoryField.GetProductInfo(), base.Render, output, this);
         }
 
         protected override void RenderFieldForDisplay(System.Web.UI.HtmlTextWriter output) {

@@ -48,6 +48,9 @@ namespace CysaRix.SiteColumns
 				if (ShowEmptyItem && m_rbEmptyItem == null)
 				{
 					m_rbEmptyItem = new RadioButton();
+					// Each button has an ID, which is its posted value: under Mono a button without
+					// one reads back its unique id instead of the rendered value and stays unchecked.
+					m_rbEmptyItem.ID = "EmptyItem";
 					string tooltip = SPResource.GetString("LookupFieldNoneOption", new object[] { });
 					m_rbEmptyItem.Text = tooltip;
 					m_rbEmptyItem.ToolTip = tooltip;
@@ -64,6 +67,7 @@ namespace CysaRix.SiteColumns
 				{
 					string tooltip = ChoiceField.Choices[i];
 					RadioButton rb = new RadioButton();
+					rb.ID = "Choice" + i;
 					rb.Text = SPHttpUtility.HtmlEncode(tooltip);
 					rb.ToolTip = tooltip;
 					rb.CssClass = "ms-RadioText";
@@ -84,6 +88,7 @@ namespace CysaRix.SiteColumns
 			{
 				string tooltip = FillInOptionText;
 				RadioButton rb = new RadioButton();
+				rb.ID = "FillInButton";
 				rb.Text = SPHttpUtility.HtmlEncode(tooltip);
 				rb.ToolTip = tooltip;
 				rb.CssClass = "ms-RadioText";
@@ -186,8 +191,7 @@ namespace CysaRix.SiteColumns
 			if (ChoiceField == null)
 				return;
 
-			// The check uses ItemFieldValue rather than the value passed in.
-			string itemValue = ItemFieldValue == null ? string.Empty : ItemFieldValue.ToString();
+			string itemValue = value == null ? string.Empty : value.ToString();
 			if (ShowEmptyItem && string.IsNullOrEmpty(itemValue))
 			{
 				EmptyItem.Checked = true;
@@ -197,7 +201,7 @@ namespace CysaRix.SiteColumns
 			for (int i = 0; i < NumberOfChoices; i++)
 			{
 				var option = ChoiceField.Choices[i];
-				if (option == (string)ItemFieldValue)
+				if (option == itemValue)
 				{
 					m_radioButtonCollection[i].Checked = true;
 					set = false;
@@ -209,7 +213,7 @@ namespace CysaRix.SiteColumns
 			if (ChoiceField.FillInChoice && set)
 			{
 				m_radioButtonCollection[NumberOfChoices].Checked = true;
-				FillInTextBoxControl.Text = (string)ItemFieldValue;
+				FillInTextBoxControl.Text = itemValue;
 			}
 		}
 

@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's request handling in front of the site folder (SPRequestModule and its
 // virtual path provider): finds the web application, site collection and web of each request,
-// serves the virtual folders (_layouts, _controltemplates, _vti_bin, _admin) and the web's pages
+// serves the virtual folders (_layouts, _controltemplates, _vti_bin, _admin, also under any folder
+// of a web) and the web's pages
 // (its home page, its web part pages SitePages/*.aspx, its lists' views and forms) under every
 // web's URL from the one copy in the site folder, keeping the requested URL for the page; serves
 // the files of document libraries; and stands in for Windows sign-in: the user chosen on the
@@ -102,14 +103,13 @@ namespace CysaRix.Host.Runtime
             {
                 return "/_layouts/FldEdit.aspx";
             }
-            if (webUrl.Length > 0)
+            // As in SharePoint, also under a folder of the web (a list's, whose forms link relative to it).
+            foreach (string folder in s_virtualFolders)
             {
-                foreach (string folder in s_virtualFolders)
+                int at = rest.IndexOf(folder, StringComparison.OrdinalIgnoreCase);
+                if (at > 0 || at == 0 && webUrl.Length > 0)
                 {
-                    if (rest.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return rest;
-                    }
+                    return rest.Substring(at);
                 }
             }
             return null;

@@ -310,20 +310,26 @@ namespace Microsoft.SharePoint
             XmlElement property = FindCustomProperty(propertyName);
             if (property == null)
             {
-                return Attr(propertyName);
+                // A custom type's attributes are its properties only where its PropertySchema declares them.
+                SPFieldTypeDefinition custom = SPFieldTypeDefinitionCollection.Instance[TypeAsString];
+                return custom == null || custom.DeclaresProperty(propertyName) ? Attr(propertyName) : null;
             }
             XmlElement value = property["Value"];
             if (value == null)
             {
                 return null;
             }
-            // A value keeps the type it was set with (as SharePoint's xsd types do).
+            // A value keeps the type it was set with (as SharePoint's xsd types do), an enum its own.
             switch (value.GetAttribute("Type"))
             {
                 case "Boolean": return bool.Parse(value.InnerText);
                 case "Int32": return int.Parse(value.InnerText, CultureInfo.InvariantCulture);
                 case "Double": return double.Parse(value.InnerText, CultureInfo.InvariantCulture);
                 case "DateTime": return DateTime.Parse(value.InnerText, CultureInfo.InvariantCulture);
+                case "Enum":
+                    Type enumType = System.Type.GetType(value.GetAttribute("EnumType"), false);
+                    int number = int.Parse(value.InnerText, CultureInfo.InvariantCulture);
+                    return enumType == null ? (object)number : Enum.ToObject(enumType, number);
                 default: return value.InnerText;
             }
         }
@@ -349,9 +355,16 @@ namespace Microsoft.SharePoint
             }
             XmlElement stored = property["Value"];
             stored.InnerText = Convert.ToString(propertyValue, CultureInfo.InvariantCulture) ?? string.Empty;
+            stored.RemoveAttribute("EnumType");
             if (propertyValue is bool || propertyValue is int || propertyValue is double || propertyValue is DateTime)
             {
                 stored.SetAttribute("Type", propertyValue.GetType().Name);
+            }
+            else if (propertyValue is Enum)
+            {
+                stored.InnerText = Convert.ToInt32(propertyValue, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+                stored.SetAttribute("Type", "Enum");
+                stored.SetAttribute("EnumType", propertyValue.GetType().AssemblyQualifiedName);
             }
             else
             {

@@ -381,6 +381,7 @@ namespace Microsoft.SharePoint
                     }
                 }
             }
+            SPValidationFormula.Check(this);
             if (isNew)
             {
                 _data = new SPItemData { Id = _list._nextId++, FolderUrl = _folderUrl, IsFolder = _type == SPFileSystemObjectType.Folder };

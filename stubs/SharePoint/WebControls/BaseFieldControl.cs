@@ -205,7 +205,7 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
-    public abstract class BaseFieldControl : FieldMetadata, IValidator
+    public abstract partial class BaseFieldControl : FieldMetadata, IValidator
     {
         private object _itemValue;
         private bool _itemValueSet;
@@ -335,6 +335,12 @@ namespace Microsoft.SharePoint.WebControls
             {
                 Page.Validators.Add(this);
             }
+            // As in SharePoint, a form's first request gives the control the item's value (the stand-in's
+            // own controls take it when they build their inputs).
+            if (Page != null && !Page.IsPostBack && ControlMode != SPControlMode.Display && Field != null && GetType().Assembly != typeof(BaseFieldControl).Assembly)
+            {
+                Value = ItemFieldValue;
+            }
         }
 
         protected override void Render(HtmlTextWriter output)
@@ -351,16 +357,13 @@ namespace Microsoft.SharePoint.WebControls
         protected virtual void RenderFieldForInput(HtmlTextWriter output)
         {
             base.Render(output);
-            if (!IsValid && !string.IsNullOrEmpty(ErrorMessage))
-            {
-                output.Write("<br/><span class=\"ms-formvalidation\" role=\"alert\">" + HttpUtility.HtmlEncode(ErrorMessage) + "</span>");
-            }
+            RenderValidationMessage(output);
         }
 
         protected virtual void RenderFieldForDisplay(HtmlTextWriter output)
         {
             SPField field = Field;
-            output.Write(field == null ? string.Empty : field.GetFieldValueAsHtml(ItemFieldValue));
+            output.Write(field == null ? string.Empty : SPRenderPattern.Display(field, ListItem) ?? field.GetFieldValueAsHtml(ItemFieldValue));
         }
     }
 }

@@ -172,7 +172,7 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
-    public class BaseChoiceField : BaseFieldControl
+    public partial class BaseChoiceField : BaseFieldControl
     {
         /// <summary>The field's choices, as a table with ValueField and TextField columns.</summary>
         public virtual DataTable DataSource
@@ -312,10 +312,6 @@ namespace Microsoft.SharePoint.WebControls
             }
             set { }
         }
-    }
-
-    public class CheckBoxChoiceField : MultipleChoiceField
-    {
     }
 
     public class LookupField : BaseFieldControl

@@ -66,7 +66,11 @@ namespace Microsoft.SharePoint.WebControls
         protected override void Render(HtmlTextWriter writer)
         {
             EnsureChildControls();
-            writer.Write("<tr><td class=\"ms-sectionheader\" valign=\"top\"><h3 class=\"ms-standardheader\">" + HttpUtility.HtmlEncode(Title) + "</h3>");
+            // A collapsible section's title shows or hides its controls (the cell beside it).
+            string title = Collapsible
+                ? "<a href=\"javascript:\" onclick=\"var c=this.parentNode.parentNode.nextSibling;c.style.display=c.style.display=='none'?'':'none';return false;\">" + HttpUtility.HtmlEncode(Title) + "</a>"
+                : HttpUtility.HtmlEncode(Title);
+            writer.Write("<tr><td class=\"ms-sectionheader\" valign=\"top\"><h3 class=\"ms-standardheader\">" + title + "</h3>");
             writer.Write("<div class=\"ms-descriptiontext\">" + (Description ?? string.Empty));
             _description.RenderControl(writer);
             writer.Write("</div></td><td class=\"ms-authoringcontrols\"" + (Collapsible && Collapsed ? " style=\"display:none\"" : string.Empty) + "><table>");

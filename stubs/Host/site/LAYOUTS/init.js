@@ -1,5 +1,6 @@
 // Stand-in for SharePoint's page script: the status bar functions that server code emits
-// (addStatus, setStatusPriColor) and the opener of a web part's tool pane.
+// (addStatus, setStatusPriColor), the choice controls' helpers (SetChoiceOption, SetFocusOnControl)
+// and the opener of a web part's tool pane.
 var g_statusCount = 0;
 
 // Adds a message to the page's status bar and shows the bar; returns the message's id.
@@ -23,6 +24,22 @@ function setStatusPriColor(sid, strColor) {
     var status = document.getElementById(sid);
     if (status) {
         status.parentNode.style.backgroundColor = colors[strColor] || strColor;
+    }
+}
+
+// Checks the option (radio button or check box) of a choice control with this id.
+function SetChoiceOption(id) {
+    var option = document.getElementById(id);
+    if (option) {
+        option.checked = true;
+    }
+}
+
+// Gives the focus to the control with this id.
+function SetFocusOnControl(id) {
+    var control = document.getElementById(id);
+    if (control && control.focus) {
+        control.focus();
     }
 }
 

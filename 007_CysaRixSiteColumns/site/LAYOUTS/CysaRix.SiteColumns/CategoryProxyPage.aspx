@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="CysaRix.SiteColumns.CategoryProxyPage, CysaRix.SiteColumns.Category" %><%-- The Category column's tooltip proxy: categorytooltip.js posts DefaultViewUrl, ListId, TooltipColumn and ItemId; the page answers "s" and the tooltip column's HTML for that item, or "e" and a message (nothing else is written). --%>
