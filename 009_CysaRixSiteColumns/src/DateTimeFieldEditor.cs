@@ -158,7 +158,7 @@ namespace CysaRix.SiteColumns
                                     SPRegionalSettings regSettings = CultureUtility.GetCurrentRegionalSettings(SPContext.Current.Web);
                                     // The calendars use a Gregorian calendar type derived from the
                                     // site's regional setting, not the raw setting.
-                                    SPCalendarType calendarType = DateTimeField.GetGregorianCalendarType((SPCalendarType) regSettings.CalendarType);
+                                    SPCalendarType calendarType = DateTimeFieldControl.GetGregorianCalendarType((SPCalendarType) regSettings.CalendarType);
                                     // The default calendar shows time as well as date, while the
                                     // minimum and maximum calendars are date only.
                                     _calendarDefault = new Calendar(regSettings, calendarType) { ID = ID + "_Calendar", DisplayMode = SPDateTimeFieldFormatType.DateTime};
@@ -386,12 +386,12 @@ namespace CysaRix.SiteColumns
                                             // empty default passes both checks.
                                             if (minDateVal != null && defVal.Value < minDateVal.Value)
                                             {
-                                                errorMessage = CysaRix_DateTime.EnterValidDefValueGreaterMin;    
+                                                errorMessage = string.Format(CultureInfo.InvariantCulture, CysaRix_DateTime.EnterValidDefValueGreaterMin, minDateVal.Value.ToString(_calendarMin.DateOptions.ShortDatePattern, CultureInfo.InvariantCulture));    
                                                 bResult = false;
                                             }
                                             else if (maxDateVal != null && defVal.Value > maxDateVal.Value)
                                             {
-                                                errorMessage = CysaRix_DateTime.EnterValidDefValueLessMax;    
+                                                errorMessage = string.Format(CultureInfo.InvariantCulture, CysaRix_DateTime.EnterValidDefValueLessMax, maxDateVal.Value.ToString(_calendarMax.DateOptions.ShortDatePattern, CultureInfo.InvariantCulture));    
                                                 bResult = false;
                                             }
                                         }

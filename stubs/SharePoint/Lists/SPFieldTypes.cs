@@ -130,7 +130,7 @@ namespace Microsoft.SharePoint
         public override Type FieldValueType { get { return typeof(bool); } }
     }
 
-    public class SPFieldDateTime : SPField
+    public partial class SPFieldDateTime : SPField
     {
         public SPFieldDateTime(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
 
@@ -158,7 +158,7 @@ namespace Microsoft.SharePoint
             }
             if (value is DateTime)
             {
-                return ((DateTime)value).ToString(DisplayFormat == SPDateTimeFieldFormatType.DateOnly ? "d" : "g", CultureInfo.GetCultureInfo("en-US"));
+                return ((DateTime)value).ToString(DisplayFormat == SPDateTimeFieldFormatType.DateOnly ? "d" : "g", ParentList == null ? CultureInfo.GetCultureInfo("en-US") : ParentList.ParentWeb.Locale);
             }
             return base.GetFieldValueAsText(value);
         }

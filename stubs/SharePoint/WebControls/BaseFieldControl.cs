@@ -74,6 +74,11 @@ namespace Microsoft.SharePoint.WebControls
 
         public Control Owner { get; private set; }
 
+        internal void TakeAutomaticId()
+        {
+            EnsureID();
+        }
+
         public SPControlMode ControlMode
         {
             get { FormComponent form = Owner as FormComponent; return form == null ? SPControlMode.Invalid : form.ControlMode; }
@@ -108,13 +113,16 @@ namespace Microsoft.SharePoint.WebControls
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            _container = new TemplateContainer(this) { ID = "ctl00" };
+            _container = new TemplateContainer(this);
             ITemplate template = ControlTemplate;
             if (template != null)
             {
                 template.InstantiateIn(_container);
             }
             Controls.Add(_container);
+            // The container takes the first automatic ID (ctl00), so that children the control adds
+            // beside it without an ID of their own take the next ones.
+            _container.TakeAutomaticId();
         }
     }
 
