@@ -74,6 +74,11 @@ namespace Microsoft.SharePoint.WebControls
 
         public Control Owner { get; private set; }
 
+        internal void TakeAutomaticId()
+        {
+            EnsureID();
+        }
+
         public SPControlMode ControlMode
         {
             get { FormComponent form = Owner as FormComponent; return form == null ? SPControlMode.Invalid : form.ControlMode; }
@@ -105,6 +110,7 @@ namespace Microsoft.SharePoint.WebControls
                     // with the next automatic id, so it takes no id of the controls already there.
                     _container = new TemplateContainer(this);
                     Controls.Add(_container);
+                    _container.TakeAutomaticId();
                 }
                 return _container;
             }
@@ -126,6 +132,7 @@ namespace Microsoft.SharePoint.WebControls
                 _container = new TemplateContainer(this);
                 template.InstantiateIn(_container);
                 Controls.Add(_container);
+                _container.TakeAutomaticId();
             }
         }
     }
@@ -364,6 +371,12 @@ namespace Microsoft.SharePoint.WebControls
             {
                 Page.Validators.Add(this);
             }
+            // As in SharePoint, a form's first request gives the control the item's value (the stand-in's
+            // own controls take it when they build their inputs).
+            if (Page != null && !Page.IsPostBack && ControlMode != SPControlMode.Display && Field != null && GetType().Assembly != typeof(BaseFieldControl).Assembly)
+            {
+                Value = ItemFieldValue;
+            }
         }
 
         protected override void Render(HtmlTextWriter output)
@@ -380,16 +393,13 @@ namespace Microsoft.SharePoint.WebControls
         protected virtual void RenderFieldForInput(HtmlTextWriter output)
         {
             base.Render(output);
-            if (!IsValid && !string.IsNullOrEmpty(ErrorMessage))
-            {
-                output.Write("<br/><span class=\"ms-formvalidation\" role=\"alert\">" + HttpUtility.HtmlEncode(ErrorMessage) + "</span>");
-            }
+            RenderValidationMessage(output);
         }
 
         protected virtual void RenderFieldForDisplay(HtmlTextWriter output)
         {
             SPField field = Field;
-            output.Write(field == null ? string.Empty : field.GetFieldValueAsHtml(ItemFieldValue));
+            output.Write(field == null ? string.Empty : SPRenderPattern.Display(field, ListItem) ?? field.GetFieldValueAsHtml(ItemFieldValue));
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for SharePoint's page script: the status bar functions that server code emits
 // (addStatus, setStatusPriColor), the functions run once the page has loaded
-// (_spBodyOnLoadFunctionNames), the opener of a web part's tool pane, and the list views' item
-// menus (CAMOpt and the Custom_Add*MenuItems hooks).
+// (_spBodyOnLoadFunctionNames), the choice controls' helpers (SetChoiceOption, SetFocusOnControl),
+// the opener of a web part's tool pane, and the list views' item menus (CAMOpt and the
+// Custom_Add*MenuItems hooks).
 var g_statusCount = 0;
 
 // The names of the functions to call once the page has loaded (controls push theirs).
@@ -36,6 +37,22 @@ function setStatusPriColor(sid, strColor) {
     var status = document.getElementById(sid);
     if (status) {
         status.parentNode.style.backgroundColor = colors[strColor] || strColor;
+    }
+}
+
+// Checks the option (radio button or check box) of a choice control with this id.
+function SetChoiceOption(id) {
+    var option = document.getElementById(id);
+    if (option) {
+        option.checked = true;
+    }
+}
+
+// Gives the focus to the control with this id.
+function SetFocusOnControl(id) {
+    var control = document.getElementById(id);
+    if (control && control.focus) {
+        control.focus();
     }
 }
 
