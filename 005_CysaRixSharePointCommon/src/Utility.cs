@@ -1315,8 +1315,8 @@ namespace CysaRix.SharePoint.Common
                 
                 Uri resultUri = null;
                 // Absolute URLs are returned unchanged; only relative ones are resolved against
-                // the site.
-                if (Uri.TryCreate(url, UriKind.Absolute, out resultUri))
+                // the site (a server-relative path is no file URI here, as Mono on Unix reads it).
+                if (Uri.TryCreate(url, UriKind.Absolute, out resultUri) && !url.StartsWith("/", StringComparison.Ordinal))
                 {
                     return outUrl;
                 }

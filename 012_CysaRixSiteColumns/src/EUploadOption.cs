@@ -2,7 +2,7 @@ using System.Web;
 using System.Security.Permissions;
 using System.ComponentModel.Design;
 using CysaRix.SharePoint.Common;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 using CysaRix.SiteColumns.Resources.RunTime;
 
 using Microsoft.SharePoint;

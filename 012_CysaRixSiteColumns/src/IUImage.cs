@@ -47,6 +47,8 @@ namespace CysaRix.SiteColumns
         {
             var stream = new MemoryStream();
             _image.Save(stream, this.ImageFormat);
+            // Rewound, so that a reader (SPFileCollection.Add) gets the image from its start.
+            stream.Position = 0;
             return stream;
         }
 

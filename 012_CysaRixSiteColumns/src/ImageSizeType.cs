@@ -3,7 +3,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.ComponentModel.Design;
 using CysaRix.SharePoint.Common;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 
@@ -34,5 +34,15 @@ namespace CysaRix.SiteColumns
         /// Default size of images in list views.
         /// </summary>
         AsInListViews,
+
+        /// <summary>
+        /// The original size, as Default: pictures are not resized.
+        /// </summary>
+        AutoSize = Default,
+
+        /// <summary>
+        /// A size of custom values, as Specified.
+        /// </summary>
+        CustomSize = Specified,
     }
 }

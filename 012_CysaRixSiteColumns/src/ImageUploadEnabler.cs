@@ -10,7 +10,7 @@ using Microsoft.SharePoint.Utilities;
 
 using System.Security.Permissions;
 using CysaRix.SharePoint.Common;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 using System.Drawing;
 
 namespace CysaRix.SiteColumns

@@ -19,7 +19,7 @@ namespace CysaRix.SiteColumns
 {
     using CysaRix.SiteColumns.Resources.RunTime;
 
-    [CLSComplianceAttribute(false)]
+    [CLSCompliant(false)]
     public sealed partial class ImageUploadField : SPFieldMultiLineText, ICommonColumn
     {
         #region Product Info
@@ -335,7 +335,8 @@ namespace CysaRix.SiteColumns
                             "<img src=\"{1}\" border='0' alt=\"{2}\" title=\"{2}\" {3}/>";
 
                                                 
-                        string fieldValue = (string)value;
+                        // The value is the field's value object or its stored text.
+                        string fieldValue = value.ToString();
                         
                         // Non-breaking spaces and "<br>" are stripped before parsing so the CAML
                         // HTML lookup sees a clean value.

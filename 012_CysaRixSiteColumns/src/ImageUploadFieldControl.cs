@@ -37,9 +37,9 @@ namespace CysaRix.SiteColumns
         {
             get
             {
-                // With a valid license the value comes from the item. Otherwise it is whatever the
-                // setter last stored, which UpdateFieldValueInItem fills.
-                if (((ImageUploadField)Field).ProductInfo.LicenseState == LicenseState.Valid)
+                // With a valid license the value is whatever the setter last stored, which
+                // UpdateFieldValueInItem fills. Otherwise it stays the item's.
+                if (((ImageUploadField)Field).ProductInfo.LicenseState != LicenseState.Active)
                 {
                     // item field val
                     return ItemFieldValue;

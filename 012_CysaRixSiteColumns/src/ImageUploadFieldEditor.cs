@@ -16,7 +16,6 @@ using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Security;
 using CysaRix.SharePoint.Common;
-using CysaRix.SharePoint.Common.Ajax;
 using CysaRix.License;
 using CysaRix.SiteColumns.Resources.RunTime;
 

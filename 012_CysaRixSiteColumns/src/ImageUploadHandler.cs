@@ -3,14 +3,14 @@ using System.IO;
 using System.Web;
 using Microsoft.SharePoint;
 using CysaRix.SharePoint.Common;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 
 namespace CysaRix.SiteColumns
 {
     public class ImageUploadHandler : IHttpHandler
     {
         /// <summary>
-        /// Serves a thumbnail as JPEG with a year-long public cache; on any failure it falls back
+        /// Serves a thumbnail in its image format with a year-long public cache; on any failure it falls back
         /// to redirecting to the original URL.
         /// </summary>
         public void ProcessRequest(HttpContext context)
@@ -39,15 +39,11 @@ namespace CysaRix.SiteColumns
                                 {
                                     using (Stream stream = file.OpenBinaryStream())
                                     {
-                                        response.ContentType = "image/jpeg";
-
-                                        // The response is cleared after the content type is set,
-                                        // so the header has to survive Clear for the JPEG type to
-                                        // reach the client.
                                         response.Clear();
                                         response.BufferOutput = true;
                                         using (IUImage image = IUImage.FromStream(stream))
                                         {
+                                            response.ContentType = image.FindEncoder(image.ImageFormat).MimeType;
                                             byte[] bytesImage = image.ToBytes();
                                             response.BinaryWrite(bytesImage);
                                         }

@@ -114,7 +114,7 @@ namespace CysaRix.SiteColumns
                                runAfterEvent = () =>
                                    {
                                        var list = web.Lists[properties.ListId];
-                                       RefreshUploadImages(list, properties, true);
+                                       RefreshUploadImages(list, properties, false);
                                    };
                            }
                            TryCatch.RunWithoutException(runAfterEvent);
@@ -123,7 +123,7 @@ namespace CysaRix.SiteColumns
                        }
                    }
                });
-            base.ItemAdding(properties);
+            base.ItemUpdating(properties);
         }
 
         /// <summary>

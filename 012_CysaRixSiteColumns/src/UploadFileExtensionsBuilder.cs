@@ -9,7 +9,6 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Utilities;
 
 using CysaRix.SharePoint.Common;
-using CysaRix.SharePoint.Common.Ajax;
 using CysaRix.License;
 using CysaRix.SiteColumns.Resources.RunTime;
 

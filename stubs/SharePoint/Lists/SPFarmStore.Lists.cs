@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
+using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -72,7 +73,7 @@ namespace Microsoft.SharePoint.Administration
                 SaveReceivers(list.EventReceivers, receivers);
                 listNode.Add(receivers);
                 XElement items = new XElement("Items");
-                foreach (SPItemData item in list._items)
+                foreach (SPItemData item in list._items.Concat(list._looseItems))
                 {
                     XElement itemNode = new XElement("Item",
                         new XAttribute("Id", item.Id),
@@ -80,6 +81,7 @@ namespace Microsoft.SharePoint.Administration
                         new XAttribute("Folder", item.FolderUrl),
                         new XAttribute("IsFolder", item.IsFolder),
                         new XAttribute("Leaf", item.LeafName ?? string.Empty),
+                        list.IsLoose(item) ? new XAttribute("Loose", true) : null,
                         SaveProperties(item.Properties));
                     foreach (KeyValuePair<string, string> value in item.Values)
                     {
@@ -179,7 +181,7 @@ namespace Microsoft.SharePoint.Administration
                     {
                         item.Attachments[(string)attachment.Attribute("Name")] = Convert.FromBase64String(attachment.Value);
                     }
-                    list._items.Add(item);
+                    ((bool?)itemNode.Attribute("Loose") == true ? list._looseItems : list._items).Add(item);
                 }
             }
         }

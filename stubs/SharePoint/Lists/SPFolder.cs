@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
@@ -89,7 +90,7 @@ namespace Microsoft.SharePoint
             get
             {
                 SPItemData data = Data;
-                return data == null ? null : new SPListItem(_list, data);
+                return data == null || _list.IsLoose(data) ? null : new SPListItem(_list, data);
             }
         }
 
@@ -129,7 +130,7 @@ namespace Microsoft.SharePoint
         {
             if (_list != null)
             {
-                foreach (SPItemData data in _list._items.ToArray())
+                foreach (SPItemData data in _list._items.Concat(_list._looseItems).ToArray())
                 {
                     if (data.IsFolder == folders && string.Equals(SPUtility.TrimEndSlash(data.FolderUrl), _url, StringComparison.OrdinalIgnoreCase))
                     {
@@ -152,6 +153,10 @@ namespace Microsoft.SharePoint
             if (item != null)
             {
                 item.Delete();
+            }
+            else if (_list != null && _list.IsLoose(Data))
+            {
+                _list.DeleteLoose(Data);
             }
         }
     }
@@ -222,7 +227,11 @@ namespace Microsoft.SharePoint
                 new SPFolderCollection(_web, list, _web.GetFolder(parent.Substring(0, parent.LastIndexOf('/')))).Add(parent);
             }
             SPFolder existing = new SPFolder(_web, list, url);
-            if (!existing.Exists)
+            if (!existing.Exists && list.KeepsLooseFiles)
+            {
+                list.AddLoose(parent, url.Substring(url.LastIndexOf('/') + 1), true, null);
+            }
+            else if (!existing.Exists)
             {
                 SPListItem item = list.AddItem(parent, SPFileSystemObjectType.Folder, url.Substring(url.LastIndexOf('/') + 1));
                 item.Update();
@@ -328,7 +337,7 @@ namespace Microsoft.SharePoint
 
         public SPListItem Item
         {
-            get { SPItemData data = Data; return data == null ? null : new SPListItem(_list, data); }
+            get { SPItemData data = Data; return data == null || _list.IsLoose(data) ? null : new SPListItem(_list, data); }
         }
 
         public SPListItem ListItemAllFields { get { return Item; } }
@@ -408,6 +417,10 @@ namespace Microsoft.SharePoint
             {
                 item.Delete();
             }
+            else if (_list != null && _list.IsLoose(Data))
+            {
+                _list.DeleteLoose(Data);
+            }
         }
     }
 
@@ -445,7 +458,8 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                SPFile file = Files.Find(f => string.Equals(f.Name, urlOfFile, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Url, urlOfFile, StringComparison.OrdinalIgnoreCase));
+                SPFile file = Files.Find(f => string.Equals(f.Name, urlOfFile, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Url, urlOfFile, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(f.ServerRelativeUrl, urlOfFile, StringComparison.OrdinalIgnoreCase));
                 if (file == null)
                 {
                     throw new ArgumentException("Value does not fall within the expected range.");
@@ -469,9 +483,9 @@ namespace Microsoft.SharePoint
         /// <summary>Adds a document to the library folder (a name, or a URL in the library).</summary>
         public SPFile Add(string urlOfFile, byte[] file, bool overwrite)
         {
-            if (_list == null || _list.BaseType != SPBaseType.DocumentLibrary)
+            if (_list == null)
             {
-                throw new SPException("Files can be added to document libraries only.");
+                throw new SPException("Files can be added to lists only.");
             }
             string url = urlOfFile.Contains("/") ? _web.ToServerRelative(urlOfFile) : _folder.ServerRelativeUrl + "/" + urlOfFile;
             SPItemData existing = _list.FindByUrl(url);
@@ -482,11 +496,21 @@ namespace Microsoft.SharePoint
                     throw new SPException("A file with the name " + url + " already exists.");
                 }
                 existing.Content = (byte[])file.Clone();
+                if (_list.IsLoose(existing))
+                {
+                    Administration.SPFarm.Local.Save();
+                    return new SPFile(_web, _list, url);
+                }
                 SPListItem updated = new SPListItem(_list, existing);
                 updated.Update();
                 return new SPFile(_web, _list, url);
             }
             int slash = url.LastIndexOf('/');
+            if (_list.KeepsLooseFiles)
+            {
+                _list.AddLoose(url.Substring(0, slash), url.Substring(slash + 1), false, (byte[])file.Clone());
+                return new SPFile(_web, _list, url);
+            }
             SPListItem item = _list.AddItem(url.Substring(0, slash), SPFileSystemObjectType.File, url.Substring(slash + 1));
             item.PendingContent = (byte[])file.Clone();
             item.Update();

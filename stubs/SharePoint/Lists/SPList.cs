@@ -39,7 +39,7 @@ namespace Microsoft.SharePoint
         internal string Url { get { return FolderUrl.TrimEnd('/') + "/" + LeafName; } }
     }
 
-    public class SPList
+    public partial class SPList
     {
         internal readonly List<SPItemData> _items = new List<SPItemData>();
         internal int _nextId = 1;
@@ -280,7 +280,8 @@ namespace Microsoft.SharePoint
         internal SPItemData FindByUrl(string serverRelativeUrl)
         {
             string url = SPUtility.TrimEndSlash(serverRelativeUrl);
-            return _items.Find(i => string.Equals(i.Url, url, StringComparison.OrdinalIgnoreCase));
+            return _items.Find(i => string.Equals(i.Url, url, StringComparison.OrdinalIgnoreCase))
+                ?? _looseItems.Find(i => string.Equals(i.Url, url, StringComparison.OrdinalIgnoreCase));
         }
 
         public bool DoesUserHavePermissions(SPBasePermissions permissionMask)

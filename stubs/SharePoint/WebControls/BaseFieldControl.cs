@@ -99,22 +99,32 @@ namespace Microsoft.SharePoint.WebControls
             get
             {
                 EnsureChildControls();
+                if (_container == null)
+                {
+                    // A control with no template gets its container when it first puts a control in it.
+                    _container = new TemplateContainer(this) { ID = "ctl00" };
+                    Controls.Add(_container);
+                }
                 return _container;
             }
         }
 
         public string CssClass { get; set; }
 
+        /// <summary>
+        /// The control's template in its container. A control with no template gets no child here, so
+        /// the controls it builds itself take their places (and the view state kept for those places).
+        /// </summary>
         protected override void CreateChildControls()
         {
-            Controls.Clear();
-            _container = new TemplateContainer(this) { ID = "ctl00" };
             ITemplate template = ControlTemplate;
             if (template != null)
             {
+                Controls.Clear();
+                _container = new TemplateContainer(this) { ID = "ctl00" };
                 template.InstantiateIn(_container);
+                Controls.Add(_container);
             }
-            Controls.Add(_container);
         }
     }
 

@@ -1,6 +1,18 @@
 // Stand-in for SharePoint's page script: the status bar functions that server code emits
-// (addStatus, setStatusPriColor) and the opener of a web part's tool pane.
+// (addStatus, setStatusPriColor), the functions run once the page has loaded
+// (_spBodyOnLoadFunctionNames) and the opener of a web part's tool pane.
 var g_statusCount = 0;
+
+// The names of the functions to call once the page has loaded (controls push theirs).
+var _spBodyOnLoadFunctionNames = [];
+window.addEventListener("load", function () {
+    for (var i = 0; i < _spBodyOnLoadFunctionNames.length; i++) {
+        var f = window[_spBodyOnLoadFunctionNames[i]];
+        if (typeof f === "function") {
+            f();
+        }
+    }
+});
 
 // Adds a message to the page's status bar and shows the bar; returns the message's id.
 function addStatus(strTitle, strHtml, atBeginning) {

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="CysaRix.SiteColumns.ImageUploadHandler, CysaRix.SiteColumns.ImageUpload" %>
