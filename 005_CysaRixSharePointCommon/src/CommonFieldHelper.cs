@@ -311,6 +311,11 @@ namespace CysaRix.SharePoint.Common
 
 
 
+        public void RegisterFieldProperty(string propertyName)
+        {
+            RegisterFieldProperty(propertyName, false);
+        }
+
         public void RegisterFieldProperty(string propertyName, bool addToAttribute)
         {
             RegisterFieldProperty(propertyName, addToAttribute, null);

@@ -1315,8 +1315,9 @@ namespace CysaRix.SharePoint.Common
                 
                 Uri resultUri = null;
                 // Absolute URLs are returned unchanged; only relative ones are resolved against
-                // the site (a server-relative path is no file URI here, as Mono on Unix reads it).
-                if (Uri.TryCreate(url, UriKind.Absolute, out resultUri) && !url.StartsWith("/", StringComparison.Ordinal))
+                // the site. A server-relative URL is not absolute (Mono on Unix takes "/path" for
+                // an absolute file URI).
+                if (!url.StartsWith("/", StringComparison.Ordinal) && Uri.TryCreate(url, UriKind.Absolute, out resultUri))
                 {
                     return outUrl;
                 }

@@ -110,3 +110,15 @@ namespace CysaRix.SiteColumns
         SPView GetCalcualtionView(SPList list, bool throwException);
     }
 }
+
+namespace CysaRix.SiteColumns
+{
+    /// <summary>
+    /// The settings of a KPI over a list: its display rules and how its value is calculated (the
+    /// field's own settings, or an item's own for a user-defined KPI).
+    /// </summary>
+    [System.CLSCompliant(false)]
+    public interface IKPIListViewData : IKPIDisplayRuleData, IKPIListValueCalculationData
+    {
+    }
+}

@@ -26,7 +26,17 @@ namespace CysaRix.SiteColumns
         /// <summary>
         /// Value that is entered in a custom list the KPI owner has to specify and can change throughout the life of KPI.
         /// </summary>
-        DynamicList = 3
+        DynamicList = 3,
+
+        /// <summary>
+        /// The list-based source, as FixedList (its value is the list view's).
+        /// </summary>
+        List = FixedList,
+
+        /// <summary>
+        /// The list-based source, as FixedList.
+        /// </summary>
+        ListValue = FixedList
     }
 
     /// <summary>

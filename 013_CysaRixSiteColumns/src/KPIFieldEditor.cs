@@ -223,11 +223,11 @@ namespace CysaRix.SiteColumns
                     kpiField.Helper.SetPropertyValue("WarningColumn", DisplayRule.WarningColumn, bNewField);
 
                     kpiField.Helper.SetPropertyValue("BetterValue", ((int)DisplayRule.BetterValue).ToString(CultureInfo.InvariantCulture), bNewField);
-                    kpiField.Helper.SetPropertyValue("ShowValue", DisplayValue.ShowValue, bNewField);
+                    kpiField.Helper.SetPropertyValue("ShowValue", ((int)DisplayValue.ShowValue).ToString(CultureInfo.InvariantCulture), bNewField);
                     kpiField.Helper.SetPropertyValue("CalculationType", ((int)calculationType).ToString(CultureInfo.InvariantCulture), bNewField);
                     kpiField.Helper.SetPropertyValue("GoalText", DisplayValue.GoalText, bNewField);
                     kpiField.Helper.SetPropertyValue("ValueText", DisplayValue.ValueText, bNewField);
-                    kpiField.Helper.SetPropertyValue("StatusIcon", DisplayValue.StatusIcon, bNewField);
+                    kpiField.Helper.SetPropertyValue("StatusIcon", ((int)DisplayValue.StatusIcon).ToString(CultureInfo.InvariantCulture), bNewField);
                     kpiField.Helper.SetPropertyValue("DetailsLink", txtDetailsPage.Text.Trim(), bNewField);
 
                     kpiField.Helper.SetPropertyValue("IndicatorType", ((int)newType).ToString(CultureInfo.InvariantCulture), bNewField);

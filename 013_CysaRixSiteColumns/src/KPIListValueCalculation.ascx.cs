@@ -825,9 +825,10 @@ namespace CysaRix.SiteColumns
 
         private void SetTargetColumn(string webId, string selectedListId)
         {
-            // The view selection is passed as the preferred value for both field drop-downs. When
-            // it is empty, the stored field ids are used instead.
-            string selectedView = DropDownView.SelectedValue;
+            // The posted column of each field drop-down is kept as its preferred value. When it is
+            // empty, the stored field ids are used instead.
+            string selectedCalculationField = DropDownCalculationField.SelectedValue;
+            string selectedAggregationField = DropDownAggFuncField.SelectedValue;
             DropDownCalculationField.Items.Clear();
             if (!string.IsNullOrEmpty(webId) && !string.IsNullOrEmpty(selectedListId))
             {
@@ -840,8 +841,8 @@ namespace CysaRix.SiteColumns
 
                     List<ListItem> aggColumnItems = ControlUtility.CloneListItems(calcItems);
 
-                    AddItemToDropDown(DropDownCalculationField, calcItems, selectedView, CalculationFieldId);
-                    AddItemToDropDown(DropDownAggFuncField, aggColumnItems, selectedView, AggregationFunctionFieldId);
+                    AddItemToDropDown(DropDownCalculationField, calcItems, selectedCalculationField, CalculationFieldId);
+                    AddItemToDropDown(DropDownAggFuncField, aggColumnItems, selectedAggregationField, AggregationFunctionFieldId);
                 }
             }
         }

@@ -9,7 +9,7 @@ using System.Xml;
 
 namespace Microsoft.SharePoint
 {
-    public sealed class SPFieldTypeDefinition
+    public sealed partial class SPFieldTypeDefinition
     {
         internal SPFieldTypeDefinition()
         {
@@ -85,6 +85,10 @@ namespace Microsoft.SharePoint
                     else if (field != null && field.Name == "PropertySchema")
                     {
                         definition.PropertySchema = field;
+                    }
+                    else if (field != null && field.Name == "RenderPattern")
+                    {
+                        definition.RenderPatterns[field.GetAttribute("Name")] = field;
                     }
                 }
                 lock (s_custom)

@@ -249,6 +249,10 @@ namespace Microsoft.SharePoint
             {
                 return builtIn;
             }
+            if (field is SPFieldCalculated)
+            {
+                return SPCalculatedFormula.Value((SPFieldCalculated)field, this);
+            }
             string stored;
             if (!_values.TryGetValue(field.InternalName, out stored))
             {

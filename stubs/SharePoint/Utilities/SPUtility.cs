@@ -318,7 +318,7 @@ namespace Microsoft.SharePoint.Utilities
         }
     }
 
-    public static class SPUrlUtility
+    public static partial class SPUrlUtility
     {
         public static string CombineUrl(string baseUrlPath, string additionalNodes)
         {

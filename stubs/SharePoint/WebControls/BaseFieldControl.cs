@@ -340,6 +340,8 @@ namespace Microsoft.SharePoint.WebControls
 
         protected override void OnLoad(EventArgs e)
         {
+            // As in SharePoint, a field control's child controls exist once it has loaded.
+            EnsureChildControls();
             base.OnLoad(e);
             if (Page != null && ControlMode != SPControlMode.Display && !Page.Validators.Contains(this))
             {

@@ -88,7 +88,7 @@ namespace Microsoft.SharePoint.WebPartPages
                 bool linked = false;
                 foreach (SPField field in fields)
                 {
-                    string html = field.GetFieldValueAsHtml(item[field.InternalName]);
+                    string html = SPRenderPattern.ViewCell(field, item) ?? field.GetFieldValueAsHtml(item[field.InternalName]);
                     if (!linked && (field.InternalName == "Title" || field.InternalName == "FileLeafRef"))
                     {
                         linked = true;

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="CysaRix.SiteColumns.KPIProxyPage, CysaRix.SiteColumns.KPI" %>

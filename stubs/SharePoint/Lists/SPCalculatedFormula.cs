@@ -1,0 +1,507 @@
+// Stand-in for SharePoint's calculated columns: an item's value of a calculated column is its
+// formula evaluated over the item's other columns, given as SharePoint keeps it ("float;#12.5",
+// "string;#text", "boolean;#1", "datetime;#...", or "error;#" and the error, such as #DIV/0!).
+// The formulas are those of calculated columns: numbers, "texts", TRUE/FALSE, [Column] references
+// (display or internal name; a name without spaces may go without brackets), the operators
+// = <> < > <= >= & + - * / ^ and the functions IF, AND, OR, NOT, SUM, AVERAGE, MIN, MAX, ABS,
+// ROUND, ISBLANK and LEN.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+
+namespace Microsoft.SharePoint
+{
+    internal static class SPCalculatedFormula
+    {
+        /// <summary>The item's value of the calculated column, as SharePoint gives it ("type;#value").</summary>
+        internal static string Value(SPFieldCalculated field, SPListItem item)
+        {
+            object result;
+            try
+            {
+                result = Evaluate(field, item, 0);
+            }
+            catch (FormulaError error)
+            {
+                return "error;#" + error.Code;
+            }
+            catch (FormatException)
+            {
+                return "error;##NAME?";
+            }
+            if (result == null)
+            {
+                return null;
+            }
+            switch (field.OutputType)
+            {
+                case SPFieldType.Boolean:
+                    return "boolean;#" + (Truth(result) ? "1" : "0");
+                case SPFieldType.Number:
+                case SPFieldType.Currency:
+                case SPFieldType.Integer:
+                    return "float;#" + Number(result).ToString("R", CultureInfo.InvariantCulture);
+                case SPFieldType.DateTime:
+                    return "datetime;#" + DateTime.FromOADate(Number(result)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                default:
+                    return "string;#" + Text(result);
+            }
+        }
+
+        private static object Evaluate(SPFieldCalculated field, SPListItem item, int depth)
+        {
+            string formula = field.Formula;
+            if (string.IsNullOrEmpty(formula) || depth > 10)
+            {
+                return null;
+            }
+            return new Parser(formula.Trim().TrimStart('='), item, depth).Run();
+        }
+
+        private sealed class FormulaError : Exception
+        {
+            internal FormulaError(string code) : base(code)
+            {
+                Code = code;
+            }
+
+            internal string Code { get; private set; }
+        }
+
+        private static double Number(object value)
+        {
+            if (value == null)
+            {
+                return 0;
+            }
+            if (value is double)
+            {
+                return (double)value;
+            }
+            if (value is bool)
+            {
+                return (bool)value ? 1 : 0;
+            }
+            if (value is DateTime)
+            {
+                return ((DateTime)value).ToOADate();
+            }
+            double number;
+            string text = (string)value;
+            if (text.Length == 0)
+            {
+                return 0;
+            }
+            if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+            {
+                return number;
+            }
+            throw new FormulaError("#VALUE!");
+        }
+
+        private static string Text(object value)
+        {
+            if (value == null)
+            {
+                return string.Empty;
+            }
+            if (value is bool)
+            {
+                return (bool)value ? "TRUE" : "FALSE";
+            }
+            if (value is double)
+            {
+                return ((double)value).ToString(CultureInfo.InvariantCulture);
+            }
+            if (value is DateTime)
+            {
+                return ((DateTime)value).ToString("d", CultureInfo.GetCultureInfo("en-US"));
+            }
+            return (string)value;
+        }
+
+        private static bool Truth(object value)
+        {
+            if (value is bool)
+            {
+                return (bool)value;
+            }
+            if (value is string)
+            {
+                string text = (string)value;
+                if (string.Equals(text, "TRUE", StringComparison.OrdinalIgnoreCase))
+                {
+                    return true;
+                }
+                if (string.Equals(text, "FALSE", StringComparison.OrdinalIgnoreCase) || text.Length == 0)
+                {
+                    return false;
+                }
+            }
+            return Number(value) != 0;
+        }
+
+        private sealed class Parser
+        {
+            private readonly string _text;
+            private readonly SPListItem _item;
+            private readonly int _depth;
+            private int _pos;
+
+            internal Parser(string text, SPListItem item, int depth)
+            {
+                _text = text;
+                _item = item;
+                _depth = depth;
+            }
+
+            internal object Run()
+            {
+                object value = Comparison();
+                Skip();
+                if (_pos < _text.Length)
+                {
+                    throw new FormatException();
+                }
+                return value;
+            }
+
+            private void Skip()
+            {
+                while (_pos < _text.Length && char.IsWhiteSpace(_text[_pos]))
+                {
+                    _pos++;
+                }
+            }
+
+            private bool Take(string token)
+            {
+                Skip();
+                if (string.Compare(_text, _pos, token, 0, token.Length, StringComparison.Ordinal) == 0)
+                {
+                    _pos += token.Length;
+                    return true;
+                }
+                return false;
+            }
+
+            private object Comparison()
+            {
+                object left = Concatenation();
+                while (true)
+                {
+                    string op = Take("<>") ? "<>" : Take("<=") ? "<=" : Take(">=") ? ">=" : Take("=") ? "=" : Take("<") ? "<" : Take(">") ? ">" : null;
+                    if (op == null)
+                    {
+                        return left;
+                    }
+                    object right = Concatenation();
+                    int order = (left is string || right is string) && !(IsNumeric(left) && IsNumeric(right))
+                        ? string.Compare(Text(left), Text(right), StringComparison.OrdinalIgnoreCase)
+                        : Number(left).CompareTo(Number(right));
+                    switch (op)
+                    {
+                        case "=": left = order == 0; break;
+                        case "<>": left = order != 0; break;
+                        case "<": left = order < 0; break;
+                        case ">": left = order > 0; break;
+                        case "<=": left = order <= 0; break;
+                        default: left = order >= 0; break;
+                    }
+                }
+            }
+
+            private static bool IsNumeric(object value)
+            {
+                return !(value is string);
+            }
+
+            private object Concatenation()
+            {
+                object left = Additive();
+                while (Take("&"))
+                {
+                    left = Text(left) + Text(Additive());
+                }
+                return left;
+            }
+
+            private object Additive()
+            {
+                object left = Term();
+                while (true)
+                {
+                    if (Take("+"))
+                    {
+                        left = Number(left) + Number(Term());
+                    }
+                    else if (Take("-"))
+                    {
+                        left = Number(left) - Number(Term());
+                    }
+                    else
+                    {
+                        return left;
+                    }
+                }
+            }
+
+            private object Term()
+            {
+                object left = Unary();
+                while (true)
+                {
+                    if (Take("*"))
+                    {
+                        left = Number(left) * Number(Unary());
+                    }
+                    else if (Take("/"))
+                    {
+                        double divisor = Number(Unary());
+                        if (divisor == 0)
+                        {
+                            throw new FormulaError("#DIV/0!");
+                        }
+                        left = Number(left) / divisor;
+                    }
+                    else
+                    {
+                        return left;
+                    }
+                }
+            }
+
+            private object Unary()
+            {
+                if (Take("-"))
+                {
+                    return -Number(Unary());
+                }
+                if (Take("+"))
+                {
+                    return Number(Unary());
+                }
+                object left = Primary();
+                while (Take("^"))
+                {
+                    left = Math.Pow(Number(left), Number(Primary()));
+                }
+                return left;
+            }
+
+            private object Primary()
+            {
+                Skip();
+                if (_pos >= _text.Length)
+                {
+                    throw new FormatException();
+                }
+                char c = _text[_pos];
+                if (c == '(')
+                {
+                    _pos++;
+                    object value = Comparison();
+                    if (!Take(")"))
+                    {
+                        throw new FormatException();
+                    }
+                    return value;
+                }
+                if (c == '"')
+                {
+                    StringBuilder text = new StringBuilder();
+                    _pos++;
+                    while (true)
+                    {
+                        if (_pos >= _text.Length)
+                        {
+                            throw new FormatException();
+                        }
+                        if (_text[_pos] == '"')
+                        {
+                            if (_pos + 1 < _text.Length && _text[_pos + 1] == '"')
+                            {
+                                text.Append('"');
+                                _pos += 2;
+                                continue;
+                            }
+                            _pos++;
+                            return text.ToString();
+                        }
+                        text.Append(_text[_pos++]);
+                    }
+                }
+                if (c == '[')
+                {
+                    int end = _text.IndexOf(']', _pos);
+                    if (end < 0)
+                    {
+                        throw new FormatException();
+                    }
+                    string name = _text.Substring(_pos + 1, end - _pos - 1);
+                    _pos = end + 1;
+                    return Column(name);
+                }
+                if (char.IsDigit(c) || c == '.')
+                {
+                    int start = _pos;
+                    while (_pos < _text.Length && (char.IsDigit(_text[_pos]) || _text[_pos] == '.'))
+                    {
+                        _pos++;
+                    }
+                    double number = double.Parse(_text.Substring(start, _pos - start), CultureInfo.InvariantCulture);
+                    if (Take("%"))
+                    {
+                        number /= 100;
+                    }
+                    return number;
+                }
+                if (char.IsLetter(c) || c == '_')
+                {
+                    int start = _pos;
+                    while (_pos < _text.Length && (char.IsLetterOrDigit(_text[_pos]) || _text[_pos] == '_'))
+                    {
+                        _pos++;
+                    }
+                    string name = _text.Substring(start, _pos - start);
+                    if (Take("("))
+                    {
+                        return Function(name.ToUpperInvariant());
+                    }
+                    if (string.Equals(name, "TRUE", StringComparison.OrdinalIgnoreCase))
+                    {
+                        return true;
+                    }
+                    if (string.Equals(name, "FALSE", StringComparison.OrdinalIgnoreCase))
+                    {
+                        return false;
+                    }
+                    return Column(name);
+                }
+                throw new FormatException();
+            }
+
+            private List<object> Arguments()
+            {
+                List<object> arguments = new List<object>();
+                if (Take(")"))
+                {
+                    return arguments;
+                }
+                do
+                {
+                    arguments.Add(Comparison());
+                }
+                while (Take(","));
+                if (!Take(")"))
+                {
+                    throw new FormatException();
+                }
+                return arguments;
+            }
+
+            private object Function(string name)
+            {
+                List<object> args = Arguments();
+                switch (name)
+                {
+                    case "IF":
+                        if (args.Count < 2 || args.Count > 3)
+                        {
+                            throw new FormatException();
+                        }
+                        return Truth(args[0]) ? args[1] : (args.Count == 3 ? args[2] : (object)false);
+                    case "AND":
+                        return args.TrueForAll(Truth);
+                    case "OR":
+                        return args.Exists(Truth);
+                    case "NOT":
+                        return !Truth(Single(args));
+                    case "SUM":
+                        return Numbers(args).Sum;
+                    case "AVERAGE":
+                        return args.Count == 0 ? 0 : Numbers(args).Sum / args.Count;
+                    case "MIN":
+                        return args.Count == 0 ? 0 : Numbers(args).Min;
+                    case "MAX":
+                        return args.Count == 0 ? 0 : Numbers(args).Max;
+                    case "ABS":
+                        return Math.Abs(Number(Single(args)));
+                    case "ROUND":
+                        if (args.Count != 2)
+                        {
+                            throw new FormatException();
+                        }
+                        return Math.Round(Number(args[0]), (int)Number(args[1]), MidpointRounding.AwayFromZero);
+                    case "ISBLANK":
+                        object value = Single(args);
+                        return value == null || (value is string && ((string)value).Length == 0);
+                    case "LEN":
+                        return (double)Text(Single(args)).Length;
+                    default:
+                        throw new FormatException();
+                }
+            }
+
+            private static object Single(List<object> args)
+            {
+                if (args.Count != 1)
+                {
+                    throw new FormatException();
+                }
+                return args[0];
+            }
+
+            private struct Totals
+            {
+                internal double Sum;
+                internal double Min;
+                internal double Max;
+            }
+
+            private static Totals Numbers(List<object> args)
+            {
+                Totals totals = new Totals { Min = double.MaxValue, Max = double.MinValue };
+                foreach (object arg in args)
+                {
+                    double number = Number(arg);
+                    totals.Sum += number;
+                    totals.Min = Math.Min(totals.Min, number);
+                    totals.Max = Math.Max(totals.Max, number);
+                }
+                return totals;
+            }
+
+            /// <summary>The item's value of a column: a number, text, TRUE/FALSE, a date, or null when empty.</summary>
+            private object Column(string name)
+            {
+                SPField field = _item.ParentList.Fields.GetField(name);
+                if (field == null)
+                {
+                    throw new FormatException();
+                }
+                SPFieldCalculated calculated = field as SPFieldCalculated;
+                if (calculated != null)
+                {
+                    return Evaluate(calculated, _item, _depth + 1);
+                }
+                object value = _item[field.InternalName];
+                if (value is int)
+                {
+                    return (double)(int)value;
+                }
+                if (value is double || value is bool || value is DateTime || value == null)
+                {
+                    return value;
+                }
+                SPFieldLookupValue lookup = value as SPFieldLookupValue;
+                if (lookup != null)
+                {
+                    return lookup.LookupValue;
+                }
+                return Convert.ToString(value, CultureInfo.InvariantCulture);
+            }
+        }
+    }
+}
