@@ -280,7 +280,8 @@ namespace Microsoft.SharePoint
         internal SPItemData FindByUrl(string serverRelativeUrl)
         {
             string url = SPUtility.TrimEndSlash(serverRelativeUrl);
-            return _items.Find(i => string.Equals(i.Url, url, StringComparison.OrdinalIgnoreCase));
+            return _items.Find(i => string.Equals(i.Url, url, StringComparison.OrdinalIgnoreCase))
+                ?? _looseItems.Find(i => string.Equals(i.Url, url, StringComparison.OrdinalIgnoreCase));
         }
 
         public bool DoesUserHavePermissions(SPBasePermissions permissionMask)

@@ -2,7 +2,8 @@
 // XML (<RenderPattern Name="DisplayPattern">). As in SharePoint 2010, a field's display in an item
 // form goes through its type's DisplayPattern when it has one, and a list view uses that pattern
 // for the types that ask for CAML rendering (<Field Name="CAMLRendering">TRUE</Field>) instead of
-// the value's HTML. The elements evaluated are those of CAML's view schema the shipped patterns
+// the value's HTML: the cell is the field's value (GetFieldValue) of the pattern's HTML, which
+// for most types is that HTML itself. The elements evaluated are those of CAML's view schema the shipped patterns
 // use: HTML, Column, Property, ListProperty and Switch (with Expr, Case and Default).
 using System;
 using System.Collections.Generic;
@@ -32,7 +33,7 @@ namespace Microsoft.SharePoint
         internal static string ViewCell(SPField field, SPListItem item)
         {
             SPFieldTypeDefinition type = SPFieldTypeDefinitionCollection.Instance[field.TypeAsString];
-            return type != null && type.CAMLRendering ? Display(field, item) : null;
+            return type != null && type.CAMLRendering ? Convert.ToString(field.GetFieldValue(Display(field, item)), System.Globalization.CultureInfo.InvariantCulture) : null;
         }
 
         private sealed class Renderer
