@@ -1316,7 +1316,8 @@ namespace CysaRix.SharePoint.Common
                 Uri resultUri = null;
                 // Absolute URLs are returned unchanged; only relative ones are resolved against
                 // the site.
-                if (Uri.TryCreate(url, UriKind.Absolute, out resultUri))
+                // (Mono takes a path starting with "/" for an absolute file URI.)
+                if (Uri.TryCreate(url, UriKind.Absolute, out resultUri) && !url.StartsWith("/", StringComparison.Ordinal))
                 {
                     return outUrl;
                 }

@@ -1,3 +1,5 @@
+namespace ShopingCart.Controls.ListHelpers
+{
 /// <summary>
 /// Explicit values let a view be named by number; Migrate has no branch in the page control.
 /// </summary>
@@ -13,6 +15,7 @@ public enum WebPartView
     Order = 0x007,
     Migrate = 0x008,
     NewProduct = 0x009
+}
 }
 
 namespace ShopingCart

@@ -23,7 +23,7 @@ namespace ShopingCart
         /// App-relative base path for all user controls loaded below. File names are appended
         /// directly, so it must end with a slash.
         /// </summary>
-        private const string ControlPathBase = "~/_CONTROLTEMPLATES/Cysarix.Shopping.Cart/";
+        private const string ControlPathBase = "~/_controltemplates/Cysarix.Shopping.Cart/";
         public bool IsSP2010 = false;
         public bool IsDebug = false;
         private DebugTextWriter _log;
@@ -199,12 +199,13 @@ namespace ShopingCart
         }
 
         /// <summary>
-        /// A bare Page is created and cached when none exists. It serves only as a host for
-        /// LoadControl, so the same instance loads every control.
+        /// The request's page (a bare Page outside a page request) is cached as the host for
+        /// LoadControl, so the same instance loads every control. Mono keeps the loading page as a
+        /// control's Page once it is added elsewhere, so the loader must be the page it is shown on.
         /// </summary>
         public Page Page
         {
-            get { return _page = _page ?? new Page(); }
+            get { return _page = _page ?? System.Web.HttpContext.Current?.Handler as Page ?? new Page(); }
         }
 
         public System.Web.SessionState.HttpSessionState Session { get; set; }

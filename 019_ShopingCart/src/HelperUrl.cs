@@ -156,9 +156,9 @@ public static class HelperUrl
     }
 
     /// <summary>
-    /// Keys and values are joined as they are, so values must already be URL-safe. Only the path is
-    /// kept. Example: path /shop.aspx with view=cart gives "/shop.aspx?view=cart". Null parameters
-    /// give the bare path.
+    /// Values are URL-encoded (QueryParameters gives them decoded). Only the path is kept. Example:
+    /// path /shop.aspx with view=cart gives "/shop.aspx?view=cart". Null parameters give the bare
+    /// path.
     /// </summary>
     public static string CreateQuery(this System.Uri url, NameValueCollection parameters)
     {
@@ -166,7 +166,7 @@ public static class HelperUrl
                             ? ""
                             : "?" +
                               string.Join("&",
-                                          parameters.AllKeys.Select(key => key + "=" + parameters[key]).ToArray());
+                                          parameters.AllKeys.Select(key => key + "=" + HttpUtility.UrlEncode(parameters[key])).ToArray());
         return url.AbsolutePath + paramsUrl;
     }
 

@@ -44,7 +44,7 @@ namespace ShopingCart
 
         public static void RunWithElevatedPrivelligesAndContextSwitch(SPSecurity.CodeToRunElevated secureCode)
         {
-            string strUrl = HelperFactory.WebUrl;
+            string strUrl = new HelperFactory().WebUrl;
             System.Web.HttpContext currentContext = System.Web.HttpContext.Current;
             try
             {

@@ -174,10 +174,13 @@ namespace ShopingCart
         private void DoLoad()
         {
             // The license control is always inserted first; once the license has expired, no view
-            // content is loaded.
+            // content is loaded and the controls made for the view are hidden, so only the notice shows.
             divLicense.Controls.AddAt(0, new LicenseProvider());
             if (LicenseProvider.IsLicenseExpired())
+            {
+                phAdminTopbar.Visible = phMenu.Visible = phControls.Visible = phPagination.Visible = phForms.Visible = false;
                 return;
+            }
 
             //either or
             if (HelperUrl.IsProductsView(this.Request))
@@ -375,10 +378,11 @@ namespace ShopingCart
                 contProducts.Controls.Add(Ctx.LoadControlProduct(product, ProductView.History));
             }
 
-            // Init is called before the controls are added to the page.
+            // Init is called once the control is on the page, so that the statuses it lists on
+            // the first request are kept in its view state for the status change's postback.
             var orderControls = (OrderControls)Ctx.LoadOrderControls(item);
-            orderControls.Init();
             phControls.Controls.Add(orderControls);
+            orderControls.Init();
         }
 
         private void AddProducts(IEnumerable<ProductsEntity> products, ProductView view)

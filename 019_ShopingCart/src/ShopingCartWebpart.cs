@@ -8,7 +8,6 @@ using Microsoft.SharePoint.WebPartPages;
 using System.Web;
 using CysaRix.SharePoint;
 using Microsoft.SharePoint.Administration;
-using CysaRix.SharePoint.Licensing;
 using ShopingCart.Controls.Entities;
 
 namespace ShopingCart
@@ -24,7 +23,7 @@ namespace ShopingCart
         public string Version { get; set; }
 
 
-        private const string _ascxPath = @"~/_CONTROLTEMPLATES/ShopingCart/ShopingCart/ShopingCartUserControl.ascx";
+        private const string _ascxPath = @"~/_controltemplates/ShopingCart/ShopingCart/ShopingCartUserControl.ascx";
 
         protected override void CreateChildControls()
         {

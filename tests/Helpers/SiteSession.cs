@@ -21,6 +21,9 @@ namespace CysaRix.Tests.Helpers
 
         public HostProcess Host { get; private set; }
 
+        /// <summary>The farm's data file (its mail server's Maildir is this path + ".mail").</summary>
+        public string DataFile { get { return _dataFile; } }
+
         /// <summary>Stops the host, changes its farm's data file as given and starts it again on the same addresses.</summary>
         public void Restart(Action<XDocument> change)
         {

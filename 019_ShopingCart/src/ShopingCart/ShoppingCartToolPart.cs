@@ -1,7 +1,7 @@
 using Microsoft.SharePoint.WebPartPages;
 using System.Web.UI.WebControls.WebParts;
 
-namespace ShopingCart.ShopingCart
+namespace ShopingCart
 {
     public class ShoppingCartToolPart : ToolPart
     {

@@ -107,6 +107,7 @@ namespace Microsoft.SharePoint
             }
             try
             {
+                SPListInstances.Provision(feature);
                 SPFeatureReceiver receiver = definition.CreateReceiver();
                 if (receiver != null)
                 {

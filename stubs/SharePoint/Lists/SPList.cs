@@ -39,7 +39,7 @@ namespace Microsoft.SharePoint
         internal string Url { get { return FolderUrl.TrimEnd('/') + "/" + LeafName; } }
     }
 
-    public class SPList
+    public partial class SPList
     {
         internal readonly List<SPItemData> _items = new List<SPItemData>();
         internal int _nextId = 1;

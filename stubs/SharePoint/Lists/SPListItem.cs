@@ -18,6 +18,7 @@ namespace Microsoft.SharePoint
         private readonly SPFileSystemObjectType _type;
         private string _leafName;
         private SPAttachmentCollection _attachments;
+        private readonly HashSet<string> _assigned = new HashSet<string>();
 
         internal SPListItem(SPList list, SPItemData data)
         {
@@ -269,6 +270,7 @@ namespace Microsoft.SharePoint
                 _leafName = value as string;
                 return;
             }
+            _assigned.Add(field.InternalName);
             if (value == null || (value is string && ((string)value).Length == 0))
             {
                 _values.Remove(field.InternalName);
@@ -369,6 +371,7 @@ namespace Microsoft.SharePoint
         private void Save(bool stamp)
         {
             bool isNew = _data == null;
+            _list.DemandWrite(_data);
             SPItemEventProperties properties = _list.EventReceivers.Fire(isNew ? SPEventReceiverType.ItemAdding : SPEventReceiverType.ItemUpdating, this, null);
             if (properties != null)
             {
@@ -393,12 +396,12 @@ namespace Microsoft.SharePoint
             if (isNew)
             {
                 if (!_values.ContainsKey("Created") || stamp) _values["Created"] = ToStorage(now);
-                if (!_values.ContainsKey("Author") || stamp) _values["Author"] = user;
+                if (!_values.ContainsKey("Author") || stamp && !_assigned.Contains("Author")) _values["Author"] = user;
             }
             if (stamp || isNew)
             {
                 _values["Modified"] = ToStorage(now);
-                _values["Editor"] = user;
+                if (!_assigned.Contains("Editor")) _values["Editor"] = user;
             }
             if (_leafName != null)
             {
@@ -436,6 +439,7 @@ namespace Microsoft.SharePoint
             {
                 return;
             }
+            _list.DemandWrite(_data);
             _list.EventReceivers.Fire(SPEventReceiverType.ItemDeleting, this, null);
             string url = _data.Url;
             _list._items.Remove(_data);

@@ -101,7 +101,7 @@ namespace Microsoft.SharePoint
                     case SPViewScope.FilesOnly: inScope = direct && !data.IsFolder; break;
                     default: inScope = direct; break;
                 }
-                if (!inScope)
+                if (!inScope || !list.MayRead(data))
                 {
                     continue;
                 }

@@ -58,7 +58,7 @@ namespace Microsoft.SharePoint
                 IPrincipal principal = context.User;
                 if (principal == null || !principal.Identity.IsAuthenticated)
                 {
-                    return null;
+                    return SPSecurity.IsElevated ? SystemAccount : null;
                 }
                 return FindUser(principal.Identity.Name) ?? AddUser(principal.Identity.Name);
             }

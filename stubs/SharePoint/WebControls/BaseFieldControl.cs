@@ -12,7 +12,7 @@ namespace Microsoft.SharePoint.WebControls
 {
     public enum SPControlMode { Invalid = 0, Display = 1, Edit = 2, New = 3 }
 
-    public class SPControl : Control
+    public partial class SPControl : Control
     {
         public static SPWeb GetContextWeb(HttpContext context)
         {

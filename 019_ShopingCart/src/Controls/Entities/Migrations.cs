@@ -520,9 +520,8 @@ namespace ShopingCart.Controls.Entities
             var f = list.Fields[name];
             f.ShowInEditForm = f.ShowInNewForm = show;
 
-            // Hidden is set to the same value as show, so a field shown in the forms is also
-            // hidden, and hiding it from the forms unhides it.
-            f.Hidden = show;
+            // A field shown in the forms is not hidden, and one kept out of them is.
+            f.Hidden = !show;
             if (!show && view.ViewFields.Exists(name))
             {
                 view.ViewFields.Delete(name);

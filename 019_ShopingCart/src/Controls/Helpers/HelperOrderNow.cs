@@ -247,10 +247,10 @@ namespace ShopingCart.Controls.Helpers
 			}
 			foreach (var i in model.DropdownFields)
 			{
-				// Dropdown lines never write "*", and the APPROVERS line keeps empty brackets
-				// because its options are loaded from the Approvers list.
+				// The APPROVERS line keeps empty brackets because its options are loaded from the
+				// Approvers list.
 				lines[i.DisplayIndex] = string.Format("{0}${1}$ {2} D [{3}]",
-					i.Title, i.Key, "", i.Key == KeyApprovers ? "" : string.Join("|", i.Items.Select(j => j.Key).ToArray()));
+					i.Title, i.Key, i.Required ? "*" : "", i.Key == KeyApprovers ? "" : string.Join("|", i.Items.Select(j => j.Key).ToArray()));
 			}
 			foreach (var i in model.PickerFields)
 			{

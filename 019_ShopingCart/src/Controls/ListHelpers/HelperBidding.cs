@@ -146,7 +146,7 @@ namespace ShopingCart.Controls.ListHelpers
                                     string oldBidderEmail = oldBidder.User.Email;
                                     if (!String.IsNullOrEmpty(oldBidderEmail))
                                     {
-                                        string body = Ctx.Formatter.FormatBiddingEmail(Ctx.Settings.EmailBiddingTemplate);
+                                        string body = Ctx.Formatter.FormatBiddingEmail(Ctx.Settings.EmailBiddingTemplate, productItem.Title);
                                         string subject = CysaRix_ShopingCart_v1.lblNewBid;
                                         string from = Ctx.Settings.EmailFrom ?? "";
                                         Utility.Email.SendEmail(new List<string> { oldBidderEmail }, new List<string>(), new List<string>(),

@@ -125,9 +125,9 @@ namespace ShopingCart.Controls.ListHelpers
             return emailFormat;
         }
 
-        public string FormatBiddingEmail(string emailFormat)
+        public string FormatBiddingEmail(string emailFormat, string product)
         {
-            return emailFormat;
+            return emailFormat.Replace("$PRODUCT$", product);
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.SessionState;
-using CysaRix.WebServices.JSON.ServiceModel;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Linq;
 using ShopingCart.ControlTemplates;

@@ -80,7 +80,7 @@ namespace ShopingCart.Controls.ListHelpers
         
         public Object GetGenSettings()
         {
-            return new LAYOUTS.CysaRix.ShopingCart.StrSuccessResult
+            return new LAYOUTS.Cysarix.ShopingCart.StrSuccessResult
             {
                 data = new WebMethods.StrGenSettings
                 {
@@ -100,53 +100,53 @@ namespace ShopingCart.Controls.ListHelpers
 
         public Object SaveGenSettings( WebMethods.StrGenSettings settings )
         {
-            var enableEmail = GetSettingsItem( KeyEnableEmail );
+            var enableEmail = EnsureSettingsItem( KeyEnableEmail );
             if( enableEmail != null )
                 enableEmail.Value = settings.SendEmail ? "Yes" : null;
 
-            var enableEmailClient = GetSettingsItem( KeyEnableEmailClient );
+            var enableEmailClient = EnsureSettingsItem( KeyEnableEmailClient );
             if( enableEmailClient != null )
                 enableEmailClient.Value = settings.SendEmailClient ? "Yes" : null;
 
-            var enableEmailBidding = GetSettingsItem( KeyEnableEmailBidding );
+            var enableEmailBidding = EnsureSettingsItem( KeyEnableEmailBidding );
             if( enableEmailBidding != null )
                 enableEmailBidding.Value = settings.SendEmailBidding ? "Yes" : null;
             
-            var enableBidding = GetSettingsItem( KeyEnableBidding );
+            var enableBidding = EnsureSettingsItem( KeyEnableBidding );
             if( enableBidding != null )
                 enableBidding.Value = settings.EnableBidding ? "Yes" : null;
 
-            var enablePayPal = GetSettingsItem( KeyEnablePayPal );
+            var enablePayPal = EnsureSettingsItem( KeyEnablePayPal );
             if( enablePayPal != null )
                 enablePayPal.Value = settings.EnablePayPal ? "Yes" : null;
 
-            var enableStock = GetSettingsItem( KeyEnableStock );
+            var enableStock = EnsureSettingsItem( KeyEnableStock );
             if( enableStock != null )
                 enableStock.Value = settings.EnableStock ? "Yes" : null;
 
-            var vendorEmail = GetSettingsItem( KeyVendorEmail );
+            var vendorEmail = EnsureSettingsItem( KeyVendorEmail );
             if( vendorEmail != null )
                 vendorEmail.Value = settings.VendorEmail;
 
-            var sendFrom = GetSettingsItem( KeyEmailFrom );
+            var sendFrom = EnsureSettingsItem( KeyEmailFrom );
             if( sendFrom != null )
                 sendFrom.Value = settings.SendFrom;
 
-            var perPage = GetSettingsItem( KeyProductsPerPage );
+            var perPage = EnsureSettingsItem( KeyProductsPerPage );
             if( perPage != null )
                 perPage.Value = settings.ProductsPerPage;
 
-            var newDesign = GetSettingsItem( KeyEnableNewDesign );
+            var newDesign = EnsureSettingsItem( KeyEnableNewDesign );
             if( newDesign != null )
                 newDesign.Value = settings.EnableNewDesign ? "Yes" : null;
 
             EntityContext.SubmitChanges();
-            return new LAYOUTS.CysaRix.ShopingCart.StrSuccessResult();
+            return new LAYOUTS.Cysarix.ShopingCart.StrSuccessResult();
         }
 
         public Object GetPayPalSettingsWB()
         {
-            return new LAYOUTS.CysaRix.ShopingCart.StrSuccessResult {data= GetPayPalSettings()};
+            return new LAYOUTS.Cysarix.ShopingCart.StrSuccessResult {data= GetPayPalSettings()};
         }
 
         public WebMethods.StrPayPalSettings GetPayPalSettings()
@@ -242,19 +242,19 @@ namespace ShopingCart.Controls.ListHelpers
                 EntityContext.SubmitChanges();
             });
 
-            return new LAYOUTS.CysaRix.ShopingCart.StrSuccessResult();
+            return new LAYOUTS.Cysarix.ShopingCart.StrSuccessResult();
         }
 
         public Object SaveOrderNowTemplate( WebMethods.StrSaveOrderNow model )
         {
-            var template = GetSettingsItem( KeyOrderNowTemplate );
+            var template = EnsureSettingsItem( KeyOrderNowTemplate );
             if( template != null )
             {
                 template.Value = Ctx.OrderNow.ComposeOrderFormTemplate( model );
                 EntityContext.SubmitChanges();
             }
 
-            return new LAYOUTS.CysaRix.ShopingCart.StrSuccessResult();
+            return new LAYOUTS.Cysarix.ShopingCart.StrSuccessResult();
         }
 
         private void Init()
@@ -292,10 +292,10 @@ namespace ShopingCart.Controls.ListHelpers
                         OrderNowTemplate =  item.Value;
                         break;
                     case KeyVendorEmail:
-                        VendorEmail = item.Value.Trim();
+                        VendorEmail = (item.Value ?? "").Trim();
                         break;
                     case KeyEmailFrom:
-                        EmailFrom = item.Value.Trim();
+                        EmailFrom = (item.Value ?? "").Trim();
                         break;
                     case KeyProductsPerPage:
                         ProductsPerPage = item.Value;
@@ -329,6 +329,20 @@ namespace ShopingCart.Controls.ListHelpers
         public SettingsItem GetSettingsItem( String key )
         {
             return EntityContext.Settings.FirstOrDefault( i => i.Title == key);
+        }
+
+        /// <summary>
+        /// The settings item of this key, added (saved with the next submit) when it is missing.
+        /// </summary>
+        public SettingsItem EnsureSettingsItem( String key )
+        {
+            var item = GetSettingsItem( key );
+            if( item == null )
+            {
+                item = new SettingsItem { Title = key };
+                EntityContext.Settings.InsertOnSubmit( item );
+            }
+            return item;
         }
 
         public TemplatesItem GetTemplatesItem( String key )

@@ -15,7 +15,7 @@ namespace ShopingCart.ControlTemplates.Cysarix.Shopping.Cart
 
         public HelperFactory Ctx { get; set; }
 
-        public RJ.ProductView Mode { get; set; }
+        public ProductView Mode { get; set; }
 
         #endregion
     }

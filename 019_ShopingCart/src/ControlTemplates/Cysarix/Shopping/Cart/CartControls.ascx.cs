@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using ShopingCart.Controls.Email;
 using ShopingCart.Resource.RunTime;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Web;
-using ShopingCart.Controls.Email;
 using ShopingCart.Controls.ListHelpers;
 using ShopingCart.Resource.RunTime;
 using System.Web.UI;

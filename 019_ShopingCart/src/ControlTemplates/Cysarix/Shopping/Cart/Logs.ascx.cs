@@ -1,5 +1,4 @@
 using System.Web;
-using ShopingCart.Controls.Email;
 using ShopingCart.Controls.ListHelpers;
 using ShopingCart.Resource.RunTime;
 using System.Web.UI;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using ShopingCart.Resource;
+using RunTime = ShopingCart.Resource.RunTime;
 
 namespace ShopingCart.ControlTemplates.Cysarix.Shopping.Cart
 {
@@ -150,8 +150,15 @@ namespace ShopingCart.ControlTemplates.Cysarix.Shopping.Cart
         {
             if (searchParameters != null)
             {
-                lstCategories.SelectedIndex = searchParameters.CategoryId == null ? default(int) : searchParameters.CategoryId;
-                lstSubCategories.SelectedIndex = searchParameters.SubCategoryId == null ? default(int) : searchParameters.SubCategoryId;
+                // The lists hold ids as values: the category is chosen by its id, and its
+                // subcategories are listed (as Init would) so that the subcategory can be too.
+                lstCategories.SelectValueSafe(searchParameters.CategoryId.ToString(), true);
+                ViewState["cat"] = lstCategories.SelectedValue;
+                lstSubCategories.Items.Clear();
+                lstSubCategories.Items.Add(new ListItem(RunTime.CysaRix_ShopingCart.lstAllCategories, "0"));
+                lstSubCategories.Items.AddRange(Ctx.Subcategory.GetSubCategories(lstCategories.SelectedValue.ParseAsInt())
+                    .Select(c => new ListItem(c.Title, c.Id.ToString())).ToArray());
+                lstSubCategories.SelectValueSafe(searchParameters.SubCategoryId.ToString(), true);
                 txtFilter.Text = searchParameters.SearchPattern == null ? "" : searchParameters.SearchPattern;
                 lstPriceSort.SelectedIndex = searchParameters.OrderById == null ? default(int) : searchParameters.OrderById;
             }

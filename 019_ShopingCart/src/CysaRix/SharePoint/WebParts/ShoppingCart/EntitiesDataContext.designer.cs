@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace CysaRix.SharePoint.WebParts.ShoppingCart {
+namespace CysaRix.SP.Linq {
 	using Microsoft.SharePoint;
 	using Microsoft.SharePoint.Linq;
 	using System;

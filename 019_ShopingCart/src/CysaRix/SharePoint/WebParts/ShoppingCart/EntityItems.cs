@@ -3,7 +3,7 @@ using System.ComponentModel;
 using Microsoft.SharePoint.Linq;
 using Microsoft.SharePoint;
 
-namespace CysaRix.SharePoint.WebParts.ShoppingCart
+namespace CysaRix.SP.Linq
 {
     /// <summary>
     /// Bidding shopping cart item.  
