@@ -553,7 +553,8 @@ namespace Microsoft.SharePoint.Linq
 
     /// <summary>
     /// Answers queries over entity lists: each entity list in the expression is replaced by its
-    /// entities, and the query runs through LINQ to Objects.
+    /// entities, and the query runs through LINQ to Objects (a text's Contains ignoring case, as
+    /// CAML's does).
     /// </summary>
     internal sealed class SPLinqProvider : IQueryProvider
     {
@@ -584,6 +585,9 @@ namespace Microsoft.SharePoint.Linq
         /// <summary>Puts each entity list's entities in its place; member reads and calls on null give the default.</summary>
         private sealed class ListReplacer : ExpressionVisitor
         {
+            private static readonly MethodInfo StringContains = typeof(string).GetMethod("Contains", new[] { typeof(string) });
+            private static readonly MethodInfo StringIndexOf = typeof(string).GetMethod("IndexOf", new[] { typeof(string), typeof(StringComparison) });
+
             protected override Expression VisitConstant(ConstantExpression node)
             {
                 IEntityListCore list = node.Value as IEntityListCore;
@@ -601,6 +605,12 @@ namespace Microsoft.SharePoint.Linq
             {
                 Expression instance = Visit(node.Object);
                 Expression call = node.Update(instance, Visit(node.Arguments));
+                if (node.Method == StringContains)
+                {
+                    // CAML's Contains ignores case.
+                    call = Expression.GreaterThanOrEqual(Expression.Call(instance, StringIndexOf, ((MethodCallExpression)call).Arguments[0],
+                        Expression.Constant(StringComparison.OrdinalIgnoreCase)), Expression.Constant(0));
+                }
                 return NeedsGuard(instance) ? Guard(instance, call) : call;
             }
 

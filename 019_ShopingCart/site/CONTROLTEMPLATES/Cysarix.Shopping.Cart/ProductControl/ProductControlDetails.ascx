@@ -1,6 +1,6 @@
 <%@ Control Language="C#" Inherits="ShopingCart.ControlTemplates.ProductControl, ShopingCart" %>
 <%@ Import Namespace="ShopingCart.Resource.RunTime" %>
-<%-- A product's page in the new design (details, new product). --%>
+<%-- A product's page in the new design (details, new product; a bidding product's bidding). --%>
 <div class="product details <%# HiddenClass %>" data-role="product" data-pid="<%# Product.Id %>" data-size="<%# HttpUtility.HtmlEncode(Product.Size) %>" data-type="<%# HttpUtility.HtmlEncode(Product.Type) %>" data-quantity="<%# Product.Quantity %>">
   <a class="image" href="<%# HttpUtility.HtmlEncode(ProductUrl) %>"><img class="<%# EmptyImageUrl %>" src="<%# HttpUtility.HtmlEncode(Product.ImageUrl) %>" alt="" /></a>
   <div class="info">
@@ -12,13 +12,13 @@
     <asp:DropDownList ID="lstSizes" runat="server" data-role="size" />
     <asp:DropDownList ID="lstTypes" runat="server" data-role="type" />
     <asp:PlaceHolder ID="phCartInfo" runat="server" Visible="false">
-      <div class="cart-info"><%# ProductQuantity %> <span class="total"><%# CysaRix_ShopingCart.Total + " " + HelperFactory.Formatter.FormatPrice(Product.PriceTotal) %></span></div>
+      <div class="cart-info"><%# Mode == ShopingCart.ControlTemplates.ProductView.Cart ? Product.QuantityHtml : ProductQuantity %> <span class="total"><%# CysaRix_ShopingCart.Total + " " + HelperFactory.Formatter.FormatPrice(Product.PriceTotal) %></span></div>
     </asp:PlaceHolder>
     <asp:PlaceHolder ID="phBiddingMsg" runat="server" />
-    <asp:PlaceHolder ID="phBidding" runat="server" Visible="false">
+    <asp:PlaceHolder ID="phBidding" runat="server"><% if (Product.IsBiddingProduct) { %>
       <div class="bidding"><%# HttpUtility.HtmlEncode(Product.IsBiddingProduct ? string.Format(CysaRix_ShopingCart_v1.lblBidLast, HelperFactory.Formatter.FormatPrice(Product.BiddingInfo.CurrentPrice ?? Product.BiddingInfo.InitialPrice ?? 0)) : "") %>
         <button type="button" class="gencol" <%# BtnBidAction %> <%# BtnBidDisabled %>><%# CysaRix_ShopingCart_v1.lblBidPlaceBid %></button></div>
-    </asp:PlaceHolder>
+    <% } %></asp:PlaceHolder>
     <asp:PlaceHolder ID="phAddToCart" runat="server"><button type="button" class="gencol" data-action="addToCart"><%# HttpUtility.HtmlEncode(AddToCartBtnText) %></button></asp:PlaceHolder>
     <asp:PlaceHolder ID="phRemoveFromCart" runat="server" Visible="false"><button type="button" data-action="removeFromCart"><%# CysaRix_ShopingCart.BtnRemoveFromCart %></button></asp:PlaceHolder>
     <asp:PlaceHolder ID="phRemoveAllFromCart" runat="server" Visible="false"><button type="button" data-action="removeAllFromCart"><%# CysaRix_ShopingCart_v1.lblDelete %></button></asp:PlaceHolder>
