@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Web.Services;
 using ShopingCart.ControlTemplates;
 using ShopingCart.Controls.Helpers;
@@ -131,10 +132,11 @@ namespace ShopingCart
             public string APIPassword;
             public string APISignature;
             public bool IsSandbox = true;
-            public string EndPointSB = "https://api-3t.sandbox.paypal.com/nvp";
-            public string EndPointLive = "https://api-3t.paypal.com/nvp";
-            public string HostSB = "www.sandbox.paypal.com";
-            public string HostLive = "www.paypal.com";
+            // The site's appSettings (PayPalEndpointSB, ...) may point these elsewhere.
+            public string EndPointSB = ConfigurationManager.AppSettings["PayPalEndpointSB"] ?? "https://api-3t.sandbox.paypal.com/nvp";
+            public string EndPointLive = ConfigurationManager.AppSettings["PayPalEndpointLive"] ?? "https://api-3t.paypal.com/nvp";
+            public string HostSB = ConfigurationManager.AppSettings["PayPalHostSB"] ?? "www.sandbox.paypal.com";
+            public string HostLive = ConfigurationManager.AppSettings["PayPalHostLive"] ?? "www.paypal.com";
             public string BrandName = "Shopping Cart";
             public string CurrencyCode = "USD";
             public int Timeout = 15000;

@@ -42,6 +42,9 @@ namespace CysaRix.Host
         /// <summary>The file where the feedback receiver records each post, one line each.</summary>
         public string FeedbackFile;
 
+        /// <summary>Port of the PayPal stand-in (stubs/PayPal) on 127.0.0.1.</summary>
+        public int PayPalPort = 8083;
+
         internal static HostSettings Load(string[] args)
         {
             string exeDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -108,6 +111,9 @@ namespace CysaRix.Host
                     break;
                 case "FeedbackFile":
                     FeedbackFile = Path.GetFullPath(value);
+                    break;
+                case "PayPalPort":
+                    PayPalPort = int.Parse(value);
                     break;
                 default:
                     throw new ArgumentException("Unknown setting: " + name);

@@ -22,7 +22,7 @@ namespace CysaRix.Tests.Helpers
             string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs/Host/bin/Debug/CysaRix.Host.exe"));
             _process = new Process
             {
-                StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" ContentPort=" + contentPort + " AdminPort=" + adminPort + " \"SPFarmDataFile=" + dataFile + "\" SmtpPort=" + FreePort() + " \"MailFolder=" + dataFile + ".mail\" FeedbackPort=" + FreePort() + " \"FeedbackFile=" + dataFile + ".feedback\"" + string.Concat(Array.ConvertAll(settings, x => " \"" + x + "\"")))
+                StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" ContentPort=" + contentPort + " AdminPort=" + adminPort + " \"SPFarmDataFile=" + dataFile + "\" SmtpPort=" + FreePort() + " \"MailFolder=" + dataFile + ".mail\" FeedbackPort=" + FreePort() + " \"FeedbackFile=" + dataFile + ".feedback\" PayPalPort=" + FreePort() + string.Concat(Array.ConvertAll(settings, x => " \"" + x + "\"")))
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,

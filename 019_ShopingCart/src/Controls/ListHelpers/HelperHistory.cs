@@ -293,6 +293,9 @@ namespace ShopingCart.Controls.ListHelpers
                                         }
                                         else
                                         {
+                                            // The payment failed: the stock taken for the order is given back.
+                                            foreach (var product in itemDetails.Where(p => p.RemovedFromStock > 0))
+                                                Ctx.Products.RemoveFromStock(product.Id, product.Size, product.Type, -product.RemovedFromStock);
                                             rez = new StrErrorResult(payPal.RetMsg);
                                             return;
                                         }
