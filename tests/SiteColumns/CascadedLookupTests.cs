@@ -84,6 +84,9 @@ namespace CysaRix.Tests.SiteColumns
             string team = Regex.Match(page, "<option value=\"([^\"]+)\">Team Site</option>").Groups[1].Value;
             string[] common = { Main + "FieldTitle", "Shops", Main + "FieldType", Type, Editor + "ifcGetInformationInThisSite$DropDownWeb", team };
             page = _site.Browser.Submit(page, SiteSession.Append(common, "__EVENTTARGET", Editor + "ifcGetInformationInThisSite$DropDownWeb"));
+            string shops = Regex.Match(page, "value=\"([^\"]+)\">Shops</option>").Groups[1].Value;
+            common = SiteSession.Append(common, Editor + "ifcGetInformationInThisList$DropDownList", shops);
+            page = _site.Browser.Submit(page, SiteSession.Append(common, "__EVENTTARGET", Editor + "ifcGetInformationInThisList$DropDownList"));
             Assert.Matches("selected=\"selected\" value=\"[^\"]+\">Shops</option>", page);
             page = _site.Browser.Submit(page, SiteSession.Append(common, "__EVENTTARGET", string.Empty, Editor + "ifcDispayColumn$DropDownField", "Title",
                 Editor + "ifcDispayColumn$CheckAllowMultiValue", "on", Editor + "ifcParentColumn$DropDownParentLookupColumn", "Land",

@@ -87,7 +87,7 @@ namespace CysaRix.Tests.SiteColumns
         [Fact]
         public void ColumnSettingsAreSavedAndShownAgain()
         {
-            string list = CreateList("Settings", Editor + "FormFileExtensions$CheckBoxUseFilter", "on", Editor + "FormFileExtensions$CheckBoxList$1", "on",
+            string list = CreateList("Portraits", Editor + "FormFileExtensions$CheckBoxUseFilter", "on", Editor + "FormFileExtensions$CheckBoxList$1", "on",
                 Editor + "FormFileExtensions$TextBoxAdditionalExtensions", "tif",
                 Editor + "FormImageSize$ctl01$ImageSize", "RadioSpecifySize", Editor + "FormImageSize$ctl01$TextImageWidth", "40", Editor + "FormImageSize$ctl01$TextImageHeight", "30",
                 Editor + "FormImageSizeInItemForm$ctl01$ImageSize", "RadioLimitSize", Editor + "FormImageSizeInItemForm$ctl01$TextImageMaxWidth", "100", Editor + "FormImageSizeInItemForm$ctl01$TextImageMaxHeight", "90",

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.SessionState;
-using CysaRix.WebServices.JSON.ServiceModel;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Linq;
 using ShopingCart.ControlTemplates;
@@ -294,6 +293,9 @@ namespace ShopingCart.Controls.ListHelpers
                                         }
                                         else
                                         {
+                                            // The payment failed: the stock taken for the order is given back.
+                                            foreach (var product in itemDetails.Where(p => p.RemovedFromStock > 0))
+                                                Ctx.Products.RemoveFromStock(product.Id, product.Size, product.Type, -product.RemovedFromStock);
                                             rez = new StrErrorResult(payPal.RetMsg);
                                             return;
                                         }
