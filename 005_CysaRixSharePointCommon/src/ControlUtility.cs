@@ -26,7 +26,7 @@ namespace CysaRix.SharePoint.Common
         /// <param name="key">The key.</param>
         /// <param name="valueDefault">The value default, setting it to null will avoid this method to be executed and null to be returned.</param>
         /// <returns></returns>
-        public static T GetViewStateValue<T>(StateBag viewstate, string key, T valueDefault)
+        public static T GetViewStateValue<T>(this StateBag viewstate, string key, T valueDefault)
         {
             // A stored value of another type makes the cast throw InvalidCastException. Only a
             // missing key returns valueDefault.
@@ -43,7 +43,7 @@ namespace CysaRix.SharePoint.Common
         /// <param name="key">The key.</param>
         /// <param name="value">The value to save to viewstate.</param>
         /// <param name="valueDefault">The value default, setting it to null will avoid this method to be executed and null to be returned.</param>
-        public static void SetViewStateValue<T>(StateBag viewstate, string key, T value, T valueDefault)
+        public static void SetViewStateValue<T>(this StateBag viewstate, string key, T value, T valueDefault)
         {
             // check if we have an existing value different than the default one
             if (value != null && !value.Equals(valueDefault))
@@ -140,7 +140,7 @@ namespace CysaRix.SharePoint.Common
         /// <typeparam name="T"></typeparam>
         /// <param name="ctrlParent">ctrlParent.</param>
         /// <returns></returns>
-        public static T GetChildControlByType<T>(Control ctrlParent) 
+        public static T GetChildControlByType<T>(this Control ctrlParent) 
             where T : Control
         {
             T ctrlIDT = GetChildControlByTypeRecursive<T>(ctrlParent);

@@ -391,7 +391,7 @@ namespace CysaRix.SharePoint.Common
         /// </summary>
         /// <param name="field">The field to get name from..</param>
         /// <returns></returns>
-        public static string GetFieldDisplayNameForUser(SPField field)
+        public static string GetFieldDisplayNameForUser(this SPField field)
         {
             string fieldDisplayName = field.Title;
             // Example: Title "Budget" with AuthoringInfo "(Finance)" gives "Budget (Finance)".

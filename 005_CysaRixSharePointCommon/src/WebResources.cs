@@ -10,6 +10,7 @@ using System.Web.UI;
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.FileUploader.CSS.fileuploader.css", "text/css")]
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.Common.Scripts.abmovemgr.js", "text/javascript")]
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.Common.Scripts.util.js", "text/javascript")]
+[assembly: WebResource("CysaRix.SharePoint.Common.Controls.Common.Scripts.controlcallback.js", "text/javascript")]
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.Common.Scripts.jquery-1.3.2.min.js", "text/javascript")]
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.ConditionEditor.Images.action_up.gif", "image/gif")]
 [assembly: WebResource("CysaRix.SharePoint.Common.Controls.ConditionEditor.Images.action_down.gif", "image/gif")]

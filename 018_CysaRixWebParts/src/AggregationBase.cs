@@ -302,7 +302,7 @@ namespace CysaRix.WebParts
                     SPUser currentUser = web.CurrentUser;
 
                     // Anonymous users, where CurrentUser is null, never see a restricted source.
-                    _hidden = currentUser == null || UserIncludedType.NoMatch == Utility.User.GetUserIncludedType(((SPPrincipal)currentUser).LoginName, this.Config.Accounts, web, false);
+                    _hidden = currentUser == null || UserIncludedType.None == Utility.User.GetUserIncludedType(((SPPrincipal)currentUser).LoginName, this.Config.Accounts, web, false);
                 }
             }
             return !_hidden.Value;

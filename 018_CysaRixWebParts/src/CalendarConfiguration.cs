@@ -13,6 +13,8 @@ namespace CysaRix.WebParts
     {
         Inline = 0,
         ItemEditForm  = 1,
+        EditInline = Inline,
+        FormPage = ItemEditForm,
     }
 
     public enum CalendarToolBarType
@@ -26,6 +28,9 @@ namespace CysaRix.WebParts
         Full = 0,
         OnlyForOnFlyAction = 1,
         None = 2,
+        Default = Full,
+        ActionsAJAX = OnlyForOnFlyAction,
+        NoAJAX = None,
     }
 
     public enum CalendarViewType
@@ -48,6 +53,8 @@ namespace CysaRix.WebParts
     {
         Inline = 0,
         ItemNewForm = 1,
+        AddInline = Inline,
+        FormPage = ItemNewForm,
     }
 
     public enum CalendarTooltipMode
@@ -106,6 +113,8 @@ namespace CysaRix.WebParts
     {
         TrustedConnection = 0,
         SQLServerAuthentication = 1,
+        Windows = TrustedConnection,
+        SQLServer = SQLServerAuthentication,
     }
 
 }

@@ -572,7 +572,7 @@ namespace CysaRix.WebParts
                 return false;
             }
             SPView view = SPContext.Current.ViewContext.View;
-            if (view == null || SPViewCollection.StringToSPViewType(view.Type) != SPViewType.Calendar)
+            if (view == null || SPViewCollection.StringToSPViewType(view.Type) != SPViewCollection.SPViewType.Calendar)
             {
                 return false;
             }

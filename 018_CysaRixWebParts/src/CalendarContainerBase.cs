@@ -945,7 +945,7 @@ namespace CysaRix.WebParts
         /// </summary>
         protected SPCalendarViewType GetCalendarViewType()
         {
-            SPCalendarViewType viewType = this._calendar.DefaultScope;
+            SPCalendarViewType viewType = (SPCalendarViewType)Enum.Parse(typeof(SPCalendarViewType), this._calendar.DefaultScope.ToString());
 
             string sViewType = this.CalendarViewType;
 

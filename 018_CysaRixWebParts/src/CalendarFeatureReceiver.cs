@@ -4,7 +4,7 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Administration;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 using System.Web.UI;
 using System.Web.Handlers;
 

@@ -578,7 +578,7 @@ function OpenCalendarPicker(calendarStr)
                                     Resources.RunTime.CysaRix_ProfessionalCalendar.Command_EditCalendar, "EDITITEM.GIF", serAddScript);
                     Control actDelete = BuildCalendarAction(config, iterAggrConfig, "Delete",
                                     Resources.RunTime.CysaRix_ProfessionalCalendar.Command_DeleteCalendar, "DELITEM.GIF", 
-                                    string.Format( "return confirm(\"{0}\")", strCascadeDeletionMessageRange ) );
+                                    string.Format( "return confirm('{0}')", SPHttpUtility.EcmaScriptStringLiteralEncode( strCascadeDeletionMessageRange ) ) );
 
                     partCellActionEdit.Controls.Add(actEdit);
                     partCellActionDelete.Controls.Add(actDelete);

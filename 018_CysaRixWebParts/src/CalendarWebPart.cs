@@ -416,7 +416,7 @@ namespace CysaRix.WebParts
                 bool isInPreview = IsInPreviewView();
                 // In the web part preview page the container always renders. Everywhere else it
                 // renders only when the license check allows it.
-                _container.Visible = isInPreview || LicenseProvider.AllowProductRendering(CalendarGuid);
+                _container.Visible = isInPreview || CysaRix.License.LicenseProvider.AllowProductRendering(CalendarGuid);
 
                 EnsureToolBar();
                 if (_toolbar != null)
@@ -469,7 +469,7 @@ namespace CysaRix.WebParts
                 LicenseUtility.Render(ProductInfo,
                                       output => { },
                                       writer,
-                                      urlCallbackInPreview);
+                                      urlCallbackInPreview, this, false);
             });
             // The license output is written before the part's own contents.
             base.RenderContents(writer);

@@ -21,6 +21,7 @@ namespace Microsoft.SharePoint
             { "CalendariconAltText", "Select a date from the calendar." },
             { "DatePickerPreviousMonth", "Previous month" },
             { "DatePickerNextMonth", "Next month" },
+            { "TitlePrefixForDeletedException", "Deleted: " },
             { "TodayDate", "Today is {0}" },
             { "FailedToSaveWebConfig", "The web.config file {0} could not be saved." },
             { "WebConfigModificationError", "The web.config file {0} could not be changed." },

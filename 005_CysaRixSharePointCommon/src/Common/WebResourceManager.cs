@@ -90,6 +90,10 @@ namespace CysaRix.SharePoint.Common.Common
             {
                 WebResourceManager.RegisterScriptResource(ctrl, typeof(WebResourceManager), "CysaRix.SharePoint.Common.Controls.Common.Scripts.util.js");
             }
+            if ((((int)eResourceBitMask) & (int)EResourceScript.ControlCallback) != 0)
+            {
+                WebResourceManager.RegisterScriptResource(ctrl, typeof(WebResourceManager), "CysaRix.SharePoint.Common.Controls.Common.Scripts.controlcallback.js");
+            }
         }
 
         public static void RegisterJQueryScriptResource(Control ctrl)
@@ -139,6 +143,7 @@ namespace CysaRix.SharePoint.Common.Common
             JQuery        = 0x00000001,
             MoveManager   = 0x00000002,
             Util          = 0x00000004,
+            ControlCallback = 0x00000008,
             Debug         = 0x40000000
         }
 

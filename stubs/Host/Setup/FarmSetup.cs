@@ -112,6 +112,9 @@ namespace CysaRix.Host.Setup
             }
             root.Update();
             root.Webs.Add("team", "Team Site", "A subweb of the root site", 1033, "STS#0", false, false);
+            // A second site collection (its administrator the same), for pages reading another site collection's lists.
+            First(SPWebService.ContentService).Sites.Add("/sites/projects", "Projects", "A second site collection", 1033, "STS#0", owner.Account, owner.DisplayName, owner.Email)
+                .RootWeb.EnsureUser(owner.Account).IsSiteAdmin = true;
         }
 
         /// <summary>Adds and deploys each solution of the file that the farm does not have; returns the file's entries.</summary>

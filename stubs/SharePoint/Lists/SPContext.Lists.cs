@@ -124,8 +124,8 @@ namespace Microsoft.SharePoint
             get
             {
                 HttpRequest request = Request;
-                SPView view = null;
-                if (List != null)
+                SPView view = _contextView;
+                if (view == null && List != null)
                 {
                     Guid id;
                     string viewParam = request == null ? null : request.QueryString["View"];

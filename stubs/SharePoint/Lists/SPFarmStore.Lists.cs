@@ -60,7 +60,8 @@ namespace Microsoft.SharePoint.Administration
                         new XAttribute("Paged", view.Paged),
                         new XAttribute("Scope", view.Scope),
                         new XAttribute("Type", view.Type),
-                        new XElement("Query", view.Query ?? string.Empty));
+                        new XElement("Query", view.Query ?? string.Empty),
+                        new XElement("ViewData", view.ViewData ?? string.Empty));
                     foreach (string field in view.ViewFields)
                     {
                         viewNode.Add(new XElement("ViewField", field));
@@ -153,6 +154,7 @@ namespace Microsoft.SharePoint.Administration
                     view.Hidden = (bool)viewNode.Attribute("Hidden");
                     view.Scope = (SPViewScope)Enum.Parse(typeof(SPViewScope), (string)viewNode.Attribute("Scope"));
                     view.Type = (string)viewNode.Attribute("Type");
+                    view.ViewData = (string)viewNode.Element("ViewData");
                 }
                 LoadReceivers(list.EventReceivers, listNode.Element("EventReceivers"));
                 foreach (XElement itemNode in listNode.Element("Items").Elements("Item"))

@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public class SPListItem
+    public partial class SPListItem
     {
         private readonly SPList _list;
         private SPItemData _data;

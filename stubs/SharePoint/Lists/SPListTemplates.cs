@@ -38,6 +38,7 @@ namespace Microsoft.SharePoint
                 Add(list, SPBuiltInFieldId.fAllDayEvent, "fAllDayEvent", "All Day Event", "AllDayEvent", string.Empty);
                 Add(list, SPBuiltInFieldId.fRecurrence, "fRecurrence", "Recurrence", "Recurrence", string.Empty);
                 Add(list, SPBuiltInFieldId.Category, "Category", "Category", "Choice", string.Empty);
+                SPRecurrenceFields.Provision(list, Add);
                 viewFields.Add("Location");
                 viewFields.Add("EventDate");
                 viewFields.Add("EndDate");
@@ -51,6 +52,10 @@ namespace Microsoft.SharePoint
             viewFields.Add("Modified");
             viewFields.Add("Editor");
             list.Views.Add("All Items", viewFields, string.Empty, 30, true, true);
+            if (list.BaseTemplate == SPListTemplateType.Events)
+            {
+                SPRecurrenceFields.AddCalendarView(list);
+            }
         }
 
         private static void Add(SPList list, Guid id, string name, string displayName, string type, string attributes)
@@ -79,8 +84,8 @@ namespace Microsoft.SharePoint
         public static readonly Guid StartDate = new Guid("5f1f3b20-0d0b-4c0f-9a32-7e4f0a00000c");
         public static readonly Guid EndDate = new Guid("5f1f3b20-0d0b-4c0f-9a32-7e4f0a00000d");
         public static readonly Guid Body = new Guid("5f1f3b20-0d0b-4c0f-9a32-7e4f0a00000e");
-        public static readonly Guid fAllDayEvent = new Guid("5f1f3b20-0d0b-4c0f-9a32-7e4f0a00000f");
-        public static readonly Guid fRecurrence = new Guid("5f1f3b20-0d0b-4c0f-9a32-7e4f0a000010");
+        public static readonly Guid fAllDayEvent = new Guid("7d95d1f4-f5fd-4a70-90cd-b35abc9b5bc8");
+        public static readonly Guid fRecurrence = new Guid("f2e63656-135e-4f1c-8fc2-ccbe74071901");
         public static readonly Guid Category = new Guid("5f1f3b20-0d0b-4c0f-9a32-7e4f0a000011");
         public static readonly Guid ParentVersionString = new Guid("5f1f3b20-0d0b-4c0f-9a32-7e4f0a000012");
         public static readonly Guid ParentLeafName = new Guid("5f1f3b20-0d0b-4c0f-9a32-7e4f0a000013");

@@ -89,7 +89,8 @@ namespace Microsoft.SharePoint
             XmlElement where = root == null ? null : root["Where"];
             XmlElement orderBy = root == null ? null : root["OrderBy"];
             List<SPListItem> result = new List<SPListItem>();
-            foreach (SPItemData data in list._items.ToArray())
+            SPRecurrence.CalendarDate = query.CalendarDate == default(DateTime) ? (DateTime?)null : query.CalendarDate;
+            foreach (SPItemData data in query.ExpandRecurrence ? SPRecurrence.Expand(list, SPRecurrence.CalendarDate ?? DateTime.Today).ToArray() : list._items.ToArray())
             {
                 bool direct = string.Equals(SPUtility.TrimEndSlash(data.FolderUrl), SPUtility.TrimEndSlash(folder), StringComparison.OrdinalIgnoreCase);
                 bool below = direct || SPUtility.IsUrlPrefix(folder, data.FolderUrl);
@@ -461,7 +462,7 @@ namespace Microsoft.SharePoint
             }
             XmlElement value = condition["Value"];
             XmlElement token = value == null ? null : FirstElement(value);
-            DateTime day = DateTime.Today;
+            DateTime day = SPRecurrence.CalendarDate ?? DateTime.Today;
             if (value != null && token == null)
             {
                 DateTime.TryParse(value.InnerText, CultureInfo.InvariantCulture, DateTimeStyles.None, out day);

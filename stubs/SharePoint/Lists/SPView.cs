@@ -190,7 +190,7 @@ namespace Microsoft.SharePoint
         public IEnumerator GetEnumerator() { return _names.GetEnumerator(); }
     }
 
-    public class SPViewCollection : IEnumerable<SPView>, IEnumerable
+    public partial class SPViewCollection : IEnumerable<SPView>, IEnumerable
     {
         private readonly SPList _list;
         private readonly List<SPView> _views = new List<SPView>();

@@ -88,7 +88,7 @@ namespace Microsoft.SharePoint.Utilities
         }
     }
 
-    public class DateOptions
+    public partial class DateOptions
     {
         private readonly CultureInfo _culture;
         private readonly TimeSpan? _offset;

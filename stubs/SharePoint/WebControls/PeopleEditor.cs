@@ -304,7 +304,7 @@ namespace Microsoft.SharePoint.WebControls
         public string DialogHeight { get; set; }
     }
 
-    public class PeopleEditor : EntityEditorWithPicker
+    public partial class PeopleEditor : EntityEditorWithPicker
     {
         public PeopleEditor()
         {
