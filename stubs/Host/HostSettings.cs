@@ -42,6 +42,12 @@ namespace CysaRix.Host
         /// <summary>The file where the feedback receiver records each post, one line each.</summary>
         public string FeedbackFile;
 
+        /// <summary>Port of the SQL Server stand-in on 127.0.0.1.</summary>
+        public int SqlServerPort = 1433;
+
+        /// <summary>The SQL Server stand-in's table file (logins, databases, tables).</summary>
+        public string SqlTablesFile;
+
         internal static HostSettings Load(string[] args)
         {
             string exeDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -54,7 +60,8 @@ namespace CysaRix.Host
                 DirectoryFile = Path.Combine(exeDir, "directory.xml"),
                 SolutionsFile = Path.Combine(exeDir, "solutions.xml"),
                 MailFolder = Path.Combine(home, ".cysarix", "mail"),
-                FeedbackFile = Path.Combine(home, ".cysarix", "feedback.log")
+                FeedbackFile = Path.Combine(home, ".cysarix", "feedback.log"),
+                SqlTablesFile = Path.Combine(exeDir, "tables.xml")
             };
             foreach (string key in ConfigurationManager.AppSettings.AllKeys)
             {
@@ -108,6 +115,12 @@ namespace CysaRix.Host
                     break;
                 case "FeedbackFile":
                     FeedbackFile = Path.GetFullPath(value);
+                    break;
+                case "SqlServerPort":
+                    SqlServerPort = int.Parse(value);
+                    break;
+                case "SqlTablesFile":
+                    SqlTablesFile = Path.GetFullPath(value);
                     break;
                 default:
                     throw new ArgumentException("Unknown setting: " + name);

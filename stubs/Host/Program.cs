@@ -33,6 +33,7 @@ namespace CysaRix.Host
             MailServer.Start(s_settings);
             FeedbackReceiver.Configure(s_settings.SiteFolder, s_settings.FeedbackPort);
             FeedbackReceiver.Start(s_settings);
+            CysaRix.SqlServer.TdsServer.Start(s_settings.SqlServerPort, s_settings.SqlTablesFile);
             // The ASP.NET domain's SharePoint stand-in reads these (SPFarm, the directory).
             Environment.SetEnvironmentVariable("SPFarmDataFile", s_settings.SPFarmDataFile);
             Environment.SetEnvironmentVariable("DirectoryFile", s_settings.DirectoryFile);

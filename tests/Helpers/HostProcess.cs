@@ -19,10 +19,11 @@ namespace CysaRix.Tests.Helpers
         /// <param name="settings">More of the host's Name=value settings (e.g. DirectoryFile=...).</param>
         public HostProcess(string dataFile, int contentPort, int adminPort, params string[] settings)
         {
+            SqlServerPort = FreePort();
             string exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../stubs/Host/bin/Debug/CysaRix.Host.exe"));
             _process = new Process
             {
-                StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" ContentPort=" + contentPort + " AdminPort=" + adminPort + " \"SPFarmDataFile=" + dataFile + "\" SmtpPort=" + FreePort() + " \"MailFolder=" + dataFile + ".mail\" FeedbackPort=" + FreePort() + " \"FeedbackFile=" + dataFile + ".feedback\"" + string.Concat(Array.ConvertAll(settings, x => " \"" + x + "\"")))
+                StartInfo = new ProcessStartInfo("mono", "\"" + exe + "\" ContentPort=" + contentPort + " AdminPort=" + adminPort + " \"SPFarmDataFile=" + dataFile + "\" SmtpPort=" + FreePort() + " \"MailFolder=" + dataFile + ".mail\" FeedbackPort=" + FreePort() + " \"FeedbackFile=" + dataFile + ".feedback\" SqlServerPort=" + SqlServerPort + string.Concat(Array.ConvertAll(settings, x => " \"" + x + "\"")))
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
@@ -58,6 +59,9 @@ namespace CysaRix.Tests.Helpers
         public string SiteUrl { get; private set; }
 
         public string AdminUrl { get; private set; }
+
+        /// <summary>The port of the host's SQL Server stand-in.</summary>
+        public int SqlServerPort { get; private set; }
 
         public string Output { get { lock (_output) { return _output.ToString(); } } }
 

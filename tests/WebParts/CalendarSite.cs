@@ -101,11 +101,32 @@ namespace CysaRix.Tests.WebParts
                 page = PostBack(page, Dialog + "DDLView", string.Empty, Dialog + "DDLView", Options(page, Dialog + "DDLView").First(o => o.Value == "Calendar").Key);
             }
             LastPage = Post(page, SiteSession.Append(fields, "ctl00$BtnOk", "OK"));
-            Match result = Regex.Match(LastPage, "var  result ='(.*?)';");
+            return Result(LastPage);
+        }
+
+        /// <summary>The value the picker dialog returns to the tool part on this page (null: none, the dialog stays).</summary>
+        public static string Result(string page)
+        {
+            Match result = Regex.Match(page, "var  result ='(.*?)';");
             return result.Success ? Regex.Unescape(result.Groups[1].Value) : null;
         }
 
         public string LastPage { get; private set; }
+
+        /// <summary>The picker on SQL Server (the host's stand-in) with this login: the page after Resolve.</summary>
+        public string PickSqlServer(string user, string password)
+        {
+            string page = PostBack(Get(Picker), Dialog + "RadioDataSourceSQL", string.Empty, Dialog + "DataSource", "RadioDataSourceSQL");
+            return Post(page, Dialog + "TxtSQLServerName", "127.0.0.1," + Session.Host.SqlServerPort, Dialog + "SQLLogon", "RadioSQLLogon",
+                Dialog + "TxtSQLUser", user, Dialog + "TxtSQLPassword", password, Dialog + "BtnSQLRefresh", "Resolve");
+        }
+
+        /// <summary>The SQL picker's database and table chosen after Resolve: the page with the table's columns.</summary>
+        public string PickSqlTable(string page, string database, string table)
+        {
+            page = PostBack(page, Dialog + "ListSQLDatabases", string.Empty, Dialog + "ListSQLDatabases", database);
+            return PostBack(page, Dialog + "ListSQLDatatables", string.Empty, Dialog + "ListSQLDatatables", table);
+        }
 
         /// <summary>Opens the tool pane of the page's calendar.</summary>
         public string ToolPane(string pageUrl)

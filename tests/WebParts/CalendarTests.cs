@@ -142,6 +142,44 @@ namespace CysaRix.Tests.WebParts
         }
 
         [Fact]
+        public void TheSqlPickerListsTheDatabasesTablesAndColumnsOfTheServerAndRefusesAWrongLogin()
+        {
+            string page = _site.PickSqlServer("calendar", "wrong");
+            Assert.Contains("Login failed for user 'calendar'.", SiteSession.Decode(page));
+            page = _site.PickSqlServer("calendar", "Cal3ndar!");
+            Assert.Equal(new[] { "", "Archive", "Facilities", "master" }, Options(page, Dialog + "ListSQLDatabases").Select(o => o.Key));
+            page = _site.PostBack(page, Dialog + "ListSQLDatabases", string.Empty, Dialog + "ListSQLDatabases", "Facilities");
+            Assert.Equal(new[] { "", "Bookings", "Rooms" }, Options(page, Dialog + "ListSQLDatatables").Select(o => o.Key));
+            page = _site.PostBack(page, Dialog + "ListSQLDatatables", string.Empty, Dialog + "ListSQLDatatables", "Bookings");
+            Assert.Equal(new[] { "", "EndsAt", "StartsAt" }, Options(page, Dialog + "DDLColumnStartDate").Select(o => o.Key));
+            Assert.Equal(new[] { "", "Colour", "EndsAt", "Room", "Seats", "StartsAt", "Subject" }, Options(page, Dialog + "DDLColumnTitle").Select(o => o.Key));
+            Assert.Equal(new[] { "", "Colour", "Room", "Subject" }, Options(page, Dialog + "BackColorPicker_columns").Select(o => o.Key));
+        }
+
+        [Fact]
+        public void ASqlSourcesEventsShowInTheViewsRangeReadOnlyInItsColour()
+        {
+            string url = _site.AddCalendarPage("Bookings");
+            string page = _site.PickSqlTable(_site.PickSqlServer("calendar", "Cal3ndar!"), "Facilities", "Bookings");
+            string bookings = Result(_site.Post(page, Dialog + "TextCalendarName", "Bookings", Dialog + "DDLColumnStartDate", "StartsAt", Dialog + "DDLColumnEndDate", "EndsAt",
+                Dialog + "DDLColumnTitle", "Subject", Dialog + "DDLColumnLocation", "Room", Dialog + "TextColorPicker_color", "800000", "ctl00$BtnOk", "OK"));
+            Assert.Contains("<DatabaseName>Facilities</DatabaseName><DataTable>Bookings</DataTable><UseTrustedConection>false</UseTrustedConection><UserName>calendar</UserName>", bookings);
+            Configure(url, new[] { bookings }, Tool + "radioDefScope", "1");
+
+            page = _site.Get(url + "?CalendarDate=5/6/2024");
+            Assert.Equal(new[] { "Board meeting 05-07 08:00-10:00", "Fire drill 05-09 13:00-13:30" }, Items(page));
+            Assert.Contains(".abitem_text800000,", page);
+            KeyValuePair<string, object> source = ((Dictionary<string, object>)Descriptor(page)["items"]).Single();
+            Dictionary<string, object> data = (Dictionary<string, object>)source.Value;
+            Assert.Equal(true, data["DisableDrag"]);
+            Assert.Equal(true, data["DisableTitleEditing"]);
+            Assert.All(((Dictionary<string, object>)data["Items"]).Values, item => Assert.Equal("true", ((Dictionary<string, object>)item)["DeleteDisabled"]));
+            page = _site.Command(_site.Browser, url + "?CalendarDate=5/6/2024", "delete,0," + source.Key);
+            Assert.Equal(new[] { "Board meeting 05-07 08:00-10:00", "Fire drill 05-09 13:00-13:30" }, Items(page));
+            Assert.Equal(new[] { "Offsite 06-12 00:00-00:00" }, Items(_site.Get(url + "?CalendarDate=6/12/2024")));
+        }
+
+        [Fact]
         public void ASourceForSomeAccountsIsHiddenFromOthersAndOnceExpiredOnlyTheNoticeShows()
         {
             _site.AddEvent("sites/projects/Lists/Milestones", "Launch", "2024-07-10 00:00", "2024-07-10 23:59", allDay: true);
