@@ -45,6 +45,12 @@ namespace CysaRix.Host
         /// <summary>Port of the PayPal stand-in (stubs/PayPal) on 127.0.0.1.</summary>
         public int PayPalPort = 8083;
 
+        /// <summary>Port of the SQL Server stand-in on 127.0.0.1.</summary>
+        public int SqlServerPort = 1433;
+
+        /// <summary>The SQL Server stand-in's table file (logins, databases, tables).</summary>
+        public string SqlTablesFile;
+
         internal static HostSettings Load(string[] args)
         {
             string exeDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -57,7 +63,8 @@ namespace CysaRix.Host
                 DirectoryFile = Path.Combine(exeDir, "directory.xml"),
                 SolutionsFile = Path.Combine(exeDir, "solutions.xml"),
                 MailFolder = Path.Combine(home, ".cysarix", "mail"),
-                FeedbackFile = Path.Combine(home, ".cysarix", "feedback.log")
+                FeedbackFile = Path.Combine(home, ".cysarix", "feedback.log"),
+                SqlTablesFile = Path.Combine(exeDir, "tables.xml")
             };
             foreach (string key in ConfigurationManager.AppSettings.AllKeys)
             {
@@ -114,6 +121,12 @@ namespace CysaRix.Host
                     break;
                 case "PayPalPort":
                     PayPalPort = int.Parse(value);
+                    break;
+                case "SqlServerPort":
+                    SqlServerPort = int.Parse(value);
+                    break;
+                case "SqlTablesFile":
+                    SqlTablesFile = Path.GetFullPath(value);
                     break;
                 default:
                     throw new ArgumentException("Unknown setting: " + name);

@@ -35,6 +35,7 @@ namespace CysaRix.Host
             FeedbackReceiver.Start(s_settings);
             PayPalStandIn.Configure(s_settings.SiteFolder, s_settings.PayPalPort);
             PayPalStandIn.Start(s_settings.PayPalPort);
+            CysaRix.SqlServer.TdsServer.Start(s_settings.SqlServerPort, s_settings.SqlTablesFile);
             // The ASP.NET domain's SharePoint stand-in reads these (SPFarm, the directory).
             Environment.SetEnvironmentVariable("SPFarmDataFile", s_settings.SPFarmDataFile);
             Environment.SetEnvironmentVariable("DirectoryFile", s_settings.DirectoryFile);
