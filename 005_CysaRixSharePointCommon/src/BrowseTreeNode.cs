@@ -8,6 +8,12 @@ namespace CysaRix.SharePoint.Common
   {
     protected BrowseTreeView ownerTreeView;
 
+    // Mono's TreeNodeCollection restores nodes from view state through the node type's public
+    // parameterless constructor (.NET's asks the tree's CreateNode).
+    public BrowseTreeNode()
+    {
+    }
+
     internal BrowseTreeNode(BrowseTreeView owner) : base(owner, false)
     {
       this.ownerTreeView = owner;

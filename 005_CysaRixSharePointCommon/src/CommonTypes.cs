@@ -102,7 +102,23 @@ namespace CysaRix.SharePoint.Common
         /// <summary>
         /// All.
         /// </summary>
-        ALL = SPWeb | SPList | SPFolder | SPFile
+        ALL = SPWeb | SPList | SPFolder | SPFile,
+
+        // The newer names 014 and 016 use for the same flags.
+        Web = SPWeb,
+        List = SPList,
+        Folder = SPFolder,
+        File = SPFile,
+        All = ALL,
+
+        /// <summary>A document: a library's file (the "files only" choice).</summary>
+        Document = SPFile,
+
+        /// <summary>What holds list items: webs, lists and folders.</summary>
+        Item = SPWeb | SPList | SPFolder,
+
+        /// <summary>Folders and files.</summary>
+        both = SPFolder | SPFile
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI;
 using CysaRix.SharePoint.Common;
-using CysaRix.SharePoint.Common.Attributes;
 using CysaRix.SharePoint.Common.Common;
 using CysaRix.WebParts.Resources.RunTime;
 using Microsoft.SharePoint;

@@ -39,14 +39,14 @@ namespace CysaRix.WebParts
 
         public bool AllowAttachFromSharePoint
         {
-            get { return this.ViewState.GetViewStateValue<bool>("AllowAttachFromSharePoint", false); }
-            set { this.ViewState.SetViewStateValue<bool>("AllowAttachFromSharePoint", value, false); }
+            get { return ControlUtility.GetViewStateValue<bool>(this.ViewState, "AllowAttachFromSharePoint", false); }
+            set { ControlUtility.SetViewStateValue<bool>(this.ViewState, "AllowAttachFromSharePoint", value, false); }
         } // AllowAttachFromSharePoint
 
         public bool AllowAttachFromComputer
         {
-            get { return this.ViewState.GetViewStateValue<bool>("AllowAttachFromComputer", false); }
-            set { this.ViewState.SetViewStateValue<bool>("AllowAttachFromComputer", value, false); }
+            get { return ControlUtility.GetViewStateValue<bool>(this.ViewState, "AllowAttachFromComputer", false); }
+            set { ControlUtility.SetViewStateValue<bool>(this.ViewState, "AllowAttachFromComputer", value, false); }
         } // AllowAttachFromComputer
 
         public Dictionary<string, string> Attachments

@@ -3,7 +3,6 @@ using System.Web.UI;
 using CysaRix.SharePoint.Common;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
-using CysaRix.SharePoint.Common.Attributes;
 using Microsoft.Web.CommandUI;
 using System.Web.UI.WebControls.WebParts;
 

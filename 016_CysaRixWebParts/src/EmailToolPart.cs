@@ -224,7 +224,7 @@ namespace CysaRix.WebParts
         // An empty string means "all users may send". This is the same test BuildSelectionSetPart
         // uses to choose radio index 0 on reload, so any non-empty value restores index 1.
         EmailWebPart.EmailPermissionString = _radioEmailSender.SelectedIndex == 0 ? "" : EmailWebPart.ConvertToString(_pickerEmailSender.Keys);
-        EmailWebPart.DefaultView = _radioDefaultView.SelectedIndex == 0 ? EmailDisplayMode.Image : EmailDisplayMode.EmailForm;
+        EmailWebPart.DefaultView = _radioDefaultView.SelectedIndex == 0 ? EmailDisplayMode.Preview : EmailDisplayMode.NewEmail;
         EmailWebPart.EmailImageCaption = _textImageCaption.Text;       
         EmailWebPart.MessageOnEmailSent = _textMessageEmailSent.Text;
         EmailWebPart.MessageOnEmailError = _textMessageEmailError.Text;
@@ -457,9 +457,9 @@ namespace CysaRix.WebParts
       ListItem listItemGroups = new ListItem(CysaRix.WebParts.Resources.RunTime.CysaRix_Email.Text_DefaultView_NewEmailForm, "1");
       _radioDefaultView.Items.Add(listItemUsers);
       _radioDefaultView.Items.Add(listItemGroups);
-      // Any mode other than Image is shown as the email form (index 1). ApplyChanges maps index 1
-      // back to EmailForm.
-      _radioDefaultView.SelectedIndex = EmailWebPart.DefaultView == EmailDisplayMode.Image ? 0 : 1;
+      // Any mode other than Preview is shown as the email form (index 1). ApplyChanges maps index 1
+      // back to NewEmail.
+      _radioDefaultView.SelectedIndex = EmailWebPart.DefaultView == EmailDisplayMode.Preview ? 0 : 1;
 
       sectionBody.Controls.Add(_radioDefaultView);      
     }

@@ -262,8 +262,9 @@ namespace CysaRix.WebParts
         }
 
         /// <summary>
-        /// Email permission settings holder string
+        /// Email permission settings holder string (kept with the part's other settings)
         /// </summary>
+        [Personalizable(PersonalizationScope.Shared)]
         public string EmailPermissionString
         {
             get { return _emailPermissionString; }
@@ -1829,7 +1830,7 @@ namespace CysaRix.WebParts
             string from = EmailFrom;
 
             // check for outgoing server settings
-            if (WebSettings.Smtp == WebEmailSettings.ESmtpSettings.Global && !SPUtility.IsEmailServerSet(web))
+            if (WebSettings.Smtp == WebEmailSettings.ESmtpSettings.Default && !SPUtility.IsEmailServerSet(web))
             {
                 // there is an error - can't get settings from server
                 IsValid = false;

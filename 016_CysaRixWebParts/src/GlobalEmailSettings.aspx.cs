@@ -4,7 +4,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using CysaRix.SharePoint.Common;
 using CysaRix.SharePoint.Common.AD;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 using CysaRix.WebParts.Resources.RunTime;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;

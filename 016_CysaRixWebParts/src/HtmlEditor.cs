@@ -6,7 +6,7 @@ using Microsoft.SharePoint;
 using System.Threading;
 using CysaRix.SharePoint.Common;
 using CysaRix.WebParts.Resources.RunTime;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 
 namespace CysaRix.WebParts
 {

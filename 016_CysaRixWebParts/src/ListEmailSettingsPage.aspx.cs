@@ -233,14 +233,14 @@ namespace CysaRix.WebParts
 				} );
 				// After a successful validation, the page always redirects back to the list
 				// settings page, honouring any Source parameter.
-				Utility.Redirect( ListEditPageLayoutsRelativeUrl, SPRedirectFlags.UseSource, Context );
+				SPUtility.Redirect( ListEditPageLayoutsRelativeUrl, SPRedirectFlags.UseSource | SPRedirectFlags.RelativeToLayoutsPage, Context );
 			}
 		}
 
 		protected void BtnCancel_Click( object sender, EventArgs e )
 		{
 			// Cancel does not save anything and returns to the same page as Save.
-			Utility.Redirect( ListEditPageLayoutsRelativeUrl, SPRedirectFlags.UseSource, Context );
+			SPUtility.Redirect( ListEditPageLayoutsRelativeUrl, SPRedirectFlags.UseSource | SPRedirectFlags.RelativeToLayoutsPage, Context );
 		}
 		
 		#endregion Handlers
@@ -288,7 +288,7 @@ namespace CysaRix.WebParts
 					ribbonInstance.CommandUIVisible = true;
 				}
 
-				if (ProductInfo.CoverageEnterpriseEdition())
+				if (LicenseUtility.CoverageEnterpriseEdition(ProductInfo))
 				{
 					// Both ribbon radio buttons call the same client function, which uses the
 					// current choice to decide whether multiple selection is available.
@@ -306,7 +306,7 @@ namespace CysaRix.WebParts
 					CheckMultipleSelection.ToolTip = CysaRix_Email.Text_FeatureIsNotIncludedInEdition;
 				}
 
-				if (!ProductInfo.CoverageProfessionalEdition() )
+				if (!LicenseUtility.CoverageProfessionalEdition(ProductInfo) )
 				{
 					CheckAttachCurrentItem.Enabled = false;
 					CheckAttachCurrentItem.ToolTip = CysaRix_Email.Text_FeatureIsNotIncludedInEdition;
@@ -318,7 +318,7 @@ namespace CysaRix.WebParts
 					CheckAttachFilesFromComputer.ToolTip = CysaRix_Email.Text_FeatureIsNotIncludedInEdition;
 				}
 
-				if (!ProductInfo.CoverageEnterpriseEdition())
+				if (!LicenseUtility.CoverageEnterpriseEdition(ProductInfo))
 				{
 					CheckEnablEmailStore.Enabled = false;
 					CheckEnablEmailStore.ToolTip = CysaRix_Email.Text_FeatureIsNotIncludedInEdition;

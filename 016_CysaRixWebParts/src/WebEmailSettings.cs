@@ -384,17 +384,17 @@ namespace CysaRix.WebParts
                 if (_defaultValues == null)
                 {
                     _defaultValues = new Dictionary<string, string>();
-                    _defaultValues.Add(PROPERTY_EmailToDL, GetValueStringRepresentative(ESendEmailToDLMode.DlAddress));
+                    _defaultValues.Add(PROPERTY_EmailToDL, GetValueStringRepresentative((int)ESendEmailToDLMode.DlAddress));
                     _defaultValues.Add(PROPERTY_Domain, "");
-                    _defaultValues.Add(PROPERTY_ADAccount, GetValueStringRepresentative(EAdAccountType.AppPoolAccount));
+                    _defaultValues.Add(PROPERTY_ADAccount, GetValueStringRepresentative((int)EAdAccountType.AppPoolAccount));
                     _defaultValues.Add(PROPERTY_UserName, "");
                     _defaultValues.Add(PROPERTY_UserPassword, "");
 
-                    _defaultValues.Add(PROPERTY_Smtp, GetValueStringRepresentative(ESmtpSettings.Default));
+                    _defaultValues.Add(PROPERTY_Smtp, GetValueStringRepresentative((int)ESmtpSettings.Default));
                     _defaultValues.Add(PROPERTY_SmtpServer, "");
                     _defaultValues.Add(PROPERTY_SmtpPort, "");
                     _defaultValues.Add(PROPERTY_SmtpTimeout, "100");
-                    _defaultValues.Add(PROPERTY_SmtpAccount, GetValueStringRepresentative(EAdAccountType.AppPoolAccount));
+                    _defaultValues.Add(PROPERTY_SmtpAccount, GetValueStringRepresentative((int)EAdAccountType.AppPoolAccount));
                     _defaultValues.Add(PROPERTY_SmtpDomain, "");
                     _defaultValues.Add(PROPERTY_SmtpUserName, "");
                     _defaultValues.Add(PROPERTY_SmtpUserPassword, "");

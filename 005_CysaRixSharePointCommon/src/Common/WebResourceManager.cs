@@ -139,6 +139,7 @@ namespace CysaRix.SharePoint.Common.Common
             JQuery        = 0x00000001,
             MoveManager   = 0x00000002,
             Util          = 0x00000004,
+            UtilityJs     = Util,
             Debug         = 0x40000000
         }
 

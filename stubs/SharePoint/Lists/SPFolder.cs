@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public class SPFolder
+    public partial class SPFolder
     {
         private readonly SPWeb _web;
         private readonly SPList _list;
@@ -98,7 +98,9 @@ namespace Microsoft.SharePoint
             get { return _list == null ? 0 : _list._items.FindAll(i => string.Equals(SPUtility.TrimEndSlash(i.FolderUrl), _url, StringComparison.OrdinalIgnoreCase)).Count; }
         }
 
-        public Hashtable Properties
+        public Hashtable Properties { get { return WithItemCounts(StoredProperties); } }
+
+        private Hashtable StoredProperties
         {
             get
             {

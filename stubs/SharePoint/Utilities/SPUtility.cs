@@ -191,7 +191,7 @@ namespace Microsoft.SharePoint.Utilities
         }
     }
 
-    public static class SPHttpUtility
+    public static partial class SPHttpUtility
     {
         /// <summary>Encodes a value for a query string: everything but letters and digits as %XX of its UTF-8 bytes.</summary>
         public static string UrlKeyValueEncode(string keyOrValueToEncode)

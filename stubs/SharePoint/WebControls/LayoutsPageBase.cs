@@ -10,7 +10,7 @@ using System.Web.UI.WebControls;
 
 namespace Microsoft.SharePoint.WebControls
 {
-    public class UnsecuredLayoutsPageBase : Page
+    public partial class UnsecuredLayoutsPageBase : Page
     {
         public SPWeb Web { get { SPContext context = SPContext.Current; return context == null ? null : context.Web; } }
 

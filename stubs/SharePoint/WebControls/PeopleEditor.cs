@@ -304,7 +304,7 @@ namespace Microsoft.SharePoint.WebControls
         public string DialogHeight { get; set; }
     }
 
-    public class PeopleEditor : EntityEditorWithPicker
+    public partial class PeopleEditor : EntityEditorWithPicker
     {
         public PeopleEditor()
         {
@@ -360,7 +360,7 @@ namespace Microsoft.SharePoint.WebControls
                     }
                 }
             }
-            return new PickerEntity { Key = key, DisplayText = key, IsResolved = false };
+            return ResolveDirectoryGroup(key) ?? new PickerEntity { Key = key, DisplayText = key, IsResolved = false };
         }
     }
 }

@@ -29,6 +29,17 @@ namespace Microsoft.SharePoint.WebControls
             Page.Items[typeof(SPRibbon)] = this;
         }
 
+        /// <summary>Whether the ribbon shows only its tab titles.</summary>
+        public bool Minimized { get; set; }
+
+        /// <summary>The tab the ribbon opens on.</summary>
+        public string InitialTabId { get; set; }
+
+        public bool IsTabAvailable(string tabId)
+        {
+            return _availableTabs.Contains(tabId);
+        }
+
         public void MakeTabAvailable(string tabId)
         {
             if (!_availableTabs.Contains(tabId))

@@ -7,7 +7,7 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using System.Net;
 using System.Web.UI.HtmlControls;
-using CysaRix.SharePoint.Common.Utility;
+using static CysaRix.SharePoint.Common.Utility;
 using CysaRix.SharePoint.Common;
 
 namespace CysaRix.WebParts.Layouts.CysaRix.WebParts.Emailing
