@@ -107,9 +107,8 @@ namespace CysaRix.WebParts
                         // dialog.
                         string url = string.Format("/_layouts/CysaRix.WebParts/Emailing/SendEmailV4.aspx?List={0}&ID={1}&Source={2}&IsDlg={3}", list.ID, listItem.ID, SPHttpUtility.UrlKeyValueEncode(Page.Request.Url.AbsoluteUri), SPContext.Current.IsPopUI ? "1" : "0");
                         string sendEmailUrl = Utility.Url.CombineUrl(list.ParentWeb.ServerRelativeUrl, url);
-                        // The trailing slash is appended after the whole URL, query string
-                        // included; the display-form script reads this global.
-                        initScript += string.Format("window.Emailing_InfopathSendEmailURL=\"{0}/\";", sendEmailUrl);
+                        // The display-form script reads this global.
+                        initScript += string.Format("window.Emailing_InfopathSendEmailURL=\"{0}\";", sendEmailUrl);
                     }
                 }
             }

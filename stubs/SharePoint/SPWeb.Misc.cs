@@ -62,7 +62,7 @@ namespace Microsoft.SharePoint
                     list.Hidden = true;
                     list.Update();
                 }
-                return list;
+                return WithSiteUsers(list);
             }
         }
 

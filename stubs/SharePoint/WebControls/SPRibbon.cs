@@ -1,7 +1,6 @@
 // Stand-in for SharePoint's ribbon (SPRibbon): the page's ribbon control, found by GetCurrent when
 // the page holds one, with the tabs made available and the controls trimmed by the page's code.
-// The host's master page holds no ribbon, so GetCurrent answers null there, as SharePoint's does
-// on a page without one.
+// The host's master pages hold one, as SharePoint's do; it shows no commands of its own.
 using System;
 using System.Collections.Generic;
 using System.Web.UI;

@@ -1,8 +1,10 @@
 <%@ Page Language="C#" MasterPageFile="~/_layouts/v4.master" Inherits="CysaRix.Host.Pages.ListFormPage, CysaRix.Host" %>
+<%@ Register TagPrefix="SharePoint" Namespace="Microsoft.SharePoint.WebControls" Assembly="Microsoft.SharePoint" %>
 <%-- Stand-in for a list's item forms (NewForm, EditForm, DispForm and a library's Upload). --%>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server"><%= HttpUtility.HtmlEncode(Title) %></asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
   <asp:Literal ID="Message" runat="server" />
+  <SharePoint:FormToolBar runat="server" />
   <p id="DocumentRow"><input type="file" id="Document" runat="server" /></p>
   <asp:PlaceHolder ID="Fields" runat="server" />
   <asp:Literal ID="Attachments" runat="server" />
