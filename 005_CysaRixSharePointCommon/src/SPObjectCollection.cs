@@ -104,6 +104,12 @@ namespace CysaRix.SharePoint.Common
             return this.ToJavaScriptArrayString(delegate(SPObject obj) { return obj.ToJavaScript(); });
         }
 
+        /// <summary>The client DocItem of one object of this collection.</summary>
+        public string SPObjectToJavaScript(SPObject obj)
+        {
+            return obj.ToJavaScript();
+        }
+
         public string ToJavaScriptArrayString(SPObjectToJavaScriptHandler handler)
         {
             string result = string.Empty;

@@ -31,12 +31,19 @@ namespace CysaRix.SiteColumns
                 }
                 catch
                 {
+                }
+                if (string.IsNullOrEmpty(url))
+                {
                     var reserveUrl = context.Request.QueryString["originalUrl"];
                     if (!string.IsNullOrEmpty(reserveUrl) && IsLocalUrl(reserveUrl, site, context.Request))
                         url = reserveUrl;
                 }
 
-                // The URL stays empty when the entry is not valid and no exception was thrown.
+                if (string.IsNullOrEmpty(url))
+                {
+                    context.Response.StatusCode = 404;
+                    return;
+                }
                 context.Response.Redirect(url);
             }
         }

@@ -56,7 +56,7 @@ namespace CysaRix.SiteColumns
         {
             // set it to rich text, required in general
             RichText = true;
-            SetRichTextMode(SPRichTextMode.FullHtml);
+            RichTextMode = SPRichTextMode.FullHtml;
 
             Helper.Init();
         }
@@ -66,7 +66,7 @@ namespace CysaRix.SiteColumns
         {
             // set it to rich text, required in general
             RichText = true;
-            SetRichTextMode(SPRichTextMode.FullHtml);
+            RichTextMode = SPRichTextMode.FullHtml;
 
             Helper.Init();
         }

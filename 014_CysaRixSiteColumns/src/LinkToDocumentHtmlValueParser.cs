@@ -31,24 +31,28 @@ namespace CysaRix.SiteColumns
         public LinkInfo GetInfo(string serializedObject)
         {
             LinkInfo retVal = null;
-            LinkToObject lnk = LinkToObject.Deserialize(SPHttpUtility.UrlKeyValueDecode(serializedObject));
-            string uniqID = lnk.ID.ToString();
+            LinkToObject lnk = (LinkToObject)LinkToObject.Deserialize(SPHttpUtility.UrlKeyValueDecode(serializedObject));
+            // The stored href carries the id key-value encoded.
+            string uniqID = SPHttpUtility.UrlKeyValueEncode(lnk.ID.ToString());
             int ind = _html.IndexOf(uniqID);
             if (ind > -1)
             {
                 string url = null, iconUrl = null, title = null;
                 //retrieve url
                 ind = Parse(ind, "originalUrl=", "\"", out url);
-                //retrieve icon url
+                //retrieve icon url (of this link only)
                 int imageStartIndex = _html.IndexOf("<img", ind);
-                if (imageStartIndex > -1)
+                if (imageStartIndex > -1 && imageStartIndex < _html.IndexOf("</a>", ind))
                 {
                     ind = imageStartIndex;
                     ind = Parse(ind, "src=\"", "\"", out iconUrl);
                 }
                 //retrieve title
                 ind = Parse(ind, ">", "</a>", out title);
-                retVal = new LinkInfo(url, iconUrl, title);
+                // The values are stored HTML-encoded (the URL also key-value encoded, the title after
+                // the icon's non-breaking space).
+                retVal = new LinkInfo(SPHttpUtility.UrlKeyValueDecode(SPHttpUtility.HtmlDecode(url)), SPHttpUtility.HtmlDecode(iconUrl),
+                    SPHttpUtility.HtmlDecode(title).Trim('\u00a0', ' '));
             }
             return retVal;
         }

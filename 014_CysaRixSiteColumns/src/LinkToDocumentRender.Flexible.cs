@@ -36,7 +36,7 @@ namespace CysaRix.SiteColumns
         /// inside a title attribute.
         /// </summary>
         private const string ERROR_ICON_HTML = 
-            @"<td><img lign=""absMiddle"" src=""_Layouts/Images/CysaRix.SiteColumns/LinkToDocument/error.png"" title=""{0}""></td>";
+            @"<td><img align=""absMiddle"" src=""/_layouts/images/CysaRix.SiteColumns/LinkToDocument/error.png"" title=""{0}""></td>";
 
         /// <summary>
         /// The trailing non-breaking space keeps the icon and the link text apart without letting
@@ -158,8 +158,6 @@ namespace CysaRix.SiteColumns
                         title = info.Title;
                     }
                                        
-                    // RenderItemWithErrorIcon adds its own row tags, so on that path the cell ends
-                    // up inside nested tr elements.
                     sbr.Append("<tr>")
                         .Append(
                                         rederItem(url, iconUrl, title, serializedString, displayIcon, errorMessage)
@@ -220,10 +218,8 @@ namespace CysaRix.SiteColumns
                  err =   string.Format(ERROR_ICON_HTML, SPHttpUtility.HtmlEncode(errorMessage));
             }
 
-            return "<tr>" + 
-                    string.Format(ITEM_HTML, SPHttpUtility.HtmlEncode(url), icon, SPHttpUtility.HtmlEncode(title), EncodeScriptArgument(serializedObject))
-                    + err
-                 + "</tr>";
+            return string.Format(ITEM_HTML, SPHttpUtility.HtmlEncode(url), icon, SPHttpUtility.HtmlEncode(title), EncodeScriptArgument(serializedObject))
+                    + err;
         }
 
         private string FlexibleLinkHandlerUrl

@@ -28,12 +28,8 @@ namespace CysaRix.SiteColumns
             : base(serializedValue)
         { }
 
-        /// <summary>
-        /// siteID is accepted but not passed to the base, so this behaves like the single-argument
-        /// form.
-        /// </summary>
         protected LinkToObject(string serializedValue, Guid siteID)
-            : base(serializedValue)
+            : base(serializedValue, siteID)
         {
         }
 

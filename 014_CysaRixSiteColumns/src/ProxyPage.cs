@@ -61,10 +61,13 @@ namespace CysaRix.SiteColumns
                             CysaRix.SharePoint.Common.SecurityUtility.RunWithoutAccessDenied(deniedRetirever);
                         }
 
-                        //add list name
-                        path.Add(string.Format(htmlTmplate,
+                        //add list name (a web has none)
+                        if (uniqFile.ObjectType != CysaRix.SharePoint.Common.ESPObjectType.Web)
+                        {
+                            path.Add(string.Format(htmlTmplate,
                                         SPHttpUtility.HtmlEncode(SPUrlUtility.CombineUrl(uniqFile.Web.ServerRelativeUrl, uniqFile.List.RootFolder.Url)),
                                         SPHttpUtility.HtmlEncode(uniqFile.List.Title)));
+                        }
 
                         //add root element
                         for (SPWeb web = uniqFile.Web;

@@ -9,7 +9,7 @@ using System.Web.Hosting;
 
 namespace CysaRix.Host.Runtime
 {
-    internal sealed class WorkerRequest : HttpWorkerRequest
+    internal sealed partial class WorkerRequest : HttpWorkerRequest
     {
         private static readonly string[] s_dynamicExtensions = { ".aspx", ".asmx", ".ashx", ".axd", ".svc" };
 
@@ -36,7 +36,7 @@ namespace CysaRix.Host.Runtime
         {
             get
             {
-                _response.Body = _body.ToArray();
+                _response.Body = Unchunked(_body.ToArray());
                 return _response;
             }
         }

@@ -44,7 +44,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPFieldMultiLineText : SPField
+    public partial class SPFieldMultiLineText : SPField
     {
         public SPFieldMultiLineText(SPFieldCollection fields, string fieldName) : base(fields, fieldName) { }
 

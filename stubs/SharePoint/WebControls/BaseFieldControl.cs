@@ -108,7 +108,7 @@ namespace Microsoft.SharePoint.WebControls
         protected override void CreateChildControls()
         {
             Controls.Clear();
-            _container = new TemplateContainer(this) { ID = "ctl00" };
+            _container = new TemplateContainer(this);
             ITemplate template = ControlTemplate;
             if (template != null)
             {

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="CysaRix.SiteColumns.FlexibleLinkHandler, CysaRix.SiteColumns.LinkToDocument" %>
