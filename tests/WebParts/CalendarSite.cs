@@ -100,7 +100,7 @@ namespace CysaRix.Tests.WebParts
                 page = PostBack(page, Dialog + "DDLList", string.Empty, Dialog + "DDLList", Options(page, Dialog + "DDLList").First(o => o.Value == list).Key);
                 page = PostBack(page, Dialog + "DDLView", string.Empty, Dialog + "DDLView", Options(page, Dialog + "DDLView").First(o => o.Value == "Calendar").Key);
             }
-            LastPage = Post(page, SiteSession.Append(fields, "ctl00$BtnOk", "OK"));
+            LastPage = Post(page, SiteSession.Append(fields, "ctl00$OkButton", "OK"));
             return Result(LastPage);
         }
 

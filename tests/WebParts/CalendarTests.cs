@@ -162,7 +162,7 @@ namespace CysaRix.Tests.WebParts
             string url = _site.AddCalendarPage("Bookings");
             string page = _site.PickSqlTable(_site.PickSqlServer("calendar", "Cal3ndar!"), "Facilities", "Bookings");
             string bookings = Result(_site.Post(page, Dialog + "TextCalendarName", "Bookings", Dialog + "DDLColumnStartDate", "StartsAt", Dialog + "DDLColumnEndDate", "EndsAt",
-                Dialog + "DDLColumnTitle", "Subject", Dialog + "DDLColumnLocation", "Room", Dialog + "TextColorPicker_color", "800000", "ctl00$BtnOk", "OK"));
+                Dialog + "DDLColumnTitle", "Subject", Dialog + "DDLColumnLocation", "Room", Dialog + "TextColorPicker_color", "800000", "ctl00$OkButton", "OK"));
             Assert.Contains("<DatabaseName>Facilities</DatabaseName><DataTable>Bookings</DataTable><UseTrustedConection>false</UseTrustedConection><UserName>calendar</UserName>", bookings);
             Configure(url, new[] { bookings }, Tool + "radioDefScope", "1");
 

@@ -144,6 +144,7 @@ namespace CysaRix.SharePoint.Common.Common
             MoveManager   = 0x00000002,
             Util          = 0x00000004,
             ControlCallback = 0x00000008,
+            UtilityJs     = Util,
             Debug         = 0x40000000
         }
 

@@ -360,7 +360,7 @@ namespace Microsoft.SharePoint.WebControls
                     }
                 }
             }
-            return new PickerEntity { Key = key, DisplayText = key, IsResolved = false };
+            return ResolveDirectoryGroup(key) ?? new PickerEntity { Key = key, DisplayText = key, IsResolved = false };
         }
     }
 }
