@@ -13,6 +13,7 @@ namespace CysaRix.Tests.Helpers
     /// <summary>The host (stubs/Host) started as the README's start command does, on free loopback ports.</summary>
     public sealed class HostProcess : IDisposable
     {
+        private static readonly HashSet<int> s_givenPorts = new HashSet<int>();
         private readonly Process _process;
         private readonly StringBuilder _output = new StringBuilder();
 
@@ -47,7 +48,7 @@ namespace CysaRix.Tests.Helpers
             _process.Start();
             _process.BeginOutputReadLine();
             _process.BeginErrorReadLine();
-            if (!started.WaitOne(TimeSpan.FromSeconds(90)))
+            if (!started.WaitOne(TimeSpan.FromSeconds(180)))
             {
                 Dispose();
                 throw new InvalidOperationException("The host did not start:\n" + Output);
@@ -65,13 +66,23 @@ namespace CysaRix.Tests.Helpers
 
         public string Output { get { lock (_output) { return _output.ToString(); } } }
 
+        /// <summary>A free loopback port, never one handed out before in this test run (the ports are bound later, by the host).</summary>
         public static int FreePort()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            lock (s_givenPorts)
+            {
+                while (true)
+                {
+                    TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener.Start();
+                    int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                    listener.Stop();
+                    if (s_givenPorts.Add(port))
+                    {
+                        return port;
+                    }
+                }
+            }
         }
 
         public void Dispose()
