@@ -3,7 +3,6 @@
 # Closes with a line "N passed, N failed"; exits non-zero when the build or a test fails.
 set -eu
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all
 dotnet build CysaRix.sln -nologo -v q -clp:ErrorsOnly
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"

@@ -11,7 +11,9 @@
 //   <part>/site/App_GlobalResources -> site/App_GlobalResources       (the web application's .resx, e.g. SharePoint's wss.resx)
 //   <part>/site/CONFIG/webconfig.*.xml merged into site/web.config (SharePoint's <actions> format)
 // stubs/Host/site's own files at its top (web.config, default.aspx) go to the site's root, and
-// the assemblies of each part's build output and of the host to site/bin.
+// the assemblies of each part's build output and of the host to site/bin. As on IIS's file system,
+// names that differ only in case are one file or folder: a part's LAYOUTS/IMAGES and another's
+// LAYOUTS/images are one site folder, and a request finds a file whatever its case (Entry).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -111,12 +113,23 @@ namespace CysaRix.Host
             Directory.CreateDirectory(to);
             foreach (string file in Directory.GetFiles(from))
             {
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+                File.Copy(file, Entry(to, Path.GetFileName(file)), true);
             }
             foreach (string folder in Directory.GetDirectories(from))
             {
-                CopyTree(folder, Path.Combine(to, Path.GetFileName(folder)));
+                CopyTree(folder, Entry(to, Path.GetFileName(folder)));
             }
+        }
+
+        /// <summary>The file or folder of this folder whose name is the given one whatever its case, else the name in the folder.</summary>
+        internal static string Entry(string folder, string name)
+        {
+            string path = Path.Combine(folder, name);
+            if (File.Exists(path) || Directory.Exists(path) || !Directory.Exists(folder))
+            {
+                return path;
+            }
+            return Array.Find(Directory.GetFileSystemEntries(folder), e => string.Equals(Path.GetFileName(e), name, StringComparison.OrdinalIgnoreCase)) ?? path;
         }
 
         /// <summary>Applies a supplemental file's actions: add (its children under the nodes at Path) and remove (the nodes at Path).</summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -35,6 +36,24 @@ namespace CysaRix.Tests.WebParts
             Assert.Contains("Cc: bob.member@cysarix.test", mail);
             Assert.Contains("Subject: Quarterly figures", mail);
             Assert.Contains("<body class=\"ms-WPBody\"><p>See <a href=\"" + _site.Host.SiteUrl + "default.aspx\">home</a></p></body>", mail);
+        }
+
+        [Fact]
+        public void TheBodyTypedInTheEditorIsCopiedIntoTheFormOnSendAndArrivesInTheMail()
+        {
+            string form = _site.Compose(_site.AddWebPartPage("Typed"));
+            // As the browser does on submit: the page's statement runs on the editor script it links (node runs it), the region holding what was typed.
+            Match region = Regex.Match(form, "<div id=\"([^\"]+)\"[^>]* contentEditable=\"true\" InputFieldId=\"([^\"]+)\"");
+            string script = Encoding.UTF8.GetString(_site.Browser.Download(_site.Host.SiteUrl + Regex.Match(form, "<script src=\"/([^\"]+/SP\\.UI\\.Rte\\.js)\"").Groups[1].Value, out _));
+            Process node = Process.Start(new ProcessStartInfo("node") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            node.StandardInput.Write("var window = globalThis, input = {}, editor = { innerHTML: '<p>Typed <b>here</b></p>', getAttribute: function () { return '" + region.Groups[2].Value + "'; } };"
+                + "var document = { getElementById: function (id) { return id == '" + region.Groups[1].Value + "' ? editor : id == '" + region.Groups[2].Value + "' ? input : null; } };\n"
+                + script + "\n" + Regex.Match(form, "RTE\\.RichTextEditor\\.transferContentsToInputField\\('[^']+'\\);").Value + "console.log(input.value);");
+            node.StandardInput.Close();
+            string body = node.StandardOutput.ReadToEnd().Trim();
+            int before = _site.Mail.Length;
+            _site.Send(form, "CYSARIX\\bob", "", "Typed", body);
+            Assert.Contains("<body class=\"ms-WPBody\"><p>Typed <b>here</b></p></body>", _site.Mail.Skip(before).Single());
         }
 
         [Fact]

@@ -1,7 +1,7 @@
 // Stand-in for SharePoint's request handling in front of the site folder (SPRequestModule and its
 // virtual path provider): finds the web application, site collection and web of each request,
 // serves the virtual folders (_layouts, _controltemplates, _vti_bin, _admin, also under any folder
-// of a web) and the web's pages
+// of a web; their files whatever the case of the request, as IIS finds them) and the web's pages
 // (its home page, its web part pages SitePages/*.aspx, its lists' views and forms) under every
 // web's URL from the one copy in the site folder, keeping the requested URL for the page; serves
 // the files of document libraries; and stands in for Windows sign-in: the user chosen on the
@@ -69,8 +69,8 @@ namespace CysaRix.Host.Runtime
                 context.ApplicationInstance.CompleteRequest();
                 return;
             }
-            string target = Target(app, spContext.Web, request.FilePath);
-            if (target != null && !string.Equals(target, request.FilePath, StringComparison.OrdinalIgnoreCase))
+            string target = WorkerRequest.Spelled(Target(app, spContext.Web, request.FilePath) ?? request.FilePath);
+            if (!string.Equals(target, request.FilePath, StringComparison.Ordinal))
             {
                 string query = request.Url.Query.TrimStart('?');
                 context.Items[OriginalKey] = new[] { request.FilePath, request.PathInfo, query };
@@ -96,7 +96,7 @@ namespace CysaRix.Host.Runtime
             {
                 // A list's forms and its views, as SharePoint provisions them in the list's folders.
                 return Array.Exists(s_formPages, f => string.Equals(f, file, StringComparison.OrdinalIgnoreCase))
-                    ? "/_layouts/ListForm.aspx" : "/_layouts/ListView.aspx";
+                    ? "/_layouts/ItemForm.aspx" : "/_layouts/ListView.aspx";
             }
             if (rest.StartsWith("/_layouts/", StringComparison.OrdinalIgnoreCase)
                 && (string.Equals(file, "FldNew.aspx", StringComparison.OrdinalIgnoreCase) || string.Equals(file, "FldEditEx.aspx", StringComparison.OrdinalIgnoreCase)))

@@ -104,8 +104,24 @@ namespace CysaRix.Host.Runtime
 
         public override string MapPath(string virtualPath)
         {
-            string relative = virtualPath.TrimStart('~', '/');
+            string relative = Spelled(virtualPath).TrimStart('~', '/');
             return Path.Combine(HttpRuntime.AppDomainAppPath, relative.Replace('/', Path.DirectorySeparatorChar));
+        }
+
+        /// <summary>The virtual path as the site folder spells its names: as IIS does, a path names its file whatever its case.</summary>
+        internal static string Spelled(string virtualPath)
+        {
+            string path = HttpRuntime.AppDomainAppPath;
+            string[] names = virtualPath.Split('/');
+            for (int i = 0; i < names.Length; i++)
+            {
+                if (names[i].Length > 0 && names[i] != "~")
+                {
+                    path = SiteFolder.Entry(path, names[i]);
+                    names[i] = Path.GetFileName(path);
+                }
+            }
+            return string.Join("/", names);
         }
 
         public override string GetServerVariable(string name)

@@ -166,11 +166,14 @@ namespace Microsoft.SharePoint.Utilities
             }
         }
 
-        /// <summary>The icon file (under /_layouts/images) for a file name: "ic" + its extension, or the generic icon.</summary>
+        /// <summary>The extensions that have an icon of their own, "ic" + the extension (DOCICON.XML's mapping).</summary>
+        private static readonly string[] s_iconExtensions = { "bmp", "doc", "docx", "gif", "htm", "html", "jpeg", "jpg", "png", "ppt", "pptx", "tif", "txt", "xls", "xlsx", "xml", "zip" };
+
+        /// <summary>The icon file (under /_layouts/images) for a file name: "ic" + its extension where it has one, else the generic icon.</summary>
         public static string MapToIcon(SPWeb web, string fileName, string progId)
         {
             string extension = System.IO.Path.GetExtension(fileName ?? string.Empty).TrimStart('.').ToLowerInvariant();
-            return extension.Length == 0 ? "icgen.gif" : "ic" + extension + ".gif";
+            return Array.IndexOf(s_iconExtensions, extension) < 0 ? "icgen.gif" : "ic" + extension + ".gif";
         }
 
         internal static string TrimEndSlash(string url)
