@@ -189,19 +189,19 @@ namespace CysaRix.SharePoint.Common
             }
             return node;
         }
-        internal virtual BrowseTreeNode CreateNode(SPFolder folder, BrowseTreeNode parent)
+        internal virtual BrowseTreeNode CreateNode(SPFolder folder, TreeNode parent)
         {
             return new BrowseTreeNode(this, folder);
         }
-        internal virtual BrowseTreeNode CreateNode(SPList list, BrowseTreeNode parent)
+        internal virtual BrowseTreeNode CreateNode(SPList list, TreeNode parent)
         {
             return new BrowseTreeNode(this, list);
         }
-        internal virtual BrowseTreeNode CreateNode(SPWeb web, BrowseTreeNode parent)
+        internal virtual BrowseTreeNode CreateNode(SPWeb web, TreeNode parent)
         {
             return new BrowseTreeNode(this, web);
         }
-        internal virtual BrowseTreeNode CreateNode(SPFile file, BrowseTreeNode parent)
+        internal virtual BrowseTreeNode CreateNode(SPFile file, TreeNode parent)
         {
             return new BrowseTreeNode(this, file);
         }
@@ -411,7 +411,7 @@ namespace CysaRix.SharePoint.Common
 
         #region Populate with data
 
-        private void PopulateWeb(BrowseTreeNode parentNode, SPWeb web)
+        private void PopulateWeb(TreeNode parentNode, SPWeb web)
         {
             if (CheckFlags(this.Filter, ESPObjectType.SPWeb))
             {
@@ -430,7 +430,7 @@ namespace CysaRix.SharePoint.Common
                 }
             }
         }
-        private void AddWebNodes(BrowseTreeNode targetNode, SPWebCollection webs)
+        private void AddWebNodes(TreeNode targetNode, SPWebCollection webs)
         {
             foreach (SPWeb web in webs)
             {
@@ -446,7 +446,7 @@ namespace CysaRix.SharePoint.Common
                 web.Dispose();
             }
         }
-        private void AddListNodes(BrowseTreeNode targetNode, SPListCollection lists)
+        private void AddListNodes(TreeNode targetNode, SPListCollection lists)
         {
             // The collection is limited to lists the current user can see while it is enumerated.
             // The caller's setting is restored afterwards.
@@ -512,7 +512,7 @@ namespace CysaRix.SharePoint.Common
                 node.SelectAction = TreeNodeSelectAction.Expand;
             }
         }
-        private void PopulateFolder(BrowseTreeNode parentNode, SPFolder folder)
+        private void PopulateFolder(TreeNode parentNode, SPFolder folder)
         {
             if (CheckFlags(this.Filter, ESPObjectType.SPFolder))
             {
@@ -531,7 +531,7 @@ namespace CysaRix.SharePoint.Common
                 }
             }
         }
-        private void AddFolderNodes(BrowseTreeNode targetNode, SPFolderCollection folders)
+        private void AddFolderNodes(TreeNode targetNode, SPFolderCollection folders)
         {
             TryCatch.RunWithoutException(
                 delegate()
@@ -580,7 +580,7 @@ namespace CysaRix.SharePoint.Common
             }
             return count;
         }
-        private void AddFileNodes(BrowseTreeNode targetNode, SPFileCollection files)
+        private void AddFileNodes(TreeNode targetNode, SPFileCollection files)
         {
             TryCatch.RunWithoutException(
                 delegate()
@@ -729,7 +729,7 @@ namespace CysaRix.SharePoint.Common
         }
         protected override void OnTreeNodePopulate(TreeNodeEventArgs e)
         {
-            BrowseTreeNode treeNode = e.Node as BrowseTreeNode;
+            TreeNode treeNode = e.Node;
             if (treeNode != null)
             {
                 // The node value is the serialized item. It is resolved against the configured

@@ -34,20 +34,21 @@ namespace CysaRix.Tests.SiteColumns
             return id;
         }
 
-        /// <summary>Picks the library's files in the browse dialog (expanding the library); gives their serialized values.</summary>
+        /// <summary>Picks the library's files in the browse dialog (expanding the library as the tree's script does, by its callback); gives their serialized values.</summary>
         private string[] Pick(string library)
         {
             string dialog = _site.Get("_layouts/CysaRix.SiteColumns/LinkToDocument/LinkEditor.aspx?srvCntrl=picker&siteID=&rootDoc=&chsdDocs=&mltVal=true&alwChs=14&fltr=15&dlgType=1");
-            string position = Regex.Match(SiteSession.Decode(dialog), "'(0_\\d+)','SPList:[^']*'[^>]*>" + library + "</a>").Groups[1].Value;
-            dialog = _site.Browser.Submit(dialog, "__EVENTTARGET", "ctl00$PlaceHolderDialogBodySection$browsTreeView", "__EVENTARGUMENT", "ec|" + position);
-            string[] boxes = Array.ConvertAll(Regex.Matches(dialog, "<input name=\"([^\"]+_cs_" + position + "_\\d+)\" type=\"checkbox\"").Cast<Match>().ToArray(), m => m.Groups[1].Value);
+            Match node = Regex.Match(SiteSession.Decode(dialog), "'(0_\\d+)','(SPList:[^']*)'[^>]*>" + library + "</a>");
+            string position = node.Groups[1].Value;
+            string children = _site.Browser.Submit(dialog, "__CALLBACKID", "ctl00$PlaceHolderDialogBodySection$browsTreeView", "__CALLBACKPARAM", position + "|" + node.Groups[2].Value + "|||");
+            string[] boxes = Array.ConvertAll(Regex.Matches(children, "<input name=\"([^\"]+_cs_" + position + "_\\d+)\" type=\"checkbox\"").Cast<Match>().ToArray(), m => m.Groups[1].Value);
             string[] fields = new string[boxes.Length * 2];
             for (int i = 0; i < boxes.Length; i++)
             {
                 fields[2 * i] = boxes[i];
                 fields[2 * i + 1] = "on";
             }
-            dialog = _site.Browser.Submit(dialog, SiteSession.Append(fields, "ctl00$OkButton", "OK"));
+            dialog = _site.Browser.Submit(dialog, SiteSession.Append(fields, "ctl00_PlaceHolderDialogBodySection_browsTreeView_PopulatedStates", "|" + position + "|", "ctl00$OkButton", "OK"));
             return Array.ConvertAll(Regex.Matches(dialog, "new DocItem\\(\"[^\"]*\", \"[^\"]*\", \"[^\"]*\", \"([^\"]+)\"\\)").Cast<Match>().ToArray(), m => m.Groups[1].Value);
         }
 
