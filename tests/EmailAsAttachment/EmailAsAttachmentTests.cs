@@ -1,10 +1,12 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web.Script.Serialization;
 using System.Xml.Linq;
 using CysaRix.Tests.Helpers;
 using Xunit;
@@ -109,6 +111,29 @@ namespace CysaRix.Tests.EmailAsAttachment
             view = _site.Get("Drafts/Forms/AllItems.aspx");
             Assert.DoesNotContain("window.EmailAsAttachment", view);
             Assert.DoesNotContain("CysaRix.EmailAsAttachment.Ribbon", view);
+        }
+
+        [Fact]
+        public void TheItemMenuOffersTheseActionsBesideTheEmailWebPartsSendEmail()
+        {
+            string list = CreateLibrary(_site, "Letters", "memo.txt");
+            SaveSettings(_site, list, true);
+            _site.Browser.Submit(_site.Get("_layouts/CysaRix.WebParts/Emailing/ListEmailSettings.aspx?List=" + list), Main + "SectionEnableEmail$FormenableEmail$Enabled", "EnabledTrue",
+                Main + "SectionSendEmailAction$FormShowOnItemEdit$EditItem", "EditItemEnabledTrue", Main + "BtnSave", "OK");
+
+            // The view's list context, its lists and both parts' item menu scripts, each run as the browser runs the page's scripts, in the page's order; then the item's menu opens.
+            string view = _site.Get("Letters/Forms/AllItems.aspx");
+            string[] scripts = Regex.Matches(view, "g_ctxDict\\[\"ctx1\"\\] = [^<]*|window\\.\\w+_SendEmailLists = \"[^\"]*\";|src=\"/(_layouts/CysaRix\\.[^\"]*/(emailasattachment|sendemail)\\.js)\"").Cast<Match>()
+                .Select(m => m.Groups[1].Success ? _site.Get(m.Groups[1].Value) : m.Value).ToArray();
+            ProcessStartInfo node = new ProcessStartInfo("node", "-e \"const vm = require('vm'); window = globalThis; location = {}; g_ctxDict = {}; CAMOpt = (m, text) => m.options.push(text); "
+                + "JSON.parse(require('fs').readFileSync(0, 'utf8')).forEach(s => vm.runInThisContext(s)); const m = { options: [] }; Custom_AddDocLibMenuItems(m, g_ctxDict.ctx1); console.log(m.options.join('|'));\"")
+                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
+            using (Process process = Process.Start(node))
+            {
+                process.StandardInput.Write(new JavaScriptSerializer().Serialize(scripts));
+                process.StandardInput.Close();
+                Assert.Equal("Send Email|Send as Attachment|Send as ZIP|Download as ZIP", process.StandardOutput.ReadToEnd().Trim());
+            }
         }
 
         [Fact]

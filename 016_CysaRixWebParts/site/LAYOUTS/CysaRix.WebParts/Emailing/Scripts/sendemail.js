@@ -33,13 +33,19 @@ function SendEmail_AddMenuItem(m, ctx) {
     return false;
 }
 
-function Custom_AddListMenuItems(m, ctx) {
-    return SendEmail_AddMenuItem(m, ctx);
-}
-
-function Custom_AddDocLibMenuItems(m, ctx) {
-    return SendEmail_AddMenuItem(m, ctx);
-}
+/* The item menu's hooks; hooks of other scripts defined before are kept. */
+(function () {
+    var listHook = window.Custom_AddListMenuItems;
+    var docLibHook = window.Custom_AddDocLibMenuItems;
+    window.Custom_AddListMenuItems = function (m, ctx) {
+        SendEmail_AddMenuItem(m, ctx);
+        return listHook ? listHook(m, ctx) : false;
+    };
+    window.Custom_AddDocLibMenuItems = function (m, ctx) {
+        SendEmail_AddMenuItem(m, ctx);
+        return docLibHook ? docLibHook(m, ctx) : false;
+    };
+})();
 
 /* The display form's Send Email command. */
 function SendEmail_SendDisplayedItem() {
