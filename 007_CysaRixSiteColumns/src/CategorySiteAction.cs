@@ -4,6 +4,7 @@ using CysaRix.SiteColumns.Resources.RunTime;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Client;
+using Microsoft.SharePoint.WebPartPages;
 
 namespace CysaRix.SiteColumns
 {
@@ -13,6 +14,22 @@ namespace CysaRix.SiteColumns
         protected override ColumnDatabaseImpl CreateDataBaseImpl()
         {
             return new CategoryDatabaseImpl();
+        }
+
+        // A list view showing a Category column draws its values with the scripts its DisplayPattern calls.
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Utility.ListView.GoToAllXsltListViewWebPart(Page, delegate(BaseXsltListWebPart part, SPWeb web, SPList list, SPView view)
+            {
+                foreach (string name in view.ViewFields)
+                {
+                    if (Utility.GetFieldByInternalName(list.Fields, name) is CategoryField)
+                    {
+                        CategoryField.RegisterResources(Page);
+                    }
+                }
+            });
         }
 
         public class CategoryDatabaseImpl : ColumnDatabaseImpl

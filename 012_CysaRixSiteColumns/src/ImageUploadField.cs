@@ -445,6 +445,8 @@ namespace CysaRix.SiteColumns
                                         // not flash at full size before being scaled.
                                         if (ImageSizeType == ImageSizeType.Limited)
                                         {
+                                            // The script comes with the picture, as a list view has no field control registering it.
+                                            template = "<script type=\"text/javascript\" src=\"/_layouts/CysaRix.SiteColumns/imageupload.js\"></script>" + template;
                                             style += string.Format("onload=\"ImageUpload_UpdateImage( this, '{0}','{1}');\" ", width, height);
                                             width = 1;
                                             height = 1;

@@ -259,8 +259,9 @@ namespace CysaRix.SiteColumns
         }
 
         /// <summary>
-        /// The size editors and the checkbox items are rebuilt on every request because dynamically
-        /// loaded controls must exist before view state and posted values are applied to them.
+        /// The size editors are rebuilt on every request because dynamically loaded controls must
+        /// exist before view state and posted values are applied to them; the checkbox items are
+        /// made on the first request and kept by the view state.
         /// </summary>
         protected override void CreateChildControls()
         {
@@ -279,11 +280,12 @@ namespace CysaRix.SiteColumns
                     contImageSizeInItemForm.Controls.Add(_sizeEditorInItemForm);
 
 
-                    // Items are recreated as selected on every request. Posted values and
+                    // Items are made selected on the first request. Posted values (read while the
+                    // filter is posted on, as the client then enables the list) and
                     // InitializeWithField then set the real selection.
-                    CheckBoxList.Items.Clear();
+                    CheckBoxList.Enabled = Request.Form[CheckBoxUseFilter.UniqueID] != null;
                     string[] allowedFileExtensions = ShownFileExtensions;
-                    if (allowedFileExtensions != null)
+                    if (allowedFileExtensions != null && CheckBoxList.Items.Count == 0)
                     {
                         for (int i = 0; i < allowedFileExtensions.Length; i++)
                         {

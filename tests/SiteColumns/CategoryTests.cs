@@ -100,6 +100,8 @@ namespace CysaRix.Tests.SiteColumns
             string colours = "data-settings=\"Open|FF0000;Active|00AA00;Closed|0000FF\" data-fillin=\"FFA500\"";
             Assert.Matches("DispForm.aspx\\?ID=1\">First</a>.*data-value=\"Closed\" " + Regex.Escape(colours) + ".*data-value=\"Active\" .*data-value=\";#Open;#Later;#\" ", page);
             Assert.Matches("DispForm.aspx\\?ID=2\">Second</a>.*data-value=\"Waiting\" .*data-value=\"Paused\" ", page);
+            Assert.Contains("<script src=\"/_layouts/CysaRix.SiteColumns/categoryindicator.js\"", page);
+            Assert.Contains("<script src=\"/_layouts/CysaRix.SiteColumns/categorytooltip.js\"", page);
 
             page = _site.Get("Lists/Tickets/DispForm.aspx?ID=1");
             Assert.Contains("<style type=\"text/css\">.Category_Radio{ display:inline; }</style><div class=\"Category_Item Category_Radio\"", page);

@@ -87,7 +87,7 @@ namespace CysaRix.Tests.SiteColumns
         [Fact]
         public void ColumnSettingsAreSavedAndShownAgain()
         {
-            string list = CreateList("Portraits", Editor + "FormFileExtensions$CheckBoxUseFilter", "on", Editor + "FormFileExtensions$CheckBoxList$1", "on",
+            string list = CreateList("Portraits", Editor + "FormFileExtensions$CheckBoxUseFilter", "on", Editor + "FormFileExtensions$CheckBoxList$1", "png",
                 Editor + "FormFileExtensions$TextBoxAdditionalExtensions", "tif",
                 Editor + "FormImageSize$ctl01$ImageSize", "RadioSpecifySize", Editor + "FormImageSize$ctl01$TextImageWidth", "40", Editor + "FormImageSize$ctl01$TextImageHeight", "30",
                 Editor + "FormImageSizeInItemForm$ctl01$ImageSize", "RadioLimitSize", Editor + "FormImageSizeInItemForm$ctl01$TextImageMaxWidth", "100", Editor + "FormImageSizeInItemForm$ctl01$TextImageMaxHeight", "90",
@@ -156,9 +156,10 @@ namespace CysaRix.Tests.SiteColumns
         [Fact]
         public void BlockedAndDisallowedFilesAreRefusedAndOtherFilesGetAnIcon()
         {
-            CreateList("Filtered", Editor + "FormFileExtensions$CheckBoxUseFilter", "on", Editor + "FormFileExtensions$CheckBoxList$1", "on");
-            string page = Save("Lists/Filtered/NewForm.aspx", "Notes", "2", "", "notes.txt", new byte[] { 65 });
+            CreateList("Filtered", Editor + "FormFileExtensions$CheckBoxUseFilter", "on", Editor + "FormFileExtensions$CheckBoxList$1", "png", Editor + "FormFileExtensions$CheckBoxList$3", "jpg");
+            string page = Save("Lists/Filtered/NewForm.aspx", "Anim", "2", "", "anim.gif", new byte[] { 71, 73, 70 });
             Assert.Contains("role=\"alert\">The file you uploaded is either empty or has a file extension that is unacceptable for uploading.", page);
+            Assert.Contains(">Red</a>", Save("Lists/Filtered/NewForm.aspx", "Red", "2", "", "red.png", Png(10, 10)));
 
             CreateList("Open");
             page = Save("Lists/Open/NewForm.aspx", "Setup", "2", "", "setup.exe", new byte[] { 77, 90 });
@@ -177,6 +178,7 @@ namespace CysaRix.Tests.SiteColumns
                 Editor + "FormImageSize$ctl01$TextImageMaxHeight", "50");
             string view = Save("Lists/Thumbs/NewForm.aspx", "Tall", "2", "", "tall.png", Png(100, 200));
             string handler = Regex.Match(view, "<img src=\"(/_layouts/CysaRix.SiteColumns/ImageUploadHandler.ashx[^\"]+)\"").Groups[1].Value;
+            Assert.Contains("<script type=\"text/javascript\" src=\"/_layouts/CysaRix.SiteColumns/imageupload.js\"></script><img src=\"" + handler + "\"", view);
             Assert.Contains("onload=\"ImageUpload_UpdateImage( this, '50','50');\"", view);
             Size size;
             Assert.Equal("200 image/png", Fetch(handler, out size));
