@@ -134,9 +134,11 @@ namespace CysaRix.WebParts
                     e =>
                     {
                         // Errors are reported through IsValid and ErrorMesssage instead of being
-                        // thrown to the caller.
+                        // thrown to the caller; a SQL error by the server's own text (Mono's
+                        // SqlException.Message repeats it on a new line, which breaks the page's
+                        // validator script).
                         IsValid = false;
-                        ErrorMesssage = e.Message;
+                        ErrorMesssage = e is SqlException ? ((SqlException)e).Errors[0].Message : e.Message;
                     });
             }
             return databases;
@@ -185,7 +187,7 @@ namespace CysaRix.WebParts
                    e =>
                    {
                        IsValid = false;
-                       ErrorMesssage = e.Message;
+                       ErrorMesssage = e is SqlException ? ((SqlException)e).Errors[0].Message : e.Message;
                    });
             }
             return tables;
@@ -239,7 +241,7 @@ namespace CysaRix.WebParts
                     e =>
                     {
                         IsValid = false;
-                        ErrorMesssage = e.Message;
+                        ErrorMesssage = e is SqlException ? ((SqlException)e).Errors[0].Message : e.Message;
                    });
             }
             return columns;

@@ -695,8 +695,6 @@ function OpenCalendarPicker(calendarStr)
             this._radioDefScope.ID = "radioDefScope";
             this._radioDefScope.CellPadding = 0;
             this._radioDefScope.CellSpacing = 2;
-            ctrlBody.Controls.Add( this._radioDefScope );
-
             this._radioDefScope.Items.Add(new ListItem(
                 Resources.RunTime.CysaRix_ProfessionalCalendar.Property_DefaultScope_Day,
                 ConvertUtility.ConvertIntegerToString( (int)CalendarViewType.Day ) ));
@@ -708,6 +706,8 @@ function OpenCalendarPicker(calendarStr)
             this._radioDefScope.Items.Add(new ListItem(
                 Resources.RunTime.CysaRix_ProfessionalCalendar.Property_DefaultScope_Month,
                 ConvertUtility.ConvertIntegerToString((int)CalendarViewType.Month)));
+
+            ctrlBody.Controls.Add( this._radioDefScope );
 
             this._radioDefScope.SelectedValue = ConvertUtility.ConvertIntegerToString((int) ParentCalendar.DefaultScope);
 
@@ -745,8 +745,6 @@ function OpenCalendarPicker(calendarStr)
             _radioAddMode.ID = "radioAddMode";
             _radioAddMode.CellPadding = 0;
             _radioAddMode.CellSpacing = 0;
-            ctrlParent.Controls.Add(_radioAddMode);
-
             _radioAddMode.Items.Add(new ListItem(
                 Resources.RunTime.CysaRix_ProfessionalCalendar.Text_AddMode_Inline,
                 ConvertUtility.ConvertIntegerToString((int)CalendarItemAddMode.Inline)));
@@ -754,6 +752,8 @@ function OpenCalendarPicker(calendarStr)
             _radioAddMode.Items.Add(new ListItem(
                 Resources.RunTime.CysaRix_ProfessionalCalendar.Text_AddMode_NewItemForm,
                 ConvertUtility.ConvertIntegerToString((int)CalendarItemAddMode.FormPage)));
+
+            ctrlParent.Controls.Add(_radioAddMode);
 
             _radioAddMode.SelectedValue = ConvertUtility.ConvertIntegerToString((int)ParentCalendar.ItemAddMode);
         }
@@ -772,8 +772,6 @@ function OpenCalendarPicker(calendarStr)
             _radioEditMode.ID = "radioEditMode";
             _radioEditMode.CellPadding = 0;
             _radioEditMode.CellSpacing = 0;
-            ctrlParent.Controls.Add(_radioEditMode);
-
             _radioEditMode.Items.Add(new ListItem(
                 Resources.RunTime.CysaRix_ProfessionalCalendar.Text_EditMode_Inline,
                 ConvertUtility.ConvertIntegerToString((int)CalendarItemEditMode.Inline)));
@@ -781,6 +779,8 @@ function OpenCalendarPicker(calendarStr)
             _radioEditMode.Items.Add(new ListItem(
                 Resources.RunTime.CysaRix_ProfessionalCalendar.Text_EditMode_EditItemForm,
                 ConvertUtility.ConvertIntegerToString((int)CalendarItemEditMode.FormPage)));
+
+            ctrlParent.Controls.Add(_radioEditMode);
 
             _radioEditMode.SelectedValue = ConvertUtility.ConvertIntegerToString((int)ParentCalendar.ItemEditMode);
         }
@@ -823,8 +823,6 @@ function OpenCalendarPicker(calendarStr)
 
             _dropAJAXType = new DropDownList();
             _dropAJAXType.ID = "dropAJAXType";
-            ctrlBody.Controls.Add(_dropAJAXType);
-
             _dropAJAXType.Items.Add(new ListItem(
                 Resources.RunTime.CysaRix_ProfessionalCalendar.Property_AJAXType_Full,
                 ConvertUtility.ConvertIntegerToString((int)CalendarAJAXType.Default)));
@@ -836,6 +834,8 @@ function OpenCalendarPicker(calendarStr)
             _dropAJAXType.Items.Add(new ListItem(
                 Resources.RunTime.CysaRix_ProfessionalCalendar.Property_AJAXType_None,
                 ConvertUtility.ConvertIntegerToString((int)CalendarAJAXType.NoAJAX)));
+
+            ctrlBody.Controls.Add(_dropAJAXType);
 
             _dropAJAXType.SelectedValue = ConvertUtility.ConvertIntegerToString((int)ParentCalendar.AJAXType);
         }

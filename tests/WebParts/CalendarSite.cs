@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -20,6 +22,7 @@ namespace CysaRix.Tests.WebParts
         public const string Tool = Main + "ToolPane$ToolPart0$";
         public const string Picker = "_layouts/cysarix.webparts/ProfessionalCalendarPickerPage.aspx";
         public const string Daily = "<recurrence><rule><firstDayOfWeek>su</firstDayOfWeek><repeat><daily dayFrequency=\"1\" /></repeat><repeatInstances>5</repeatInstances></rule></recurrence>";
+        private static readonly JavaScriptSerializer Json = new JavaScriptSerializer();
 
         public CalendarSite()
         {
@@ -244,6 +247,33 @@ namespace CysaRix.Tests.WebParts
                 items.Add(title + " " + item["Start"].ToString().Replace("T", " ").Substring(5, 11) + "-" + item["End"].ToString().Substring(11, 5));
             }
             return items;
+        }
+
+        /// <summary>
+        /// Runs the scripts the page loads as script resources (in node, with no document), then this code with
+        /// "calendar", the calendar's client control made with the page's descriptor, and "view", the view's
+        /// startup data; gives the texts the code shows with confirm.
+        /// </summary>
+        public string RunScripts(string page, string code)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            List<string> files = new List<string>();
+            foreach (string src in Regex.Matches(page, "<script src=\"/(ScriptResource\\.axd[^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).Concat(new[] { "" }))
+            {
+                files.Add(Path.Combine(folder, files.Count + ".js"));
+                File.WriteAllText(files.Last(), src.Length > 0 ? Get(WebUtility.HtmlDecode(src)) : "var view = " + Json.Serialize(View(page)) + ", d = " + Json.Serialize(Descriptor(page)) +
+                    ", calendar = Object.create(CysaRix.WebParts.CalendarBase.prototype);\nfor (var k in d) { calendar['_p_' + k] = d[k]; }\n" + code);
+            }
+            File.WriteAllText(Path.Combine(folder, "run.js"), "var vm = require('vm'), fs = require('fs'), context = { navigator: { userAgent: '' }, document: {}, confirm: function (text) { console.log(text); } };\n" +
+                "context.window = context; vm.createContext(context);\nprocess.argv.slice(2).forEach(function (file) { try { vm.runInContext(fs.readFileSync(file, 'utf8'), context); } catch (e) { } });");
+            using (Process node = Process.Start(new ProcessStartInfo("node", "run.js " + string.Join(" ", files.Select(Path.GetFileName))) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string output = node.StandardOutput.ReadToEnd();
+                node.WaitForExit();
+                Directory.Delete(folder, true);
+                return output.Trim();
+            }
         }
 
         public void Dispose()

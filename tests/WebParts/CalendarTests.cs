@@ -79,6 +79,29 @@ namespace CysaRix.Tests.WebParts
         }
 
         [Fact]
+        public void TheToolPanesListsShowEachOptionOnceAtEveryApply()
+        {
+            string pane = _site.ToolPane(_site.AddCalendarPage("Options"));
+            for (int i = 0; i < 3; i++)
+            {
+                pane = _site.Post(pane, Main + "ToolPane$ApplyButton", "Apply");
+            }
+            Assert.Equal(new[] { 3, 2, 2 }, new[] { "radioDefScope", "radioAddMode", "radioEditMode" }.Select(n => Regex.Matches(pane, "name=\"" + Regex.Escape(Tool + n) + "\"").Count));
+            Assert.Equal(3, Options(pane, Tool + "dropAJAXType").Count);
+        }
+
+        [Fact]
+        public void DeletingAnItemAsksWithItsTitle()
+        {
+            _site.AddEvent("Lists/Events", "Budget review", "2024-08-05 10:00", "2024-08-05 11:00");
+            string url = _site.AddCalendarPage("Delete");
+            Configure(url, new[] { TeamEvents("") }, Tool + "radioDeleteItem", "on");
+            string page = _site.Get(url + "?CalendarDate=8/5/2024");
+            Assert.Equal("Are you sure you want to delete the item \"Budget review\"?", _site.RunScripts(page,
+                "calendar.deleteItem(calendar.findItem(view.Items[0].Title));"));
+        }
+
+        [Fact]
         public void TheViewsShowEachSourcesItemsInItsColourWithRecurrencesExpandedAndFollowNavigationAndFilter()
         {
             _site.AddEvent("Lists/Events", "Standup", "2024-05-06 09:00", "2024-05-06 09:30", "Room 1", recurrence: Daily, description: "Daily");
@@ -145,7 +168,7 @@ namespace CysaRix.Tests.WebParts
         public void TheSqlPickerListsTheDatabasesTablesAndColumnsOfTheServerAndRefusesAWrongLogin()
         {
             string page = _site.PickSqlServer("calendar", "wrong");
-            Assert.Contains("Login failed for user 'calendar'.", SiteSession.Decode(page));
+            Assert.Contains(">Login failed for user 'calendar'.</span>", SiteSession.Decode(page));
             page = _site.PickSqlServer("calendar", "Cal3ndar!");
             Assert.Equal(new[] { "", "Archive", "Facilities", "master" }, Options(page, Dialog + "ListSQLDatabases").Select(o => o.Key));
             page = _site.PostBack(page, Dialog + "ListSQLDatabases", string.Empty, Dialog + "ListSQLDatabases", "Facilities");

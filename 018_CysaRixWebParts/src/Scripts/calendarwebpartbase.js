@@ -104,10 +104,11 @@ CysaRix.WebParts.CalendarBase.prototype = {
     },
 
     /* Fills the element of a marked item: its own title (a link to its display form unless the
-       source disables navigation), its colour classes, its tooltip, and the edit and delete
-       buttons it is allowed. */
+       source disables navigation), its colour classes, its tooltip, the edit and delete buttons
+       it is allowed, and the location the calendar view gave it. */
     decorateItem: function (element, found, displayFormUrl) {
         var self = this, key = found.key, data = found.item, aggregation = found.aggregation;
+        var location = element.querySelector(".ms-acal-location");
         element.innerHTML = "";
         if (data.CssClass) { element.className += " " + data.CssClass; }
         var url = aggregation.DisableNavigation ? "" : this.formUrl(aggregation.DisplayUrl || displayFormUrl, key.itemId);
@@ -126,6 +127,7 @@ CysaRix.WebParts.CalendarBase.prototype = {
         if (this.canDelete(found)) {
             this.addButton(element, "/_layouts/images/DELITEM.GIF", this.get__titleDeleteItem(), function () { self.deleteItem(found); });
         }
+        if (location) { element.appendChild(location); }
         if (!this.canDrag(found)) { element.setAttribute("data-nodrag", "1"); }
         if (!this.canResize(found)) { element.setAttribute("data-noresize", "1"); }
     },
@@ -145,7 +147,7 @@ CysaRix.WebParts.CalendarBase.prototype = {
     },
 
     deleteItem: function (found) {
-        if (confirm(this.get__confirmDeleteMesage() || "")) {
+        if (confirm(String.format(this.get__confirmDeleteMesage() || "", found.item.Title || ""))) {
             this.sendCommand(["delete", found.key.itemId, found.key.aggregationId], true);
         }
     },
