@@ -62,6 +62,7 @@ namespace CysaRix.Tests.Shop
             Assert.Equal(new[] { "Atlas" }, ShopSite.Titles(history));
             int order = Regex.Matches(history, "<option[^>]* value=\"(\\d+)\"").Cast<Match>().Max(m => int.Parse(m.Groups[1].Value));
             string detail = _site.View(_site.Admin, "order&pid=" + order);
+            Assert.Equal(new[] { "Atlas" }, ShopSite.Titles(detail));
             Assert.Matches("Paid with PayPal \\(Transaction ID [A-Z0-9]{17}\\)<br><br>First name: Pat", detail);
             Assert.Contains("<option selected=\"selected\" value=\"Saved\">", detail);
         }

@@ -152,10 +152,11 @@ namespace CysaRix.Tests.Shop
             return int.Parse(Regex.Match(view, "data-role=\"cart-count\">(\\d+)<").Groups[1].Value);
         }
 
-        /// <summary>The products a view shows, by title, in order.</summary>
+        /// <summary>The products a view shows (those its style sheet's "hidden" class does not hide), by title, in order.</summary>
         public static string[] Titles(string view)
         {
-            return Regex.Matches(view, "<h3 class=\"title\"><a[^>]*>([^<]*)</a>").Cast<Match>().Select(m => WebUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
+            return Regex.Matches(view, "<div class=\"product ([^\"]*)\" data-role=\"product\"[^>]*>\\s*<a class=\"image\".*\\s*<div class=\"info\">\\s*<h3 class=\"title\"><a[^>]*>([^<]*)</a>")
+                .Cast<Match>().Where(m => !m.Groups[1].Value.Split(' ').Contains("hidden")).Select(m => WebUtility.HtmlDecode(m.Groups[2].Value)).ToArray();
         }
 
         /// <summary>What the page collected as errors while building the view.</summary>

@@ -132,7 +132,7 @@ namespace CysaRix.Tests.Shop
 
             string history = _site.View(bob, "history");
             int order = Regex.Matches(history, "<option[^>]* value=\"(\\d+)\"").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).Max();
-            Assert.Contains("Kettle", history);
+            Assert.Equal(new[] { "Kettle" }, ShopSite.Titles(history));
             Assert.Equal(ShopSite.Page + "?view=cart", ((string)_site.Call(bob, "ResendOrder", new { OrderId = order })["redirectUrl"]).TrimStart('/'));
             string cart = _site.View(bob, "cart");
             Assert.Equal(3, ShopSite.CartCount(cart));
@@ -140,6 +140,8 @@ namespace CysaRix.Tests.Shop
             _site.EmptyCart(bob);
 
             string detail = _site.View(_site.Admin, "order&pid=" + order);
+            Assert.Equal(new[] { "Kettle" }, ShopSite.Titles(detail));
+            Assert.Contains("<td>Name: Bob Member<br>Address: Side Street 2<br>Delivery: Post</td>", detail);
             Assert.Contains("<option selected=\"selected\" value=\"Saved\">", detail);
             string status = Regex.Match(detail, "name=\"([^\"]*lstStatuses)\"").Groups[1].Value;
             detail = _site.Admin.Submit(detail, status, "Completed", status.Replace("lstStatuses", "btnSave"), "Save");

@@ -1,14 +1,14 @@
 <%@ Control Language="C#" Inherits="ShopingCart.ControlTemplates.ProductControl, ShopingCart" %>
 <%@ Import Namespace="ShopingCart.Resource.RunTime" %>
 <%-- A product in the classic design (every view). --%>
-<div class="product classic <%# HiddenClass %>" data-role="product" data-pid="<%# Product.Id %>" data-size="<%# HttpUtility.HtmlEncode(Product.Size) %>" data-type="<%# HttpUtility.HtmlEncode(Product.Type) %>" data-quantity="<%# Product.Quantity %>">
+<div class="product classic" data-role="product" data-pid="<%# Product.Id %>" data-size="<%# HttpUtility.HtmlEncode(Product.Size) %>" data-type="<%# HttpUtility.HtmlEncode(Product.Type) %>" data-quantity="<%# Product.Quantity %>">
   <a class="image" href="<%# HttpUtility.HtmlEncode(ProductUrl) %>"><img class="<%# EmptyImageUrl %>" src="<%# HttpUtility.HtmlEncode(Product.ImageUrl) %>" alt="" /></a>
   <div class="info">
     <h3 class="title"><a href="<%# HttpUtility.HtmlEncode(ProductUrl) %>"><%# HttpUtility.HtmlEncode(Product.Title) %></a></h3>
     <div class="description"><%# Product.Item.Description %></div>
     <button type="button" data-action="gallery" data-images="<%# HttpUtility.HtmlEncode(Product.Item.Gallery) %>" style="<%# string.IsNullOrEmpty(Product.Item.Gallery) ? "display:none" : "" %>"><%# CysaRix_ShopingCart.GalleryNext %></button>
     <div class="price" data-role="price"><%# HelperFactory.Formatter.FormatPrice(Product.Price) %></div>
-    <div class="stock"><span class="<%# GetStockAmountClass + " " + Product.GetStockLabelClass(Product.Size, Product.Type) %>" data-role="stock"><%# StockAmount %></span></div>
+    <div class="stock <%# HiddenClass %>"><span class="<%# GetStockAmountClass + " " + Product.GetStockLabelClass(Product.Size, Product.Type) %>" data-role="stock"><%# StockAmount %></span></div>
     <asp:DropDownList ID="lstSizes" runat="server" data-role="size" />
     <asp:DropDownList ID="lstTypes" runat="server" data-role="type" />
     <asp:PlaceHolder ID="phCartInfo" runat="server" Visible="false">

@@ -109,7 +109,7 @@ var ShopingCart = (function () {
         });
     }
 
-    /* The order form: a field for each of the template's fields (a picker field is the form's people picker). */
+    /* The order form: a field for each of the template's fields (a picker field is the form's people picker, under its label; a choice starts on its first choice). */
     function orderForm(payPal) {
         call('GetOrderForm', {}, function (data) {
             var f = show('orderNow');
@@ -133,13 +133,20 @@ var ShopingCart = (function () {
                     input = document.createElement('textarea');
                     input.rows = item.RowCount || 3;
                 } else if (item.Type === 4) {
+                    var picker = f.querySelector('[id$="_' + item.Key + '"]');
+                    if (picker && picker.parentNode.tagName !== 'LABEL') {
+                        picker.parentNode.insertBefore(label, picker);
+                        label.appendChild(picker);
+                    }
                     return;
                 } else {
                     input = document.createElement('input');
                     input.type = 'text';
                 }
                 input.setAttribute('data-key', item.Key);
-                input.value = item.Value || '';
+                if (item.Value || item.Type !== 3) {
+                    input.value = item.Value || '';
+                }
                 label.appendChild(input);
                 container.appendChild(label);
             });

@@ -33,7 +33,7 @@ namespace ShopingCart.ControlTemplates.Cysarix.Shopping.Cart
             phName.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(Order.AuthorValue.LookupValue)));
             phLogin.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(Order.AuthorValue.User.LoginName)));
             phDate.Controls.Add(new LiteralControl(Order.Created.Value.ToOrderDate()));
-            phFields.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(Order.Email)));
+            phFields.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(Order.Email)?.Replace("&lt;br&gt;", "<br>")));
 
             if (!string.IsNullOrEmpty(Order.PaymentDetails))
             {
