@@ -1,12 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web.Script.Serialization;
 using System.Xml.Linq;
 using CysaRix.Tests.Helpers;
 using Xunit;
@@ -125,15 +123,8 @@ namespace CysaRix.Tests.EmailAsAttachment
             string view = _site.Get("Letters/Forms/AllItems.aspx");
             string[] scripts = Regex.Matches(view, "g_ctxDict\\[\"ctx1\"\\] = [^<]*|window\\.\\w+_SendEmailLists = \"[^\"]*\";|src=\"/(_layouts/CysaRix\\.[^\"]*/(emailasattachment|sendemail)\\.js)\"").Cast<Match>()
                 .Select(m => m.Groups[1].Success ? _site.Get(m.Groups[1].Value) : m.Value).ToArray();
-            ProcessStartInfo node = new ProcessStartInfo("node", "-e \"const vm = require('vm'); window = globalThis; location = {}; g_ctxDict = {}; CAMOpt = (m, text) => m.options.push(text); "
-                + "JSON.parse(require('fs').readFileSync(0, 'utf8')).forEach(s => vm.runInThisContext(s)); const m = { options: [] }; Custom_AddDocLibMenuItems(m, g_ctxDict.ctx1); console.log(m.options.join('|'));\"")
-                { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-            using (Process process = Process.Start(node))
-            {
-                process.StandardInput.Write(new JavaScriptSerializer().Serialize(scripts));
-                process.StandardInput.Close();
-                Assert.Equal("Send Email|Send as Attachment|Send as ZIP|Download as ZIP", process.StandardOutput.ReadToEnd().Trim());
-            }
+            Assert.Equal("Send Email|Send as Attachment|Send as ZIP|Download as ZIP", PageScripts.Run(new[] { "var location = {}, g_ctxDict = {}, CAMOpt = (m, text) => m.options.push(text);" }
+                .Concat(scripts).Concat(new[] { "const m = { options: [] }; Custom_AddDocLibMenuItems(m, g_ctxDict.ctx1); console.log(m.options.join('|'));" }).ToArray()));
         }
 
         [Fact]

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -256,24 +254,10 @@ namespace CysaRix.Tests.WebParts
         /// </summary>
         public string RunScripts(string page, string code)
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            List<string> files = new List<string>();
-            foreach (string src in Regex.Matches(page, "<script src=\"/(ScriptResource\\.axd[^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).Concat(new[] { "" }))
-            {
-                files.Add(Path.Combine(folder, files.Count + ".js"));
-                File.WriteAllText(files.Last(), src.Length > 0 ? Get(WebUtility.HtmlDecode(src)) : "var view = " + Json.Serialize(View(page)) + ", d = " + Json.Serialize(Descriptor(page)) +
-                    ", calendar = Object.create(CysaRix.WebParts.CalendarBase.prototype);\nfor (var k in d) { calendar['_p_' + k] = d[k]; }\n" + code);
-            }
-            File.WriteAllText(Path.Combine(folder, "run.js"), "var vm = require('vm'), fs = require('fs'), context = { navigator: { userAgent: '' }, document: {}, confirm: function (text) { console.log(text); } };\n" +
-                "context.window = context; vm.createContext(context);\nprocess.argv.slice(2).forEach(function (file) { try { vm.runInContext(fs.readFileSync(file, 'utf8'), context); } catch (e) { } });");
-            using (Process node = Process.Start(new ProcessStartInfo("node", "run.js " + string.Join(" ", files.Select(Path.GetFileName))) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                string output = node.StandardOutput.ReadToEnd();
-                node.WaitForExit();
-                Directory.Delete(folder, true);
-                return output.Trim();
-            }
+            return PageScripts.Run(new[] { "var navigator = { userAgent: '' }, document = {}, confirm = function (text) { console.log(text); };" }
+                .Concat(Regex.Matches(page, "<script src=\"/(ScriptResource\\.axd[^\"]*)\"").Cast<Match>().Select(m => Get(WebUtility.HtmlDecode(m.Groups[1].Value))))
+                .Concat(new[] { "var view = " + Json.Serialize(View(page)) + ", d = " + Json.Serialize(Descriptor(page)) +
+                    ", calendar = Object.create(CysaRix.WebParts.CalendarBase.prototype);\nfor (var k in d) { calendar['_p_' + k] = d[k]; }\n" + code }).ToArray());
         }
 
         public void Dispose()

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -45,12 +44,9 @@ namespace CysaRix.Tests.WebParts
             // As the browser does on submit: the page's statement runs on the editor script it links (node runs it), the region holding what was typed.
             Match region = Regex.Match(form, "<div id=\"([^\"]+)\"[^>]* contentEditable=\"true\" InputFieldId=\"([^\"]+)\"");
             string script = Encoding.UTF8.GetString(_site.Browser.Download(_site.Host.SiteUrl + Regex.Match(form, "<script src=\"/([^\"]+/SP\\.UI\\.Rte\\.js)\"").Groups[1].Value, out _));
-            Process node = Process.Start(new ProcessStartInfo("node") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
-            node.StandardInput.Write("var window = globalThis, input = {}, editor = { innerHTML: '<p>Typed <b>here</b></p>', getAttribute: function () { return '" + region.Groups[2].Value + "'; } };"
-                + "var document = { getElementById: function (id) { return id == '" + region.Groups[1].Value + "' ? editor : id == '" + region.Groups[2].Value + "' ? input : null; } };\n"
-                + script + "\n" + Regex.Match(form, "RTE\\.RichTextEditor\\.transferContentsToInputField\\('[^']+'\\);").Value + "console.log(input.value);");
-            node.StandardInput.Close();
-            string body = node.StandardOutput.ReadToEnd().Trim();
+            string body = PageScripts.Run("var input = {}, editor = { innerHTML: '<p>Typed <b>here</b></p>', getAttribute: function () { return '" + region.Groups[2].Value + "'; } };"
+                + "var document = { getElementById: function (id) { return id == '" + region.Groups[1].Value + "' ? editor : id == '" + region.Groups[2].Value + "' ? input : null; } };",
+                script, Regex.Match(form, "RTE\\.RichTextEditor\\.transferContentsToInputField\\('[^']+'\\);").Value + "console.log(input.value);");
             int before = _site.Mail.Length;
             _site.Send(form, "CYSARIX\\bob", "", "Typed", body);
             Assert.Contains("<body class=\"ms-WPBody\"><p>Typed <b>here</b></p></body>", _site.Mail.Skip(before).Single());
