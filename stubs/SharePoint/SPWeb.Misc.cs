@@ -6,11 +6,19 @@ using System.Collections.Specialized;
 
 namespace Microsoft.SharePoint
 {
-    /// <summary>A web's string property bag; Update saves it.</summary>
+    /// <summary>A web's string property bag; Update saves it (for a user who may manage the web).</summary>
     public class SPPropertyBag : StringDictionary
     {
+        private readonly SPWeb _web;
+
+        internal SPPropertyBag(SPWeb web)
+        {
+            _web = web;
+        }
+
         public void Update()
         {
+            _web.DemandUpdate(SPBasePermissions.ManageWeb);
             Administration.SPFarm.Local.Save();
         }
     }
@@ -20,7 +28,7 @@ namespace Microsoft.SharePoint
         private SPPropertyBag _properties;
         private SPContentTypeCollection _contentTypes;
 
-        public SPPropertyBag Properties { get { return _properties ?? (_properties = new SPPropertyBag()); } }
+        public SPPropertyBag Properties { get { return _properties ?? (_properties = new SPPropertyBag(this)); } }
 
         public SPContentTypeCollection ContentTypes { get { return _contentTypes ?? (_contentTypes = new SPContentTypeCollection(this)); } }
 

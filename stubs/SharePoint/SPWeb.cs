@@ -53,6 +53,7 @@ namespace Microsoft.SharePoint
 
         public void Update()
         {
+            DemandUpdate(SPBasePermissions.ManageWeb);
             Administration.SPFarm.Local.Save();
         }
 

@@ -45,11 +45,15 @@ namespace CysaRix.Tests.Common
         {
             SPWeb web = _farm.Web;
             Guid listId = web.Lists.Add("Tasks", "", SPListTemplateType.GenericList);
-            ListPropertySaver.SaveSettings(new ListSettings { Name = "weekly", Count = 3 }, typeof(ListSettings), web.Lists[listId], "tasksettings", false);
             SPWeb sub = web.Webs.Add("team", "Team", "", 1033, "STS", false, false);
             SiteSettings site = SiteSettings.GetCurrent(sub);
             site.Sender = "team@example.org";
-            site.Save(sub);
+            // Saved as a manager's pages would; the test's request has no signed-in user, so elevated.
+            SPSecurity.RunWithElevatedPrivileges(() =>
+            {
+                ListPropertySaver.SaveSettings(new ListSettings { Name = "weekly", Count = 3 }, typeof(ListSettings), web.Lists[listId], "tasksettings", false);
+                site.Save(sub);
+            });
 
             _farm.Restart();
             web = _farm.Web;

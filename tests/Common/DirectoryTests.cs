@@ -143,7 +143,8 @@ namespace CysaRix.Tests.Common
             StoredAccount settings = StoredAccount.GetCurrent(_farm.Web);
             settings.AdminName = Admin;
             settings.AdminPassword = AdminPassword;
-            settings.Save(_farm.Web);
+            // Saved as a site manager's page would; the test's request has no signed-in user, so elevated.
+            SPSecurity.RunWithElevatedPrivileges(() => settings.Save(_farm.Web));
 
             _farm.Restart();
             string stored = _farm.Web.Properties["_Test_Directory_AdminPassword"];

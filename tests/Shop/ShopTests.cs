@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using CysaRix.Tests.Helpers;
 using Xunit;
@@ -233,9 +234,11 @@ namespace CysaRix.Tests.Shop
             };
         }
 
+        /// <summary>Saves the item's edit form with the bidder the form shows (the last bidder's name), as a browser posts it.</summary>
         private void Bidding(int info, int product, DateTime start, DateTime end)
         {
-            _site.EditItem("Lists/BiddingInfo", info, "Product$Lookup", product.ToString(),
+            string bidder = Regex.Match(_site.Session.Get("Lists/BiddingInfo/EditForm.aspx?ID=" + info), "<input[^>]*value=\"([^\"]*)\"[^>]*name=\"[^\"]*Bidder\\$").Groups[1].Value;
+            _site.EditItem("Lists/BiddingInfo", info, "Bidder$ctl00$TextField", WebUtility.HtmlDecode(bidder), "Product$Lookup", product.ToString(),
                 "StartDate$ctl00$DateTimeField$DateTimeFieldDate", start.ToString("M/d/yyyy", CultureInfo.InvariantCulture), "StartDate$ctl00$DateTimeField$DateTimeFieldTime", start.ToString("HH:mm", CultureInfo.InvariantCulture),
                 "EndDate$ctl00$DateTimeField$DateTimeFieldDate", end.ToString("M/d/yyyy", CultureInfo.InvariantCulture), "EndDate$ctl00$DateTimeField$DateTimeFieldTime", end.ToString("HH:mm", CultureInfo.InvariantCulture),
                 "InitialPrice$ctl00$TextField", "50", "CurrentPrice$ctl00$TextField", "50");

@@ -73,7 +73,8 @@ namespace CysaRix.Tests.WebParts
             Assert.Equal("21", PasswordSite.Value(page, "$txtGracePeriod"));
             Assert.Contains("value=\"radioRedirect\" checked=\"checked\"", page);
             Assert.Equal("/elsewhere.aspx", PasswordSite.Value(page, "$txtChangePasswordURL"));
-            Assert.Matches("txtWarningMessage\"[^>]*>\\s*Soon: \\$DAYSLEFT\\$</textarea>", page);
+            // The text area holds the message as typed (a browser drops only the first line break), so each Apply posts it back unchanged.
+            Assert.Matches("txtWarningMessage\"[^>]*>\r?\nSoon: \\$DAYSLEFT\\$</textarea>", page);
             Assert.Contains("Display a message to user when warning period reached. Supported template tokens: $DAYSLEFT$, $EXPIRATIONDATE$", page);
 
             _site.ApplyToolPane(url, "21", false, "/elsewhere.aspx", "Soon: $DAYSLEFT$");

@@ -88,6 +88,18 @@ namespace Microsoft.SharePoint.Administration
             Save();
         }
 
+        /// <summary>Stand-in only: puts back the web's settings as the data file holds them (a refused update).</summary>
+        internal void Revert(SPWeb web)
+        {
+            lock (s_lock)
+            {
+                if (!IsNew)
+                {
+                    SPFarmStore.Revert(web, _dataFile);
+                }
+            }
+        }
+
         internal void Save()
         {
             if (_loading || string.IsNullOrEmpty(_dataFile))

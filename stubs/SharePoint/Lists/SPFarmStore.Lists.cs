@@ -106,6 +106,32 @@ namespace Microsoft.SharePoint.Administration
             node.Add(lists);
         }
 
+        /// <summary>Puts back the web's property bags and its lists' root folder properties as this file holds them.</summary>
+        internal static void Revert(SPWeb web, string file)
+        {
+            XElement node = XDocument.Load(file).Descendants("Web").FirstOrDefault(w => new Guid((string)w.Attribute("Id")) == web.ID);
+            if (node == null)
+            {
+                return;
+            }
+            web.AllProperties.Clear();
+            LoadProperties(node, web.AllProperties);
+            web.Properties.Clear();
+            foreach (XElement property in node.Elements("PropertyBag").Elements("Property"))
+            {
+                web.Properties[(string)property.Attribute("Name")] = property.Value;
+            }
+            foreach (SPList list in web.Lists)
+            {
+                XElement listNode = node.Elements("Lists").Elements("List").FirstOrDefault(l => new Guid((string)l.Attribute("Id")) == list.ID);
+                if (listNode != null)
+                {
+                    list.RootFolderProperties.Clear();
+                    LoadProperties(listNode.Element("RootFolder"), list.RootFolderProperties);
+                }
+            }
+        }
+
         static partial void LoadWebLists(SPWeb web, XElement node)
         {
             XElement rootFolder = node.Element("RootFolder");

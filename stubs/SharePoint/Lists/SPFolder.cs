@@ -146,6 +146,10 @@ namespace Microsoft.SharePoint
 
         public void Update()
         {
+            if (IsListRoot)
+            {
+                _web.DemandUpdate(SPBasePermissions.ManageLists);
+            }
             Administration.SPFarm.Local.Save();
         }
 

@@ -132,14 +132,14 @@ namespace Microsoft.SharePoint
             }
         }
 
-        /// <summary>The site collection's user for this login, added from the directory when it is not there yet.</summary>
+        /// <summary>The site collection's user for this login (or the display name of one of its users, as the forms show it), added from the directory when it is not there yet.</summary>
         public SPUser EnsureUser(string logonName)
         {
             if (string.Equals(logonName, SPUser.SystemAccountLogin, StringComparison.OrdinalIgnoreCase))
             {
                 return SystemAccount;
             }
-            SPUser user = FindUser(logonName);
+            SPUser user = FindUser(logonName) ?? SiteRootWeb._siteUsers.Find(u => string.Equals(u.Name, logonName, StringComparison.OrdinalIgnoreCase));
             if (user != null)
             {
                 return user;
@@ -186,6 +186,20 @@ namespace Microsoft.SharePoint
                 return true;
             }
             return HasPermissions(FindUser(login), permissionMask);
+        }
+
+        /// <summary>
+        /// Refuses an update of this web's (or its lists') settings by a user without the permission,
+        /// as SharePoint does, unless the code runs elevated; the refused change is put back as saved.
+        /// </summary>
+        internal void DemandUpdate(SPBasePermissions permission)
+        {
+            if (SPSecurity.IsElevated || DoesUserHavePermissions(permission))
+            {
+                return;
+            }
+            Administration.SPFarm.Local.Revert(this);
+            throw new UnauthorizedAccessException("Access denied. You do not have permission to perform this action or access this resource.");
         }
 
         /// <summary>True when the user holds every permission of the mask here (site administrators and the system account hold all).</summary>

@@ -312,6 +312,9 @@ namespace Microsoft.SharePoint.WebPartPages
             {
                 return;
             }
+            // Without indentation: Mono's text area starts its content on a new line, whose indent
+            // would post back as part of the value.
+            writer = new HtmlTextWriter(writer.InnerWriter, string.Empty);
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "ms-ToolPane");
             writer.AddAttribute(HtmlTextWriterAttribute.Id, ClientID);
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
