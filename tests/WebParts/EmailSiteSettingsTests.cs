@@ -72,10 +72,10 @@ namespace CysaRix.Tests.WebParts
             string list = _site.Host.SiteUrl + "_layouts/CysaRix.WebParts/Emailing/ListEmailSettings.aspx?List=" + _site.CreateList("Notices");
             string password = _site.Host.SiteUrl + PasswordSite.Settings, account = Main + "sectionADAccount$";
             Func<Func<string>, string> refused = save => Assert.Throws<InvalidOperationException>(() => save()).Message;
-            Assert.Contains("Access denied. You do not have permission", refused(() => vera.Submit(vera.Submit(vera.Get(global), Smtp + "Smtp", "RadioSMTPCustom"),
+            Assert.Contains("Forbidden:\nAccess denied. You do not have permission", refused(() => vera.Submit(vera.Submit(vera.Get(global), Smtp + "Smtp", "RadioSMTPCustom"),
                 Smtp + "Smtp", "RadioSMTPCustom", Smtp + "TxtSmtp", "10.9.9.9", Smtp + "TxtSmtpPort", "25", Main + "SectionDL$FormDL$DL", "RadioEnableDL", Main + "BtnSave", "OK")));
-            Assert.Contains("Access denied. You do not have permission", refused(() => vera.Submit(vera.Get(list), Main + "SectionEnableEmail$FormenableEmail$Enabled", "EnabledTrue", Main + "BtnSave", "OK")));
-            Assert.Contains("Access denied. You do not have permission", refused(() => vera.Submit(vera.Get(password), account + "frmDomain$TxtDomain", "CYSARIX", account + "frmAccountName$txtAdminName", "CYSARIX\\ada",
+            Assert.Contains("Forbidden:\nAccess denied. You do not have permission", refused(() => vera.Submit(vera.Get(list), Main + "SectionEnableEmail$FormenableEmail$Enabled", "EnabledTrue", Main + "BtnSave", "OK")));
+            Assert.Contains("Forbidden:\nAccess denied. You do not have permission", refused(() => vera.Submit(vera.Get(password), account + "frmDomain$TxtDomain", "CYSARIX", account + "frmAccountName$txtAdminName", "CYSARIX\\ada",
                 account + "frmAccountPassword$txtAdminPassword", "Adm1n!2026", Main + "sectionEmailSettings$frmEmailSubject$txtEmailSubject", "Subject by Vera", Main + "BtnUpdate", "OK")));
 
             Assert.DoesNotContain("10.9.9.9", _site.Browser.Get(global));

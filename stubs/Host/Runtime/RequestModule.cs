@@ -33,6 +33,22 @@ namespace CysaRix.Host.Runtime
             application.PostAuthenticateRequest += (sender, e) => RequireSignIn((HttpApplication)sender);
             application.PostAuthorizeRequest += (sender, e) => ServeListFile((HttpApplication)sender);
             application.PostMapRequestHandler += (sender, e) => RestorePath(((HttpApplication)sender).Context);
+            application.Error += (sender, e) => DenyAccess(((HttpApplication)sender).Context);
+        }
+
+        /// <summary>Access denied by SharePoint (a save without the right) ends as its access denied answer, not as an error page.</summary>
+        private static void DenyAccess(HttpContext context)
+        {
+            Exception error = context.Server.GetLastError();
+            if (error != null && error.GetBaseException() is UnauthorizedAccessException)
+            {
+                context.Server.ClearError();
+                context.Response.Clear();
+                context.Response.StatusCode = 403;
+                context.Response.ContentType = "text/plain";
+                context.Response.Write(error.GetBaseException().Message);
+                context.ApplicationInstance.CompleteRequest();
+            }
         }
 
         private static void MapRequest(HttpContext context)
