@@ -149,9 +149,25 @@ namespace CysaRix.Tests.Helpers
             {
                 values[input.Groups[1].Value] = WebUtility.HtmlDecode(input.Groups[2].Value);
             }
+            // A browser also posts the boxes checked on the page; a field given as null is left out (a box unchecked).
+            foreach (Match box in Regex.Matches(page, "<input [^>]*type=\"checkbox\"[^>]*>"))
+            {
+                Match name = Regex.Match(box.Value, " name=\"([^\"]+)\""), value = Regex.Match(box.Value, " value=\"([^\"]*)\"");
+                if (name.Success && box.Value.Contains(" checked=\"checked\"") && !box.Value.Contains(" disabled="))
+                {
+                    values[WebUtility.HtmlDecode(name.Groups[1].Value)] = value.Success ? WebUtility.HtmlDecode(value.Groups[1].Value) : "on";
+                }
+            }
             for (int i = 0; i < fields.Length; i += 2)
             {
-                values[fields[i]] = fields[i + 1];
+                if (fields[i + 1] == null)
+                {
+                    values.Remove(fields[i]);
+                }
+                else
+                {
+                    values[fields[i]] = fields[i + 1];
+                }
             }
             return values;
         }

@@ -169,7 +169,7 @@ namespace CysaRix.Tests.SiteColumns
             Assert.Contains(">Port</a></td><td>Cascaded lookup (multiple values)</td>", page);
             Assert.Contains("name=\"" + Main + "ff_Port$MultiLookupPicker$initial\" type=\"hidden\" value=\"1|tNorthport\"", _site.Get("Lists/Ships/EditForm.aspx?ID=1"));
 
-            page = _site.Browser.Submit(_site.Get("_layouts/FldEdit.aspx?List=" + ships + "&Field=Port"), settings);
+            page = _site.Browser.Submit(_site.Get("_layouts/FldEdit.aspx?List=" + ships + "&Field=Port"), SiteSession.Append(settings, Editor + "ifcDispayColumn$CheckAllowMultiValue", null));
             Assert.Contains(">Port</a></td><td>Cascaded lookup</td>", page);
             Assert.Contains("selected=\"selected\" value=\"1\">Northport</option>", Choices(_site.Get("Lists/Ships/EditForm.aspx?ID=1"), "Port"));
         }

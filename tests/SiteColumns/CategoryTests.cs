@@ -94,7 +94,7 @@ namespace CysaRix.Tests.SiteColumns
             Assert.Contains("ff_Checks_MultiChoiceOption_1\" type=\"checkbox\" name=\"" + Main + "ff_Checks$MultiChoiceOption_1\" checked=\"checked\"", form);
             string page = _site.AddItem("Lists/Tickets", Main + "ff_Title$ctl00$TextField", "First", Main + "ff_Radio$RadioButtons", "Choice2",
                 Main + "ff_Drop$DropDownChoice", "Active", Main + "ff_Drop$FillInButton", "DropDownButton",
-                Main + "ff_Checks$MultiChoiceOption_0", "on", Main + "ff_Checks$FillInButton", "on", Main + "ff_Checks$FillInText", "Later");
+                Main + "ff_Checks$MultiChoiceOption_0", "on", Main + "ff_Checks$MultiChoiceOption_1", null, Main + "ff_Checks$FillInButton", "on", Main + "ff_Checks$FillInText", "Later");
             page = _site.AddItem("Lists/Tickets", Main + "ff_Title$ctl00$TextField", "Second", Main + "ff_Radio$RadioButtons", "FillInButton",
                 Main + "ff_Radio$FillInText", "Waiting", Main + "ff_Drop$FillInButton", "FillInButton", Main + "ff_Drop$FillInText", "Paused");
             string colours = "data-settings=\"Open|FF0000;Active|00AA00;Closed|0000FF\" data-fillin=\"FFA500\"";

@@ -23,7 +23,8 @@ namespace CysaRix.Tests.SiteColumns
         private string SaveColumn(string list, bool isNew, params string[] settings)
         {
             string page = _site.Get(isNew ? "_layouts/FldNew.aspx?List=" + list + "&FieldType=CysaRix.Discussion" : "_layouts/FldEdit.aspx?List=" + list + "&Field=Thread");
-            string[] defaults = { Signature + "rblDateMode", "0", Signature + "RadioSignaturePosition", "0", Entries + "RadioChronologicalOrder", "1" };
+            string[] defaults = { Signature + "rblDateMode", "0", Signature + "RadioSignaturePosition", "0", Entries + "RadioChronologicalOrder", "1", Signature + "chkShowUser", null,
+                Entries + "CheckCommentEditing$0", null, Entries + "CheckCommentEditing$1", null, Entries + "CheckCommentEditing$2", null };
             return _site.Browser.Submit(page, SiteSession.Append(SiteSession.Append(defaults, settings), Main + "FieldTitle", "Thread", Main + "FieldType", "CysaRix.Discussion", Main + "OkButton", "OK"));
         }
 

@@ -45,7 +45,7 @@ namespace CysaRix.Tests.SiteColumns
         public void TheColumnPageSavesTheSettingsAndShowsThemAgain()
         {
             string list = _site.CreateList("Calls");
-            string page = AddColumn(_site.Browser, _site.Host.SiteUrl, list, Settings + "rblDescriptionMode", "2", Settings + "chkShowCompleteOption", "on");
+            string page = AddColumn(_site.Browser, _site.Host.SiteUrl, list, Settings + "chkShowStatusImage", null, Settings + "rblDescriptionMode", "2", Settings + "chkShowCompleteOption", "on");
             Assert.Contains(">Due</a></td><td>Follow-up</td>", page);
 
             page = _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Due");

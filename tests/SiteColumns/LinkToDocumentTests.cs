@@ -56,7 +56,7 @@ namespace CysaRix.Tests.SiteColumns
         {
             string list = _site.CreateList("Preferences");
             string page = _site.Get("_layouts/FldNew.aspx?List=" + list + "&FieldType=CysaRix.LinkToDocument");
-            page = _site.Browser.Submit(page, Main + "FieldTitle", "Docs", Main + "FieldType", "CysaRix.LinkToDocument", Editor + "CheckDisplayIcon", "on",
+            page = _site.Browser.Submit(page, Main + "FieldTitle", "Docs", Main + "FieldType", "CysaRix.LinkToDocument", Editor + "CheckDisplayIcon", "on", Editor + "CheckAllowEditTitle", null,
                 Editor + "AllowSelect", "RadioFilesOnly", Editor + "UrlPickerRootDoc", Regex.Match(page, "rootDoc:'(SPWeb:[0-9a-f-]{36})'").Groups[1].Value + "|", Main + "OkButton", "OK");
             Assert.Contains(">Docs</a></td><td>Link to document", page);
 

@@ -153,14 +153,7 @@ namespace CysaRix.Tests.WebParts
             Dictionary<string, string> values = FormValues(page);
             for (int i = 0; i < fields.Length; i += 2)
             {
-                if (fields[i + 1] == null)
-                {
-                    values.Remove(fields[i]);
-                }
-                else
-                {
-                    values[fields[i]] = fields[i + 1];
-                }
+                values[fields[i]] = fields[i + 1];
             }
             return browser.Submit(page, values.SelectMany(v => new[] { v.Key, v.Value }).ToArray());
         }

@@ -86,7 +86,7 @@ namespace CysaRix.Tests.WebParts
             string listId = Regex.Match(pane, "<option value=\"([^\"]+)\">Sent Mail</option>").Groups[1].Value;
             pane = _site.Browser.Submit(pane, ToolPart + "checkEnablEmailStore", "on", store[0], web, store[1], listId, "__EVENTTARGET", store[1]);
             _site.ApplyToolPane(pane, ToolPart + "checkEnablEmailStore", "on", store[0], web, store[1], listId, store[3], "Recipients", store[6], "Title", store[7], "Body",
-                ToolPart + "listAllowSendTo$0", "0", ToolPart + "listAllowSendTo$3", "3", ToolPart + "listEmailSender", "1", ToolPart + "PickerEmailSender$hiddenSpanData", "CysaRix Members",
+                ToolPart + "listAllowSendTo$0", "0", ToolPart + "listAllowSendTo$1", null, ToolPart + "listAllowSendTo$2", null, ToolPart + "listAllowSendTo$3", "3", ToolPart + "listEmailSender", "1", ToolPart + "PickerEmailSender$hiddenSpanData", "CysaRix Members",
                 ToolPart + "EmailToEditor$EmailPickerBox$hiddenSpanData", "CYSARIX\\bob", ToolPart + "EmailToEditor$CheckEmailBoxAllowEditing", "on",
                 ToolPart + "checkShowCc", "on", ToolPart + "EmailCcEditor$EmailPickerBox$hiddenSpanData", "CYSARIX\\ada", ToolPart + "EmailCcEditor$CheckEmailBoxAllowEditing", "on",
                 ToolPart + "checkShowBcc", "on", ToolPart + "EmailBccEditor$EmailPickerBox$hiddenSpanData", "CYSARIX\\vera",

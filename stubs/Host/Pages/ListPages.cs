@@ -33,13 +33,14 @@ namespace CysaRix.Host.Pages
             }
         }
 
-        /// <summary>Where the page goes when it is done: the Source parameter, else the list's view.</summary>
+        /// <summary>Where the page goes when it is done: the Source parameter (a URL of this site, server-relative or absolute), else the list's view.</summary>
         protected string Done
         {
             get
             {
                 string source = Request.QueryString["Source"];
-                return !string.IsNullOrEmpty(source) && source.StartsWith("/", StringComparison.Ordinal) ? source : List.DefaultViewUrl;
+                Uri url;
+                return !string.IsNullOrEmpty(source) && Uri.TryCreate(Request.Url, source, out url) && url.Authority == Request.Url.Authority ? source : List.DefaultViewUrl;
             }
         }
 
@@ -65,6 +66,11 @@ namespace CysaRix.Host.Pages
 
         protected void Create_Click(object sender, EventArgs e)
         {
+            if (ListTitle.Text.Trim().Length == 0)
+            {
+                Message.Text = "You must specify a value for this required field.";
+                return;
+            }
             try
             {
                 SPListTemplateType template = (SPListTemplateType)Enum.Parse(typeof(SPListTemplateType), Template.SelectedValue);
@@ -126,6 +132,10 @@ namespace CysaRix.Host.Pages
                 string folder = Request.QueryString["RootFolder"];
                 string source = "?Source=" + HttpUtility.UrlEncode(Request.RawUrl) + (string.IsNullOrEmpty(folder) ? string.Empty : "&RootFolder=" + HttpUtility.UrlEncode(folder));
                 html.Append(Link(list.DefaultNewFormUrl + source, list.BaseType == SPBaseType.DocumentLibrary ? "Upload Document" : "New Item")).Append(' ');
+                if (list.BaseType == SPBaseType.DocumentLibrary)
+                {
+                    html.Append(Link(WebUrl("_layouts/NewFolder.aspx" + source + "&List=" + HttpUtility.UrlEncode(list.ID.ToString("B"))), "New Folder")).Append(' ');
+                }
             }
             if (list.DoesUserHavePermissions(SPBasePermissions.ManageLists))
             {
@@ -344,6 +354,8 @@ namespace CysaRix.Host.Pages
         protected CheckBox AppendOnly;
         protected PlaceHolder Editor;
         protected Label Message;
+        protected InputFormSection OptionalSettings;
+        protected CheckBox onetidIOAddToDefView;
         // SharePoint's name: a field editor tells the column's deletion by it (the postback's __EVENTTARGET).
         protected Button onetidDeleteItem;
 
@@ -379,15 +391,18 @@ namespace CysaRix.Host.Pages
                         FieldType.Items.Add(new ListItem(definition.TypeDisplayName, definition.TypeName));
                     }
                 }
-                // A type is chosen by loading the page for it (?FieldType=), so that its editor starts on a first request.
+                // A type is chosen by loading the page for it (?FieldType=, the name typed so far kept as ?FieldTitle=), so that its editor starts on a first request.
                 string chosen = Request.Form[FieldType.UniqueID] ?? Request.QueryString["FieldType"];
                 FieldType.SelectedValue = FieldType.Items.FindByValue(chosen ?? string.Empty) != null ? chosen : "Text";
                 FieldType.SelectedIndexChanged += delegate
                 {
-                    Go(WebUrl("_layouts/FldNew.aspx?List=" + HttpUtility.UrlEncode(List.ID.ToString("B")) + "&FieldType=" + HttpUtility.UrlEncode(FieldType.SelectedValue)));
+                    // The page goes: the editor loaded for the posted type renders nothing from the old type's form.
+                    Editor.Visible = false;
+                    Go(WebUrl("_layouts/FldNew.aspx?List=" + HttpUtility.UrlEncode(List.ID.ToString("B")) + "&FieldType=" + HttpUtility.UrlEncode(FieldType.SelectedValue)
+                        + "&FieldTitle=" + HttpUtility.UrlEncode(FieldTitle.Text)));
                 };
             }
-            FieldType.Visible = Field == null;
+            FieldType.Visible = OptionalSettings.Visible = Field == null;
             onetidDeleteItem.Visible = Field != null && Field.CanBeDeleted;
             foreach (SPList list in Web.Lists)
             {
@@ -412,6 +427,10 @@ namespace CysaRix.Host.Pages
             base.OnLoad(e);
             Require(SPBasePermissions.ManageLists);
             SPField field = Field;
+            if (!IsPostBack && field == null)
+            {
+                FieldTitle.Text = Request.QueryString["FieldTitle"];
+            }
             if (!IsPostBack && field != null)
             {
                 FieldTitle.Text = field.Title;
@@ -440,6 +459,11 @@ namespace CysaRix.Host.Pages
             {
                 return;
             }
+            if (FieldTitle.Text.Trim().Length == 0)
+            {
+                Message.Text = "You must specify a value for this required field.";
+                return;
+            }
             SPList list = List;
             bool isNew = Field == null;
             try
@@ -459,9 +483,12 @@ namespace CysaRix.Host.Pages
                 if (isNew)
                 {
                     string name = list.Fields.Add(field);
-                    SPView view = list.DefaultView;
-                    view.ViewFields.Add(name);
-                    view.Update();
+                    if (onetidIOAddToDefView.Checked)
+                    {
+                        SPView view = list.DefaultView;
+                        view.ViewFields.Add(name);
+                        view.Update();
+                    }
                 }
                 else
                 {

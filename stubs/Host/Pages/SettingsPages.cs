@@ -58,7 +58,7 @@ namespace CysaRix.Host.Pages
         }
     }
 
-    /// <summary>A list's settings: its columns (links to edit them, to create one), the links features add, delete.</summary>
+    /// <summary>A list's settings: its columns (links to edit them, to create one), its views (to create one), the links features add, delete.</summary>
     public class ListSettingsPage : HostPage
     {
         protected Literal ListName;
@@ -96,7 +96,12 @@ namespace CysaRix.Host.Pages
                     .Append("</td><td>").Append(Encode(field.TypeDisplayName)).Append("</td><td>").Append(field.Required ? "Yes" : string.Empty).Append("</td></tr>");
             }
             columns.Append("</table><p>").Append(Link(WebUrl("_layouts/FldNew.aspx?List=" + listParam), "Create column")).Append("</p>");
-            columns.Append("<p>").Append(Link(WebUrl("_layouts/LstSetng.aspx?List=" + listParam), "Versioning settings")).Append("</p>");
+            columns.Append("<p>").Append(Link(WebUrl("_layouts/LstSetng.aspx?List=" + listParam), "Versioning settings")).Append("</p><h3>Views</h3><ul>");
+            foreach (SPView view in list.Views)
+            {
+                columns.Append(view.Hidden ? string.Empty : "<li>" + Link(view.ServerRelativeUrl, view.Title) + (view.DefaultView ? " (default)" : string.Empty) + "</li>");
+            }
+            columns.Append("</ul><p>").Append(Link(WebUrl("_layouts/ViewNew.aspx?List=" + listParam), "Create view")).Append("</p>");
             Columns.Text = columns.ToString();
             Links.Text = SiteSettingsPage.CustomActionLinks(Web, "Microsoft.SharePoint.ListEdit", list.ID);
         }

@@ -1,6 +1,7 @@
 <%@ Page Language="C#" MasterPageFile="~/_layouts/v4.master" Inherits="CysaRix.Host.Pages.FieldEditPage, CysaRix.Host" %>
+<%@ Register TagPrefix="wssuc" TagName="InputFormSection" Src="~/_controltemplates/inputformsection.ascx" %>
 <%-- Stand-in for SharePoint's column pages (FldNew.aspx, FldEdit.aspx, FldEditEx.aspx): name, type,
-     and the standard settings or the field type's editor control. --%>
+     and the standard settings or the field type's editor control; a new column's "Add to default view". --%>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitle" runat="server">Column</asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderPageTitleInTitleArea" runat="server">Column</asp:Content>
 <asp:Content ContentPlaceHolderID="PlaceHolderMain" runat="server">
@@ -15,7 +16,14 @@
     <p><asp:CheckBox ID="AppendOnly" runat="server" Text="Append changes to existing text (multiple lines of text)" /></p>
     <p>Lookup list: <asp:DropDownList ID="LookupList" runat="server" /> column: <asp:TextBox ID="LookupField" runat="server" Text="Title" /></p>
   </asp:PlaceHolder>
-  <table><asp:PlaceHolder ID="Editor" runat="server" /></table>
+  <table>
+    <asp:PlaceHolder ID="Editor" runat="server" />
+    <wssuc:InputFormSection ID="OptionalSettings" runat="server" Title="Additional Column Settings">
+      <Template_InputFormControls>
+        <tr><td><asp:CheckBox ID="onetidIOAddToDefView" runat="server" Text="Add to default view" Checked="true" /></td></tr>
+      </Template_InputFormControls>
+    </wssuc:InputFormSection>
+  </table>
   <asp:Label ID="Message" runat="server" CssClass="ms-formvalidation" />
   <p>
     <asp:Button ID="OkButton" runat="server" Text="OK" OnClick="Ok_Click" />
