@@ -10,7 +10,7 @@
     <asp:DropDownList ID="lstSizes" runat="server" data-role="size" />
     <asp:DropDownList ID="lstTypes" runat="server" data-role="type" />
     <asp:PlaceHolder ID="phCartInfo" runat="server" Visible="false">
-      <div class="cart-info"><%# Mode == ShopingCart.ControlTemplates.ProductView.Cart ? Product.QuantityHtml : ProductQuantity %> <span class="total"><%# CysaRix_ShopingCart.Total + " " + HelperFactory.Formatter.FormatPrice(Product.PriceTotal) %></span></div>
+      <div class="cart-info"><%# Mode == ShopingCart.ControlTemplates.ProductView.Cart ? Product.QuantityHtml : ProductQuantity %>&nbsp;<span class="total"><%# CysaRix_ShopingCart.Total + " " + HelperFactory.Formatter.FormatPrice(Product.PriceTotal) %></span></div>
     </asp:PlaceHolder>
     <asp:PlaceHolder ID="phBiddingMsg" runat="server" />
     <asp:PlaceHolder ID="phBidding" runat="server" Visible="false">
