@@ -204,7 +204,6 @@ namespace CysaRix.Host.Runtime
                 {
                     checkout.Payer[field[0]] = string.IsNullOrEmpty(posted[field[0]]) ? field[2] : posted[field[0]];
                 }
-                checkout.Payer["TIMESTAMP"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
                 checkout.PayerId = Code(13);
                 response.Redirect(checkout.ReturnUrl + (checkout.ReturnUrl.Contains("?") ? "&" : "?") + "token=" + HttpUtility.UrlEncode(token) + "&PayerID=" + checkout.PayerId);
                 response.Close();

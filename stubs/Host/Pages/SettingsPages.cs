@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -35,7 +36,7 @@ namespace CysaRix.Host.Pages
             Links.Text = html.ToString();
         }
 
-        /// <summary>The custom actions at a location, grouped by their GroupId.</summary>
+        /// <summary>The custom actions at a location, grouped by their GroupId (shown as words: SiteAdministration, Site Administration).</summary>
         internal static string CustomActionLinks(SPWeb web, string location, Guid listId)
         {
             StringBuilder html = new StringBuilder();
@@ -44,7 +45,7 @@ namespace CysaRix.Host.Pages
             {
                 if (action.GroupId != group)
                 {
-                    html.Append(group == null ? string.Empty : "</ul>").Append("<h3>").Append(Encode(action.GroupId)).Append("</h3><ul>");
+                    html.Append(group == null ? string.Empty : "</ul>").Append("<h3>").Append(Encode(Regex.Replace(action.GroupId, "(?<=[a-z])(?=[A-Z])", " "))).Append("</h3><ul>");
                     group = action.GroupId;
                 }
                 html.Append("<li>").Append(action.Url == null ? Encode(action.Title) : Link(action.Url, action.Title));
