@@ -13,7 +13,6 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Web;
 using System.Xml;
 
@@ -26,7 +25,6 @@ namespace CysaRix.Host.Runtime
         internal const string Signature = "Stand-in-API-signature";
         private static readonly Dictionary<string, Checkout> s_checkouts = new Dictionary<string, Checkout>();
         private static readonly Random s_random = new Random();
-        private static HttpListener s_listener;
 
         private sealed class Checkout
         {
@@ -44,27 +42,7 @@ namespace CysaRix.Host.Runtime
 
         internal static void Start(int port)
         {
-            s_listener = new HttpListener();
-            s_listener.Prefixes.Add("http://127.0.0.1:" + port.ToString(CultureInfo.InvariantCulture) + "/");
-            s_listener.Start();
-            new Thread(Listen) { IsBackground = true, Name = "PayPal stand-in" }.Start();
-        }
-
-        private static void Listen()
-        {
-            while (s_listener.IsListening)
-            {
-                HttpListenerContext context = s_listener.GetContext();
-                try
-                {
-                    Serve(context);
-                }
-                catch (Exception e)
-                {
-                    Console.Error.WriteLine("PayPal stand-in: " + e.Message);
-                    context.Response.Abort();
-                }
-            }
+            LoopbackServer.Start(port, "PayPal stand-in", Serve);
         }
 
         private static void Serve(HttpListenerContext context)

@@ -57,6 +57,17 @@ namespace CysaRix.Host.Pages
             Context.ApplicationInstance.CompleteRequest();
         }
 
+        /// <summary>False, with SharePoint's message for a required field, when the box is empty.</summary>
+        protected static bool Required(TextBox box, Label message)
+        {
+            if (box.Text.Trim().Length > 0)
+            {
+                return true;
+            }
+            message.Text = "You must specify a value for this required field.";
+            return false;
+        }
+
         internal static string Encode(string text)
         {
             return HttpUtility.HtmlEncode(text ?? string.Empty);

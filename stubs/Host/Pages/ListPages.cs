@@ -66,9 +66,8 @@ namespace CysaRix.Host.Pages
 
         protected void Create_Click(object sender, EventArgs e)
         {
-            if (ListTitle.Text.Trim().Length == 0)
+            if (!Required(ListTitle, Message))
             {
-                Message.Text = "You must specify a value for this required field.";
                 return;
             }
             try
@@ -459,9 +458,8 @@ namespace CysaRix.Host.Pages
             {
                 return;
             }
-            if (FieldTitle.Text.Trim().Length == 0)
+            if (!Required(FieldTitle, Message))
             {
-                Message.Text = "You must specify a value for this required field.";
                 return;
             }
             SPList list = List;

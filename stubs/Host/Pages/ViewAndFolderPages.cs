@@ -35,9 +35,8 @@ namespace CysaRix.Host.Pages
 
         protected void Ok_Click(object sender, EventArgs e)
         {
-            if (ViewName.Text.Trim().Length == 0)
+            if (!Required(ViewName, Message))
             {
-                Message.Text = "You must specify a value for this required field.";
                 return;
             }
             SPList list = List;
@@ -66,9 +65,8 @@ namespace CysaRix.Host.Pages
 
         protected void Ok_Click(object sender, EventArgs e)
         {
-            if (FolderName.Text.Trim().Length == 0)
+            if (!Required(FolderName, Message))
             {
-                Message.Text = "You must specify a value for this required field.";
                 return;
             }
             string root = Request.QueryString["RootFolder"];

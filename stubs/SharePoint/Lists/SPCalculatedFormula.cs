@@ -4,7 +4,8 @@
 // The formulas are those of calculated columns: numbers, "texts", TRUE/FALSE, [Column] references
 // (display or internal name; a name without spaces may go without brackets), the operators
 // = <> < > <= >= & + - * / ^ and the functions IF, AND, OR, NOT, SUM, AVERAGE, MIN, MAX, ABS,
-// ROUND, ISBLANK and LEN.
+// ROUND, ISBLANK, LEN, LEFT, RIGHT, LOWER, UPPER, TRIM, TODAY and NOW. Columns' validation
+// formulas (SPValidationFormula) are evaluated by the same rules.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -46,6 +47,19 @@ namespace Microsoft.SharePoint
                     return "datetime;#" + DateTime.FromOADate(Number(result)).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                 default:
                     return "string;#" + Text(result);
+            }
+        }
+
+        /// <summary>True when the formula (a column's validation formula) is TRUE for the item's values; an error value (#DIV/0!, #VALUE!) is not.</summary>
+        internal static bool IsTrue(string formula, SPListItem item)
+        {
+            try
+            {
+                return Truth(new Parser(formula.Trim().TrimStart('='), item, 0).Run());
+            }
+            catch (FormulaError)
+            {
+                return false;
             }
         }
 
@@ -439,6 +453,28 @@ namespace Microsoft.SharePoint
                         return value == null || (value is string && ((string)value).Length == 0);
                     case "LEN":
                         return (double)Text(Single(args)).Length;
+                    case "LEFT":
+                    case "RIGHT":
+                        if (args.Count < 1 || args.Count > 2)
+                        {
+                            throw new FormatException();
+                        }
+                        string text = Text(args[0]);
+                        int length = Math.Min(text.Length, args.Count > 1 ? (int)Number(args[1]) : 1);
+                        return name == "LEFT" ? text.Substring(0, length) : text.Substring(text.Length - length);
+                    case "LOWER":
+                        return Text(Single(args)).ToLowerInvariant();
+                    case "UPPER":
+                        return Text(Single(args)).ToUpperInvariant();
+                    case "TRIM":
+                        return Text(Single(args)).Trim();
+                    case "TODAY":
+                    case "NOW":
+                        if (args.Count != 0)
+                        {
+                            throw new FormatException();
+                        }
+                        return name == "TODAY" ? DateTime.Today : DateTime.Now;
                     default:
                         throw new FormatException();
                 }
@@ -487,9 +523,9 @@ namespace Microsoft.SharePoint
                     return Evaluate(calculated, _item, _depth + 1);
                 }
                 object value = _item[field.InternalName];
-                if (value is int)
+                if (value is int || value is float || value is decimal || value is long)
                 {
-                    return (double)(int)value;
+                    return Convert.ToDouble(value, CultureInfo.InvariantCulture);
                 }
                 if (value is double || value is bool || value is DateTime || value == null)
                 {
