@@ -9,37 +9,22 @@ using Microsoft.SharePoint.Utilities;
 
 namespace Microsoft.SharePoint
 {
-    public partial class SPFolder
+    /// <summary>What a folder and a file have in common: a handle onto a stored entry of a list (its
+    /// list item, or the loose entry of a list that keeps them) by server-relative URL.</summary>
+    public abstract class SPFileSystemObject
     {
-        private readonly SPWeb _web;
-        private readonly SPList _list;
-        private readonly string _url;
+        internal readonly SPWeb _web;
+        internal readonly SPList _list;
+        internal readonly string _url;
 
-        internal SPFolder(SPWeb web, SPList list, string serverRelativeUrl)
+        internal SPFileSystemObject(SPWeb web, SPList list, string serverRelativeUrl)
         {
             _web = web;
             _list = list;
-            _url = SPUtility.TrimEndSlash(serverRelativeUrl);
+            _url = serverRelativeUrl;
         }
 
-        private bool IsListRoot { get { return _list != null && string.Equals(_list.RootFolderUrl, _url, StringComparison.OrdinalIgnoreCase); } }
-
-        private bool IsWebRoot { get { return _list == null && string.Equals(SPUtility.TrimEndSlash(_web.ServerRelativeUrl), _url, StringComparison.OrdinalIgnoreCase); } }
-
-        private SPItemData Data { get { return _list == null || IsListRoot ? null : _list.FindByUrl(_url); } }
-
-        public bool Exists
-        {
-            get
-            {
-                if (IsListRoot || IsWebRoot)
-                {
-                    return true;
-                }
-                SPItemData data = Data;
-                return data != null && data.IsFolder;
-            }
-        }
+        private protected abstract SPItemData Data { get; }
 
         public string Name { get { return _url.Substring(_url.LastIndexOf('/') + 1); } }
 
@@ -51,6 +36,54 @@ namespace Microsoft.SharePoint
             {
                 string web = _web.ServerRelativeUrl.TrimEnd('/');
                 return _url.StartsWith(web + "/", StringComparison.OrdinalIgnoreCase) ? _url.Substring(web.Length + 1) : (_url == web ? string.Empty : _url.TrimStart('/'));
+            }
+        }
+
+        public SPListItem Item
+        {
+            get
+            {
+                SPItemData data = Data;
+                return data == null || _list.IsLoose(data) ? null : new SPListItem(_list, data);
+            }
+        }
+
+        public void Delete()
+        {
+            SPListItem item = Item;
+            if (item != null)
+            {
+                item.Delete();
+            }
+            else if (_list != null && _list.IsLoose(Data))
+            {
+                _list.DeleteLoose(Data);
+            }
+        }
+    }
+
+    public partial class SPFolder : SPFileSystemObject
+    {
+        internal SPFolder(SPWeb web, SPList list, string serverRelativeUrl) : base(web, list, SPUtility.TrimEndSlash(serverRelativeUrl))
+        {
+        }
+
+        private bool IsListRoot { get { return _list != null && string.Equals(_list.RootFolderUrl, _url, StringComparison.OrdinalIgnoreCase); } }
+
+        private bool IsWebRoot { get { return _list == null && string.Equals(SPUtility.TrimEndSlash(_web.ServerRelativeUrl), _url, StringComparison.OrdinalIgnoreCase); } }
+
+        private protected override SPItemData Data { get { return _list == null || IsListRoot ? null : _list.FindByUrl(_url); } }
+
+        public bool Exists
+        {
+            get
+            {
+                if (IsListRoot || IsWebRoot)
+                {
+                    return true;
+                }
+                SPItemData data = Data;
+                return data != null && data.IsFolder;
             }
         }
 
@@ -85,15 +118,6 @@ namespace Microsoft.SharePoint
             get { return _list != null && _list.BaseType == SPBaseType.DocumentLibrary ? _list.ID : Guid.Empty; }
         }
 
-        public SPListItem Item
-        {
-            get
-            {
-                SPItemData data = Data;
-                return data == null || _list.IsLoose(data) ? null : new SPListItem(_list, data);
-            }
-        }
-
         public int ItemCount
         {
             get { return _list == null ? 0 : _list._items.FindAll(i => string.Equals(SPUtility.TrimEndSlash(i.FolderUrl), _url, StringComparison.OrdinalIgnoreCase)).Count; }
@@ -124,9 +148,9 @@ namespace Microsoft.SharePoint
             set { Properties["vti_welcomepage"] = value; }
         }
 
-        public SPFolderCollection SubFolders { get { return new SPFolderCollection(_web, _list, this); } }
+        public SPFolderCollection SubFolders { get { return new SPFolderCollection(this); } }
 
-        public SPFileCollection Files { get { return new SPFileCollection(_web, _list, this); } }
+        public SPFileCollection Files { get { return new SPFileCollection(this); } }
 
         internal IEnumerable<SPItemData> Children(bool folders)
         {
@@ -152,35 +176,59 @@ namespace Microsoft.SharePoint
             }
             Administration.SPFarm.Local.Save();
         }
-
-        public void Delete()
-        {
-            SPListItem item = Item;
-            if (item != null)
-            {
-                item.Delete();
-            }
-            else if (_list != null && _list.IsLoose(Data))
-            {
-                _list.DeleteLoose(Data);
-            }
-        }
     }
 
-    public class SPFolderCollection : IEnumerable<SPFolder>, IEnumerable
+    /// <summary>The folders or the files directly in a folder, found by index, name or URL.</summary>
+    public abstract class SPFileSystemObjectCollection<T> : IEnumerable<T>, IEnumerable where T : SPFileSystemObject
     {
-        private readonly SPWeb _web;
-        private readonly SPList _list;
-        private readonly SPFolder _parent;
+        internal readonly SPFolder _folder;
+        internal readonly SPWeb _web;
+        internal readonly SPList _list;
 
-        internal SPFolderCollection(SPWeb web, SPList list, SPFolder parent)
+        internal SPFileSystemObjectCollection(SPFolder folder)
         {
-            _web = web;
-            _list = list;
-            _parent = parent;
+            _folder = folder;
+            _web = folder._web;
+            _list = folder._list;
         }
 
-        private List<SPFolder> Folders
+        private protected abstract List<T> Items { get; }
+
+        public int Count { get { return Items.Count; } }
+
+        public T this[int index] { get { return Items[index]; } }
+
+        public T this[string url]
+        {
+            get
+            {
+                T found = Items.Find(f => string.Equals(f.Name, url, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Url, url, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(f.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase));
+                if (found == null)
+                {
+                    throw new ArgumentException("Value does not fall within the expected range.");
+                }
+                return found;
+            }
+        }
+
+        public void Delete(string url)
+        {
+            this[url].Delete();
+        }
+
+        public IEnumerator<T> GetEnumerator() { return Items.GetEnumerator(); }
+
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class SPFolderCollection : SPFileSystemObjectCollection<SPFolder>
+    {
+        internal SPFolderCollection(SPFolder parent) : base(parent)
+        {
+        }
+
+        private protected override List<SPFolder> Items
         {
             get
             {
@@ -193,7 +241,7 @@ namespace Microsoft.SharePoint
                     }
                     return folders;
                 }
-                foreach (SPItemData data in _parent.Children(true))
+                foreach (SPItemData data in _folder.Children(true))
                 {
                     folders.Add(new SPFolder(_web, _list, data.Url));
                 }
@@ -201,27 +249,10 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public int Count { get { return Folders.Count; } }
-
-        public SPFolder this[int index] { get { return Folders[index]; } }
-
-        public SPFolder this[string urlOfFolder]
-        {
-            get
-            {
-                SPFolder folder = Folders.Find(f => string.Equals(f.Name, urlOfFolder, StringComparison.OrdinalIgnoreCase));
-                if (folder == null)
-                {
-                    throw new ArgumentException("Value does not fall within the expected range.");
-                }
-                return folder;
-            }
-        }
-
         /// <summary>Creates a folder (its parents too) in the list under this folder.</summary>
         public SPFolder Add(string strUrl)
         {
-            string url = strUrl.StartsWith("/", StringComparison.Ordinal) ? strUrl : SPUrlUtility.CombineUrl(_parent.ServerRelativeUrl, strUrl);
+            string url = strUrl.StartsWith("/", StringComparison.Ordinal) ? strUrl : SPUrlUtility.CombineUrl(_folder.ServerRelativeUrl, strUrl);
             SPList list = _list ?? _web.FindListByUrl(url);
             if (list == null)
             {
@@ -230,7 +261,7 @@ namespace Microsoft.SharePoint
             string parent = url.Substring(0, url.LastIndexOf('/'));
             if (!_web.GetFolder(parent).Exists)
             {
-                new SPFolderCollection(_web, list, _web.GetFolder(parent.Substring(0, parent.LastIndexOf('/')))).Add(parent);
+                new SPFolderCollection(_web.GetFolder(parent.Substring(0, parent.LastIndexOf('/')))).Add(parent);
             }
             SPFolder existing = new SPFolder(_web, list, url);
             if (!existing.Exists && list.KeepsLooseFiles)
@@ -244,31 +275,15 @@ namespace Microsoft.SharePoint
             }
             return existing;
         }
-
-        public void Delete(string strUrl)
-        {
-            this[strUrl].Delete();
-        }
-
-        public IEnumerator<SPFolder> GetEnumerator() { return Folders.GetEnumerator(); }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class SPFile
+    public class SPFile : SPFileSystemObject
     {
-        private readonly SPWeb _web;
-        private readonly SPList _list;
-        private readonly string _url;
-
-        internal SPFile(SPWeb web, SPList list, string serverRelativeUrl)
+        internal SPFile(SPWeb web, SPList list, string serverRelativeUrl) : base(web, list, serverRelativeUrl)
         {
-            _web = web;
-            _list = list;
-            _url = serverRelativeUrl;
         }
 
-        private SPItemData Data
+        private protected override SPItemData Data
         {
             get
             {
@@ -301,22 +316,9 @@ namespace Microsoft.SharePoint
 
         public bool Exists { get { return Data != null || Attachment != null; } }
 
-        public string Name { get { return _url.Substring(_url.LastIndexOf('/') + 1); } }
-
         public string Title
         {
             get { SPListItem item = Item; return item == null ? null : item.Title; }
-        }
-
-        public string ServerRelativeUrl { get { return _url; } }
-
-        public string Url
-        {
-            get
-            {
-                string web = _web.ServerRelativeUrl.TrimEnd('/');
-                return _url.StartsWith(web + "/", StringComparison.OrdinalIgnoreCase) ? _url.Substring(web.Length + 1) : _url.TrimStart('/');
-            }
         }
 
         public Guid UniqueId { get { SPItemData data = Data; return data == null ? Guid.Empty : data.UniqueId; } }
@@ -340,11 +342,6 @@ namespace Microsoft.SharePoint
         }
 
         public SPWeb Web { get { return _web; } }
-
-        public SPListItem Item
-        {
-            get { SPItemData data = Data; return data == null || _list.IsLoose(data) ? null : new SPListItem(_list, data); }
-        }
 
         public SPListItem ListItemAllFields { get { return Item; } }
 
@@ -415,35 +412,15 @@ namespace Microsoft.SharePoint
         {
             Administration.SPFarm.Local.Save();
         }
-
-        public void Delete()
-        {
-            SPListItem item = Item;
-            if (item != null)
-            {
-                item.Delete();
-            }
-            else if (_list != null && _list.IsLoose(Data))
-            {
-                _list.DeleteLoose(Data);
-            }
-        }
     }
 
-    public class SPFileCollection : IEnumerable<SPFile>, IEnumerable
+    public class SPFileCollection : SPFileSystemObjectCollection<SPFile>
     {
-        private readonly SPWeb _web;
-        private readonly SPList _list;
-        private readonly SPFolder _folder;
-
-        internal SPFileCollection(SPWeb web, SPList list, SPFolder folder)
+        internal SPFileCollection(SPFolder folder) : base(folder)
         {
-            _web = web;
-            _list = list;
-            _folder = folder;
         }
 
-        private List<SPFile> Files
+        private protected override List<SPFile> Items
         {
             get
             {
@@ -453,24 +430,6 @@ namespace Microsoft.SharePoint
                     files.Add(new SPFile(_web, _list, data.Url));
                 }
                 return files;
-            }
-        }
-
-        public int Count { get { return Files.Count; } }
-
-        public SPFile this[int index] { get { return Files[index]; } }
-
-        public SPFile this[string urlOfFile]
-        {
-            get
-            {
-                SPFile file = Files.Find(f => string.Equals(f.Name, urlOfFile, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Url, urlOfFile, StringComparison.OrdinalIgnoreCase)
-                    || string.Equals(f.ServerRelativeUrl, urlOfFile, StringComparison.OrdinalIgnoreCase));
-                if (file == null)
-                {
-                    throw new ArgumentException("Value does not fall within the expected range.");
-                }
-                return file;
             }
         }
 
@@ -522,14 +481,5 @@ namespace Microsoft.SharePoint
             item.Update();
             return new SPFile(_web, _list, url);
         }
-
-        public void Delete(string urlOfFile)
-        {
-            this[urlOfFile].Delete();
-        }
-
-        public IEnumerator<SPFile> GetEnumerator() { return Files.GetEnumerator(); }
-
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 }

@@ -200,10 +200,17 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
+    /// <summary>A choice column's control of one choice: a drop-down, or radio buttons (RadioButtonChoiceField).</summary>
     public class DropDownChoiceField : BaseChoiceField
     {
-        protected DropDownList dropDownList;
+        private ListControl _choiceList;
 
+        protected virtual ListControl CreateChoiceList()
+        {
+            return new DropDownList { ID = "DropDownChoice" };
+        }
+
+        /// <summary>Binds the list to the field's choices, selects the item's value on the first request.</summary>
         protected override void CreateChildControls()
         {
             base.CreateChildControls();
@@ -211,52 +218,30 @@ namespace Microsoft.SharePoint.WebControls
             {
                 return;
             }
-            dropDownList = new DropDownList { ID = "DropDownChoice" };
-            dropDownList.DataSource = DataSource;
-            dropDownList.DataValueField = "ValueField";
-            dropDownList.DataTextField = "TextField";
-            dropDownList.DataBind();
-            if (!IsPostBack && ItemFieldValue != null && dropDownList.Items.FindByValue(ItemFieldValue.ToString()) != null)
+            _choiceList = CreateChoiceList();
+            _choiceList.DataSource = DataSource;
+            _choiceList.DataValueField = "ValueField";
+            _choiceList.DataTextField = "TextField";
+            _choiceList.DataBind();
+            if (!IsPostBack && ItemFieldValue != null && _choiceList.Items.FindByValue(ItemFieldValue.ToString()) != null)
             {
-                dropDownList.SelectedValue = ItemFieldValue.ToString();
+                _choiceList.SelectedValue = ItemFieldValue.ToString();
             }
-            TemplateContainer.Controls.Add(dropDownList);
+            TemplateContainer.Controls.Add(_choiceList);
         }
 
         public override object Value
         {
-            get { EnsureChildControls(); return dropDownList == null ? ItemFieldValue : dropDownList.SelectedValue; }
-            set { EnsureChildControls(); if (dropDownList != null) dropDownList.SelectedValue = Convert.ToString(value, CultureInfo.InvariantCulture); }
+            get { EnsureChildControls(); return _choiceList == null ? ItemFieldValue : _choiceList.SelectedValue; }
+            set { EnsureChildControls(); if (_choiceList != null) _choiceList.SelectedValue = Convert.ToString(value, CultureInfo.InvariantCulture); }
         }
     }
 
-    public class RadioButtonChoiceField : BaseChoiceField
+    public class RadioButtonChoiceField : DropDownChoiceField
     {
-        protected RadioButtonList radioButtons;
-
-        protected override void CreateChildControls()
+        protected override ListControl CreateChoiceList()
         {
-            base.CreateChildControls();
-            if (ControlMode == SPControlMode.Display)
-            {
-                return;
-            }
-            radioButtons = new RadioButtonList { ID = "RadioButtonChoiceField" };
-            radioButtons.DataSource = DataSource;
-            radioButtons.DataValueField = "ValueField";
-            radioButtons.DataTextField = "TextField";
-            radioButtons.DataBind();
-            if (!IsPostBack && ItemFieldValue != null && radioButtons.Items.FindByValue(ItemFieldValue.ToString()) != null)
-            {
-                radioButtons.SelectedValue = ItemFieldValue.ToString();
-            }
-            TemplateContainer.Controls.Add(radioButtons);
-        }
-
-        public override object Value
-        {
-            get { EnsureChildControls(); return radioButtons == null ? ItemFieldValue : radioButtons.SelectedValue; }
-            set { EnsureChildControls(); if (radioButtons != null) radioButtons.SelectedValue = Convert.ToString(value, CultureInfo.InvariantCulture); }
+            return new RadioButtonList { ID = "RadioButtonChoiceField" };
         }
     }
 

@@ -1,6 +1,6 @@
-// Stand-in for SharePoint's page scripts (core.js, init.js) that server code calls or emits: modal
-// dialogs and their return value, the functions run when the page's body has loaded, and
-// on-demand scripts (run a function once a named script has loaded).
+// Stand-in for SharePoint's page script core.js, the functions server code calls or emits: modal
+// dialogs and their return value, and on-demand scripts (run a function once a named script has
+// loaded). The functions run when the page's body has loaded are init.js's.
 
 // Opens a dialog page; the callback gets the value the dialog returns (null when it is cancelled).
 function commonShowModalDialog(url, features, callback, args) {
@@ -26,19 +26,6 @@ function setModalDialogReturnValue(wnd, returnValue) {
         wnd.returnValue = returnValue;
     }
 }
-
-// The names of the functions to run once the page's body has loaded.
-var _spBodyOnLoadFunctionNames = [];
-
-(function () {
-    function run() {
-        for (var i = 0; i < _spBodyOnLoadFunctionNames.length; i++) {
-            var f = window[_spBodyOnLoadFunctionNames[i]];
-            if (typeof f === "function") { f(); }
-        }
-    }
-    if (window.addEventListener) { window.addEventListener("load", run, false); } else { window.attachEvent("onload", run); }
-})();
 
 var g_spLoadedScripts = {}, g_spWaitingJobs = {};
 

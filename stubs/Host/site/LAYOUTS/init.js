@@ -131,18 +131,3 @@ function OpenPopUpPageWithTitle(url, callback, width, height, title) {
     overlay.appendChild(frame);
     document.body.appendChild(overlay);
 }
-
-// SharePoint's modal dialog of the pickers: opens the page in a window; the page hands its value
-// back with setModalDialogReturnValue, which calls the opener's callback.
-function commonShowModalDialog(url, features, callback) {
-    window.g_modalDialogCallback = callback;
-    window.open(url, "modaldialog", "width=500,height=550,resizable=yes,scrollbars=yes");
-}
-
-function setModalDialogReturnValue(wnd, returnValue) {
-    var opener = wnd.opener;
-    if (opener && opener.g_modalDialogCallback) {
-        opener.g_modalDialogCallback(returnValue);
-        opener.g_modalDialogCallback = null;
-    }
-}
