@@ -60,6 +60,7 @@ namespace CysaRix.Tests.SiteColumns
             string list = _site.CreateList("Deliveries");
             string[] chosen;
             string page = ChooseList(list, "Depot", "Depots", out chosen);
+            Assert.DoesNotMatch("\\{\\d\\}|Non Empty String", page);
             string view = Regex.Match(page, "<option (?:selected=\"selected\" )?value=\"([^\"]+)\">All Items</option>").Groups[1].Value;
             Save(page, chosen, Editor + "ifcDisplayColumn$CheckUseFilterByView", "on", Editor + "ifcDisplayColumn$DropDownView", view,
                 Editor + "ifcDisplayColumn$CheckUsePickerDialog", "on", Editor + "ifcDisplayColumn$PickerShowFieldsPicker", "Land|tLand");
@@ -70,6 +71,7 @@ namespace CysaRix.Tests.SiteColumns
             page = _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Depot");
             Assert.Contains("_LabelWeb\">Team Site</span>", page);
             Assert.Contains("_LabelList\">Depots</span>", page);
+            Assert.DoesNotMatch("\\{\\d\\}|Non Empty String", page);
             Assert.Contains("CheckUseFilterByView\" type=\"checkbox\" name=\"" + Editor + "ifcDisplayColumn$CheckUseFilterByView\" checked=\"checked\"", page);
             Assert.Contains("name=\"" + Editor + "ifcDisplayColumn$PickerShowFieldsPicker$initial\" value=\"Land|tLand \"", page);
         }

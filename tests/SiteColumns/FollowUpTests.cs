@@ -141,6 +141,7 @@ namespace CysaRix.Tests.SiteColumns
             _site.AddItem("Lists/Contracts", Main + "ff_Title$ctl00$TextField", "Lease", Main + "ff_Due$ctl00$DateTimeField$DateTimeFieldDate", "12/20/2030", Main + "ff_Due$ctl00$DateTimeField$DateTimeFieldTime", "10:30");
 
             page = _site.Get("_layouts/FldNew.aspx?List=" + list + "&FieldType=CysaRix.FollowUp");
+            Assert.Contains("value=\"Convert to Follow-up\"", page);
             page = _site.Browser.Submit(page, Convert + "ctl03", "Due", Convert + "BtnConvert", "Convert");
             Assert.Contains("FldEditEx.aspx", _site.Browser.Url.ToString());
             Assert.Matches("name=\"[^\"]*chkShowCompleteOption\" checked", page);
@@ -151,7 +152,9 @@ namespace CysaRix.Tests.SiteColumns
             page = _site.Browser.Submit(page, Main + "ff_Title$ctl00$TextField", "Lease", Main + "ff_Due$DropDown", "6", Main + "ff_Due$ctl00$DateTimeField$DateTimeFieldDate", "12/20/2030", Main + "ff_Due$ctl06", "on", Main + "SaveButton", "Save");
             Assert.Contains("FollowUpFlags/complete.png' alt='' title='Completed (12/20/2030)'", page);
 
-            page = _site.Browser.Submit(_site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Due"), Convert + "BtnConvert", "Convert");
+            page = _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Due");
+            Assert.Contains("value=\"Convert to Date and Time\"", page);
+            page = _site.Browser.Submit(page, Convert + "BtnConvert", "Convert");
             Assert.Contains(">Due</a></td><td>DateTime</td>", page);
             Assert.Contains("<td class=\"ms-vb2\">12/20/2030 12:00 AM</td>", _site.Get("Lists/Contracts/AllItems.aspx"));
 
