@@ -101,6 +101,7 @@ namespace CysaRix.Tests.SiteColumns
             Assert.Contains("ff_When_Calendar_Text\" type=\"text\" style=\"margin-right:4px;\" class=\"ms-input\" value=\"3/4/2027\"", _site.Get("Lists/Trips/EditForm.aspx?ID=1"));
 
             page = _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=When");
+            Assert.Contains("will be replaced by simple SPFieldDateTime column.", page);
             page = _site.Browser.Submit(page, Convert + "BtnConvert", "Convert");
             Assert.Contains(">When</a></td><td>DateTime</td>", page);
             Assert.Matches("Rome</a>.*<td class=\"ms-vb2\">3/4/2027 12:00 AM</td>", _site.Get("Lists/Trips/AllItems.aspx"));

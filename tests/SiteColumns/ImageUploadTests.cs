@@ -158,12 +158,12 @@ namespace CysaRix.Tests.SiteColumns
         {
             CreateList("Filtered", Editor + "FormFileExtensions$CheckBoxUseFilter", "on", Editor + "FormFileExtensions$CheckBoxList$1", "png", Editor + "FormFileExtensions$CheckBoxList$3", "jpg");
             string page = Save("Lists/Filtered/NewForm.aspx", "Anim", "2", "", "anim.gif", new byte[] { 71, 73, 70 });
-            Assert.Contains("role=\"alert\">The file you uploaded is either empty or has a file extension that is unacceptable for uploading.", page);
+            Assert.Contains("role=\"alert\">The file you uploaded is either empty or has a file extension *.gif that is unacceptable for uploading.", page);
             Assert.Contains(">Red</a>", Save("Lists/Filtered/NewForm.aspx", "Red", "2", "", "red.png", Png(10, 10)));
 
             CreateList("Open");
             page = Save("Lists/Open/NewForm.aspx", "Setup", "2", "", "setup.exe", new byte[] { 77, 90 });
-            Assert.Contains("role=\"alert\">The file you uploaded has been blocked by the administrator.", page);
+            Assert.Contains("role=\"alert\">The file you uploaded has a file extension *.exe that has been blocked by the administrator.", page);
             Save("Lists/Open/NewForm.aspx", "Archive", "2", "", "files.zip", new byte[] { 80, 75, 3, 4 });
             page = Save("Lists/Open/NewForm.aspx", "Text", "2", "", "notes.txt", new byte[] { 65 });
             Assert.Contains("<img src=\"/_layouts/images/CysaRix.SiteColumns/ImageUpload/Icons/zip.gif\"", page);

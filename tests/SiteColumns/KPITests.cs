@@ -130,10 +130,12 @@ namespace CysaRix.Tests.SiteColumns
             Assert.Matches("value=\"Lists/SourceTasks/AllItems.aspx\"[^>]*TxtListViewUrl", page);
             Assert.Contains("value=\"RadioAggregationFunction\" checked", page);
             Assert.Contains("<option selected=\"selected\" value=\"1\">Last Item", page);
+            Assert.DoesNotContain("{0}", page);
 
             page = _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Own");
             Assert.Contains("value=\"RadioIndicatorUserDefined\" checked", page);
             Assert.Matches("CheckShowDescription\" checked=\"checked\"", page);
+            Assert.Contains("editing pages. Continue?&#39;)) return false;", page);
         }
 
         [Fact]
