@@ -66,7 +66,7 @@
             <td><asp:TextBox ID="TextAddNewLinkText" runat="server" /></td>
           </tr>
         </table>
-        <asp:RadioButton ID="RadioOnlineAdding" runat="server" GroupName="ItemsAdding" />
+        <br /><asp:RadioButton ID="RadioOnlineAdding" runat="server" GroupName="ItemsAdding" />
         <table id="TableAddNew" runat="server">
           <tr>
             <td><asp:Literal ID="LiteralAddNewButtonText" runat="server" /></td>
