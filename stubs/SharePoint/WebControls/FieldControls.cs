@@ -245,58 +245,9 @@ namespace Microsoft.SharePoint.WebControls
         }
     }
 
-    public class MultipleChoiceField : BaseChoiceField
+    /// <summary>A multiple choice column's control: a check box per choice (CheckBoxChoiceField).</summary>
+    public class MultipleChoiceField : CheckBoxChoiceField
     {
-        protected CheckBoxList checkBoxes;
-
-        protected override void CreateChildControls()
-        {
-            base.CreateChildControls();
-            if (ControlMode == SPControlMode.Display)
-            {
-                return;
-            }
-            checkBoxes = new CheckBoxList { ID = "MultiChoiceField" };
-            checkBoxes.DataSource = DataSource;
-            checkBoxes.DataValueField = "ValueField";
-            checkBoxes.DataTextField = "TextField";
-            checkBoxes.DataBind();
-            if (!IsPostBack && ItemFieldValue != null)
-            {
-                SPFieldMultiChoiceValue selected = new SPFieldMultiChoiceValue(ItemFieldValue.ToString());
-                for (int i = 0; i < selected.Count; i++)
-                {
-                    ListItem option = checkBoxes.Items.FindByValue(selected[i]);
-                    if (option != null)
-                    {
-                        option.Selected = true;
-                    }
-                }
-            }
-            TemplateContainer.Controls.Add(checkBoxes);
-        }
-
-        public override object Value
-        {
-            get
-            {
-                EnsureChildControls();
-                if (checkBoxes == null)
-                {
-                    return ItemFieldValue;
-                }
-                SPFieldMultiChoiceValue value = new SPFieldMultiChoiceValue();
-                foreach (ListItem option in checkBoxes.Items)
-                {
-                    if (option.Selected)
-                    {
-                        value.Add(option.Value);
-                    }
-                }
-                return value.Count == 0 ? null : value.ToString();
-            }
-            set { }
-        }
     }
 
     public class LookupField : BaseFieldControl
