@@ -215,6 +215,23 @@ namespace Microsoft.SharePoint
 
         public string Mappings { get { return null; } }
 
+        /// <summary>A multiple choice value (";#a;#b;#") shows as its choices separated by "; ".</summary>
+        public override string GetFieldValueAsText(object value)
+        {
+            string text = value as string;
+            if (text == null || !text.StartsWith(";#", StringComparison.Ordinal))
+            {
+                return base.GetFieldValueAsText(value);
+            }
+            SPFieldMultiChoiceValue choices = new SPFieldMultiChoiceValue(text);
+            string[] names = new string[choices.Count];
+            for (int i = 0; i < names.Length; i++)
+            {
+                names[i] = choices[i];
+            }
+            return string.Join("; ", names);
+        }
+
         internal override void ReadSettings()
         {
             _choices = null;
