@@ -208,7 +208,7 @@ namespace CysaRix.SiteColumns
             // the new order, additions and deletions.
             RenderTable();
 
-            Page.Form.Attributes.Add("onsubmit", "return(IsFormValid());");
+            Page.ClientScript.RegisterOnSubmitStatement(GetType(), "onsubmit", "if (!IsFormValid()) return false;");
 
             if (AllowCategoriesAdding)
             {

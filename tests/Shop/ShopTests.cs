@@ -95,7 +95,8 @@ namespace CysaRix.Tests.Shop
             Browser bob = _site.As("CYSARIX\\bob");
             _site.EmptyCart(bob);
             OrderForm();
-            _site.NewItem("Lists/Templates", "Title$ctl00$TextField", "EmailTemplate", "Value$ctl00$TextField", "$NAME$ ordered: $PRODUCT_LIST$ Total $TOTAL$");
+            _site.NewItem("Lists/Templates", "Title$ctl00$TextField", "EmailTemplate", "Value$ctl00$TextField", "$NAME$ ordered: $PRODUCT_LIST$ Total $TOTAL$ to $ADDRESS$");
+            _site.NewItem("Lists/Templates", "Title$ctl00$TextField", "EmailClientTemplate", "Value$ctl00$TextField", "Sent to $ADDRESS$");
             _site.NewItem("Lists/Templates", "Title$ctl00$TextField", "ProductTemplate", "Value$ctl00$TextField", "$PRODUCT_COUNT$ x $PRODUCT_NAME$ ($PRODUCT_SIZE$)");
             int id = _site.AddProduct("Vase", 10, 0, 0, 0, "Tall/Blue=15/3");
             _site.Call(bob, "AddToCart", new { ProductId = id, Size = "Tall", Type = "Blue", Amount = 2 });
@@ -108,7 +109,7 @@ namespace CysaRix.Tests.Shop
             Assert.Equal("Address is required.", _site.Call(bob, "ConfirmOrder", Order("Bob Member", ""))["error"]);
 
             int before = _site.Mail.Length;
-            Assert.Equal("The order has been sent. ", _site.Call(bob, "ConfirmOrder", Order("Bob Member", "Main Street 1"))["success"]);
+            Assert.Equal("The order has been sent. ", _site.Call(bob, "ConfirmOrder", Order("Bob Member", "Main Street 1\nSmith & Sons"))["success"]);
             string[] mail = _site.Mail.Skip(before).ToArray();
             Assert.Equal(2, mail.Length);
             Assert.Contains("To: vendor@cysarix.test", mail[0]);
@@ -116,6 +117,7 @@ namespace CysaRix.Tests.Shop
             Assert.Matches("http://127\\.0\\.0\\.1:\\d+/SitePages/Shop\\.aspx\\?view=order&pid=\\d+<br><br>Bob Member ordered: 2 x Vase \\(Tall\\)\\s+Total 30", mail[0]);
             Assert.Contains("To: bob.member@cysarix.test", mail[1]);
             Assert.Contains("Subject: Your order", mail[1]);
+            Assert.All(mail, m => Assert.Contains("to Main Street 1<br>Smith &amp; Sons", m));
             Assert.Equal("1", ((IDictionary)_site.Call(bob, "GetProductPrice", new { ProductId = id, Size = "Tall", Type = "Blue" })["data"])["stock"]);
             Assert.Equal("The cart is empty.", _site.Call(bob, "GetOrderForm")["error"]);
             Assert.Contains("Main Street 1", _site.Session.Get("Lists/History/AllItems.aspx"));

@@ -79,6 +79,15 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
+        public void TheColumnPageRefusesACategoryWithoutANameOnSubmit()
+        {
+            string page = _site.Get("_layouts/FldNew.aspx?List=" + _site.CreateList("Unnamed") + "&FieldType=CysaRix.Category");
+            Assert.Equal("Give each category a name.\nfalse", PageScripts.Run(
+                "var alert = console.log, input = { id: 'CatName_TXT_1', value: ' ' }, document = { getElementsByName: n => n == 'CategoriesTableID' ? [{ value: 't' }] : [], getElementById: id => ({ getElementsByTagName: () => [input] }) };", _site.Get("_layouts/CysaRix.SiteColumns/categoryindicator.js"),
+                Regex.Match(page, "window.WebForm_OnSubmit = function \\(\\) \\{[^}]*\\}").Value + "; window.ValidatorOnSubmit = () => true; console.log(window.WebForm_OnSubmit());"));
+        }
+
+        [Fact]
         public void ItemsTakeCategoriesInEachEditFormatAndShowThemWithTheirColours()
         {
             string list = _site.CreateList("Tickets");

@@ -67,7 +67,7 @@ namespace ShopingCart.Controls.ListHelpers
             {
                 emailFormat =
                     emailFormat.Replace("$" + item.Key + "$",
-                                        HttpContext.Current.Server.HtmlEncode(item.Value.ReplaceEnvironmentBreaks()));
+                                        HttpContext.Current.Server.HtmlEncode(item.Value).ReplaceEnvironmentBreaks());
             }
 
             var productsFormat = "";
@@ -104,7 +104,7 @@ namespace ShopingCart.Controls.ListHelpers
             {
                 emailFormat =
                     emailFormat.Replace("$" + item.Key + "$",
-                                        HttpContext.Current.Server.HtmlEncode(item.Value.ReplaceEnvironmentBreaks()));
+                                        HttpContext.Current.Server.HtmlEncode(item.Value).ReplaceEnvironmentBreaks());
             }
 
             var productsFormat = "";
