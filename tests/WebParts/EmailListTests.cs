@@ -54,12 +54,12 @@ namespace CysaRix.Tests.WebParts
                 Main + "ff_Title$ctl00$TextField", title, Main + "ff_Owner$ctl00$TextField", owner, Main + "ff_Contact$ctl00$TextField", contact, Main + "SaveButton", "Save");
         }
 
-        /// <summary>Clicks Send on a send page, posting the recipients the page shows.</summary>
-        private string Send(string page)
+        /// <summary>Clicks Send on a send page (or its ribbon tab's Send: the postback of event target OnSendEmailClick), posting the recipients the page shows.</summary>
+        private string Send(string page, bool tab = false)
         {
             string[] boxes = Regex.Matches(page, "name=\"([^\"]+\\$hiddenSpanData)\"[^>]*value=\"([^\"]*)\"").Cast<Match>()
                 .SelectMany(m => new[] { m.Groups[1].Value, SiteSession.Decode(m.Groups[2].Value) }).ToArray();
-            return _site.Browser.Submit(page, SiteSession.Append(boxes, Main + "BtnSend", "Send"));
+            return _site.Browser.Submit(page, tab ? SiteSession.Append(boxes, "__EVENTTARGET", "OnSendEmailClick") : SiteSession.Append(boxes, Main + "BtnSend", "Send"));
         }
 
         [Fact]
@@ -118,6 +118,23 @@ namespace CysaRix.Tests.WebParts
             mail = _site.Mail.Skip(before + 1).Single();
             Assert.Contains("vera.visitor@cysarix.test", mail);
             Assert.Contains("filename=Plan.txt", mail);
+        }
+
+        [Fact]
+        public void TheListViewsRibbonButtonOpensTheSendPageWhoseTabSendsOrCancels()
+        {
+            string list = CreateList("Calls");
+            SaveSettings(list);
+            AddItem("Calls", "Visit", "CYSARIX\\bob", "");
+            Assert.Contains("id=\"CysaRix.Emailing.Ribbon.ListItems.SendEmail.Button\" data-enabled=\"SendEmail_CanSendSelectedItems(SP.ListOperation.Selection.getSelectedList());\" onclick=\"SendEmail_SendSelectedItems(", _site.Get("Lists/Calls/AllItems.aspx"));
+
+            string page = _site.Get("_layouts/CysaRix.WebParts/Emailing/SendEmailV4.aspx?List=" + list + "&ID=1&Source=%2FLists%2FCalls%2FAllItems.aspx");
+            Assert.Contains("<span class=\"ms-cui-tt\">E-mail</span> <button type=\"button\" class=\"ms-cui-ctl\" id=\"CysaRix.Emailing.Ribbon.EmailTab.Send.Button\" data-enabled=\"window.SendEmail_HasPermissisons == true;\" onclick=\"__doPostBack(&#39;OnSendEmailClick&#39;, &#39;&#39;);\">Send</button>", page);
+            Assert.Contains("onclick=\"window.location.href = window.SendEmail_RedirectUrl;\">Cancel</button>", page);
+            int before = _site.Mail.Length;
+            Send(page, true);
+            Assert.Equal("/Lists/Calls/AllItems.aspx", _site.Browser.Url.AbsolutePath);
+            Assert.Contains("Subject: Visit is due", _site.Mail.Skip(before).Single());
         }
 
         [Fact]

@@ -4,10 +4,12 @@
 // web, for the lists those views show (RegistrationType "List" with the list's template as
 // RegistrationId, or no registration); a button trimmed by TrimById is left out. A button runs its
 // handler's CommandAction; the page script's RefreshCommandUI enables it by its EnabledScript.
-// The tabs a page makes available are kept; the ribbon shows no tabs.
+// A Tab's title and buttons show only where the page made the tab available (MakeTabAvailable),
+// also on a page without list views.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Xml.Linq;
@@ -62,7 +64,7 @@ namespace Microsoft.SharePoint.WebControls
             SPContext context = SPContext.Current;
             List<SPList> lists = new List<SPList>();
             FindListViews(Page, lists);
-            if (context == null || lists.Count == 0)
+            if (context == null || lists.Count == 0 && _availableTabs.Count == 0)
             {
                 return;
             }
@@ -86,6 +88,15 @@ namespace Microsoft.SharePoint.WebControls
                 foreach (XElement button in action.Descendants())
                 {
                     string id = (string)button.Attribute("Id");
+                    XElement tab = button.AncestorsAndSelf().FirstOrDefault(a => a.Name.LocalName == "Tab");
+                    if (tab != null ? !_availableTabs.Contains((string)tab.Attribute("Id")) : lists.Count == 0)
+                    {
+                        continue;
+                    }
+                    if (button == tab)
+                    {
+                        buttons.Add("<span class=\"ms-cui-tt\">" + HttpUtility.HtmlEncode((string)tab.Attribute("Title")) + "</span>");
+                    }
                     if (button.Name.LocalName != "Button" || id == null || _trimmed.Contains(id))
                     {
                         continue;
