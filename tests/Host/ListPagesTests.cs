@@ -61,6 +61,23 @@ namespace CysaRix.Tests.Host
             }
         }
 
+        [Fact]
+        public void ChoosingTheColumnTypeKeepsWhatWasSetBefore()
+        {
+            using (HostProcess host = new HostProcess(_dataFile, HostProcess.FreePort(), HostProcess.FreePort()))
+            {
+                Browser browser = new Browser();
+                browser.SignInAs(host.SiteUrl, "CYSARIX\\ada");
+                string page = browser.Submit(browser.Get(host.SiteUrl + "_layouts/create.aspx"), Main + "ListTitle", "Notes", Main + "Template", "GenericList", Main + "CreateButton", "Create");
+                page = browser.Get(host.SiteUrl.TrimEnd('/') + WebUtilityDecode(Regex.Match(page, "href=\"(/_layouts/)listedit(.aspx\\?List=[^\"]+)\"").Result("$1FldNew$2")));
+                page = browser.Submit(page, Main + "FieldTitle", "Size", Main + "FieldDescription", "How big", Main + "FieldRequired", "on",
+                    Main + "OptionalSettings$onetidIOAddToDefView", null, Main + "FieldType", "Number");
+                Assert.Contains("How big</textarea>", page);
+                Assert.Matches("FieldRequired\" type=\"checkbox\" [^>]*checked", page);
+                Assert.DoesNotMatch("onetidIOAddToDefView\" type=\"checkbox\" [^>]*checked", page);
+            }
+        }
+
         private static string WebUtilityDecode(string text)
         {
             return System.Net.WebUtility.HtmlDecode(text);

@@ -100,6 +100,19 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
+        public void ThePickerShowsTheItemsTitleAndKeepsTheItemWhenSavedUnchanged()
+        {
+            TeamList("Locks", "Twin lock", "East", "Twin lock", "West");
+            string list = _site.CreateList("Passages");
+            AddColumn(list, "Lock", "Locks", Editor + "ifcDisplayColumn$CheckUsePickerDialog", "on");
+            _site.AddItem("Lists/Passages", Main + "ff_Title$ctl00$TextField", "Barge", Main + "ff_Lock$LookupWithPickerFld$hiddenSpanData", "2");
+            string page = _site.Get("Lists/Passages/EditForm.aspx?ID=1");
+            Assert.Contains("hiddenSpanData\" value=\"Twin lock\"", page);
+            _site.Browser.Submit(page, Main + "ff_Lock$LookupWithPickerFld$hiddenSpanData", "Twin lock", Main + "SaveButton", "Save");
+            Assert.Contains("ID=2&amp;RootFolder=*\">Twin lock</a>", _site.Get("Lists/Passages/DispForm.aspx?ID=1"));
+        }
+
+        [Fact]
         public void TypedTextIsAddedOnlineAndSelectedAndTheCustomModeOffersTheNewFormLink()
         {
             TeamList("Docks", "Old dock", "North");

@@ -73,8 +73,8 @@ namespace CysaRix.Tests.WebParts
             Assert.Contains("value=\"EnabledTrue\" checked=\"checked\"", page);
             Assert.Contains("value=\"DispFormEnabledTrue\" checked=\"checked\"", page);
             Assert.Contains("value=\"RadioListViewRibbonYes\" checked=\"checked\"", page);
-            Assert.Equal("CYSARIX\\ada", EmailSite.Value(page, "EmailToEditor$EmailPickerBox$hiddenSpanData"));
-            Assert.Equal("CYSARIX\\Sales", EmailSite.Value(page, "EmailCCEditor$EmailPickerBox$hiddenSpanData"));
+            Assert.Equal("Ada Admin", EmailSite.Value(page, "EmailToEditor$EmailPickerBox$hiddenSpanData"));
+            Assert.Equal("Sales", EmailSite.Value(page, "EmailCCEditor$EmailPickerBox$hiddenSpanData"));
             Assert.Matches("ListSentTo\\$2\" checked=\"checked\" value=\"Owner\"", page);
             Assert.Contains("selected=\"selected\" value=\"Contact\"", page);
             Assert.Equal("[Title] is due", EmailSite.Value(page, "$TxtSubject"));
@@ -95,7 +95,7 @@ namespace CysaRix.Tests.WebParts
             AddItem("Tasks", "Plan", "CYSARIX\\vera", "");
 
             string page = _site.Get("_layouts/CysaRix.WebParts/Emailing/SendEmailV4.aspx?List=" + list + "&ID=1&Source=%2FLists%2FTasks%2FAllItems.aspx");
-            Assert.Equal("CYSARIX\\ada; CYSARIX\\bob; contact@example.org", EmailSite.Value(page, "ctl21$hiddenSpanData"));
+            Assert.Equal("Ada Admin; Bob Member; contact@example.org", EmailSite.Value(page, "ctl21$hiddenSpanData"));
             Assert.Equal("Report is due", EmailSite.Value(page, "$ctl24"));
             Assert.Contains(">Report.txt</a>", page);
             int before = _site.Mail.Length;
@@ -112,7 +112,7 @@ namespace CysaRix.Tests.WebParts
 
             // Several selected items (Enterprise, as during the trial): their values joined, each one's attachment.
             page = _site.Get("_layouts/CysaRix.WebParts/Emailing/SendEmailV4.aspx?List=" + list + "&selectedItems=1|2&Source=%2FLists%2FTasks%2FAllItems.aspx");
-            Assert.Equal("CYSARIX\\ada; CYSARIX\\bob; contact@example.org; CYSARIX\\vera", EmailSite.Value(page, "ctl21$hiddenSpanData"));
+            Assert.Equal("Ada Admin; Bob Member; contact@example.org; Vera Visitor", EmailSite.Value(page, "ctl21$hiddenSpanData"));
             Assert.Equal("Report, Plan is due", EmailSite.Value(page, "$ctl24"));
             Send(page);
             mail = _site.Mail.Skip(before + 1).Single();

@@ -114,8 +114,8 @@ namespace CysaRix.Tests.WebParts
             Assert.DoesNotContain("listAllowSendTo$2\" checked=\"checked\"", pane);
             Assert.Contains("listEmailSender\" value=\"1\" checked=\"checked\"", pane);
             Assert.Equal("CysaRix Members", EmailSite.Value(pane, "PickerEmailSender$hiddenSpanData"));
-            Assert.Equal("CYSARIX\\bob", EmailSite.Value(pane, "EmailToEditor$EmailPickerBox$hiddenSpanData"));
-            Assert.Equal("CYSARIX\\vera", EmailSite.Value(pane, "EmailBccEditor$EmailPickerBox$hiddenSpanData"));
+            Assert.Equal("Bob Member", EmailSite.Value(pane, "EmailToEditor$EmailPickerBox$hiddenSpanData"));
+            Assert.Equal("Vera Visitor", EmailSite.Value(pane, "EmailBccEditor$EmailPickerBox$hiddenSpanData"));
             Assert.Equal("Weekly report", EmailSite.Value(pane, "$TxtEmailSubject"));
             Assert.Equal("reports@cysarix.test", EmailSite.Value(pane, "$TxtEmailFrom"));
             Assert.Equal("replies@cysarix.test", EmailSite.Value(pane, "$TxtEmailReplyto"));
@@ -124,7 +124,7 @@ namespace CysaRix.Tests.WebParts
 
             // The form opens at once, filled in; users and addresses are accepted, no groups.
             string form = _site.Get(url);
-            Assert.Equal("CYSARIX\\bob", EmailSite.Value(form, "ctl21$hiddenSpanData"));
+            Assert.Equal("Bob Member", EmailSite.Value(form, "ctl21$hiddenSpanData"));
             Assert.Contains("Dear all", form);
             Assert.Contains("No exact match was found for CysaRix Visitors.", _site.Send(form, "CysaRix Visitors", "", "Weekly report", "<p>Dear all</p>"));
             int before = _site.Mail.Length;

@@ -390,7 +390,7 @@ namespace CysaRix.Host.Pages
                         FieldType.Items.Add(new ListItem(definition.TypeDisplayName, definition.TypeName));
                     }
                 }
-                // A type is chosen by loading the page for it (?FieldType=, the name typed so far kept as ?FieldTitle=), so that its editor starts on a first request.
+                // A type is chosen by loading the page for it (?FieldType=, what was set so far kept in the query), so that its editor starts on a first request.
                 string chosen = Request.Form[FieldType.UniqueID] ?? Request.QueryString["FieldType"];
                 FieldType.SelectedValue = FieldType.Items.FindByValue(chosen ?? string.Empty) != null ? chosen : "Text";
                 FieldType.SelectedIndexChanged += delegate
@@ -398,7 +398,8 @@ namespace CysaRix.Host.Pages
                     // The page goes: the editor loaded for the posted type renders nothing from the old type's form.
                     Editor.Visible = false;
                     Go(WebUrl("_layouts/FldNew.aspx?List=" + HttpUtility.UrlEncode(List.ID.ToString("B")) + "&FieldType=" + HttpUtility.UrlEncode(FieldType.SelectedValue)
-                        + "&FieldTitle=" + HttpUtility.UrlEncode(FieldTitle.Text)));
+                        + "&FieldTitle=" + HttpUtility.UrlEncode(FieldTitle.Text) + "&FieldDescription=" + HttpUtility.UrlEncode(FieldDescription.Text)
+                        + "&FieldRequired=" + FieldRequired.Checked + "&AddToDefView=" + onetidIOAddToDefView.Checked));
                 };
             }
             FieldType.Visible = OptionalSettings.Visible = Field == null;
@@ -429,6 +430,9 @@ namespace CysaRix.Host.Pages
             if (!IsPostBack && field == null)
             {
                 FieldTitle.Text = Request.QueryString["FieldTitle"];
+                FieldDescription.Text = Request.QueryString["FieldDescription"];
+                FieldRequired.Checked = Request.QueryString["FieldRequired"] == "True";
+                onetidIOAddToDefView.Checked = Request.QueryString["AddToDefView"] != "False";
             }
             if (!IsPostBack && field != null)
             {

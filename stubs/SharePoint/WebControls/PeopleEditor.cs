@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's people picker: the user types account names, e-mail addresses or group
 // names separated by ';' into one text input (posted as "hiddenSpanData"); on validation each entry
-// is resolved against the site's users and groups.
+// is resolved against the site's users and groups. An entry shows by its display text; posted back
+// unchanged, it keeps its key (kept in view state).
 using System;
 using System.Collections;
 using System.Collections.Specialized;
@@ -140,7 +141,7 @@ namespace Microsoft.SharePoint.WebControls
             ArrayList keys = new ArrayList();
             foreach (PickerEntity entity in _entities)
             {
-                keys.Add(entity.Key);
+                keys.Add(entity.DisplayText ?? entity.Key);
             }
             return string.Join("; ", (string[])keys.ToArray(typeof(string)));
         }
@@ -157,16 +158,17 @@ namespace Microsoft.SharePoint.WebControls
             return new PickerEntity[0];
         }
 
-        /// <summary>Reads the typed entries (';'-separated keys) into Entities; true when they changed.</summary>
+        /// <summary>Reads the typed entries (';'-separated) into Entities, an entry shown before with its key; true when they changed.</summary>
         protected bool ParseSpanData(string spanData)
         {
             string before = EntriesText();
+            Hashtable shown = ViewState["Keys"] as Hashtable ?? new Hashtable();
             ArrayList entities = new ArrayList();
             foreach (string key in (spanData ?? string.Empty).Split(new[] { ';', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 if (key.Trim().Length > 0)
                 {
-                    entities.Add(new PickerEntity { Key = key.Trim(), DisplayText = key.Trim() });
+                    entities.Add(new PickerEntity { Key = (string)shown[key.Trim()] ?? key.Trim(), DisplayText = key.Trim() });
                 }
             }
             _entities.Clear();
@@ -242,6 +244,17 @@ namespace Microsoft.SharePoint.WebControls
             row.Cells.Add(cell);
             _table.Rows.Add(row);
             Controls.Add(_table);
+        }
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            Hashtable shown = new Hashtable();
+            foreach (PickerEntity entity in ResolvedEntities)
+            {
+                shown[entity.DisplayText ?? entity.Key] = entity.Key;
+            }
+            ViewState["Keys"] = shown;
         }
 
         public virtual bool LoadPostData(string postDataKey, NameValueCollection values)
