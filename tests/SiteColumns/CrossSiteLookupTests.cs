@@ -100,6 +100,18 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
+        public void TheEditLinkOfADropDownIsRegisteredOnTheSelectAndOpensTheItemsEditForm()
+        {
+            TeamList("Yards", "West yard", "West");
+            AddColumn(_site.CreateList("Repairs"), "Yard", "Yards", Editor + "ifcItemsEditing$listItemsEditing", "1");
+            string form = _site.Get("Lists/Repairs/NewForm.aspx");
+            Match edit = Regex.Match(form, "Lookup_RegisterItemEditMode\\('([^']+)','([^']+)', true\\)");
+            // editlookup.js finds the control by its id: the select's only one (its outer element has the field control's).
+            Assert.Matches("<span id=\"[^\"]+_ff_Yard\"><select name=\"[^\"]+\" id=\"" + edit.Groups[1].Value + "\" onchange=\"Lookup_UpdateEditLink\\(this\\);\">", form);
+            Assert.Contains("value=\"West yard\"", _site.Get(edit.Groups[2].Value.TrimStart('/') + "?ID=1"));
+        }
+
+        [Fact]
         public void TypedTextIsAddedOnlineAndSelectedAndTheCustomModeOffersTheNewFormLink()
         {
             TeamList("Docks", "Old dock", "North");

@@ -83,6 +83,20 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
+        public void AnEntryIsTypedInTheRichTextEditorAndShowsAsTyped()
+        {
+            string list = _site.CreateList("Memos");
+            SaveColumn(list, true);
+            string form = _site.Get("Lists/Memos/NewForm.aspx");
+            // On submit the page copies the editable region's HTML (two typed lines, a typed "<") into the input it names.
+            Match region = Regex.Match(form, "<div id=\"([^\"]+)\"[^>]* contentEditable=\"true\"[^>]* InputFieldId=\"([^\"]+)\"");
+            Assert.Contains("RTE.RichTextEditor.transferContentsToInputField('" + region.Groups[1].Value + "');", form);
+            string input = Regex.Match(form, "name=\"([^\"]+)\" id=\"" + region.Groups[2].Value + "\"").Groups[1].Value;
+            _site.AddItem("Lists/Memos", Main + "ff_Title$ctl00$TextField", "Memo", input, "Two lines<div>a&lt;b</div>");
+            Assert.Contains(":</div>Two lines<div>a&lt;b</div><br/>", _site.Get("Lists/Memos/DispForm.aspx?ID=1"));
+        }
+
+        [Fact]
         public void EntriesAreEditedAndDeletedOnlyByWhomTheSettingAllows()
         {
             string list = _site.CreateList("Reviews");

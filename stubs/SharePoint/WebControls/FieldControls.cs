@@ -315,6 +315,14 @@ namespace Microsoft.SharePoint.WebControls
             Controls.Add(dropDownList);
         }
 
+        /// <summary>The drop-down inside its outer element (which takes an id a caller adds before rendering).</summary>
+        protected override void RenderFieldForInput(System.Web.UI.HtmlTextWriter output)
+        {
+            output.RenderBeginTag(System.Web.UI.HtmlTextWriterTag.Span);
+            base.RenderFieldForInput(output);
+            output.RenderEndTag();
+        }
+
         /// <summary>The id of the item chosen (null for none).</summary>
         public override object Value
         {
