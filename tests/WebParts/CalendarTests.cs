@@ -91,6 +91,15 @@ namespace CysaRix.Tests.WebParts
         }
 
         [Fact]
+        public void ThePickersTooltipColumnsAreStillOfferedOnceTheViewIsChosen()
+        {
+            string page = _site.Get(Picker);
+            page = _site.PostBack(page, Dialog + "DDLList", string.Empty, Dialog + "DDLList", Options(page, Dialog + "DDLList").First(o => o.Value == "Events").Key);
+            page = _site.PostBack(page, Dialog + "DDLView", string.Empty, Dialog + "DDLView", Options(page, Dialog + "DDLView").First(o => o.Value == "Calendar").Key);
+            Assert.Contains("|tDescription|tDescription|tDescription|t", FormValues(page)[Dialog + "SelectPicker$PickerShowFieldsPicker$data"]);
+        }
+
+        [Fact]
         public void DeletingAnItemAsksWithItsTitle()
         {
             _site.AddEvent("Lists/Events", "Budget review", "2024-08-05 10:00", "2024-08-05 11:00");

@@ -205,6 +205,12 @@ namespace Microsoft.SharePoint.WebControls
         public bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
         {
             string current = postCollection[UniqueID];
+            // Choices the page does not add again come back in the data field they were rendered in.
+            List<string> data = _choices.Count == 0 ? Tokens(postCollection[UniqueID + "$data"]) : new List<string>();
+            for (int i = 0; i + 3 < data.Count; i += 4)
+            {
+                _choices.Add(data.GetRange(i, 4).ToArray());
+            }
             if (current != null)
             {
                 _selected.Clear();
