@@ -97,6 +97,22 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
+        public void AnEntryIsEditedInTheRichTextEditorAndShowsAsTyped()
+        {
+            string list = _site.CreateList("Notes");
+            SaveColumn(list, true, Entries + "CheckCommentEditing$0", "1");
+            _site.AddItem("Lists/Notes", Main + "ff_Title$ctl00$TextField", "Note", Main + "ff_Thread$ctl00$TextField", "Price a&lt;b");
+            string page = Command(_site.Browser, "Lists/Notes", "0_0");
+            // The entry shows in an editable region whose HTML (a new line, typed "<", ">" and a typed tag) is copied on submit into the editor it names.
+            Match region = Regex.Match(page, "<div id=\"([^\"]+)\"[^>]* contentEditable=\"true\"[^>]* InputFieldId=\"([^\"]+)\"[^>]*>Price a&lt;b</div>");
+            Assert.Contains("RTE.RichTextEditor.transferContentsToInputField('" + region.Groups[1].Value + "');", page);
+            Assert.Contains("name=\"" + Main + "ff_Thread$CommentEditor\" id=\"" + region.Groups[2].Value + "\"", page);
+            string typed = "Price a&lt;b<div>x&lt;y and 5 &gt; 4 &lt;img src=x onerror=alert(1)&gt;</div>";
+            Save(_site.Browser, page, "Note", Main + "ff_Thread$CommentEditor", typed);
+            Assert.Contains(":</div>" + typed + "<br/>", _site.Get("Lists/Notes/DispForm.aspx?ID=1"));
+        }
+
+        [Fact]
         public void EntriesAreEditedAndDeletedOnlyByWhomTheSettingAllows()
         {
             string list = _site.CreateList("Reviews");

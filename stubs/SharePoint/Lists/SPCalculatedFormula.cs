@@ -5,7 +5,8 @@
 // (display or internal name; a name without spaces may go without brackets), the operators
 // = <> < > <= >= & + - * / ^ and the functions IF, AND, OR, NOT, SUM, AVERAGE, MIN, MAX, ABS,
 // ROUND, ISBLANK, LEN, LEFT, RIGHT, LOWER, UPPER, TRIM, TODAY and NOW. Columns' validation
-// formulas (SPValidationFormula) are evaluated by the same rules.
+// formulas (SPValidationFormula) are evaluated by the same rules. Updating a calculated column
+// refuses (SPException) a formula naming a column the list does not have or that cannot be read.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -55,11 +56,36 @@ namespace Microsoft.SharePoint
         {
             try
             {
-                return Truth(new Parser(formula.Trim().TrimStart('='), item, 0).Run());
+                return Truth(new Parser(formula.Trim().TrimStart('='), item.ParentList.Fields, item, 0).Run());
             }
             catch (FormulaError)
             {
                 return false;
+            }
+        }
+
+        /// <summary>Throws SPException, as SharePoint's update of the column does, when its formula names a column its collection lacks or cannot be read.</summary>
+        internal static void Check(SPFieldCalculated field)
+        {
+            string formula = field.Formula;
+            if (string.IsNullOrEmpty(formula) || field.ParentFields == null)
+            {
+                return;
+            }
+            try
+            {
+                new Parser(formula.Trim().TrimStart('='), field.ParentFields, null, 0).Run();
+            }
+            catch (FormulaError)
+            {
+            }
+            catch (MissingColumn)
+            {
+                throw new SPException("The formula refers to a column that does not exist. Check the formula for spelling mistakes or change the non-existing column to an existing column.");
+            }
+            catch (FormatException)
+            {
+                throw new SPException("The formula contains a syntax error or is not supported.");
             }
         }
 
@@ -70,7 +96,7 @@ namespace Microsoft.SharePoint
             {
                 return null;
             }
-            return new Parser(formula.Trim().TrimStart('='), item, depth).Run();
+            return new Parser(formula.Trim().TrimStart('='), item.ParentList.Fields, item, depth).Run();
         }
 
         private sealed class FormulaError : Exception
@@ -81,6 +107,11 @@ namespace Microsoft.SharePoint
             }
 
             internal string Code { get; private set; }
+        }
+
+        /// <summary>A formula's reference to a column its list does not have (#NAME? as any unreadable formula).</summary>
+        private sealed class MissingColumn : FormatException
+        {
         }
 
         private static double Number(object value)
@@ -159,13 +190,16 @@ namespace Microsoft.SharePoint
         private sealed class Parser
         {
             private readonly string _text;
+            private readonly SPFieldCollection _fields;
             private readonly SPListItem _item;
             private readonly int _depth;
             private int _pos;
 
-            internal Parser(string text, SPListItem item, int depth)
+            /// <summary>A parser of the formula over the item's values, or (no item) one only checking it against the columns.</summary>
+            internal Parser(string text, SPFieldCollection fields, SPListItem item, int depth)
             {
                 _text = text;
+                _fields = fields;
                 _item = item;
                 _depth = depth;
             }
@@ -512,10 +546,14 @@ namespace Microsoft.SharePoint
             /// <summary>The item's value of a column: a number, text, TRUE/FALSE, a date, or null when empty.</summary>
             private object Column(string name)
             {
-                SPField field = _item.ParentList.Fields.GetField(name);
+                SPField field = _fields.GetField(name);
                 if (field == null)
                 {
-                    throw new FormatException();
+                    throw new MissingColumn();
+                }
+                if (_item == null)
+                {
+                    return null;
                 }
                 SPFieldCalculated calculated = field as SPFieldCalculated;
                 if (calculated != null)

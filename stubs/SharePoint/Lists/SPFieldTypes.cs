@@ -609,6 +609,13 @@ namespace Microsoft.SharePoint
             set { SetAttr("Format", value.ToString()); }
         }
 
+        /// <summary>Refuses (SPException) a formula naming a column the list does not have or that cannot be read.</summary>
+        public override void Update()
+        {
+            SPCalculatedFormula.Check(this);
+            base.Update();
+        }
+
         /// <summary>Calculated values are stored as "type;#value"; the text shown is the value.</summary>
         public override string GetFieldValueAsText(object value)
         {

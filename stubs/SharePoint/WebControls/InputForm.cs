@@ -1,6 +1,7 @@
 // Stand-in for SharePoint's settings-page layout controls (the user controls of
 // inputformsection.ascx and inputformcontrol.ascx, and InputFormTextBox): a section with a title
-// and description beside its input controls, each with a label.
+// and description beside its input controls, each with a label. A rich text InputFormTextBox is
+// edited in an editable region whose HTML is posted, as RichTextField (RichTextRegion).
 using System;
 using System.ComponentModel;
 using System.Web;
@@ -156,6 +157,8 @@ namespace Microsoft.SharePoint.WebControls
 
     public class InputFormTextBox : TextBox
     {
+        private RichTextRegion _region;
+
         public bool RichText { get; set; }
 
         public SPRichTextMode RichTextMode { get; set; }
@@ -163,5 +166,23 @@ namespace Microsoft.SharePoint.WebControls
         public bool AllowHyperlink { get; set; }
 
         public string Direction { get; set; }
+
+        protected override void CreateChildControls()
+        {
+            if (RichText && _region == null)
+            {
+                _region = new RichTextRegion(this) { ID = ID + "_inplacerte" };
+                Controls.Add(_region);
+            }
+        }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            base.Render(writer);
+            if (_region != null)
+            {
+                _region.RenderControl(writer);
+            }
+        }
     }
 }
