@@ -100,16 +100,18 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
-        public void ThePickerShowsTheItemsTitleAndKeepsTheItemWhenSavedUnchanged()
+        public void ThePickerShowsTheItemsTitleAndKeepsEachItemPickedWhenSavedUnchanged()
         {
             TeamList("Locks", "Twin lock", "East", "Twin lock", "West");
             string list = _site.CreateList("Passages");
-            AddColumn(list, "Lock", "Locks", Editor + "ifcDisplayColumn$CheckUsePickerDialog", "on");
-            _site.AddItem("Lists/Passages", Main + "ff_Title$ctl00$TextField", "Barge", Main + "ff_Lock$LookupWithPickerFld$hiddenSpanData", "2");
+            AddColumn(list, "Lock", "Locks", Editor + "ifcDisplayColumn$CheckUsePickerDialog", "on", Editor + "ifcDisplayColumn$CheckAllowMultiValue", "on");
+            // As the dialog hands over the rows picked (the second, then the first): their texts in the box, their keys beside.
+            _site.AddItem("Lists/Passages", Main + "ff_Title$ctl00$TextField", "Barge", Main + "ff_Lock$LookupWithPickerFld$hiddenSpanData", "Twin lock; Twin lock",
+                Main + "ff_Lock$LookupWithPickerFld$hiddenEntityKeys", "Twin%20lock=2&Twin%20lock=1");
             string page = _site.Get("Lists/Passages/EditForm.aspx?ID=1");
-            Assert.Contains("hiddenSpanData\" value=\"Twin lock\"", page);
-            _site.Browser.Submit(page, Main + "ff_Lock$LookupWithPickerFld$hiddenSpanData", "Twin lock", Main + "SaveButton", "Save");
-            Assert.Contains("ID=2&amp;RootFolder=*\">Twin lock</a>", _site.Get("Lists/Passages/DispForm.aspx?ID=1"));
+            Assert.Contains("hiddenSpanData\" value=\"Twin lock; Twin lock\"", page);
+            _site.Browser.Submit(page, Main + "ff_Lock$LookupWithPickerFld$hiddenSpanData", "Twin lock; Twin lock", Main + "SaveButton", "Save");
+            Assert.Matches("ID=2&amp;RootFolder=\\*\">Twin lock</a>.*ID=1&amp;RootFolder=\\*\">Twin lock</a>", _site.Get("Lists/Passages/DispForm.aspx?ID=1"));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace CysaRix.Tests.SiteColumns
         public void ColumnsAreAddedOnTheColumnPageSingleMultipleAndWithThePicker()
         {
             string list = _site.CreateList("Chapters");
-            AddColumn(list, "Parent", Editor + "CheckHierarchicalIntegrity", "on");
+            AddColumn(list, "Parent", Editor + "CheckHierarchicalIntegrity", "on", Main + "FieldDescription", "The chapter <above>");
             AddColumn(list, "Parents", Editor + "CheckAllowMultiValue", "on");
             string settings = AddColumn(list, "Picked", Editor + "CheckUsePickerDialog", "on");
             Assert.Contains(">Parent</a></td><td>Parent selector</td>", settings);
@@ -36,6 +36,7 @@ namespace CysaRix.Tests.SiteColumns
 
             string form = _site.Get("Lists/Chapters/NewForm.aspx");
             Assert.Contains("name=\"" + Main + "ff_Parent$Lookup\"", form);
+            Assert.Contains("<br/><span class=\"ms-formdescription\">The chapter &lt;above&gt;</span></td>", form);
             Assert.Contains("name=\"" + Main + "ff_Parents$ctl00$MultiLookupPicker\"", form);
             Assert.Contains("EntityEditorBrowse(", form);
             string page = _site.AddItem("Lists/Chapters", Main + "ff_Title$ctl00$TextField", "One");

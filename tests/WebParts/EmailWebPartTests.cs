@@ -122,9 +122,10 @@ namespace CysaRix.Tests.WebParts
             Assert.Contains("listDefaultView\" value=\"1\" checked=\"checked\"", pane);
             Assert.Contains("selected=\"selected\" value=\"" + listId + "\">Sent Mail", pane);
 
-            // The form opens at once, filled in; users and addresses are accepted, no groups.
+            // The form opens at once, filled in (the Bcc box, not editable, read-only); users and addresses are accepted, no groups.
             string form = _site.Get(url);
             Assert.Equal("Bob Member", EmailSite.Value(form, "ctl21$hiddenSpanData"));
+            Assert.Contains("value=\"Vera Visitor\" readonly=\"readonly\" />", form);
             Assert.Contains("Dear all", form);
             Assert.Contains("No exact match was found for CysaRix Visitors.", _site.Send(form, "CysaRix Visitors", "", "Weekly report", "<p>Dear all</p>"));
             int before = _site.Mail.Length;

@@ -209,7 +209,8 @@ namespace CysaRix.Host.Pages
                     + (field.Required && Mode != SPControlMode.Display ? "<span class=\"ms-formvalidation\"> *</span>" : string.Empty)
                     + "</h3></td><td class=\"ms-formbody\">"));
                 Fields.Controls.Add(control);
-                Fields.Controls.Add(new LiteralControl("</td></tr>"));
+                Fields.Controls.Add(new LiteralControl((Mode == SPControlMode.Display || string.IsNullOrEmpty(field.Description) ? string.Empty
+                    : "<br/><span class=\"ms-formdescription\">" + Encode(field.Description) + "</span>") + "</td></tr>"));
             }
             Fields.Controls.Add(new LiteralControl("</table>"));
         }
@@ -562,7 +563,7 @@ namespace CysaRix.Host.Pages
 {
     /// <summary>
     /// SharePoint's picker dialog page (Picker.aspx): hosts the dialog of the type the opening
-    /// entity editor names, with its CustomProperty; a click on a row found gives its key back to
+    /// entity editor names, with its CustomProperty; a click on a row found gives its key and text back to
     /// the editor that opened the page.
     /// </summary>
     public class PickerPage : HostPage
@@ -588,7 +589,7 @@ namespace CysaRix.Host.Pages
             string editor = Request.QueryString["EntityEditor"] ?? string.Empty;
             ClientScript.RegisterStartupScript(typeof(PickerPage), "pick",
                 "document.onclick = function (e) { var row = (e.target || e.srcElement); while (row && !row.getAttribute('data-key')) { row = row.parentNode; if (row === document) { return; } }"
-                + " if (row && window.opener) { window.opener.EntityEditorPick('" + HttpUtility.JavaScriptStringEncode(editor) + "', row.getAttribute('data-text'), "
+                + " if (row && window.opener) { window.opener.EntityEditorPick('" + HttpUtility.JavaScriptStringEncode(editor) + "', row.getAttribute('data-key'), row.getAttribute('data-text'), "
                 + (_dialog.EditorControl.MultiSelect ? "true" : "false") + "); window.close(); } };", true);
         }
     }

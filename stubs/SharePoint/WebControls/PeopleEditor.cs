@@ -1,9 +1,11 @@
 // Stand-in for SharePoint's people picker: the user types account names, e-mail addresses or group
 // names separated by ';' into one text input (posted as "hiddenSpanData"); on validation each entry
 // is resolved against the site's users and groups. An entry shows by its display text; posted back
-// unchanged, it keeps its key (kept in view state).
+// unchanged, it keeps its own key (the entries' texts and keys kept in order in a hidden input, where
+// the picker dialog adds the row picked). Not enabled, the input is read-only, without Browse.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -45,13 +47,15 @@ namespace Microsoft.SharePoint.WebControls
             AllowEmpty = true;
         }
 
-        /// <summary>The text input holding the entries, rendered visible so that entries can be typed.</summary>
+        /// <summary>The text input holding the entries, rendered visible so that entries can be typed (read-only when the editor is not enabled).</summary>
         private sealed class SpanDataInput : HtmlInputHidden
         {
+            internal bool ReadOnly { get; set; }
+
             protected override void Render(HtmlTextWriter writer)
             {
-                writer.Write("<input type=\"text\" class=\"ms-input\" style=\"width:100%\" name=\"" + UniqueID + "\" id=\"" + ClientID
-                    + "\" value=\"" + System.Web.HttpUtility.HtmlAttributeEncode(Value) + "\" />");
+                writer.Write("<input type=\"text\" class=\"ms-input\" style=\"width:100%" + (ReadOnly ? ";background-color:#f0f0f0;color:#666" : string.Empty) + "\" name=\"" + UniqueID + "\" id=\"" + ClientID
+                    + "\" value=\"" + System.Web.HttpUtility.HtmlAttributeEncode(Value) + "\"" + (ReadOnly ? " readonly=\"readonly\"" : string.Empty) + " />");
             }
         }
 
@@ -158,17 +162,24 @@ namespace Microsoft.SharePoint.WebControls
             return new PickerEntity[0];
         }
 
-        /// <summary>Reads the typed entries (';'-separated) into Entities, an entry shown before with its key; true when they changed.</summary>
+        /// <summary>Reads the typed entries (';'-separated) into Entities, each taking the first key posted with its text not yet taken; true when they changed.</summary>
         protected bool ParseSpanData(string spanData)
         {
             string before = EntriesText();
-            Hashtable shown = ViewState["Keys"] as Hashtable ?? new Hashtable();
+            List<string[]> shown = new List<string[]>();
+            foreach (string pair in (Page.Request.Form[UniqueID + IdSeparator + "hiddenEntityKeys"] ?? string.Empty).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = pair.Split('=');
+                shown.Add(new[] { Uri.UnescapeDataString(parts[0]), Uri.UnescapeDataString(parts[parts.Length - 1]) });
+            }
             ArrayList entities = new ArrayList();
             foreach (string key in (spanData ?? string.Empty).Split(new[] { ';', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 if (key.Trim().Length > 0)
                 {
-                    entities.Add(new PickerEntity { Key = (string)shown[key.Trim()] ?? key.Trim(), DisplayText = key.Trim() });
+                    string[] pair = shown.Find(p => p[0] == key.Trim());
+                    shown.Remove(pair);
+                    entities.Add(new PickerEntity { Key = pair == null ? key.Trim() : pair[1], DisplayText = key.Trim() });
                 }
             }
             _entities.Clear();
@@ -246,17 +257,6 @@ namespace Microsoft.SharePoint.WebControls
             Controls.Add(_table);
         }
 
-        protected override void OnPreRender(EventArgs e)
-        {
-            base.OnPreRender(e);
-            Hashtable shown = new Hashtable();
-            foreach (PickerEntity entity in ResolvedEntities)
-            {
-                shown[entity.DisplayText ?? entity.Key] = entity.Key;
-            }
-            ViewState["Keys"] = shown;
-        }
-
         public virtual bool LoadPostData(string postDataKey, NameValueCollection values)
         {
             EnsureChildControls();
@@ -277,7 +277,15 @@ namespace Microsoft.SharePoint.WebControls
         {
             EnsureChildControls();
             _spanData.Value = EntriesText();
+            _spanData.ReadOnly = !IsEnabled;
             base.Render(writer);
+            List<string> keys = new List<string>();
+            foreach (PickerEntity entity in ResolvedEntities)
+            {
+                keys.Add(Uri.EscapeDataString(entity.DisplayText ?? entity.Key) + "=" + Uri.EscapeDataString(entity.Key));
+            }
+            writer.Write("<input type=\"hidden\" name=\"" + UniqueID + IdSeparator + "hiddenEntityKeys\" id=\"" + ClientID + "_hiddenEntityKeys\" value=\""
+                + System.Web.HttpUtility.HtmlAttributeEncode(string.Join("&", keys)) + "\" />");
             if (!IsValid && !string.IsNullOrEmpty(ErrorMessage))
             {
                 writer.Write("<span class=\"ms-formvalidation\">" + System.Web.HttpUtility.HtmlEncode(ErrorMessage) + "</span>");
@@ -291,7 +299,7 @@ namespace Microsoft.SharePoint.WebControls
         protected override void Render(HtmlTextWriter writer)
         {
             base.Render(writer);
-            if (PickerDialogType != null && Page != null)
+            if (PickerDialogType != null && Page != null && IsEnabled)
             {
                 string url = "/_layouts/Picker.aspx?MultiSelect=" + (MultiSelect ? "true" : "false")
                     + "&PickerDialogType=" + System.Web.HttpUtility.UrlEncode(PickerDialogType.AssemblyQualifiedName)

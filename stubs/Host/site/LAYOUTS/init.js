@@ -67,11 +67,13 @@ function EntityEditorBrowse(inputId, pickerUrl) {
     return false;
 }
 
-// Called by the picker dialog with the key chosen: the editor's input takes it (after any others).
-function EntityEditorPick(inputId, key, multiple) {
-    var input = document.getElementById(inputId);
+// Called by the picker dialog with the row chosen: the editor's input takes its text (after any others), its hidden keys the text's key.
+function EntityEditorPick(inputId, key, text, multiple) {
+    var input = document.getElementById(inputId), keys = document.getElementById(inputId.replace(/hiddenSpanData$/, "hiddenEntityKeys"));
     if (!input) { return; }
-    input.value = multiple && input.value ? input.value + "; " + key : key;
+    input.value = multiple && input.value ? input.value + "; " + text : text;
+    var pair = encodeURIComponent(text) + "=" + encodeURIComponent(key);
+    if (keys) { keys.value = multiple && keys.value ? keys.value + "&" + pair : pair; }
 }
 
 // The list views' context objects (g_ctxDict["ctxN"], written by each view) and the item of the open item menu.
