@@ -142,9 +142,8 @@ namespace CysaRix.Tests.SiteColumns
         public void AFormulaNamingNoColumnIsRefusedAndNoColumnIsKept()
         {
             string list = _site.CreateList("Refused");
-            InvalidOperationException refused = Assert.Throws<InvalidOperationException>(() => AddKpi(list, "Broken", "RadioIndicatorCurrentItem", null,
+            Assert.Contains("The formula refers to a column that does not exist.", AddKpi(list, "Broken", "RadioIndicatorCurrentItem", null,
                 SiteSession.Append(Rules("2", "1", "0", "0", "0"), Source + "InputFormFormula$TextFormula", "[Nope]*2")));
-            Assert.Contains("The formula refers to a column that does not exist.", refused.Message);
             Assert.DoesNotContain("Broken", System.IO.File.ReadAllText(_site.DataFile));
         }
 

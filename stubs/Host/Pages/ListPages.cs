@@ -498,8 +498,9 @@ namespace CysaRix.Host.Pages
                     field.Update();
                 }
             }
-            catch (SPException error)
+            catch (Exception error)
             {
+                // SharePoint shows the message of whatever the field or its editor refused the save with.
                 Message.Text = Encode(error.Message);
                 return;
             }
