@@ -148,6 +148,19 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
+        public void AFormulaIsReadWholeWhateverItsEmptyValuesWouldGive()
+        {
+            string list = _site.CreateList("Weighted");
+            AddColumn(list, "Score", "Number");
+            AddColumn(list, "Max", "Number");
+            Assert.Contains("The formula refers to a column that does not exist.", AddKpi(list, "Misspelt", "RadioIndicatorCurrentItem", null,
+                SiteSession.Append(Rules("2", "1", "0", "0", "0"), Source + "InputFormFormula$TextFormula", "[Score]/[Max]*[Wieght]")));
+            Assert.Contains("The formula contains a syntax error or is not supported.", AddKpi(list, "Unclosed", "RadioIndicatorCurrentItem", null,
+                SiteSession.Append(Rules("2", "1", "0", "0", "0"), Source + "InputFormFormula$TextFormula", "=([Score]/[Max]*100")));
+            Assert.DoesNotContain("Misspelt", System.IO.File.ReadAllText(_site.DataFile));
+        }
+
+        [Fact]
         public void ACurrentItemIconFollowsItsFormulaInTheViewAndTheDisplayForm()
         {
             string list = _site.CreateList("Progress");

@@ -92,6 +92,15 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
+        public void TheDialogOpenedWithAnItemsDocumentsShowsThemTicked()
+        {
+            CreateLists("Handbooks", "Onboarding", "intro.txt", "rules.txt");
+            string[] picked = Pick("Handbooks");
+            string dialog = _site.Get("_layouts/CysaRix.SiteColumns/LinkToDocument/LinkEditor.aspx?srvCntrl=picker&siteID=&rootDoc=&chsdDocs=" + Uri.EscapeDataString(picked[0] + "|" + picked[1] + "|") + "&mltVal=true&alwChs=14&fltr=15&dlgType=1");
+            Assert.Equal(2, Regex.Matches(dialog, "<input name=\"[^\"]+_cs_[\\d_]+\" type=\"checkbox\" checked=\"checked\"").Count);
+        }
+
+        [Fact]
         public void AMovedDocumentStillOpensADeletedOneShowsTheErrorIconAndAForeignAddressIsNotFollowed()
         {
             CreateLists("Archive", "Pointers", "plan.txt");

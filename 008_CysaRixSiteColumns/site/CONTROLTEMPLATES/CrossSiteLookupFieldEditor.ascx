@@ -34,10 +34,10 @@
         <div id="PickerDialogArea" runat="server">
           <asp:Label ID="lbAvailableListColumns" runat="server" /> / <asp:Label ID="lbShowInPickerDialog" runat="server" />
           <SharePoint:GroupedItemPicker ID="PickerShowFieldsPicker" runat="server" CandidateControlId="SelectCandidate" ResultControlId="SelectResult" AddButtonId="AddButton" RemoveButtonId="RemoveButton" />
-          <SharePoint:SPHtmlSelect ID="SelectCandidate" runat="server" multiple="true" />
+          <SharePoint:SPHtmlSelect ID="SelectCandidate" runat="server" multiple="true" Width="143" />
           <button id="AddButton" runat="server" type="button">Add &gt;</button>
           <button id="RemoveButton" runat="server" type="button">&lt; Remove</button>
-          <SharePoint:SPHtmlSelect ID="SelectResult" runat="server" multiple="true" />
+          <SharePoint:SPHtmlSelect ID="SelectResult" runat="server" multiple="true" Width="143" />
           <button id="ButtonUp" runat="server" type="button"></button>
           <button id="ButtonDown" runat="server" type="button"></button>
         </div>

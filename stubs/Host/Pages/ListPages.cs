@@ -391,12 +391,13 @@ namespace CysaRix.Host.Pages
                         FieldType.Items.Add(new ListItem(definition.TypeDisplayName, definition.TypeName));
                     }
                 }
-                // A type is chosen by loading the page for it (?FieldType=, what was set so far kept in the query), so that its editor starts on a first request.
-                string chosen = Request.Form[FieldType.UniqueID] ?? Request.QueryString["FieldType"];
+                // A type is chosen by loading the page for it (?FieldType=, what was set so far kept in the query), so that its editor starts on a first request;
+                // a post back loads the editor of the type the page was made for, whose view state it carries.
+                string chosen = Request.QueryString["FieldType"];
                 FieldType.SelectedValue = FieldType.Items.FindByValue(chosen ?? string.Empty) != null ? chosen : "Text";
                 FieldType.SelectedIndexChanged += delegate
                 {
-                    // The page goes: the editor loaded for the posted type renders nothing from the old type's form.
+                    // The page goes to the chosen type's page: the old type's editor renders nothing.
                     Editor.Visible = false;
                     Go(WebUrl("_layouts/FldNew.aspx?List=" + HttpUtility.UrlEncode(List.ID.ToString("B")) + "&FieldType=" + HttpUtility.UrlEncode(FieldType.SelectedValue)
                         + "&FieldTitle=" + HttpUtility.UrlEncode(FieldTitle.Text) + "&FieldDescription=" + HttpUtility.UrlEncode(FieldDescription.Text)

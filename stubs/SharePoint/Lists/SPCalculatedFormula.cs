@@ -260,6 +260,19 @@ namespace Microsoft.SharePoint
                 }
             }
 
+            /// <summary>A value's number; when only checking, a value error gives 0, so that the rest of the formula is read.</summary>
+            private double Number(object value)
+            {
+                try
+                {
+                    return SPCalculatedFormula.Number(value);
+                }
+                catch (FormulaError) when (_item == null)
+                {
+                    return 0;
+                }
+            }
+
             private static bool IsNumeric(object value)
             {
                 return !(value is string);
@@ -307,7 +320,7 @@ namespace Microsoft.SharePoint
                     else if (Take("/"))
                     {
                         double divisor = Number(Unary());
-                        if (divisor == 0)
+                        if (divisor == 0 && _item != null)
                         {
                             throw new FormulaError("#DIV/0!");
                         }
@@ -530,7 +543,7 @@ namespace Microsoft.SharePoint
                 internal double Max;
             }
 
-            private static Totals Numbers(List<object> args)
+            private Totals Numbers(List<object> args)
             {
                 Totals totals = new Totals { Min = double.MaxValue, Max = double.MinValue };
                 foreach (object arg in args)

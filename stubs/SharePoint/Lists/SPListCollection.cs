@@ -219,13 +219,17 @@ namespace Microsoft.SharePoint
         {
             foreach (SPList list in Lists)
             {
+                if (list.ID == uniqueId)
+                {
+                    return list.RootFolder;
+                }
                 SPItemData data = list._items.Find(i => i.UniqueId == uniqueId && i.IsFolder);
                 if (data != null)
                 {
                     return new SPFolder(this, list, data.Url);
                 }
             }
-            throw new System.IO.FileNotFoundException("The folder " + uniqueId + " does not exist.");
+            throw new SPException("The folder " + uniqueId + " does not exist.");
         }
 
         public string GetFileAsString(string strUrl)

@@ -169,10 +169,10 @@ namespace Microsoft.SharePoint.WebControls
             if (string.IsNullOrEmpty(CandidateControlId))
             {
                 // Its own lists and buttons, when the page gives none.
-                Controls.Add(new System.Web.UI.HtmlControls.HtmlSelect { ID = "Candidates", Multiple = true, Size = 8 });
+                Controls.Add(new SPHtmlSelect { ID = "Candidates", Multiple = true, Size = 8, Width = 143 });
                 Controls.Add(new System.Web.UI.HtmlControls.HtmlButton { ID = "Add", InnerText = "Add >" });
                 Controls.Add(new System.Web.UI.HtmlControls.HtmlButton { ID = "Remove", InnerText = "< Remove" });
-                Controls.Add(new System.Web.UI.HtmlControls.HtmlSelect { ID = "Selected", Multiple = true, Size = 8 });
+                Controls.Add(new SPHtmlSelect { ID = "Selected", Multiple = true, Size = 8, Width = 143 });
                 CandidateControlId = "Candidates";
                 ResultControlId = "Selected";
                 AddButtonId = "Add";

@@ -78,7 +78,17 @@ PickerBase.prototype.showDialog = function () {
 };
 
 PickerBase.prototype.setItems = function (items) {
-    this.items = this.options.allowMultiValues ? items : items.slice(0, 1);
+    // An item the picker already holds stays as it is, with the title given it.
+    var kept = [];
+    for (var i = 0; i < items.length; i++) {
+        kept.push(items[i]);
+        for (var j = 0; j < this.items.length; j++) {
+            if (this.items[j].url == items[i].url) {
+                kept[i] = this.items[j];
+            }
+        }
+    }
+    this.items = this.options.allowMultiValues ? kept : kept.slice(0, 1);
     this.writeValue();
     this.render();
 };
