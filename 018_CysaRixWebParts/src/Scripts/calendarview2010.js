@@ -16,7 +16,7 @@ CysaRix.WebParts.CalendarView = {
         for (i = 0; i < title.length; i++) {
             if (title[i].className === "ms-acal-title" && title[i].parentNode.className === "ms-acal-header") {
                 title[i].style.cursor = "pointer";
-                title[i].onclick = function () { calendar.showDatePicker(); };
+                title[i].onclick = function () { calendar.showDatePicker(this); };
             }
         }
         var cells = root.getElementsByTagName("td");
@@ -51,7 +51,8 @@ CysaRix.WebParts.CalendarView = {
         cell.appendChild(more);
     },
 
-    /* Shows the item's values of the tooltip columns (titles in their order) beside the item. */
+    /* Shows the item's values of the tooltip columns (titles in their order) below the item and what
+       overflows its box (a short item's wrapped buttons), which stays free to click. */
     attachTooltip: function (element, titles, values) {
         var tip = null;
         element.onmouseover = function () {
@@ -67,6 +68,7 @@ CysaRix.WebParts.CalendarView = {
                 value.className = "ms-formbody";
                 value.innerHTML = values[titles[i]];
             }
+            tip.style.top = element.scrollHeight + "px";
             element.appendChild(tip);
         };
         element.onmouseout = function (e) {

@@ -206,10 +206,14 @@ CysaRix.WebParts.CalendarBase.prototype = {
         this.sendCommand(["filter", flags], false);
     },
 
-    showDatePicker: function () {
+    /* Opens the container's date picker below the view's title (anchor): the picker's own input is
+       hidden, so the datepicker could not place itself by it. */
+    showDatePicker: function (anchor) {
         var id = this.get_pickerId();
         if (id && window.DP_jQuery) {
             window.Calendar_Current = this;
+            var at = DP_jQuery(anchor).offset();
+            DP_jQuery.datepicker._pos = [at.left, at.top + anchor.offsetHeight];
             DP_jQuery("#" + id + "_Text").datepicker("show");
         }
     }
