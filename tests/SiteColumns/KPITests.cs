@@ -139,24 +139,16 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
-        public void AFormulaNamingNoColumnIsRefusedAndNoColumnIsKept()
+        public void AFormulaNamingNoColumnOrUnreadableAnywhereIsRefusedAndNoColumnIsKept()
         {
             string list = _site.CreateList("Refused");
-            Assert.Contains("The formula refers to a column that does not exist.", AddKpi(list, "Broken", "RadioIndicatorCurrentItem", null,
-                SiteSession.Append(Rules("2", "1", "0", "0", "0"), Source + "InputFormFormula$TextFormula", "[Nope]*2")));
-            Assert.DoesNotContain("Broken", System.IO.File.ReadAllText(_site.DataFile));
-        }
-
-        [Fact]
-        public void AFormulaIsReadWholeWhateverItsEmptyValuesWouldGive()
-        {
-            string list = _site.CreateList("Weighted");
             AddColumn(list, "Score", "Number");
             AddColumn(list, "Max", "Number");
-            Assert.Contains("The formula refers to a column that does not exist.", AddKpi(list, "Misspelt", "RadioIndicatorCurrentItem", null,
-                SiteSession.Append(Rules("2", "1", "0", "0", "0"), Source + "InputFormFormula$TextFormula", "[Score]/[Max]*[Wieght]")));
-            Assert.Contains("The formula contains a syntax error or is not supported.", AddKpi(list, "Unclosed", "RadioIndicatorCurrentItem", null,
-                SiteSession.Append(Rules("2", "1", "0", "0", "0"), Source + "InputFormFormula$TextFormula", "=([Score]/[Max]*100")));
+            // Read whole, whatever its empty values give (a division by an empty column first).
+            Func<string, string, string> add = (name, formula) => AddKpi(list, name, "RadioIndicatorCurrentItem", null,
+                SiteSession.Append(Rules("2", "1", "0", "0", "0"), Source + "InputFormFormula$TextFormula", formula));
+            Assert.Contains("The formula refers to a column that does not exist.", add("Misspelt", "[Score]/[Max]*[Wieght]"));
+            Assert.Contains("The formula contains a syntax error or is not supported.", add("Unclosed", "=([Score]/[Max]*100"));
             Assert.DoesNotContain("Misspelt", System.IO.File.ReadAllText(_site.DataFile));
         }
 
