@@ -125,9 +125,17 @@ namespace CysaRix.Tests.SiteColumns
         public void TheValidationFormulaIsSavedFromItsSectionAndAppliedOnSave()
         {
             string list = _site.CreateList("Orders");
+            // A formula naming no column of the list is refused, with the page as typed, and no column is left.
+            string page = AddColumn(list, "Stage", "0", -1, Validation + "ifcFormula$VldFormula", "[Stgae]<>\"Closed\"");
+            Assert.Contains("refers to a column that does not exist", page);
+            Assert.Contains("[Stgae]&lt;&gt;&quot;Closed&quot;</textarea>", page);
+            Assert.DoesNotContain(">Stage</a>", _site.Get("_layouts/listedit.aspx?List=" + list));
             AddColumn(list, "Stage", "0", -1, Validation + "ifcFormula$VldFormula", "[Stage]<>\"Closed\"", Validation + "ifcMessage$VldMessage", "An order cannot start closed.");
-            string page = _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Stage");
+            page = _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Stage");
             Assert.Contains("=[Stage]&lt;&gt;&quot;Closed&quot;</textarea>", page);
+            // An unreadable one is refused on the edit page too, and the column keeps its own.
+            Assert.Contains("syntax error", _site.Browser.Submit(page, Validation + "ifcFormula$VldFormula", "=LEN([Stage])/2<=3)", Main + "OkButton", "OK"));
+            Assert.Contains("=[Stage]&lt;&gt;&quot;Closed&quot;</textarea>", _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Stage"));
 
             page = _site.AddItem("Lists/Orders", Main + "ff_Title$ctl00$TextField", "A", Main + "ff_Stage$DropDownChoice", "Closed", Main + "ff_Stage$FillInButton", "DropDownButton");
             Assert.Contains("<span class=\"ms-formvalidation\">An order cannot start closed.</span>", page);

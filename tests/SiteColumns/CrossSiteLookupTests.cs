@@ -62,8 +62,11 @@ namespace CysaRix.Tests.SiteColumns
             string page = ChooseList(list, "Depot", "Depots", out chosen);
             Assert.DoesNotMatch("\\{\\d\\}|Non Empty String", page);
             string view = Regex.Match(page, "<option (?:selected=\"selected\" )?value=\"([^\"]+)\">All Items</option>").Groups[1].Value;
-            Save(page, chosen, Editor + "ifcDisplayColumn$CheckUseFilterByView", "on", Editor + "ifcDisplayColumn$DropDownView", view,
-                Editor + "ifcDisplayColumn$CheckUsePickerDialog", "on", Editor + "ifcDisplayColumn$PickerShowFieldsPicker", "Land|tLand");
+            string[] settings = { Editor + "ifcDisplayColumn$CheckUseFilterByView", "on", Editor + "ifcDisplayColumn$DropDownView", view,
+                Editor + "ifcDisplayColumn$CheckUsePickerDialog", "on", Editor + "ifcDisplayColumn$PickerShowFieldsPicker", "Land|tLand" };
+            // The columns chosen for the picker stay over a post back (here one refused for want of a name).
+            Assert.Contains("name=\"" + Editor + "ifcDisplayColumn$PickerShowFieldsPicker\" value=\"Land|tLand\"", Save(page, SiteSession.Append(chosen, Main + "FieldTitle", string.Empty), settings));
+            Save(page, chosen, settings);
             page = AddColumn(list, "Depots", "Depots", Editor + "ifcDisplayColumn$CheckAllowMultiValue", "on");
             Assert.Contains(">Depot</a></td><td>Cross-site lookup</td>", page);
             Assert.Contains(">Depots</a></td><td>Cross-site lookup (multiple values)</td>", page);

@@ -5,8 +5,9 @@
 // (display or internal name; a name without spaces may go without brackets), the operators
 // = <> < > <= >= & + - * / ^ and the functions IF, AND, OR, NOT, SUM, AVERAGE, MIN, MAX, ABS,
 // ROUND, ISBLANK, LEN, LEFT, RIGHT, LOWER, UPPER, TRIM, TODAY and NOW. Columns' validation
-// formulas (SPValidationFormula) are evaluated by the same rules. Updating a calculated column
-// refuses (SPException) a formula naming a column the list does not have or that cannot be read.
+// formulas (SPValidationFormula) are evaluated by the same rules. Updating a calculated column, or
+// setting a column's schema with a validation formula, refuses (SPException) a formula naming a
+// column the list does not have or that cannot be read.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -65,16 +66,15 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>Throws SPException, as SharePoint's update of the column does, when its formula names a column its collection lacks or cannot be read.</summary>
-        internal static void Check(SPFieldCalculated field)
+        internal static void Check(string formula, SPFieldCollection fields)
         {
-            string formula = field.Formula;
-            if (string.IsNullOrEmpty(formula) || field.ParentFields == null)
+            if (string.IsNullOrEmpty(formula) || fields == null)
             {
                 return;
             }
             try
             {
-                new Parser(formula.Trim().TrimStart('='), field.ParentFields, null, 0).Run();
+                new Parser(formula.Trim().TrimStart('='), fields, null, 0).Run();
             }
             catch (FormulaError)
             {

@@ -266,6 +266,12 @@ namespace Microsoft.SharePoint
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(value);
+                // Setting a list's column refuses (SPException), as SharePoint does, a validation formula it cannot read.
+                XmlElement validation = doc.DocumentElement["Validation"];
+                if (validation != null && _fields != null && _fields.Contains(Id))
+                {
+                    SPCalculatedFormula.Check(validation.InnerText, _fields);
+                }
                 _schema = doc.DocumentElement;
                 ReadSettings();
             }

@@ -255,7 +255,19 @@ namespace Microsoft.SharePoint
             {
                 added = AttachField(field.Schema);
             }
-            added.OnAdded(SPAddFieldOptions.Default);
+            try
+            {
+                added.OnAdded(SPAddFieldOptions.Default);
+            }
+            catch
+            {
+                // A column its own setup refuses is not left in the list.
+                if (Contains(added.Id))
+                {
+                    Delete(added.InternalName);
+                }
+                throw;
+            }
             Save();
             return added.InternalName;
         }

@@ -612,7 +612,7 @@ namespace Microsoft.SharePoint
         /// <summary>Refuses (SPException) a formula naming a column the list does not have or that cannot be read.</summary>
         public override void Update()
         {
-            SPCalculatedFormula.Check(this);
+            SPCalculatedFormula.Check(Formula, ParentFields);
             base.Update();
         }
 

@@ -148,11 +148,14 @@ namespace Microsoft.SharePoint.WebControls
             }
         }
 
+        /// <summary>Empties the candidates; a posted selection stays where it is a candidate again.</summary>
         public void Clear()
         {
             _choices.Clear();
-            _selected.Clear();
-            _posted = false;
+            if (!_posted)
+            {
+                _selected.Clear();
+            }
         }
 
         protected override void OnInit(EventArgs e)
@@ -308,6 +311,10 @@ namespace Microsoft.SharePoint.WebControls
             foreach (string[] choice in _choices)
             {
                 data.AddRange(choice);
+            }
+            if (_posted)
+            {
+                _selected.RemoveAll(item => !_choices.Exists(choice => choice[0] == item[0]));
             }
             List<string> selected = new List<string>();
             foreach (string[] item in _selected)
