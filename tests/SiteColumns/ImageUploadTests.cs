@@ -127,7 +127,9 @@ namespace CysaRix.Tests.SiteColumns
         [Fact]
         public void EditKeepsReplacesOrDeletesThePictureAndDeletingTheItemRemovesIt()
         {
-            CreateList("Album");
+            // A required column refuses an item without a picture, and takes an upload and a kept picture.
+            CreateList("Album", Main + "FieldRequired", "on");
+            Assert.Contains("You must specify a value for this required field.", Save("Lists/Album/NewForm.aspx", "None", "2", "", null, null));
             Save("Lists/Album/NewForm.aspx", "One", "2", "first", "one.png", Png(30, 20));
             string first = PictureUrl(_site.Get("Lists/Album/DispForm.aspx?ID=1"));
 

@@ -172,6 +172,19 @@ namespace CysaRix.Tests.SiteColumns
             _site.Browser.Submit(_site.Get("Lists/Progress/EditForm.aspx?ID=2"), Main + "ff_Title$ctl00$TextField", "B", Main + "ff_Done$ctl00$TextField", "9",
                 Main + "ff_Total$ctl00$TextField", "10", Main + "SaveButton", "Save");
             Assert.Equal("flag_g.png", Icon(_site.Get("Lists/Progress/DispForm.aspx?ID=2")));
+
+            // The formula follows a renamed column; the renamed KPI keeps its forms beside a new column of its old name.
+            _site.Browser.Submit(_site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Total"), Main + "FieldTitle", "Cap", Main + "OkButton", "OK");
+            string edit = _site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Health");
+            Assert.Matches("TextFormula\"[^>]*>\\s*=\\[Done\\]/\\[Cap\\]</textarea>", edit);
+            _site.Browser.Submit(edit, SiteSession.Append(Rules("0.8", "0.5", "0", "2", "0"), Main + "FieldTitle", "Gauge", Source + "FormIndicatorValueType$IndicatorType", "RadioIndicatorCurrentItem",
+                Source + "InputFormFormula$TextFormula", "=[Done]/[Cap]", Main + "OkButton", "OK"));
+            AddColumn(list, "Health", "Number");
+            view = _site.Browser.Submit(_site.Get("Lists/Progress/EditForm.aspx?ID=2"), Main + "ff_Title$ctl00$TextField", "B", Main + "ff_Done$ctl00$TextField", "6",
+                Main + "ff_Total$ctl00$TextField", "10", Main + "ff_Health0$ctl00$TextField", "7", Main + "SaveButton", "Save");
+            Assert.Equal(new[] { "flag_g.png", "flag_y.png", "flag_r.png" }, Regex.Matches(view, "KPI/(\\w+\\.png)").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
+            Assert.Contains("<td class=\"ms-vb2\">7</td>", view);
+            Assert.Equal("flag_y.png", Icon(_site.Get("Lists/Progress/DispForm.aspx?ID=2")));
         }
 
         [Fact]

@@ -297,6 +297,10 @@ namespace CysaRix.Host.Pages
                     {
                         control.UpdateFieldValueInItem();
                     }
+                    if (!_controls.TrueForAll(control => control.IsValid))
+                    {
+                        return;
+                    }
                 }
                 if (Attachment.Visible && Attachment.PostedFile != null && Attachment.PostedFile.ContentLength > 0)
                 {

@@ -78,10 +78,12 @@ namespace CysaRix.Host.Runtime
                 return;
             }
             SPList list = spContext.Web.FindListByUrl(request.FilePath);
-            if (list != null && string.Equals(request.FilePath.TrimEnd('/'), list.RootFolder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
+            SPFolder folder = list == null ? null : spContext.Web.GetFolder(request.FilePath);
+            if (folder != null && folder.Exists)
             {
-                // A list's own URL goes to its default view.
-                context.Response.Redirect(list.DefaultViewUrl, false);
+                // A list's own URL goes to its default view, a folder's to that view of the folder.
+                bool root = string.Equals(request.FilePath.TrimEnd('/'), list.RootFolder.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase);
+                context.Response.Redirect(list.DefaultViewUrl + (root ? string.Empty : "?RootFolder=" + HttpUtility.UrlEncode(folder.ServerRelativeUrl)), false);
                 context.ApplicationInstance.CompleteRequest();
                 return;
             }

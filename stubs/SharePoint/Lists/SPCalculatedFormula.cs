@@ -7,11 +7,12 @@
 // ROUND, ISBLANK, LEN, LEFT, RIGHT, LOWER, UPPER, TRIM, TODAY and NOW. Columns' validation
 // formulas (SPValidationFormula) are evaluated by the same rules. Updating a calculated column, or
 // setting a column's schema with a validation formula, refuses (SPException) a formula naming a
-// column the list does not have or that cannot be read.
+// column the list does not have or that cannot be read. A renamed column's references follow it.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Microsoft.SharePoint
 {
@@ -87,6 +88,17 @@ namespace Microsoft.SharePoint
             {
                 throw new SPException("The formula contains a syntax error or is not supported.");
             }
+        }
+
+        /// <summary>The formula with its references to a column (bracketed, or bare outside texts and not a function) naming it by its new name.</summary>
+        internal static string Rename(string formula, string before, string after)
+        {
+            if (string.IsNullOrEmpty(formula) || string.IsNullOrEmpty(before) || before == after)
+            {
+                return formula;
+            }
+            return Regex.Replace(formula, "\"(?:[^\"]|\"\")*\"|\\[([^\\]]*)\\]|(?>([\\p{L}_][\\p{L}\\p{Nd}_]*))(?!\\s*\\()", match =>
+                string.Equals(match.Groups[1].Success ? match.Groups[1].Value : match.Groups[2].Value, before, StringComparison.OrdinalIgnoreCase) ? "[" + after + "]" : match.Value);
         }
 
         private static object Evaluate(SPFieldCalculated field, SPListItem item, int depth)
@@ -559,7 +571,7 @@ namespace Microsoft.SharePoint
             /// <summary>The item's value of a column: a number, text, TRUE/FALSE, a date, or null when empty.</summary>
             private object Column(string name)
             {
-                SPField field = _fields.GetField(name);
+                SPField field = _fields.ContainsField(name) ? _fields[name] : null;
                 if (field == null)
                 {
                     throw new MissingColumn();

@@ -266,10 +266,12 @@ namespace Microsoft.SharePoint
             {
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(value);
-                // Setting a list's column refuses (SPException), as SharePoint does, a validation formula it cannot read.
+                // Setting a list's column refuses (SPException), as SharePoint does, a validation formula it cannot read;
+                // one naming the column by the name it is being renamed from names it by the new one.
                 XmlElement validation = doc.DocumentElement["Validation"];
                 if (validation != null && _fields != null && _fields.Contains(Id))
                 {
+                    validation.InnerText = SPCalculatedFormula.Rename(validation.InnerText, _fields.SavedTitle(this), SPFieldCollection.TitleOf(doc.DocumentElement));
                     SPCalculatedFormula.Check(validation.InnerText, _fields);
                 }
                 _schema = doc.DocumentElement;

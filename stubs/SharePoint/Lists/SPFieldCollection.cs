@@ -70,10 +70,39 @@ namespace Microsoft.SharePoint
             {
                 return;
             }
+            string before = TitleOf(_schemas[index]);
+            if (before != field.Title)
+            {
+                // As in SharePoint, the formulas of the collection (its own included) name a renamed column by its new name.
+                List<XmlElement> schemas = new List<XmlElement>(_schemas) { field._schema };
+                schemas.AddRange(_fields.ConvertAll(each => each._schema));
+                foreach (XmlElement schema in schemas)
+                {
+                    foreach (XmlElement formula in new[] { schema["Formula"], schema["Validation"] })
+                    {
+                        if (formula != null)
+                        {
+                            formula.InnerText = SPCalculatedFormula.Rename(formula.InnerText, before, field.Title);
+                        }
+                    }
+                }
+            }
             _schemas[index] = Copy(field._schema);
             _version++;
             scope.Version = _version;
             Save();
+        }
+
+        /// <summary>The display name a field of the collection was last kept with (null for one not in it).</summary>
+        internal string SavedTitle(SPField field)
+        {
+            XmlElement schema = _schemas.Find(each => each.GetAttribute("ID") == field._schema.GetAttribute("ID"));
+            return schema == null ? null : TitleOf(schema);
+        }
+
+        internal static string TitleOf(XmlElement schema)
+        {
+            return schema.HasAttribute("DisplayName") ? schema.GetAttribute("DisplayName") : schema.GetAttribute("Name");
         }
 
         internal SPFieldCollection(SPList list, SPWeb web)
@@ -121,7 +150,7 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                SPField field = GetField(displayName);
+                SPField field = _fields.Find(f => f.Title == displayName) ?? GetField(displayName);
                 if (field == null)
                 {
                     throw new ArgumentException("Value does not fall within the expected range.");
@@ -130,9 +159,10 @@ namespace Microsoft.SharePoint
             }
         }
 
+        /// <summary>The field with this internal name (or, failing that, display name).</summary>
         public SPField GetField(string strName)
         {
-            return _fields.Find(f => f.Title == strName) ?? _fields.Find(f => f.InternalName == strName)
+            return _fields.Find(f => f.InternalName == strName) ?? _fields.Find(f => f.Title == strName)
                 ?? _fields.Find(f => string.Equals(f.Title, strName, StringComparison.OrdinalIgnoreCase));
         }
 

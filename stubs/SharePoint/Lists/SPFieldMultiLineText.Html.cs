@@ -1,7 +1,8 @@
 // Stand-in for SharePoint's multiple lines of text column in the list views: a rich text value is
-// shown as its HTML, a plain one encoded.
+// shown as its HTML, a plain one encoded. A required rich text column refuses markup with no text.
 using System;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace Microsoft.SharePoint
 {
@@ -10,6 +11,16 @@ namespace Microsoft.SharePoint
         public override string GetFieldValueAsHtml(object value)
         {
             return RichText ? Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty : base.GetFieldValueAsHtml(value);
+        }
+
+        public override string GetValidatedString(object value)
+        {
+            string text = base.GetValidatedString(value);
+            if (Required && RichText && Regex.Replace(text, "<[^>]*>", string.Empty).Trim().Length == 0)
+            {
+                throw new SPFieldValidationException("You must specify a value for this required field.");
+            }
+            return text;
         }
     }
 }

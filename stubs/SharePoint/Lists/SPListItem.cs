@@ -158,7 +158,7 @@ namespace Microsoft.SharePoint
             set { SetValue(_list.Fields[fieldId], value); }
         }
 
-        /// <summary>A value by display name or internal name; an unknown name throws ArgumentException.</summary>
+        /// <summary>A value by internal name or display name; an unknown name throws ArgumentException.</summary>
         public object this[string fieldName]
         {
             get
@@ -168,7 +168,7 @@ namespace Microsoft.SharePoint
                 {
                     return builtIn;
                 }
-                return GetValue(_list.Fields[fieldName]);
+                return GetValue(_list.Fields.GetField(fieldName) ?? _list.Fields[fieldName]);
             }
             set
             {

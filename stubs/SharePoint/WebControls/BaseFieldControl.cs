@@ -311,7 +311,8 @@ namespace Microsoft.SharePoint.WebControls
 
         public virtual string ErrorMessage { get; set; }
 
-        /// <summary>A required field with no value is not valid.</summary>
+        /// <summary>SharePoint's base control has no check of its own: its standard controls refuse an empty
+        /// required value; another control checks its own, and the field what is written (UpdateFieldValueInItem).</summary>
         public virtual void Validate()
         {
             if (ControlMode == SPControlMode.Display || Field == null)
@@ -319,20 +320,34 @@ namespace Microsoft.SharePoint.WebControls
                 IsValid = true;
                 return;
             }
+            bool standard = this is BaseTextField || this is DateTimeField || this is BaseChoiceField || this is LookupField || this is MultipleLookupField || this is UrlField;
             object value = Value;
-            if (Field.Required && (value == null || value.ToString().Length == 0))
+            if (standard && Field.Required && (value == null || value.ToString().Length == 0))
             {
                 IsValid = false;
                 ErrorMessage = "You must specify a value for this required field.";
             }
         }
 
+        /// <summary>Writes a valid value to the item; as in SharePoint, the field refuses (beneath the control) one it cannot take.</summary>
         public virtual void UpdateFieldValueInItem()
         {
             Validate();
             if (IsValid)
             {
-                ItemFieldValue = Value;
+                try
+                {
+                    if (Field != null)
+                    {
+                        Field.GetValidatedString(Value);
+                    }
+                    ItemFieldValue = Value;
+                }
+                catch (SPFieldValidationException error)
+                {
+                    IsValid = false;
+                    ErrorMessage = error.Message;
+                }
             }
         }
 

@@ -12,5 +12,5 @@
 <asp:Content ContentPlaceHolderID="PlaceHolderDialogBodySection" runat="server">
   <SharePoint:FormDigest ID="FormDigest1" runat="server" />
   <input type="hidden" id="SelectedNodes" runat="server" />
-  <Common:BrowseTreeView ID="browsTreeView" runat="server" />
+  <Common:BrowseTreeView ID="browsTreeView" runat="server" SelectedNodeStyle-BackColor="#CCE0FF" />
 </asp:Content>

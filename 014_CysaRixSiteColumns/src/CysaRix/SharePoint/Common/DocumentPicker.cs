@@ -305,7 +305,7 @@ namespace CysaRix.SharePoint.Common
             else
             {
                 ClientRootElementID = this.ClientID + "_Docs";
-                this.Controls.Add(new LiteralControl(string.Format("<div id={0} />", ClientRootElementID)));
+                this.Controls.Add(new LiteralControl(string.Format("<div id=\"{0}\"></div>", ClientRootElementID)));
             }
         }
     }
