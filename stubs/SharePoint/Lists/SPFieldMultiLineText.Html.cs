@@ -16,9 +16,10 @@ namespace Microsoft.SharePoint
         public override string GetValidatedString(object value)
         {
             string text = base.GetValidatedString(value);
-            if (Required && RichText && Regex.Replace(text, "<[^>]*>", string.Empty).Trim().Length == 0)
+            if (RichText)
             {
-                throw new SPFieldValidationException("You must specify a value for this required field.");
+                // The required check again, on the text without its markup.
+                base.GetValidatedString(Regex.Replace(text, "<[^>]*>", string.Empty).Trim());
             }
             return text;
         }
