@@ -166,6 +166,8 @@ namespace CysaRix.Tests.SiteColumns
 
             page = _site.Browser.Submit(_site.Get("_layouts/FldEdit.aspx?List=" + list + "&Field=Pier"), "__EVENTTARGET", Main + "onetidDeleteItem");
             Assert.DoesNotContain(">Pier", page);
+            _site.Browser.Submit(_site.Get("_layouts/FldNew.aspx?List=" + list + "&FieldType=Text"), Main + "FieldTitle", "Pier", Main + "FieldType", "Text", Main + "OkButton", "OK");
+            Assert.DoesNotContain("East", _site.Get("Lists/Landings/DispForm.aspx?ID=1"));
         }
     }
 }

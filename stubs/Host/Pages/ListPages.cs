@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.UI;
@@ -474,6 +475,12 @@ namespace CysaRix.Host.Pages
             }
             SPList list = List;
             bool isNew = Field == null;
+            Guid own = isNew ? Guid.Empty : Field.Id;
+            if (list.Fields.Any(f => f.Id != own && string.Equals(f.Title, FieldTitle.Text.Trim(), StringComparison.OrdinalIgnoreCase)))
+            {
+                Message.Text = "The column name that you entered is already in use or reserved. Choose another name.";
+                return;
+            }
             try
             {
                 SPField field = isNew ? list.Fields.CreateNewField(TypeName, FieldTitle.Text.Trim()) : Field;

@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml;
@@ -456,6 +457,11 @@ namespace Microsoft.SharePoint
                     {
                         view.ViewFields.Delete(field.InternalName);
                     }
+                }
+                foreach (SPItemData item in List._items.Concat(List._looseItems))
+                {
+                    item.Values.Remove(field.InternalName);
+                    item.Versions.ForEach(version => version.Remove(field.InternalName));
                 }
             }
             Save();
