@@ -23,7 +23,7 @@ namespace CysaRix.LicenseManager
         }
         public static FeedbackInfo Parse(string value)
         {
-            string[] items = value.Split(';');
+            string[] items = value.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             if (items != null)
             {
                 FeedbackInfo result = new FeedbackInfo();
