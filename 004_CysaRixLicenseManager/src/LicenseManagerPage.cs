@@ -248,9 +248,11 @@ namespace CysaRix.LicenseManager
                     TryCatch.Run(
                         delegate
                         {
-                            requestStream = feedbackRequest.GetRequestStream();
-                            requestStream.Write(data, 0, data.Length);
-                            requestStream.Close();
+                            using (requestStream = feedbackRequest.GetRequestStream())
+                            {
+                                requestStream.Write(data, 0, data.Length);
+                                requestStream.Close();
+                            }
 
                             //Read the response and update the local list
                             HttpWebResponse feedbackResponse = (HttpWebResponse)feedbackRequest.GetResponse();
