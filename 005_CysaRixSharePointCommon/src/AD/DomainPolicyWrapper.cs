@@ -297,7 +297,7 @@ namespace CysaRix.SharePoint.Common.AD
             {
                 bool bLockoutOnBadPasswordAttempt = false;
 
-                if( Lockout )
+                if( IsInitialized && Lockout )
                 {
                     DateTime? dtLastBadPasswordAttempt = m_principal.LastBadPasswordAttempt;
                     if( dtLastBadPasswordAttempt.HasValue )
