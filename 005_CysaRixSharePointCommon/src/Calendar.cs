@@ -554,12 +554,12 @@ namespace CysaRix.SharePoint.Common
         {
             string result = "";
 
-            // The value is treated as UTC and shifted to the site's time zone before the date part
-            // is taken. A value that is already local would therefore be shifted twice.
-            DateTime localTime = RegionalSettings.TimeZone.UTCToLocalTime(dt);
+            // The value is taken as it is, with no time-zone shift, matching how the text box is
+            // read back and how the hour and minute lists are filled.
+            DateTime localTime = dt;
             var simpleDate = new SimpleDate(localTime.Year, localTime.Month, localTime.Day);
 
-            // The UTCToLocalTime() uses Gregorian calendar and converts it to wrong hijri date.
+            // The date parts above are in the Gregorian calendar and give a wrong hijri date.
             // We need to convert the incorrect date by converting it to julian day in the base calendar ...
             if (DateOptions.CalendarType != SPCalendarType.Gregorian)
             {
