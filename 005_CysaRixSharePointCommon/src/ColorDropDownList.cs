@@ -87,6 +87,11 @@ namespace CysaRix.SharePoint.Common
             set
             {
                 ControlUtility.SetViewStateValue<string>(this.ViewState, "UserDefinedOptionName", value, "User Defined");
+
+                if (AllowUserDefinedColor && Items.Count > 0)
+                {
+                    Items[0].Text = UserDefinedText;
+                }
             }
         }
 
