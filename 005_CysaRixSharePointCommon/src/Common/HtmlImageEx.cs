@@ -39,7 +39,7 @@ namespace CysaRix.SharePoint.Common.Common
     {
      var resolved = ResolveClientUrl( src );
      Style[ System.Web.UI.HtmlTextWriterStyle.Filter ] = 
-      String.Format( "progid:DXImageTransform.Microsoft.AlphaImageLoader(src='{0}'),sizingMethod=scale);", resolved );
+      String.Format( "progid:DXImageTransform.Microsoft.AlphaImageLoader(src='{0}',sizingMethod=scale);", resolved );
      // This writes a src attribute directly. The src is then cleared so the base class does not
      // write a second one.
      writer.WriteAttribute( "src", "/_layouts/images/blank.gif" );
