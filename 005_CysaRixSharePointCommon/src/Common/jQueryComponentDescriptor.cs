@@ -162,9 +162,8 @@ namespace CysaRix.SharePoint.Common.Common
                         }
                         sb.Append(pair.Key);
                         sb.Append(":");
-                        // Event handlers go through QuoteString without surrounding quotes, so the
-                        // fn text itself becomes the code.
-                        sb.Append(JavaScriptSerializer.JavaScriptString.QuoteString(pair.Value));
+                        // Event handlers are appended as is, so the fn text itself becomes the code.
+                        sb.Append(pair.Value);
                     }
                 }
 
