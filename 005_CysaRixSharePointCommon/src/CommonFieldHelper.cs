@@ -84,6 +84,9 @@ namespace CysaRix.SharePoint.Common
         private static Dictionary<int, Dictionary<string, object>>
                 staticPropertyList = new Dictionary<int, Dictionary<string, object>>();
 
+        // Guards all static caches below, since requests may run concurrently.
+        private static readonly object staticLock = new object();
+
         // Same as staticPropertyList, but for attributes that are added into XML object.
         // Mainly used for new fields
         private static Dictionary<int, Dictionary<string, object>>
@@ -258,17 +261,20 @@ namespace CysaRix.SharePoint.Common
             TryCatch.Run(delegate
             {
                 int contextId = ContextId;
-                if (staticPropertyList.ContainsKey(contextId))
-                    staticPropertyList.Remove(contextId);
+                lock (staticLock)
+                {
+                    if (staticPropertyList.ContainsKey(contextId))
+                        staticPropertyList.Remove(contextId);
 
-                if (staticFieldAttributeList.ContainsKey(contextId))
-                    staticFieldAttributeList.Remove(contextId);
+                    if (staticFieldAttributeList.ContainsKey(contextId))
+                        staticFieldAttributeList.Remove(contextId);
 
-                if (staticFieldChoices.ContainsKey(contextId))
-                    staticFieldChoices.Remove(contextId);
+                    if (staticFieldChoices.ContainsKey(contextId))
+                        staticFieldChoices.Remove(contextId);
 
-                if (staticFieldValidations.ContainsKey(contextId))
-                    staticFieldValidations.Remove(contextId);
+                    if (staticFieldValidations.ContainsKey(contextId))
+                        staticFieldValidations.Remove(contextId);
+                }
 
                 // Reloads properties so later reads see the stored values rather than the cleared
                 // cache.
@@ -326,10 +332,13 @@ namespace CysaRix.SharePoint.Common
             object result = null;
             // Once a cache for new fields exists in this context, reads use only that cache, so
             // values stored in the instance dictionary are not seen until AfterUpdate removes it.
-            var propertyCollection =
-                (staticPropertyList.ContainsKey(ContextId)) ? staticPropertyList[ContextId] : Properties;
-            if (propertyCollection != null && propertyCollection.ContainsKey(propertyName))
-                result = propertyCollection[propertyName];
+            lock (staticLock)
+            {
+                var propertyCollection =
+                    (staticPropertyList.ContainsKey(ContextId)) ? staticPropertyList[ContextId] : Properties;
+                if (propertyCollection != null && propertyCollection.ContainsKey(propertyName))
+                    result = propertyCollection[propertyName];
+            }
             return result;
         }
 
@@ -345,7 +354,9 @@ namespace CysaRix.SharePoint.Common
         {
             // Writes go to the shared cache only when that cache already exists; the first write
             // for a new field must pass newField as true.
-            bool isNew = staticPropertyList.ContainsKey(ContextId);
+            bool isNew;
+            lock (staticLock)
+                isNew = staticPropertyList.ContainsKey(ContextId);
             SetPropertyValue(propertyName, propertyValue, isNew);
         }
 
@@ -353,10 +364,13 @@ namespace CysaRix.SharePoint.Common
         {
             if (newField)
             {
-                if (!staticPropertyList.ContainsKey(ContextId))
-                    staticPropertyList.Add(ContextId, new Dictionary<string, object>());
+                lock (staticLock)
+                {
+                    if (!staticPropertyList.ContainsKey(ContextId))
+                        staticPropertyList.Add(ContextId, new Dictionary<string, object>());
 
-                staticPropertyList[ContextId][propertyName] = propertyValue;
+                    staticPropertyList[ContextId][propertyName] = propertyValue;
+                }
             }
             else
                 Properties[propertyName] = propertyValue;
@@ -378,10 +392,13 @@ namespace CysaRix.SharePoint.Common
             {
                 // Keyed by context only, so two new fields in the same context share one attribute
                 // set.
-                if (!staticFieldAttributeList.ContainsKey(ContextId))
-                    staticFieldAttributeList.Add(ContextId, new Dictionary<string, object>());
+                lock (staticLock)
+                {
+                    if (!staticFieldAttributeList.ContainsKey(ContextId))
+                        staticFieldAttributeList.Add(ContextId, new Dictionary<string, object>());
 
-                staticFieldAttributeList[ContextId][attrName] = attrValue;
+                    staticFieldAttributeList[ContextId][attrName] = attrValue;
+                }
             }
         }
 
@@ -406,11 +423,15 @@ namespace CysaRix.SharePoint.Common
             {
                 result = GetFieldAttributeValue(Field, attrName);
             }
-            else if (staticFieldAttributeList.ContainsKey(ContextId))
+            else
             {
-                object attrValue;
-                if (staticFieldAttributeList[ContextId].TryGetValue(attrName, out attrValue) && attrValue != null)
-                    result = ToFieldAttributeValue(attrValue);
+                lock (staticLock)
+                {
+                    object attrValue;
+                    if (staticFieldAttributeList.ContainsKey(ContextId) &&
+                        staticFieldAttributeList[ContextId].TryGetValue(attrName, out attrValue) && attrValue != null)
+                        result = ToFieldAttributeValue(attrValue);
+                }
             }
             return result;
         }
@@ -429,10 +450,13 @@ namespace CysaRix.SharePoint.Common
             }
             else
             {
-                if (!staticFieldChoices.ContainsKey(ContextId))
-                    staticFieldChoices.Add(ContextId, choices);
-                else
-                    staticFieldChoices[ContextId] = choices;
+                lock (staticLock)
+                {
+                    if (!staticFieldChoices.ContainsKey(ContextId))
+                        staticFieldChoices.Add(ContextId, choices);
+                    else
+                        staticFieldChoices[ContextId] = choices;
+                }
             }
         }
 
@@ -448,10 +472,13 @@ namespace CysaRix.SharePoint.Common
             else
             {
                 var choice = new KeyValuePair<string, string>(formula, message);
-                if (!staticFieldValidations.ContainsKey(ContextId))
-                    staticFieldValidations.Add(ContextId, choice);
-                else
-                    staticFieldValidations[ContextId] = choice;
+                lock (staticLock)
+                {
+                    if (!staticFieldValidations.ContainsKey(ContextId))
+                        staticFieldValidations.Add(ContextId, choice);
+                    else
+                        staticFieldValidations[ContextId] = choice;
+                }
             }
         }
 
@@ -492,30 +519,33 @@ namespace CysaRix.SharePoint.Common
         private void ConfigureSchemaXml()
         {
             var xmlField = GetXmlField();
-            //  Apply cached attributes
-            if (staticFieldAttributeList.ContainsKey(ContextId))
+            lock (staticLock)
             {
-                var attributes = staticFieldAttributeList[ContextId];
-                foreach (var entry in attributes)
+                //  Apply cached attributes
+                if (staticFieldAttributeList.ContainsKey(ContextId))
                 {
-                    string attrName = entry.Key;
-                    object attrValue = entry.Value;
-                    SetFieldAttributeValue(xmlField, attrName, attrValue);
+                    var attributes = staticFieldAttributeList[ContextId];
+                    foreach (var entry in attributes)
+                    {
+                        string attrName = entry.Key;
+                        object attrValue = entry.Value;
+                        SetFieldAttributeValue(xmlField, attrName, attrValue);
+                    }
                 }
-            }
 
-            //  Apply cached choices
-            if (staticFieldChoices.ContainsKey(ContextId))
-            {
-                var choices = staticFieldChoices[ContextId];
-                SetFieldChoicesValue(xmlField, choices);
-            }
+                //  Apply cached choices
+                if (staticFieldChoices.ContainsKey(ContextId))
+                {
+                    var choices = staticFieldChoices[ContextId];
+                    SetFieldChoicesValue(xmlField, choices);
+                }
 
-            //  Apply cached validation formulas and messages
-            if (staticFieldValidations.ContainsKey(ContextId))
-            {
-                KeyValuePair<string, string> validation = staticFieldValidations[ContextId];
-                SetFieldValidationValue(xmlField, validation.Key, validation.Value);
+                //  Apply cached validation formulas and messages
+                if (staticFieldValidations.ContainsKey(ContextId))
+                {
+                    KeyValuePair<string, string> validation = staticFieldValidations[ContextId];
+                    SetFieldValidationValue(xmlField, validation.Key, validation.Value);
+                }
             }
 
             //  Copy properties to attributes, because attributes are only currently supported way
@@ -727,10 +757,8 @@ namespace CysaRix.SharePoint.Common
             else
             {
                 xmlFieldChoices = xmlField.OwnerDocument.CreateElement("CHOICES");
-                // ImportNode adds a copy, so the local node stays detached; the choices below then
-                // go into a node that is not in the document, and a schema with no CHOICES keeps
-                // none.
-                xmlField.AppendChild(xmlField.OwnerDocument.ImportNode(xmlFieldChoices, true));
+                // The new node is appended directly, so the choices below go into the document.
+                xmlField.AppendChild(xmlFieldChoices);
             }
 
             //  Iterate through all provided choices and add into xml field file.
