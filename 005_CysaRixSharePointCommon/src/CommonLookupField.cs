@@ -379,7 +379,7 @@ namespace CysaRix.SharePoint.Common
     /// <returns></returns>
     private FilterParam GetFilterParam()
     {
-      return new FilterParam() { ViewId = this.ListViewFilter, DocumentViewMode = this.DocumentViewMode, FolderId = this.SubFolderFilter };
+      return new FilterParam() { ViewId = this.UseFilterByListView ? this.ListViewFilter : null, DocumentViewMode = this.DocumentViewMode, FolderId = this.UseFilterBySubFolder ? this.SubFolderFilter : DEFAULT_FILTER_SUBFOLDER };
     }
 
     /// <summary>
@@ -471,9 +471,10 @@ namespace CysaRix.SharePoint.Common
 			[System.Diagnostics.CodeAnalysis.SuppressMessage( "Microsoft.Usage", "CA2236" )]
 			get
 			{
-				// New and edit forms get no JSLink so that server-side controls render there. This
-				// relies on an HTTP context being present.
-				string currentPage = System.Web.HttpContext.Current.Request.Url.AbsolutePath.ToLower();
+				// New and edit forms get no JSLink so that server-side controls render there. Without
+				// an HTTP context the page is treated as neither form.
+				System.Web.HttpContext httpContext = System.Web.HttpContext.Current;
+				string currentPage = httpContext == null ? string.Empty : httpContext.Request.Url.AbsolutePath.ToLower();
 
 				if( currentPage.Contains( "/editform" ) || currentPage.Contains( "/newform" ) )
 					return null;
