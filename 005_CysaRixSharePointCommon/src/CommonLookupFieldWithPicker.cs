@@ -26,14 +26,16 @@ namespace CysaRix.SharePoint.Common {
 
                     if (Field.Required) {
                         if (AllowMultipleValues) {
-                            if (((List<SPFieldLookupValue>)(this.Value as SPFieldLookupValueCollection)).Count == 0) {
+                            SPFieldLookupValueCollection multiValue = this.Value as SPFieldLookupValueCollection;
+                            if (multiValue == null || ((List<SPFieldLookupValue>)multiValue).Count == 0) {
                                 ErrorMessage = SPResource.GetString("MissingRequiredField", new object[0]);
                                 IsValid = false;
                             }
                         } else {
                             // An unset single value has a LookupId of zero, which counts as
                             // missing.
-                            if ((this.Value as SPFieldLookupValue).LookupId <= 0) {
+                            SPFieldLookupValue singleValue = this.Value as SPFieldLookupValue;
+                            if (singleValue == null || singleValue.LookupId <= 0) {
                                 ErrorMessage = SPResource.GetString("MissingRequiredField", new object[0]);
                                 IsValid = false;
                             }
