@@ -52,7 +52,7 @@ public class CommonSiteMapPath : SiteMapPath
                 SPList list = SPContext.Current.List;
                 CreateItem(SiteMapNodeItemType.Parent, list.Title, list.DefaultViewUrl);
                 CreateSeparator();
-                string listSettingsUrl = string.Format("{0}/_layouts/listedit.aspx?List={1}", list.ParentWeb.ServerRelativeUrl, SPHttpUtility.UrlKeyValueEncode(list.ID));
+                string listSettingsUrl = string.Format("{0}/_layouts/listedit.aspx?List={1}", list.ParentWeb.ServerRelativeUrl.TrimEnd('/'), SPHttpUtility.UrlKeyValueEncode(list.ID));
                 CreateItem(SiteMapNodeItemType.Parent, ResourceUtility.GetResourceString("lstsetng_settings"), listSettingsUrl);
 
                 if (!string.IsNullOrEmpty(CurrentPageTitle))
