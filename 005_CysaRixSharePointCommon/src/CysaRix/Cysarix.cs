@@ -220,6 +220,7 @@ namespace Cysarix
                 }
             }
 
+            CloseEnumeratedWebs();
             _sites.Clear();
             _webs.Clear();
             _lists.Clear();
@@ -371,9 +372,10 @@ namespace Cysarix
         {
             if (_enumerateWebs)
             {
+                CloseEnumeratedWebs();
                 Webs = new List<SPWeb>();
-                // This root web and the subwebs are not added to the caches, so Dispose does not
-                // close them.
+                // This root web and the subwebs are not added to the caches; they are closed when
+                // webs are enumerated again or by Dispose.
                 var rootWeb = Site.OpenWeb();
                 Webs.Add(rootWeb);
                 var subWebs = rootWeb.GetSubwebsForCurrentUser();
@@ -381,6 +383,21 @@ namespace Cysarix
                 {
                     Webs.Add(sb);
                 }
+            }
+        }
+
+        void CloseEnumeratedWebs()
+        {
+            if (Webs != null)
+            {
+                foreach (SPWeb web in Webs)
+                {
+                    if (web != null)
+                    {
+                        web.Close();
+                    }
+                }
+                Webs = null;
             }
         }
 
