@@ -145,8 +145,9 @@ namespace CysaRix.SharePoint.Common
                     saveEmail = delegate()
                     {
                         using (SPSite siteElevated = new SPSite(web.Site.ID))
+                        using (SPWeb webElevated = siteElevated.OpenWeb(web.ID))
                         {
-                            using (SPWeb _web = OpenWeb(emailStore, web))
+                            using (SPWeb _web = OpenWeb(emailStore, webElevated))
                             {
                                 // Needed so the item can be added while the request is a GET.
                                 _web.AllowUnsafeUpdates = true;
