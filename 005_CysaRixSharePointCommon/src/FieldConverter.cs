@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Security;
+using Microsoft.SharePoint.Utilities;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using Microsoft.SharePoint.WebControls;
@@ -72,7 +73,7 @@ internal class FieldConverter : WebControl
             this._btnConvert.CausesValidation = false;
             this._btnConvert.CssClass = "ms-ButtonHeightWidth2";
             this._btnConvert.Click += new EventHandler(this.BtnConvert_Click);
-            this._btnConvert.Attributes["onclick"] = string.Format("return confirm('{0}')", this._params.Convert_ConfirmMessage);
+            this._btnConvert.Attributes["onclick"] = string.Format("return confirm('{0}')", SPHttpUtility.EcmaScriptStringLiteralEncode(this._params.Convert_ConfirmMessage));
 
             cell.Controls.Add(this._btnConvert);
 
@@ -87,7 +88,7 @@ internal class FieldConverter : WebControl
         {
             if (null == _params.Field)
             {
-                this._btnConvert.Attributes["disabled"] = ( 0 < this._columns.SelectedIndex ) ? "" : "disabled";
+                if ( 0 < this._columns.SelectedIndex ) this._btnConvert.Attributes.Remove("disabled"); else this._btnConvert.Attributes["disabled"] = "disabled";
                 this._columns.Attributes["onchange"] = string.Format("document.getElementById('{0}').disabled = ( 0 < this.selectedIndex ) ? '' : 'disabled';", this._btnConvert.ClientID);
             }
         });
