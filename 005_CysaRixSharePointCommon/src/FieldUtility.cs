@@ -493,11 +493,9 @@ namespace CysaRix.SharePoint.Common
         public static System.Collections.ArrayList SortFields(SPFieldCollection fields, HttpContext context)
         {
             ArrayList sortedFields = null;
-            using (SPWeb web = SPControl.GetContextWeb( context ))
-            {
-                // The sort order follows the context web's locale.
-                sortedFields = UnsecuredLayoutsPageBase.SortFields(fields, web.Locale);
-            }
+            SPWeb web = SPControl.GetContextWeb( context );
+            // The sort order follows the context web's locale.
+            sortedFields = UnsecuredLayoutsPageBase.SortFields(fields, web.Locale);
             return sortedFields;
         }
 
