@@ -76,8 +76,15 @@ namespace CysaRix.SharePoint.Common
                 var fileUrl = GetFileSettingsUrl(list, key + ".xml");
                 byte[] buffer = XMLSerializer.SerializeToBytes(listSettings, typeListSettings);
                 SPFile file = listWeb.GetFile(fileUrl);
-                file.SaveBinary(buffer);
-                file.Update();
+                if (file.Exists)
+                {
+                    file.SaveBinary(buffer);
+                    file.Update();
+                }
+                else
+                {
+                    listWeb.Files.Add(fileUrl, buffer, true);
+                }
             }
             else
             {
