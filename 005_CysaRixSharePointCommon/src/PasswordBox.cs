@@ -28,6 +28,15 @@ namespace CysaRix.SharePoint.Common
             }
         }
 
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+
+            // Registered before the page loads its view state, which then holds the password
+            // encrypted.
+            Page.RegisterRequiresViewStateEncryption();
+        }
+
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);

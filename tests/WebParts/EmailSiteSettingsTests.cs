@@ -39,6 +39,7 @@ namespace CysaRix.Tests.WebParts
                 };
                 page = _site.Browser.Submit(page, SiteSession.Append(values, Ad + "FormADUser$TxtPassword", "wrong"));
                 Assert.Contains("Failed to connect with the account given.", page);
+                Assert.DoesNotContain("wrong", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Match(page, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value)));
                 _site.Browser.Submit(page, SiteSession.Append(values, Ad + "FormADUser$TxtPassword", "Adm1n!2026"));
                 Assert.Equal("/_layouts/settings.aspx", _site.Browser.Url.AbsolutePath);
                 string farm = File.ReadAllText(_site.DataFile);
