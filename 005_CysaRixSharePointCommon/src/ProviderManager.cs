@@ -87,7 +87,7 @@ namespace CysaRix.SharePoint.Common
 
     public bool EnsureMembershipProvider(bool force, out string errorMessage)
     {
-      bool ok = false;
+      bool ok = !force && null != _provider;
       errorMessage = "";
       if (force || null == _provider)
       {
