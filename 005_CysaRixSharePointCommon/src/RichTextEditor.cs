@@ -98,7 +98,7 @@ namespace CysaRix.SharePoint.Common
                     _editableRegion.Attributes["contentEditable"] = "true";
                     _editableRegion.Attributes["InputFieldId"] = this.ClientID + "content";
                     _editableRegion.Attributes["ContentEditor"] = "True";
-                    _editableRegion.Attributes["AllowScripts"] = "True";
+                    _editableRegion.Attributes["AllowScripts"] = "False";
                     _editableRegion.Attributes["AllowWebParts"] = "False";
                     this.Page.ClientScript.RegisterHiddenField(this.ClientID + "content", this.HTML);
 
