@@ -649,17 +649,15 @@ namespace CysaRix.SharePoint.Common
             string fullUrl = CysaRix.SharePoint.Common.Utility.Url.GetAbsoluteUrl(fileUrl, SPContext.Current.Site);
             SecurityUtility.RunWithoutAccessDenied(delegate()
             {
+                SPSite site = null;
+                SPWeb web = null;
                 try
                 {   //entire operation must be done under ElevatedPrivileges (you can only access a file/folder by fullUrl if you open the site with adminToken
-                    // The site and web are disposed when the block ends. The returned SPFile or
-                    // SPFolder is used after its web has been disposed.
-                    using (SPSite site = new SPSite(fullUrl))
-                    {
-                        using (SPWeb web = site.OpenWeb())
-                        {
-                            result = web.GetFileOrFolderObject(fileUrl);
-                        }
-                    }
+                    // The site and web stay open while a file or folder is returned, because the
+                    // returned SPFile or SPFolder depends on them. They are disposed when nothing is found.
+                    site = new SPSite(fullUrl);
+                    web = site.OpenWeb();
+                    result = web.GetFileOrFolderObject(fileUrl);
                 }
                 catch (Exception)
                 {
@@ -668,6 +666,8 @@ namespace CysaRix.SharePoint.Common
                 // With throwError false, a lookup failure simply returns null.
                 if (result == null)
                 {
+                    if (web != null) web.Dispose();
+                    if (site != null) site.Dispose();
                     if (throwError)
                         throw new System.IO.FileNotFoundException();
                 }
