@@ -94,6 +94,22 @@ namespace CysaRix.SharePoint.Common
 								// a Or b Or c
 								operand = QueryBuilder.UnionOperands(queryOperandList, "Or");
 							}
+							else
+							{
+								List<string> wordOperandList = new List<string>();
+								foreach (string word in searchWords)
+								{
+									List<string> fieldOperandList = new List<string>();
+									foreach (SPField field in fields)
+									{
+										fieldOperandList.Add(QueryBuilder.BuildQueryOperand(field, SecurityElement.Escape(word), GetSearchArithmeticOperator(field)));
+									}
+
+									wordOperandList.Add(QueryBuilder.UnionOperands(fieldOperandList, "Or"));
+								}
+
+								operand = QueryBuilder.UnionOperands(wordOperandList, "And");
+							}
 						}
 					}
 				}
@@ -248,9 +264,9 @@ namespace CysaRix.SharePoint.Common
 				searchValue = Regex.Replace(searchValue, "( )+", " ");
 
 				// 区切り文字１文字で、文字列を分割して返す
-				string[] arrExtractString = searchValue.Split(SeparateWordsSymbols);
+				string[] arrExtractString = searchValue.Split(SeparateWordsSymbols, StringSplitOptions.RemoveEmptyEntries);
 
-				// Empty pieces are kept; for example, "a, b" splits into "a", "", "b". Beyond
+				// Empty pieces are dropped; for example, "a, b" splits into "a", "b". Beyond
 				// three pieces, only the three longest remain.
 				if (arrExtractString.Length > MaximumSearchWords)
 				{
