@@ -728,11 +728,9 @@ namespace CysaRix.SharePoint.Common
                             if (_web.DoesUserHavePermissions(site.RootWeb.CurrentUser.LoginName, SPBasePermissions.ViewPages | SPBasePermissions.OpenItems | SPBasePermissions.ViewListItems) &&
                                 GetListById(_web.Lists, listId) != null)
                             {
-                                using (SPWeb web = site.OpenWeb(_web.ID))
-                                {
-                                    list = GetListById(web.Lists, listId);
-                                    return false;
-                                }
+                                SPWeb web = site.OpenWeb(_web.ID);
+                                list = GetListById(web.Lists, listId);
+                                return false;
                             }
                             return true;
                         };
@@ -2045,6 +2043,10 @@ namespace CysaRix.SharePoint.Common
                             return UserIncludedType.InGroup;
                         }
 
+                        if (loginUserName.IndexOf('\\') == -1)
+                        {
+                            return UserIncludedType.None;
+                        }
                         string domain = loginUserName.Split('\\')[0];
                         string user1 = loginUserName.Split('\\')[1];
                         string group1 = userOrGroup.IndexOf('\\') == -1 ? userOrGroup : userOrGroup.Split('\\')[1];
