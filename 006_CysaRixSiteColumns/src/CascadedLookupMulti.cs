@@ -92,10 +92,11 @@ namespace CysaRix.SiteColumns
 			}
 			set
 			{
-        // Clearing the flag makes the next SetFieldControlValue reload the picker even if the same
-        // object is passed.
+        // Clearing the flag and the cached ids makes SetFieldControlValue reload the picker from
+        // the new value even if the same object is passed.
         m_hasValueSet = false;
-        m_value = value;
+        _itemIDs = null;
+        SetFieldControlValue(value);
 			}
 		}
 
