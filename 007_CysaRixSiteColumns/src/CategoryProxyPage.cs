@@ -37,7 +37,7 @@ namespace CysaRix.SiteColumns
                                 string fieldInternalName = Request.Form["TooltipColumn"];
                                 SPField hintField = Utility.GetFieldByInternalName(list.Fields, fieldInternalName);
                                 if (hintField == null)
-                                    throw new CategoryException(string.Format(CysaRix_Category.Error_TooltipColumnIsNotFounded, fieldInternalName));
+                                    throw new CategoryException(string.Format(CysaRix_Category.Error_TooltipColumnIsNotFounded, System.Web.HttpUtility.HtmlEncode(fieldInternalName)));
 
                                 string idSTR = Request.Form["ItemId"];
                                 int idValue = int.Parse(idSTR, CultureInfo.InstalledUICulture);
