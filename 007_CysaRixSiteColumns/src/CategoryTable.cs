@@ -530,8 +530,17 @@ namespace CysaRix.SiteColumns
                     ColorDropDownList colorCombo = m_Table.Rows[i].Cells[4].Controls[0] as ColorDropDownList;
                     // Adds back the "#" that the hex box leaves out, so ColorTranslator parses
                     // "FF0000" as "#FF0000".
-                    colorCombo.SelectedColor = System.Drawing.ColorTranslator.FromHtml("#" + textboxHTML.Text);
-                    CategoriesInternal[i - 1].Color = System.Drawing.ColorTranslator.FromHtml("#" + textboxHTML.Text);
+                    Color parsedColor;
+                    try
+                    {
+                        parsedColor = System.Drawing.ColorTranslator.FromHtml("#" + textboxHTML.Text);
+                    }
+                    catch (Exception)
+                    {
+                        parsedColor = CategoriesInternal[i - 1].Color;
+                    }
+                    colorCombo.SelectedColor = parsedColor;
+                    CategoriesInternal[i - 1].Color = parsedColor;
 
                 }
 
