@@ -553,6 +553,8 @@ namespace CysaRix.SiteColumns
 						"PermMask"
 					});
 
+					spQuery.ViewAttributes = "Scope=\"Recursive\"";
+
 					SPListItemCollection items = list.GetItems(spQuery);
 					for (int i = 0; i < items.Count; i++)
 					{
