@@ -401,7 +401,19 @@ using CysaRix.SiteColumns.Resources.RunTime;
                             case DiscussionFieldControl.CommentCommand.Delete:
                             if (canChangeComment)
                             {
+                                if (-1 != this.EditRecordID)
+                                {
+                                    this.SaveCommentChanges(records, this.EditRecordID);
+                                }
                                 records.RemoveAt(commentIndex);
+                                if (this.EditRecordID == commentIndex)
+                                {
+                                    this.EditRecordID = -1;
+                                }
+                                else if (this.EditRecordID > commentIndex)
+                                {
+                                    this.EditRecordID--;
+                                }
                             }
                             break;
                         case DiscussionFieldControl.CommentCommand.Edit:

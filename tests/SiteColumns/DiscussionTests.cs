@@ -145,6 +145,22 @@ namespace CysaRix.Tests.SiteColumns
         }
 
         [Fact]
+        public void AnEntryBeingEditedKeepsItsChangesWhenAnEarlierEntryIsDeleted()
+        {
+            string list = _site.CreateList("Minutes");
+            SaveColumn(list, true, Entries + "RadioChronologicalOrder", "0", Entries + "CheckCommentEditing$0", "1");
+            _site.AddItem("Lists/Minutes", Main + "ff_Title$ctl00$TextField", "Board", Main + "ff_Thread$ctl00$TextField", "First point");
+            AddEntry(_site.Browser, "Lists/Minutes", "Board", "Second point");
+
+            string page = _site.Browser.Submit(Command(_site.Browser, "Lists/Minutes", "0_1"), "__EVENTTARGET", Main + "ff_Thread", "__EVENTARGUMENT", "1_0",
+                Main + "ff_Thread$CommentEditor", "Second point, amended", Main + "ff_Thread$ctl00$TextField", "");
+            Save(_site.Browser, page, "Board", Main + "ff_Thread$CommentEditor", "Second point, amended");
+            string shown = _site.Get("Lists/Minutes/DispForm.aspx?ID=1");
+            Assert.Contains("Second point, amended", shown);
+            Assert.DoesNotContain("First point", shown);
+        }
+
+        [Fact]
         public void ANewColumnImportsTheVersionsOfAnAppendOnlyColumn()
         {
             string list = _site.CreateList("Incidents");
