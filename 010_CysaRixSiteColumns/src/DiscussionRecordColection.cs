@@ -107,11 +107,11 @@ namespace CysaRix.SiteColumns
                 if(web != null  && 0 < this.UserID && !string.IsNullOrEmpty(this.UserName))
                 {
                     uriTemplate = string.Format("{0}/_layouts/userdisp.aspx?ID={1}" , web.Url,  this.UserID);
-                    author = string.Format("<a href='{0}'>{1}</a>", uriTemplate, this.UserName);
+                    author = string.Format("<a href='{0}'>{1}</a>", uriTemplate, SPEncode.HtmlEncode(this.UserName));
                 }
                 else
                 {
-                    author = this.UserName;
+                    author = SPEncode.HtmlEncode(this.UserName);
                 }
             }
 
