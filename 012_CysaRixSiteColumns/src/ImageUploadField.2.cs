@@ -73,6 +73,7 @@ namespace CysaRix.SiteColumns
                         {
                             Url = multiCol[0],
                             Description = multiCol.Count > 1 ? multiCol[1] : "",
+                            InternalData = multiCol.Count > 2 ? multiCol[2] : "",
                             Icon = multiCol.Count > 3 ? multiCol[3] : "",
                         };
                     }
