@@ -81,6 +81,7 @@ namespace CysaRix.SiteColumns
                 using(var manager = new ImageUploadEventReceiverManager(true)) 
                 {
                     var query = new SPQuery();
+                    query.ViewAttributes = "Scope=\"Recursive\"";
                     // Only the image fields are requested, which keeps the item load small.
                     query.ViewFields = QueryBuilder.BuildViewFieldsPart(field_images.ToArray());
                     SPListItemCollection items = list.GetItems(query);
