@@ -93,7 +93,7 @@ namespace CysaRix.SiteColumns
             // Needs at least two choices defined on the field.
             if (null != fieldChoice && null != ((SPFieldMultiChoice)fieldChoice).Choices && 1 < ((SPFieldMultiChoice)fieldChoice).Choices.Count)
             {
-                string idxNeutral = KPIFormulaBuilder.BuildFormulaIfOperand(fieldChoice.Title, arrWarningBalues, "1", "0");
+                string idxNeutral = 0 < arrWarningBalues.Count ? KPIFormulaBuilder.BuildFormulaIfOperand(fieldChoice.Title, arrWarningBalues, "1", "0") : "0";
                 // Goal values are tested before warning values, so a value in both lists yields 2.
                 // With goals ["A","B"] the result is IF([T]="A",2,IF([T]="B",2,<warning test>)).
                 result = KPIFormulaBuilder.BuildFormulaIfOperand(fieldChoice.Title, arrGoalValues, "2", idxNeutral);
