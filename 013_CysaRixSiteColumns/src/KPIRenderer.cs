@@ -512,7 +512,7 @@ namespace CysaRix.SiteColumns
             {
                 SPList list = item.ParentList;
                 SPField goalField = CysaRix.SharePoint.Common.Utility.GetFieldByInternalName(list.Fields, columnName);
-                double? fieldValueDouble = GetFieldValueDouble(item, goalField);
+                double? fieldValueDouble = goalField != null ? GetFieldValueDouble(item, goalField) : null;
                 if (fieldValueDouble != null)
                 {
                     result = (double)fieldValueDouble;
