@@ -153,9 +153,12 @@ namespace CysaRix.SiteColumns
                         LinkToDocumentHtmlValueParser parser = new LinkToDocumentHtmlValueParser(initHtml);
                         LinkInfo info = parser.GetInfo(serializedString);
 
-                        url = info.Url;
-                        iconUrl = info.IconUrl;
-                        title = info.Title;
+                        if (info != null)
+                        {
+                            url = info.Url;
+                            iconUrl = info.IconUrl;
+                            title = info.Title;
+                        }
                     }
                                        
                     sbr.Append("<tr>")
