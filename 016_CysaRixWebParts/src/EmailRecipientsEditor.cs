@@ -208,7 +208,9 @@ namespace CysaRix.WebParts
 			EmailPickerControl.Validate();
 			InputFormCustomValidator1.Validate();
 			InputFormCustomValidator2.Validate();
-			return EmailPickerControl.IsValid && InputFormCustomValidator1.IsValid && InputFormCustomValidator2.IsValid;
+			InputFormCustomValidator3.Validate();
+			return EmailPickerControl.IsValid && InputFormCustomValidator1.IsValid && InputFormCustomValidator2.IsValid
+				&& InputFormCustomValidator3.IsValid;
 		}
 
 		/// <summary>
