@@ -2005,7 +2005,7 @@ namespace CysaRix.WebParts
                             if (!string.IsNullOrEmpty(className) && classes[className] == null)
                             {
                                 classes[className] = new object();
-                                result.AppendFormat(@"|\.{0}", className);
+                                result.AppendFormat(@"|\.{0}", Regex.Escape(className));
                             }
                         }
                     }
