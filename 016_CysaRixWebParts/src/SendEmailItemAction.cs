@@ -37,8 +37,9 @@ namespace CysaRix.WebParts
 
                 // The ribbon button is removed when the feature is off for this list; permission
                 // alone does not remove it.
-                if (!showSettngs)
-                    SPRibbon.GetCurrent(Page).TrimById("CysaRix.Emailing.Ribbon.SendEmail.Button");
+                SPRibbon ribbon = SPRibbon.GetCurrent(Page);
+                if (!showSettngs && ribbon != null)
+                    ribbon.TrimById("CysaRix.Emailing.Ribbon.SendEmail.Button");
                 isVisible = showSettngs && settings.DoesUserHavePermissionsToSendEmail();
             }
             Visible = isVisible;
