@@ -15,6 +15,13 @@ namespace CysaRix.WebParts
 {
     public partial class PasswordExpirationSettingsPage : LayoutsPageBase
     {
+        protected void Page_Init(object sender, EventArgs e)
+        {
+            // Registered before the view state loads, which then holds the admin password
+            // encrypted.
+            Page.RegisterRequiresViewStateEncryption();
+        }
+
         protected void Page_Load(object sender, EventArgs e)
         {
             Page.MaintainScrollPositionOnPostBack = false;
