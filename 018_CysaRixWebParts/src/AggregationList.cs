@@ -137,7 +137,7 @@ namespace CysaRix.WebParts
             {
                 SPField field = GetFieldTitle();
                 // The title may be cleared only when the resolved title field is not required.
-                return !field.Required;
+                return field != null && !field.Required;
             }
         }
 
