@@ -339,7 +339,7 @@ namespace CysaRix.WebParts
                 }
                 else if (val is DateTimeOffset)
                 {
-                    dt = ((DateTimeOffset)val).DateTime;
+                    dt = ((DateTimeOffset)val).UtcDateTime;
                 }
             }
             return dt;
