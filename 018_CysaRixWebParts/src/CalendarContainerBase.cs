@@ -322,7 +322,7 @@ namespace CysaRix.WebParts
             calItem = null;
 
             bool bFound = false;
-            SPCalendarItemCollection items = GetCalendarItems();
+            SPCalendarItemCollection items = GetCalendarItems(false, _loadedItemsToRaiseEvents);
 
             for (int i = 0; i < items.Count; i++)
             {
