@@ -86,12 +86,13 @@ namespace ShopingCart.Controls.ListHelpers {
                             EntitiesDataContext rewriteEntityContext = Ctx.EntityContext;
                             Ctx.EntityContext = new EntitiesDataContext(Ctx.WebUrl);
 
-                            secureCode.Invoke();
-
-                            // This restore runs only if secureCode returns normally. If it throws,
-                            // Ctx keeps the elevated context until the caller resets it.
-                            Ctx.EntityContext.Dispose();
-                            Ctx.EntityContext = rewriteEntityContext;
+                            try {
+                                secureCode.Invoke();
+                            } finally {
+                                // This restore runs whether secureCode returns normally or throws.
+                                Ctx.EntityContext.Dispose();
+                                Ctx.EntityContext = rewriteEntityContext;
+                            }
                         }
                     }
                 };
