@@ -19,6 +19,8 @@ namespace ShopingCart.Controls.ListHelpers
     /// </summary>
     public  class HelperBidding : HelperBase
     {
+        private static readonly object BidLock = new object();
+
         public HelperBidding(HelperFactory helperFactory)
             : base(helperFactory)
         {
@@ -35,8 +37,9 @@ namespace ShopingCart.Controls.ListHelpers
             }
             object result = null;
             // The read of the current maximum and the insert run elevated so users without write
-            // rights to the bidding lists can bid. The check and insert are separate steps, so two
-            // near-simultaneous bids can both pass the check.
+            // rights to the bidding lists can bid. The check and insert run under one lock, so
+            // near-simultaneous bids in this process are compared one after another.
+            lock (BidLock)
             RunElevated(() =>
             {
                 BiddingItem currentBidd = GetMaxBidding(productId);
