@@ -156,7 +156,7 @@ namespace ShopingCart.Controls.ListHelpers
                 // order by search pattern weight
                 orderedData = data.OrderByDescending(p =>
                             searchPattern.Sum(i =>
-                                p.Title.Contains(i) || p.DescriptionForFiltering.Contains(i) ? 1 : 0));
+                                p.Title.Contains(i) || (p.DescriptionForFiltering != null && p.DescriptionForFiltering.Contains(i)) ? 1 : 0));
             }
             else
             {
