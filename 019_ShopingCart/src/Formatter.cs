@@ -53,7 +53,7 @@ namespace ShopingCart
         {
             foreach (var item in receivedOrderFormItems)
             {
-                emailFormat = emailFormat.Replace("$" + item.Key + "$", item.Value.ReplaceEnvironmentBreaks());
+                emailFormat = emailFormat.Replace("$" + item.Key + "$", HttpUtility.HtmlEncode(item.Value).ReplaceEnvironmentBreaks());
             }
 
             string productsStr = "";
