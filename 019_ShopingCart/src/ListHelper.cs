@@ -78,8 +78,8 @@ namespace ShopingCart
             finally
             {
                 // The caller's HttpContext comes back whether or not secureCode throws, but only
-                // when SPContext.Current is non-null at this point.
-                if (SPContext.Current != null)
+                // when it was replaced above.
+                if (System.Web.HttpContext.Current != currentContext)
                     System.Web.HttpContext.Current = currentContext;
             }
         }
