@@ -1121,7 +1121,7 @@ parent.window.close();", SPHttpUtility.EcmaScriptStringLiteralEncode(configSeria
 
         internal static ArrayList SortFields(SPFieldCollection fields, System.Web.HttpContext context)
         {
-            SPWeb web = (SPWeb)SPControl.GetContextWeb(context);
+            SPWeb web = SPControl.GetContextWeb(context);
             ArrayList orderedFields = UnsecuredLayoutsPageBase.SortFields(fields, web.Locale);
             return orderedFields;
         }

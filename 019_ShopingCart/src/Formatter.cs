@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Collections;
-using KeysValuesCollectionContainer = System.Collections.Specialized.NameValueCollection;
 using System.Web.UI.WebControls;
 using ShopingCart.Controls.Helpers;
 using ShopingCart.Resource.RunTime;
