@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Collections;
-using KeysValuesCollectionContainer = System.Collections.Specialized.NameValueCollection;
 using System.Web.UI.WebControls;
 using ShopingCart.Controls.Helpers;
 using ShopingCart.Resource.RunTime;
@@ -53,7 +52,7 @@ namespace ShopingCart
         {
             foreach (var item in receivedOrderFormItems)
             {
-                emailFormat = emailFormat.Replace("$" + item.Key + "$", item.Value.ReplaceEnvironmentBreaks());
+                emailFormat = emailFormat.Replace("$" + item.Key + "$", HttpUtility.HtmlEncode(item.Value).ReplaceEnvironmentBreaks());
             }
 
             string productsStr = "";
