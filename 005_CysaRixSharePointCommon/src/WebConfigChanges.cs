@@ -49,8 +49,8 @@ namespace CysaRix.SharePoint.Common
 
       if (flag1 || flag2)
       {
-        ((SPWebService)app.Parent).ApplyWebConfigModifications();
         app.Update();
+        ((SPWebService)app.Parent).ApplyWebConfigModifications();
       }
 
       if (0 < _insertBeforeModifications.Count || 0 < _forceRemoveModifications.Count)

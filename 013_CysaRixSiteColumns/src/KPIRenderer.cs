@@ -723,17 +723,15 @@ namespace CysaRix.SiteColumns
                     {
                         kpiValue += value;
                     }
+                    count++;
                 }
-                count++;
             }
             if (!first)
             {
                 if (calculationValue == KPICalculationValueType.Average)
                 {
-                    // The divisor counts every item returned by the query, including those whose
-                    // value was skipped as empty or unparsable, so those items pull the average
-                    // down. For example, values 10 and 20 plus one empty item give 30 / 3 = 10,
-                    // not 15.
+                    // The divisor counts only the items that gave a number, so values 10 and 20
+                    // plus one empty item give 30 / 2 = 15.
                     kpiValue /= count;
                 }
             }

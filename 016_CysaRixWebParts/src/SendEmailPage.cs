@@ -143,9 +143,9 @@ namespace CysaRix.WebParts
                 {
                     ribbon.Visible = true;
                     ribbon.CommandUIVisible = true;
+                    // The ribbon is moved into RibbonContainer only for users allowed to send.
+                    this.RibbonContainer.Controls.Add(ribbon);
                 }
-                // The ribbon is moved into RibbonContainer only for users allowed to send.
-                this.RibbonContainer.Controls.Add(ribbon);
             }
         }
 

@@ -1451,8 +1451,8 @@ parent.window.close();", SPHttpUtility.EcmaScriptStringLiteralEncode(configSeria
                     this.ColorPickerText.SetColorSQLColumns(columnPairs);
 
                     // Tooltips
-                    SetDropDownSQLColumn(DDLColumnTooltip, columnPairs);
                     SetPickerSQLColumns(columnPairs);
+                    SetDropDownSQLColumn(DDLColumnTooltip, columnPairs);
 
                     isSucceed = true;
                 }
@@ -1485,8 +1485,8 @@ parent.window.close();", SPHttpUtility.EcmaScriptStringLiteralEncode(configSeria
         private void SetPickerSQLColumns(List<KeyValuePair<string, string>> sqlColumns)
         {
             SelectPicker.Clear();
-            // Resets the simple tooltip drop-down to its placeholder, which clears what
-            // SetSQLColumns has just filled in.
+            // Resets the simple tooltip drop-down to its placeholder; SetSQLColumns fills it
+            // afterwards.
             this.ResetDropDownColumn(DDLColumnTooltip);
             for (int i = 0; i < sqlColumns.Count; ++i)
             {

@@ -228,7 +228,7 @@ namespace CysaRix.Tests.SiteColumns
             _site.AddItem("Lists/Board", Main + "ff_Title$ctl00$TextField", "Row");
             page = _site.Get("Lists/Board/DispForm.aspx?ID=1");
             string[] shown = Regex.Matches(page, "KPI/(\\w+)\\.png' alt=' Value ([^']+)'").Cast<Match>().Select(m => m.Groups[2].Value + " " + m.Groups[1].Value).ToArray();
-            Assert.Equal(new[] { "4 mark_g", "50% mark_y", "18 mark_g", "4.5 mark_g", "3 mark_r", "10 mark_g" }, shown);
+            Assert.Equal(new[] { "4 mark_g", "50% mark_y", "18 mark_g", "6 mark_g", "3 mark_r", "10 mark_g" }, shown);
         }
 
         [Fact]

@@ -184,7 +184,7 @@ namespace CysaRix.Tests.WebParts
             Assert.Equal(new[] { "", "Bookings", "Rooms" }, Options(page, Dialog + "ListSQLDatatables").Select(o => o.Key));
             page = _site.PostBack(page, Dialog + "ListSQLDatatables", string.Empty, Dialog + "ListSQLDatatables", "Bookings");
             Assert.Equal(new[] { "", "EndsAt", "StartsAt" }, Options(page, Dialog + "DDLColumnStartDate").Select(o => o.Key));
-            Assert.Equal(new[] { "", "Colour", "EndsAt", "Room", "Seats", "StartsAt", "Subject" }, Options(page, Dialog + "DDLColumnTitle").Select(o => o.Key));
+            Assert.All(new[] { "DDLColumnTitle", "DDLColumnTooltip" }, list => Assert.Equal(new[] { "", "Colour", "EndsAt", "Room", "Seats", "StartsAt", "Subject" }, Options(page, Dialog + list).Select(o => o.Key)));
             Assert.Equal(new[] { "", "Colour", "Room", "Subject" }, Options(page, Dialog + "BackColorPicker_columns").Select(o => o.Key));
         }
 

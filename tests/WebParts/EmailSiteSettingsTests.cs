@@ -97,6 +97,13 @@ namespace CysaRix.Tests.WebParts
 
             InvalidOperationException refused = Assert.Throws<InvalidOperationException>(() => _site.As("CYSARIX\\bob").Get(_site.Host.SiteUrl + "_layouts/CysaRix/WebParts/Emailing/Test.aspx"));
             Assert.Contains("Access is denied", refused.Message);
+            // A postback of the page's form by him is refused as well, and sends nothing.
+            int sent = _site.Mail.Length;
+            refused = Assert.Throws<InvalidOperationException>(() => _site.As("CYSARIX\\bob").Post(_site.Host.SiteUrl + "_layouts/CysaRix/WebParts/Emailing/Test.aspx",
+                "__VIEWSTATE", EmailSite.Value(page, "__VIEWSTATE"), Main + "TxtEmailTo", "vera.visitor@cysarix.test", Main + "TxtEmailFrom", "ada.admin@cysarix.test",
+                Main + "Credentials", "RadioDefaultCredentials", Main + "BtnSendEmail", "Send"));
+            Assert.Contains("Access is denied", refused.Message);
+            Assert.Equal(sent, _site.Mail.Length);
         }
     }
 }

@@ -16,17 +16,17 @@ namespace CysaRix.WebParts.Layouts.CysaRix.WebParts.Emailing
     {
         protected void Page_Load(object sender, EventArgs e)
         {            
+            SPWeb currentWeb = SPContext.Current.Web;
+
+            // Security check, on postbacks too
+            SPUser currentUser = currentWeb.CurrentUser;
+            if ((currentUser == null) || !base.Web.DoesUserHavePermissions(SPBasePermissions.ManageWeb))
+            {
+                throw new SPException("Access is denied. User should have Manage Web site permission to view this page.");
+            }
+
             if (!Page.IsPostBack)
             {
-                SPWeb currentWeb = SPContext.Current.Web;
-
-                // Security check
-                SPUser currentUser = currentWeb.CurrentUser;
-                if ((currentUser == null) || !base.Web.DoesUserHavePermissions(SPBasePermissions.ManageWeb))
-                {
-                    throw new SPException("Access is denied. User should have Manage Web site permission to view this page.");
-                }
-
                 string emailAddress = currentUser.Email;
                 this.TxtEmailTo.Text = emailAddress;
                 this.TxtEmailFrom.Text = emailAddress;
